@@ -1,0 +1,140 @@
+using SportGamesCollection.Discipline;
+using SportGamesCollection.GameLogic;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace SportGamesCollection.UI.Menus
+{
+    /// <summary>
+    /// Pause screen for a multi-discipline competition: standings plus the progress of each
+    /// discipline in the playlist.
+    /// </summary>
+    public class PauseMenuCompetitionController : MonoBehaviour
+    {
+        public Animator MenuChange;
+        public GameObject Root;
+        public SelectionTarget ToSelect;
+
+        bool isOpen;
+
+        public List<ScoreRow> ScoreRows = new List<ScoreRow>();
+
+        public List<Animator> DisciplineList = new List<Animator>();
+
+        public IEnumerator Open(BreakDownData data, List<DisciplineDescription> disciplines, int currentDiscipline)
+        {
+            this.Root.SetActive(true);
+
+            this.MenuChange.SetBool("Enable", true);
+
+            // Every row is hidden first, so rows beyond the current player count stay hidden.
+            foreach (ScoreRow row in ScoreRows)
+            {
+                row.DisableRow();
+            }
+
+            // Stops at the shorter list; extra players beyond the number of rows are not shown.
+            for (int i = 0; i < this.ScoreRows.Count && i < data.Rows.Count; i++)
+            {
+                ScoreRow row = this.ScoreRows[i];
+                BreakDownData.BreakDownRow rowData = data.Rows[i];
+                row.EnableRow(false, rowData);
+            }
+
+            for (int i = 0; i < this.DisciplineList.Count; i++)
+            {
+                Animator animator = this.DisciplineList[i];
+
+                // Clears every discipline flag so an Animator reused from an earlier pause shows
+                // only the one set below.
+                animator.SetBool("JavalinThrow", false);
+                animator.SetBool("HammerThrow", false);
+                animator.SetBool("ShotPut", false);
+                animator.SetBool("Archery", false);
+                animator.SetBool("100Metres", false);
+                animator.SetBool("400MetresHurdles", false);
+                animator.SetBool("800Metres", false);
+                animator.SetBool("4x100MetresRelay", false);
+                animator.SetBool("LongJump", false);
+                animator.SetBool("HighJump", false);
+                animator.SetBool("PoleVault", false);
+                animator.SetBool("Weightlifting", false);
+
+                if (i < disciplines.Count)
+                {
+                    animator.SetBool(disciplines[i].AnimationName, true);
+                    // PlaylistProcess is 0 for finished, 1 for current and 2 for upcoming. With
+                    // currentDiscipline = 2, slots 0 and 1 get 0, slot 2 gets 1 and slot 3 onward
+                    // get 2.
+                    if (i == currentDiscipline) {
+                        animator.SetInteger("PlaylistProcess", 1); 
+                    } else if (i < currentDiscipline) {
+                        animator.SetInteger("PlaylistProcess", 0);
+                    } else {
+                        animator.SetInteger("PlaylistProcess", 2);
+                    }
+                } else
+                {
+                    // Slots with no discipline in the playlist get the Normal trigger.
+                    animator.SetTrigger("Normal");
+                }
+            }
+
+            yield return this.Opening();
+        }
+
+        IEnumerator Opening()
+        {
+            yield return new WaitForSecondsRealtime(1.0f);
+        }
+
+        public void SelectDefaultButton()
+        {
+            this.ToSelect.SelectTarget();
+        }
+
+        public IEnumerator Close()
+        {
+            this.MenuChange.SetBool("Enable", false);
+            yield return this.Closeing();
+        }
+
+        IEnumerator Closeing()
+        {
+            yield return new WaitForSecondsRealtime(1.0f);
+
+            if (this.isOpen)
+            {
+                this.isOpen = false;
+            }
+
+            this.Root.SetActive(false);
+        }
+
+        private void OnEnable()
+        {
+            this.StartCoroutine(this.ConnectToUIController());
+        }
+
+        IEnumerator ConnectToUIController()
+        {
+            while (UIController.Instance == null)
+            {
+                yield return null;
+            }
+
+            UIController.Instance.PauseMenuCompetition = this;
+        }
+
+        public void GoToMainMenu()
+        {
+            PersistentApplicationManager.Instance.GoToMainMenuFromPause();
+        }
+
+        public void Continue()
+        {
+            PersistentApplicationManager.Instance.ClosePause();
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using UnityEngine;
+
+namespace VALTERO.Geometry
+{
+	/// <summary>
+	/// Answers mask queries from a packed bit array such as the one Compress produces.
+	/// </summary>
+	public class MeshMaskSamplerBitmask : IMeshMaskSampler
+	{
+		private long[] maskFlags;
+
+		public MeshMaskSamplerBitmask(long[] maskFlags)
+		{
+			this.maskFlags = maskFlags;
+		}
+
+		public bool IsMasked(int vertexIndex)
+		{
+			// Vertex 70 lands in word 1 at bit 6. The index must lie within the array the mask was
+			// built for.
+			int num = vertexIndex / 64;
+			int num2 = vertexIndex % 64;
+			return (maskFlags[num] & (1L << num2)) != 0L;
+		}
+
+		/// <summary>
+		/// Packs one bit per vertex, 64 per long. The array always has one slot more than a whole
+		/// multiple needs: 128 vertices give 3 longs, 130 give 3 as well.
+		/// </summary>
+		public static long[] Compress(int vertexCount, IMeshMaskSampler sampler)
+		{
+			long[] array = new long[(vertexCount >> 6) + 1];
+			for (int i = 0; i < vertexCount; i++)
+			{
+				int num = i / 64;
+				int num2 = i % 64;
+				if (sampler.IsMasked(i))
+				{
+					array[num] |= 1L << num2;
+				}
+			}
+			return array;
+		}
+	}
+}
