@@ -51,5 +51,9 @@ namespace VALTERO.Parallelism {
     }
 
     protected abstract void PerformWork();
+
+    public override string ToString() {
+      return Name;
+    }
   }
 }

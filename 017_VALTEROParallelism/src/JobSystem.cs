@@ -180,7 +180,7 @@ namespace VALTERO.Parallelism
 		{
 			int workers = 1;
 			// For example, 8 logical processors give 6 workers, and 4 or fewer give 2.
-			workers = Math.Max(2, Environment.ProcessorCount - 2);
+			workers = System.Math.Max(2, Environment.ProcessorCount - 2);
 			Start(workers);
 		}
 		public void Start(int workers)

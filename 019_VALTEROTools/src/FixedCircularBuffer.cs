@@ -16,7 +16,7 @@ namespace VALTERO.Tools
 		{
 			mValues[mInsertCursor] = item;
 			// The count saturates at capacity; e.g. with size 3, four adds leave Count at 3.
-			mItemCount = Math.Min(mItemCount + 1, mValues.Length);
+			mItemCount = System.Math.Min(mItemCount + 1, mValues.Length);
 			mInsertCursor++;
 
 			if (mInsertCursor >= mValues.Length)

@@ -54,10 +54,10 @@ namespace VALTERO.Tools
 			// Handles for first and last points
 			int numPoints = controlPoints.Length - 1;
 			// Neighbour indices are clamped so they stay inside the array at both ends.
-			int idxLast = Math.Max( 0, idxFirstPoint - 1 );
+			int idxLast = System.Math.Max( 0, idxFirstPoint - 1 );
 			int idxFinal = idxFirstPoint;
-			int idxFirst = Math.Min( numPoints, idxFirstPoint + 1 );
-			int idxSecondFinal = Math.Min( numPoints, idxFirstPoint + 2 );
+			int idxFirst = System.Math.Min( numPoints, idxFirstPoint + 1 );
+			int idxSecondFinal = System.Math.Min( numPoints, idxFirstPoint + 2 );
 
 			// Compute the start, stop and A and B vectors
 			Vector3 final = controlPoints[idxFinal];

@@ -87,6 +87,14 @@ namespace VALTERO.Versioning
         }
 
         /// <summary>
+        /// Marks the names as those of the Steam build.
+        /// </summary>
+        public static void SetSteamVersionSuffix()
+        {
+            AdditionalSuffix = "Steam";
+        }
+
+        /// <summary>
         /// Forces a reload of the asset and both names on the next access.
         /// </summary>
         public static void InvalidateCache()

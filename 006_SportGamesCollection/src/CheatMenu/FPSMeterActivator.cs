@@ -13,7 +13,7 @@ namespace SportGamesCollection.CheatMenu
 
         private static FPSMeterActivator Activator;
 
-        [TweakableItemBoolean("FPS Overlay.Enabled", DefaultBooleanNames.On)]
+        [TweakableItemBoolean("FPS Overlay.Enabled", DefaultBooleanNames.EnabledDisabled)]
         public static bool Enabled
         {
             // Reads as off when no instance is enabled.

@@ -16,7 +16,7 @@ namespace SportGamesCollection.UI
 
 		public GameVersionOverlay Overlay;
 
-		[TweakableItemBoolean("AlwaysDisplayVersionOverlay", DefaultBooleanNames.False)]
+		[TweakableItemBoolean("AlwaysDisplayVersionOverlay", DefaultBooleanNames.TrueFalse)]
 		public static bool AlwaysDisplayVersionOverlay
 		{
 			get

@@ -36,7 +36,7 @@ namespace VALTERO.Tools.Serialization {
         /// <summary>
         /// Reads "Size" from the open array section and checks it against how many entries
         /// "Elements" really holds. It must be called with the label section open and returns with
-        /// that section still open and "Elements" closed again. A negative size, or one larger than
+        /// "Elements" open for the element reads. A negative size, or one larger than
         /// the element count, throws InvalidDataException before anything is allocated. For
         /// example, Size 5 with 3 stored elements fails, while Size 3 with 5 stored elements
         /// passes.
@@ -47,7 +47,6 @@ namespace VALTERO.Tools.Serialization {
             // Counts every entry in "Elements", sections included, so this is an upper bound on
             // the valid size, not an exact match.
             int available = reader.EnumerateAllEntries().Count();
-            reader.Close();
             if (length < 0 || length > available)
                 throw new System.IO.InvalidDataException(
                     "Size " + length + " does not match the " + available + " stored elements"
@@ -325,11 +324,9 @@ namespace VALTERO.Tools.Serialization {
             ref byte[] value
         ) {
             reader.Open(label);
-            // ReadSize opens and closes "Elements" itself, so "Elements" is opened again below for
-            // the actual reads.
+            // ReadSize leaves "Elements" open for the reads below.
             int length = ReadSize(reader);
             value = new byte[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadByte("value" + i);
             reader.Close();
@@ -344,7 +341,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new sbyte[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadSByte("value" + i);
             reader.Close();
@@ -359,7 +355,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new float[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadFloat("value" + i);
             reader.Close();
@@ -374,7 +369,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new bool[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadBool("value" + i);
             reader.Close();
@@ -389,7 +383,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new string[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadString("value" + i);
             reader.Close();
@@ -404,7 +397,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new char[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadChar("value" + i);
             reader.Close();
@@ -419,7 +411,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new int[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadInt("value" + i);
             reader.Close();
@@ -434,7 +425,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new uint[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadUInt("value" + i);
             reader.Close();
@@ -449,7 +439,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new short[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadShort("value" + i);
             reader.Close();
@@ -464,7 +453,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new ushort[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadUShort("value" + i);
             reader.Close();
@@ -479,7 +467,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new long[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadLong("value" + i);
             reader.Close();
@@ -494,7 +481,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new ulong[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadULong("value" + i);
             reader.Close();
@@ -509,7 +495,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new double[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadDouble("value" + i);
             reader.Close();
@@ -524,7 +509,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new decimal[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadDecimal("value" + i);
             reader.Close();
@@ -539,7 +523,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new UnityEngine.Vector2[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadVector2("value" + i);
             reader.Close();
@@ -554,7 +537,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new UnityEngine.Vector3[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadVector3("value" + i);
             reader.Close();
@@ -569,7 +551,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new UnityEngine.Quaternion[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadQuaternion("value" + i);
             reader.Close();
@@ -584,7 +565,6 @@ namespace VALTERO.Tools.Serialization {
             reader.Open(label);
             int length = ReadSize(reader);
             value = new UnityEngine.Color[length];
-            reader.Open("Elements");
             for (int i = 0; i < length; i++)
                 value[i] = reader.ReadColor("value" + i);
             reader.Close();
@@ -936,7 +916,6 @@ namespace VALTERO.Tools.Serialization {
             list.Clear();
             reader.Open(label);
             int length = ReadSize(reader);
-            reader.Open("Elements");
             // Presizing only applies to List<T>, so the appends that follow do not grow the buffer
             // again. It is set after Clear, so Count is 0 and any length at least 0 is a valid
             // capacity.

@@ -457,7 +457,7 @@ namespace VALTERO.Tools.Serialization.BinaryData
             }
             catch
             {
-                throw new AttributeNotFoundException("label", string.Format("Attribute '{0}' of type '{1}' not found", label, type));
+                throw new AttributeNotFoundException(label, string.Format("Attribute '{0}' of type '{1}' not found", label, type));
             }
         }
 

@@ -1,0 +1,465 @@
+// Stand-in for UnityEngine's Renderer, MeshRenderer, SkinnedMeshRenderer, MeshFilter,
+// LineRenderer, TrailRenderer and the UnityEngine.Rendering enums they use (the Unity engine
+// cannot be had here): renderers keep their materials (instanced per renderer on first use of
+// material/materials, as the engine does), property block and settings, and report world bounds
+// from their mesh and transform; nothing is drawn. Skinning is not simulated: BakeMesh gives the
+// shared mesh with its blend shapes applied at the renderer's weights.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering {
+    public enum ShadowCastingMode {
+        Off = 0,
+        On = 1,
+        TwoSided = 2,
+        ShadowsOnly = 3
+    }
+
+    public enum LightProbeUsage {
+        Off = 0,
+        BlendProbes = 1,
+        UseProxyVolume = 2,
+        CustomProvided = 4
+    }
+
+    public enum ReflectionProbeUsage {
+        Off = 0,
+        BlendProbes = 1,
+        BlendProbesAndSkybox = 2,
+        Simple = 3
+    }
+
+    public enum CompareFunction {
+        Disabled = 0,
+        Never = 1,
+        Less = 2,
+        Equal = 3,
+        LessEqual = 4,
+        Greater = 5,
+        NotEqual = 6,
+        GreaterEqual = 7,
+        Always = 8
+    }
+}
+
+namespace UnityEngine {
+    public enum MotionVectorGenerationMode {
+        Camera = 0,
+        Object = 1,
+        ForceNoMotion = 2
+    }
+
+    public enum SkinQuality {
+        Auto = 0,
+        Bone1 = 1,
+        Bones2 = 2,
+        Bones4 = 4
+    }
+
+    public enum LineAlignment {
+        View = 0,
+        TransformZ = 1
+    }
+
+    public enum LineTextureMode {
+        Stretch = 0,
+        Tile = 1,
+        DistributePerSegment = 2,
+        RepeatPerSegment = 3
+    }
+
+    internal static class BoundsUtility {
+        /// <summary>The axis-aligned box around a local box after a matrix moves it.</summary>
+        public static Bounds Transform(Matrix4x4 m, Bounds local) {
+            Vector3 center = m.MultiplyPoint3x4(local.center);
+            Vector3 e = local.extents;
+            Vector3 extents = new Vector3(
+                Math.Abs(m.m00) * e.x + Math.Abs(m.m01) * e.y + Math.Abs(m.m02) * e.z,
+                Math.Abs(m.m10) * e.x + Math.Abs(m.m11) * e.y + Math.Abs(m.m12) * e.z,
+                Math.Abs(m.m20) * e.x + Math.Abs(m.m21) * e.y + Math.Abs(m.m22) * e.z);
+            return new Bounds(center, extents * 2f);
+        }
+    }
+
+    public class Renderer : Component {
+        private Material[] m_Materials = new Material[0];
+        // The materials this renderer cloned for itself through material/materials.
+        private HashSet<Material> m_OwnInstances = new HashSet<Material>();
+        private MaterialPropertyBlock m_PropertyBlock;
+        private bool m_Enabled = true;
+
+        public bool enabled {
+            get { return m_Enabled; }
+            set { m_Enabled = value; }
+        }
+
+        /// <summary>Whether any camera draws it; nothing is drawn here.</summary>
+        public bool isVisible { get { return false; } }
+
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
+        public bool receiveShadows { get; set; } = true;
+        public Rendering.LightProbeUsage lightProbeUsage { get; set; } = Rendering.LightProbeUsage.BlendProbes;
+        public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; } = Rendering.ReflectionProbeUsage.BlendProbes;
+        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; } = MotionVectorGenerationMode.Object;
+        public bool allowOcclusionWhenDynamic { get; set; } = true;
+        public bool forceRenderingOff { get; set; }
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public int rendererPriority { get; set; }
+        public uint renderingLayerMask { get; set; } = 1;
+        public int lightmapIndex { get; set; } = -1;
+        public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
+        public Transform probeAnchor { get; set; }
+
+        public Matrix4x4 localToWorldMatrix { get { return transform.localToWorldMatrix; } }
+        public Matrix4x4 worldToLocalMatrix { get { return transform.worldToLocalMatrix; } }
+
+        /// <summary>The box of what it draws in its own space.</summary>
+        public virtual Bounds localBounds {
+            get { return new Bounds(Vector3.zero, Vector3.zero); }
+            set { }
+        }
+
+        /// <summary>The world-space axis-aligned box around what it draws.</summary>
+        public virtual Bounds bounds {
+            get { return BoundsUtility.Transform(transform.localToWorldMatrix, localBounds); }
+        }
+
+        public Material sharedMaterial {
+            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
+            set {
+                if (m_Materials.Length == 0) {
+                    m_Materials = new Material[] { value };
+                } else {
+                    Material[] copy = (Material[])m_Materials.Clone();
+                    copy[0] = value;
+                    m_Materials = copy;
+                }
+            }
+        }
+
+        public Material[] sharedMaterials {
+            get { return (Material[])m_Materials.Clone(); }
+            set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); }
+        }
+
+        /// <summary>The first material, cloned for this renderer on first use.</summary>
+        public Material material {
+            get {
+                if (m_Materials.Length == 0) {
+                    return null;
+                }
+                return OwnInstance(0);
+            }
+            set { sharedMaterial = value; }
+        }
+
+        /// <summary>All materials, each cloned for this renderer on first use; the array is a copy.</summary>
+        public Material[] materials {
+            get {
+                for (int i = 0; i < m_Materials.Length; i++) {
+                    OwnInstance(i);
+                }
+                return (Material[])m_Materials.Clone();
+            }
+            set { sharedMaterials = value; }
+        }
+
+        private Material OwnInstance(int slot) {
+            Material shared = m_Materials[slot];
+            if (shared == null || m_OwnInstances.Contains(shared)) {
+                return shared;
+            }
+            Material instance = new Material(shared);
+            instance.name = shared.name + " (Instance)";
+            HashSet<Material> owned = new HashSet<Material>(m_OwnInstances);
+            owned.Add(instance);
+            m_OwnInstances = owned;
+            Material[] copy = (Material[])m_Materials.Clone();
+            copy[slot] = instance;
+            m_Materials = copy;
+            return instance;
+        }
+
+        public void GetSharedMaterials(List<Material> m) {
+            m.Clear();
+            m.AddRange(m_Materials);
+        }
+
+        public void GetMaterials(List<Material> m) {
+            m.Clear();
+            m.AddRange(materials);
+        }
+
+        public bool HasPropertyBlock() {
+            return m_PropertyBlock != null && !m_PropertyBlock.isEmpty;
+        }
+
+        /// <summary>Fills the given block with a copy of the renderer's (empty when none was set).</summary>
+        public void GetPropertyBlock(MaterialPropertyBlock properties) {
+            if (properties == null) {
+                throw new ArgumentNullException("properties");
+            }
+            if (m_PropertyBlock == null) {
+                properties.Clear();
+            } else {
+                properties.CopyFrom(m_PropertyBlock);
+            }
+        }
+
+        /// <summary>Keeps a copy of the block's values; null removes them.</summary>
+        public void SetPropertyBlock(MaterialPropertyBlock properties) {
+            if (properties == null) {
+                m_PropertyBlock = null;
+                return;
+            }
+            MaterialPropertyBlock copy = new MaterialPropertyBlock();
+            copy.CopyFrom(properties);
+            m_PropertyBlock = copy;
+        }
+    }
+
+    public class MeshRenderer : Renderer {
+        public Mesh additionalVertexStreams { get; set; }
+
+        /// <summary>The bounds of the mesh in the MeshFilter beside it.</summary>
+        public override Bounds localBounds {
+            get {
+                MeshFilter filter = GetComponent<MeshFilter>();
+                if (filter == null) {
+                    return new Bounds(Vector3.zero, Vector3.zero);
+                }
+                Mesh mesh = filter.sharedMesh;
+                return mesh == null ? new Bounds(Vector3.zero, Vector3.zero) : mesh.bounds;
+            }
+            set { }
+        }
+    }
+
+    public class SkinnedMeshRenderer : Renderer {
+        private Mesh m_SharedMesh;
+        private Transform[] m_Bones = new Transform[0];
+        private List<float> m_BlendShapeWeights = new List<float>();
+        private bool m_HasLocalBounds;
+        private Bounds m_LocalBounds;
+
+        /// <summary>
+        /// A new mesh also gives the renderer its bounds (until they are set), as importing does.
+        /// </summary>
+        public Mesh sharedMesh {
+            get { return m_SharedMesh; }
+            set {
+                m_SharedMesh = value;
+                if (value != null) {
+                    List<float> weights = new List<float>(m_BlendShapeWeights);
+                    while (weights.Count < value.blendShapeCount) {
+                        weights.Add(0f);
+                    }
+                    m_BlendShapeWeights = weights;
+                }
+            }
+        }
+
+        public Transform[] bones {
+            get { return (Transform[])m_Bones.Clone(); }
+            set { m_Bones = value == null ? new Transform[0] : (Transform[])value.Clone(); }
+        }
+
+        public Transform rootBone { get; set; }
+        public SkinQuality quality { get; set; } = SkinQuality.Auto;
+        public bool updateWhenOffscreen { get; set; }
+        public bool skinnedMotionVectors { get; set; } = true;
+        public bool forceMatrixRecalculationPerRender { get; set; }
+
+        public override Bounds localBounds {
+            get {
+                if (m_HasLocalBounds) {
+                    return m_LocalBounds;
+                }
+                return m_SharedMesh == null ? new Bounds(Vector3.zero, Vector3.zero) : m_SharedMesh.bounds;
+            }
+            set {
+                m_LocalBounds = value;
+                m_HasLocalBounds = true;
+            }
+        }
+
+        /// <summary>The local bounds placed by the root bone (or, without one, by the renderer's transform).</summary>
+        public override Bounds bounds {
+            get {
+                Transform space = rootBone != null ? rootBone : transform;
+                return BoundsUtility.Transform(space.localToWorldMatrix, localBounds);
+            }
+        }
+
+        private void CheckShapeIndex(int index) {
+            int count = m_SharedMesh == null ? 0 : m_SharedMesh.blendShapeCount;
+            if (index < 0 || index >= count) {
+                throw new ArgumentOutOfRangeException("index", index, "Blend shape index out of range (the mesh has " + count + " blend shapes).");
+            }
+        }
+
+        public float GetBlendShapeWeight(int index) {
+            CheckShapeIndex(index);
+            return index < m_BlendShapeWeights.Count ? m_BlendShapeWeights[index] : 0f;
+        }
+
+        public void SetBlendShapeWeight(int index, float value) {
+            CheckShapeIndex(index);
+            List<float> weights = new List<float>(m_BlendShapeWeights);
+            while (weights.Count <= index) {
+                weights.Add(0f);
+            }
+            weights[index] = value;
+            m_BlendShapeWeights = weights;
+        }
+
+        /// <summary>
+        /// Writes into the given mesh a snapshot of the shared mesh with the blend shapes at their
+        /// current weights. Bones are not applied (skinning is not simulated).
+        /// </summary>
+        public void BakeMesh(Mesh mesh) {
+            BakeMesh(mesh, false);
+        }
+
+        public void BakeMesh(Mesh mesh, bool useScale) {
+            if (mesh == null) {
+                throw new ArgumentNullException("mesh");
+            }
+            if (m_SharedMesh == null) {
+                mesh.Clear(false);
+                return;
+            }
+            m_SharedMesh.BakeInto(mesh, m_BlendShapeWeights.ToArray());
+        }
+    }
+
+    public class MeshFilter : Component {
+        private Mesh m_SharedMesh;
+        // The mesh this filter cloned for itself through the mesh property.
+        private Mesh m_OwnInstance;
+
+        public Mesh sharedMesh {
+            get { return m_SharedMesh; }
+            set { m_SharedMesh = value; }
+        }
+
+        /// <summary>
+        /// The filter's own mesh: on first use the shared mesh is cloned for it (or, if there is
+        /// none, an empty mesh made).
+        /// </summary>
+        public Mesh mesh {
+            get {
+                if (m_SharedMesh == null) {
+                    m_SharedMesh = new Mesh();
+                    m_OwnInstance = m_SharedMesh;
+                } else if (!ReferenceEquals(m_SharedMesh, m_OwnInstance)) {
+                    Mesh instance = new Mesh();
+                    instance.CopyDataFrom(m_SharedMesh);
+                    instance.name = m_SharedMesh.name + " Instance";
+                    m_SharedMesh = instance;
+                    m_OwnInstance = instance;
+                }
+                return m_SharedMesh;
+            }
+            set {
+                m_SharedMesh = value;
+                m_OwnInstance = value;
+            }
+        }
+    }
+
+    public class LineRenderer : Renderer {
+        private Vector3[] m_Positions = new Vector3[0];
+
+        public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public int numCornerVertices { get; set; }
+        public int numCapVertices { get; set; }
+        public LineAlignment alignment { get; set; }
+        public LineTextureMode textureMode { get; set; }
+        public AnimationCurve widthCurve { get; set; }
+        public Gradient colorGradient { get; set; }
+
+        public int positionCount {
+            get { return m_Positions.Length; }
+            set {
+                Vector3[] resized = new Vector3[Math.Max(0, value)];
+                Array.Copy(m_Positions, resized, Math.Min(resized.Length, m_Positions.Length));
+                m_Positions = resized;
+            }
+        }
+
+        public void SetPosition(int index, Vector3 position) {
+            if (index < 0 || index >= m_Positions.Length) {
+                throw new ArgumentOutOfRangeException("index");
+            }
+            Vector3[] copy = (Vector3[])m_Positions.Clone();
+            copy[index] = position;
+            m_Positions = copy;
+        }
+
+        public Vector3 GetPosition(int index) {
+            if (index < 0 || index >= m_Positions.Length) {
+                throw new ArgumentOutOfRangeException("index");
+            }
+            return m_Positions[index];
+        }
+
+        public void SetPositions(Vector3[] positions) {
+            m_Positions = positions == null ? new Vector3[0] : (Vector3[])positions.Clone();
+        }
+
+        public int GetPositions(Vector3[] positions) {
+            int count = Math.Min(positions.Length, m_Positions.Length);
+            Array.Copy(m_Positions, positions, count);
+            return count;
+        }
+
+        public override Bounds localBounds {
+            get {
+                if (m_Positions.Length == 0) {
+                    return new Bounds(Vector3.zero, Vector3.zero);
+                }
+                Bounds b = new Bounds(m_Positions[0], Vector3.zero);
+                for (int i = 1; i < m_Positions.Length; i++) {
+                    b.Encapsulate(m_Positions[i]);
+                }
+                return b;
+            }
+            set { }
+        }
+
+        public override Bounds bounds {
+            get { return useWorldSpace ? localBounds : base.bounds; }
+        }
+    }
+
+    public class TrailRenderer : Renderer {
+        public float time { get; set; } = 5f;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public float minVertexDistance { get; set; } = 0.1f;
+        public bool autodestruct { get; set; }
+        public bool emitting { get; set; } = true;
+        public int numCornerVertices { get; set; }
+        public int numCapVertices { get; set; }
+        public AnimationCurve widthCurve { get; set; }
+        public Gradient colorGradient { get; set; }
+
+        /// <summary>No trail is laid down here, so there are never any points.</summary>
+        public int positionCount { get { return 0; } }
+
+        public void Clear() {
+        }
+    }
+}
