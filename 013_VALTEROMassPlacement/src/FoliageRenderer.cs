@@ -182,6 +182,7 @@ namespace VALTERO.MassPlacement
         {
             RefreshBounds();
             UpdateablesMasterLoop.VariableFrameUpdateables.Add(this);
+            UpdateQueue.Enqueue(this);
         }
 
         private void OnDisable()

@@ -16,6 +16,17 @@ public class FreeConnector : MonoBehaviour, IProvider
 	//which generates a new point, if point generated is invalid
 	//it's used to make sure that a hand-generated assets/components does have valid guid-like point id
 
+	void OnEnable()
+	{
+		Mediator.CheckConnector(ref connectorPoint);
+		Mediator.RegisterProvider(this);
+	}
+
+	void OnDisable()
+	{
+		Mediator.UnregisterProvider(this);
+	}
+
 	int IProvider.ConnectorPointCount { get { return 1; } }
 	/// <summary>
 	/// Only one point exists, so the index is ignored.

@@ -46,6 +46,7 @@ namespace VALTERO.NodeBasedLevelEditing {
 			}
 		}
 		private void OnEnable() {
+			DelayedUpdateQueue.UpdateQueue.Enqueue(this);
 		}
 
 		public float SubdivisionV = 1;

@@ -78,6 +78,7 @@ namespace VALTERO.NodeBasedLevelEditing
 			{
 				asynchronousBuilder = new AsyncBuilder(this);
 			}
+            UpdateQueue.Enqueue(this);
         }
 
         void Start()

@@ -6,7 +6,6 @@ using UnityEngine;
 using VALTERO.DelayedUpdateQueue;
 using VALTERO.SlopeBasedBlending;
 
-using VALTERO.Geometry.Spline;
 
 using VALTERO.NodeBasedLevelEditing;
 using VALTERO.NodeBasedLevelEditing.Connectors;
@@ -334,7 +333,7 @@ namespace VALTERO.NodeBasedLevelEditing
                 }
                 sideToLookAt = creator.FindDefinitionForPart(targetSegment);
                 //XNOR
-                sideToObserve = startIsConnected == isOtherOnStart ? (side == RoadDefinitionPart.Side.LEFT ? RoadDefinitionPart.Side.RIGHT : RoadDefinitionPart.Side.LEFT) : side;
+                sideToObserve = startIsConnected == isOtherOnStart ? (side == RoadDefinitionPart.Side.Left ? RoadDefinitionPart.Side.Right : RoadDefinitionPart.Side.Left) : side;
 
                 for (int i = 0; i < sideToLookAt.Parts.Count; ++i)
                 {
@@ -424,6 +423,7 @@ namespace VALTERO.NodeBasedLevelEditing
 
         private void OnEnable()
         {
+            UpdateQueue.Enqueue(this);
         }
         #endregion
 

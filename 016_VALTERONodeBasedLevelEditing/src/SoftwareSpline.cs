@@ -387,6 +387,8 @@ namespace VALTERO.NodeBasedLevelEditing
             // curve k into one.
             pointList.RemoveRange(pointIndex - 1, 3);
             points = pointList.ToArray();
+            // The removed anchor's up goes with it.
+            up = up.Where((u, k) => k != curveIndex).ToArray();
         }
     }
 }

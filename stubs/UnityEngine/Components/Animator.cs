@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine's Animator, AnimatorStateInfo, RuntimeAnimatorController,
 // AnimationClip, Avatar, AvatarBuilder, the human description types and UnityEngine.Animations'
-// Axis (the Unity engine cannot be had here): an Animator keeps its parameters (by name hash), layer weights, speed and the
-// state last played per layer, and gives them back; no animation is evaluated and no pose changes.
+// Axis (the Unity engine cannot be had here): an Animator keeps its parameters (by name hash),
+// layer weights, speed and the state last played per layer, and gives them back; no animation is
+// evaluated and no pose changes.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -29,13 +30,6 @@ namespace UnityEngine {
         CullCompletely = 2
     }
 
-    public enum AnimatorControllerParameterType {
-        Float = 1,
-        Int = 3,
-        Bool = 4,
-        Trigger = 9
-    }
-
     public enum WrapMode {
         Once = 1,
         Loop = 2,
@@ -45,24 +39,12 @@ namespace UnityEngine {
         Clamp = 1
     }
 
-    public class AnimatorControllerParameter {
-        public string name { get; set; }
-        public int nameHash { get { return Animator.StringToHash(name); } }
-        public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
-    }
-
     public struct AnimatorStateInfo {
         internal int m_FullPath;
         internal int m_ShortName;
         internal float m_NormalizedTime;
-        internal float m_Length;
         internal float m_Speed;
         internal float m_SpeedMultiplier;
-        internal int m_Tag;
-        internal bool m_Loop;
 
         /// <summary>True when the name (with or without its layer prefix) is the state's.</summary>
         public bool IsName(string name) {
@@ -70,24 +52,21 @@ namespace UnityEngine {
             return hash == m_FullPath || hash == m_ShortName;
         }
 
+        /// <summary>The controller's state tags are not known here, so no tag matches.</summary>
         public bool IsTag(string tag) {
-            return Animator.StringToHash(tag) == m_Tag;
+            return false;
         }
 
         public int fullPathHash { get { return m_FullPath; } }
         public int nameHash { get { return m_FullPath; } }
         public int shortNameHash { get { return m_ShortName; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
-        public float length { get { return m_Length; } }
+        /// <summary>No clip is known for a state here, so its length is 0.</summary>
+        public float length { get { return 0f; } }
         public float speed { get { return m_Speed; } }
         public float speedMultiplier { get { return m_SpeedMultiplier; } }
-        public int tagHash { get { return m_Tag; } }
-        public bool loop { get { return m_Loop; } }
-    }
-
-    public struct AnimatorClipInfo {
-        public AnimationClip clip { get { return null; } }
-        public float weight { get { return 0f; } }
+        public int tagHash { get { return 0; } }
+        public bool loop { get { return false; } }
     }
 
     public class AnimationClip : Object {
@@ -106,31 +85,6 @@ namespace UnityEngine {
         public AnimationClip[] animationClips {
             get { return (AnimationClip[])m_Clips.Clone(); }
             internal set { m_Clips = value ?? new AnimationClip[0]; }
-        }
-    }
-
-    public class AnimatorOverrideController : RuntimeAnimatorController {
-        private readonly Dictionary<AnimationClip, AnimationClip> m_Overrides = new Dictionary<AnimationClip, AnimationClip>();
-
-        public AnimatorOverrideController() {
-        }
-
-        public AnimatorOverrideController(RuntimeAnimatorController controller) {
-            runtimeAnimatorController = controller;
-        }
-
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-
-        public AnimationClip this[AnimationClip clip] {
-            get {
-                AnimationClip result;
-                return clip != null && m_Overrides.TryGetValue(clip, out result) ? result : null;
-            }
-            set {
-                if (clip != null) {
-                    m_Overrides[clip] = value;
-                }
-            }
         }
     }
 
@@ -155,22 +109,8 @@ namespace UnityEngine {
         public AnimatorUpdateMode updateMode { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
         public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool fireEvents { get; set; } = true;
-        public bool logWarnings { get; set; } = true;
-        public bool stabilizeFeet { get; set; }
-        public bool layersAffectMassCenter { get; set; }
-        public float feetPivotActive { get; set; }
         public bool isHuman { get { return avatar != null && avatar.isHuman; } }
-        public bool hasRootMotion { get { return false; } }
         public bool isInitialized { get { return runtimeAnimatorController != null && isActiveAndEnabled; } }
-        public bool hasBoundPlayables { get { return runtimeAnimatorController != null; } }
-        public Vector3 deltaPosition { get { return Vector3.zero; } }
-        public Quaternion deltaRotation { get { return Quaternion.identity; } }
-        public Vector3 velocity { get { return Vector3.zero; } }
-        public Vector3 angularVelocity { get { return Vector3.zero; } }
-        public Vector3 rootPosition { get { return transform.position; } set { } }
-        public Quaternion rootRotation { get { return transform.rotation; } set { } }
-        public float humanScale { get { return 1f; } }
 
         /// <summary>
         /// The id of a parameter, state or layer name: the CRC-32 of its UTF-8 bytes, the same for
@@ -229,28 +169,6 @@ namespace UnityEngine {
         public void SetTrigger(int id) { m_Triggers.Add(id); }
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { m_Triggers.Remove(id); }
-
-        public bool IsParameterControlledByCurve(string name) { return false; }
-        public bool IsParameterControlledByCurve(int id) { return false; }
-
-        public int parameterCount { get { return parameters.Length; } }
-
-        /// <summary>The parameters set so far (their names are not known from the hash alone).</summary>
-        public AnimatorControllerParameter[] parameters {
-            get {
-                List<AnimatorControllerParameter> result = new List<AnimatorControllerParameter>();
-                foreach (KeyValuePair<int, float> p in m_Floats) {
-                    result.Add(new AnimatorControllerParameter { type = AnimatorControllerParameterType.Float, defaultFloat = p.Value });
-                }
-                foreach (KeyValuePair<int, int> p in m_Ints) {
-                    result.Add(new AnimatorControllerParameter { type = AnimatorControllerParameterType.Int, defaultInt = p.Value });
-                }
-                foreach (KeyValuePair<int, bool> p in m_Bools) {
-                    result.Add(new AnimatorControllerParameter { type = AnimatorControllerParameterType.Bool, defaultBool = p.Value });
-                }
-                return result.ToArray();
-            }
-        }
 
         // ---------------------------------------------------------------- layers and states
 
@@ -321,14 +239,6 @@ namespace UnityEngine {
             return false;
         }
 
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) {
-            return new AnimatorClipInfo[0];
-        }
-
-        public int GetCurrentAnimatorClipInfoCount(int layerIndex) {
-            return 0;
-        }
-
         public bool HasState(int layerIndex, int stateID) {
             LayerState layer = Layer(layerIndex);
             return layer.hasState && (layer.current.m_FullPath == stateID || layer.current.m_ShortName == stateID);
@@ -361,9 +271,6 @@ namespace UnityEngine {
         public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
         public void Play(int stateNameHash, int layer, float normalizedTime) { EnterState(null, stateNameHash, layer, normalizedTime); }
 
-        public void PlayInFixedTime(string stateName, int layer, float fixedTime) { EnterState(stateName, 0, layer, 0f); }
-        public void PlayInFixedTime(string stateName) { EnterState(stateName, 0, -1, 0f); }
-        public void PlayInFixedTime(string stateName, int layer) { EnterState(stateName, 0, layer, 0f); }
 
         /// <summary>Without transitions being simulated, a cross-fade arrives at once.</summary>
         public void CrossFade(string stateName, float normalizedTransitionDuration) { CrossFade(stateName, normalizedTransitionDuration, -1, float.NegativeInfinity); }
@@ -372,18 +279,11 @@ namespace UnityEngine {
         public void CrossFade(int stateHashName, float normalizedTransitionDuration) { CrossFade(stateHashName, normalizedTransitionDuration, -1, float.NegativeInfinity); }
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer) { CrossFade(stateHashName, normalizedTransitionDuration, layer, float.NegativeInfinity); }
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { EnterState(null, stateHashName, layer, normalizedTimeOffset); }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) { EnterState(stateName, 0, -1, 0f); }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer) { EnterState(stateName, 0, layer, 0f); }
-        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration) { EnterState(null, stateHashName, -1, 0f); }
-        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer) { EnterState(null, stateHashName, layer, 0f); }
-
-        /// <summary>Evaluation is not simulated; the played states' time runs on by the given seconds at the animator's speed.</summary>
+        /// <summary>
+        /// Would evaluate the controller by deltaTime; no animation is evaluated here and, without
+        /// clip lengths, the states' normalised time stays where Play put it.
+        /// </summary>
         public void Update(float deltaTime) {
-            foreach (LayerState layer in m_Layers.Values) {
-                if (layer.hasState && layer.current.m_Length > 0f) {
-                    layer.current.m_NormalizedTime += deltaTime * speed / layer.current.m_Length;
-                }
-            }
         }
 
         /// <summary>Back to the controller's defaults: parameters, states and layer weights are forgotten.</summary>
@@ -395,67 +295,6 @@ namespace UnityEngine {
             m_Layers.Clear();
         }
 
-        public void WriteDefaultValues() {
-        }
-
-        public void StartPlayback() {
-        }
-
-        public void StopPlayback() {
-        }
-
-        public void StartRecording(int frameCount) {
-        }
-
-        public void StopRecording() {
-        }
-
-        public void SetLookAtPosition(Vector3 lookAtPosition) {
-        }
-
-        public void SetLookAtWeight(float weight) {
-        }
-
-        public void SetLookAtWeight(float weight, float bodyWeight, float headWeight, float eyesWeight, float clampWeight) {
-        }
-
-        /// <summary>The transform the avatar maps to a human bone, found by the bone name its description gives.</summary>
-        public Transform GetBoneTransform(HumanBodyBones humanBoneId) {
-            if (avatar == null || !avatar.isHuman) {
-                return null;
-            }
-            string boneName = avatar.BoneNameFor(humanBoneId);
-            return boneName == null ? null : Avatar.FindInHierarchy(transform, boneName);
-        }
-    }
-
-    public enum HumanBodyBones {
-        Hips = 0,
-        LeftUpperLeg = 1,
-        RightUpperLeg = 2,
-        LeftLowerLeg = 3,
-        RightLowerLeg = 4,
-        LeftFoot = 5,
-        RightFoot = 6,
-        Spine = 7,
-        Chest = 8,
-        Neck = 9,
-        Head = 10,
-        LeftShoulder = 11,
-        RightShoulder = 12,
-        LeftUpperArm = 13,
-        RightUpperArm = 14,
-        LeftLowerArm = 15,
-        RightLowerArm = 16,
-        LeftHand = 17,
-        RightHand = 18,
-        LeftToes = 19,
-        RightToes = 20,
-        LeftEye = 21,
-        RightEye = 22,
-        Jaw = 23,
-        UpperChest = 54,
-        LastBone = 55
     }
 
     public struct HumanLimit {
@@ -507,32 +346,6 @@ namespace UnityEngine {
         public bool isHuman { get { return m_IsHuman; } }
 
         public HumanDescription humanDescription { get { return m_Description; } }
-
-        internal string BoneNameFor(HumanBodyBones bone) {
-            if (m_Description.human == null) {
-                return null;
-            }
-            string wanted = HumanNameOf(bone);
-            foreach (HumanBone hb in m_Description.human) {
-                if (hb.humanName == wanted) {
-                    return hb.boneName;
-                }
-            }
-            return null;
-        }
-
-        /// <summary>The name the human description uses for a bone: "Left Upper Leg" for LeftUpperLeg.</summary>
-        internal static string HumanNameOf(HumanBodyBones bone) {
-            string id = bone.ToString();
-            StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < id.Length; i++) {
-                if (i > 0 && char.IsUpper(id[i])) {
-                    sb.Append(' ');
-                }
-                sb.Append(id[i]);
-            }
-            return sb.ToString();
-        }
 
         internal static Transform FindInHierarchy(Transform root, string name) {
             if (root.name == name) {

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's AudioSource, AudioListener, AudioClip and UnityEngine.Audio's
-// AudioMixer, AudioMixerGroup and AudioMixerSnapshot (the Unity engine cannot be had here):
+// AudioMixer and AudioMixerGroup (the Unity engine cannot be had here):
 // sources keep their clip and settings (clamped as the engine clamps them) and whether Play or
 // Stop was called last; clips keep their samples; mixers keep the parameter values set on them.
 // No sound is produced and no clip runs to its end.
@@ -9,19 +9,10 @@ using System.Collections.Generic;
 namespace UnityEngine.Audio {
     public class AudioMixer : Object {
         private readonly Dictionary<string, float> m_Parameters = new Dictionary<string, float>();
-        private readonly List<AudioMixerGroup> m_Groups = new List<AudioMixerGroup>();
-        private readonly List<AudioMixerSnapshot> m_Snapshots = new List<AudioMixerSnapshot>();
 
-        /// <summary>A mixer with a "Master" group (the engine loads mixers from assets; tests make them here).</summary>
+        /// <summary>The engine loads mixers from assets; here they are made with new.</summary>
         public AudioMixer() {
-            AudioMixerGroup master = new AudioMixerGroup();
-            master.name = "Master";
-            master.audioMixer = this;
-            m_Groups.Add(master);
         }
-
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public AudioMixerUpdateMode updateMode { get; set; }
 
         /// <summary>Sets an exposed parameter; here every name is exposed.</summary>
         public bool SetFloat(string name, float value) {
@@ -44,81 +35,10 @@ namespace UnityEngine.Audio {
         public bool ClearFloat(string name) {
             return name != null && m_Parameters.Remove(name);
         }
-
-        public AudioMixerGroup AddGroup(string name) {
-            AudioMixerGroup group = new AudioMixerGroup();
-            group.name = name;
-            group.audioMixer = this;
-            m_Groups.Add(group);
-            return group;
-        }
-
-        /// <summary>Groups whose name contains the given path's last part (all groups for an empty path).</summary>
-        public AudioMixerGroup[] FindMatchingGroups(string subPath) {
-            string last = subPath ?? "";
-            int slash = last.LastIndexOf('/');
-            if (slash >= 0) {
-                last = last.Substring(slash + 1);
-            }
-            List<AudioMixerGroup> result = new List<AudioMixerGroup>();
-            foreach (AudioMixerGroup group in m_Groups) {
-                if (last.Length == 0 || group.name.IndexOf(last, StringComparison.Ordinal) >= 0) {
-                    result.Add(group);
-                }
-            }
-            return result.ToArray();
-        }
-
-        public AudioMixerSnapshot FindSnapshot(string name) {
-            foreach (AudioMixerSnapshot snapshot in m_Snapshots) {
-                if (snapshot.name == name) {
-                    return snapshot;
-                }
-            }
-            AudioMixerSnapshot created = new AudioMixerSnapshot();
-            created.name = name;
-            created.audioMixer = this;
-            m_Snapshots.Add(created);
-            return created;
-        }
-
-        public AudioMixerSnapshot currentSnapshot { get; private set; }
-
-        public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach) {
-            if (snapshots == null || snapshots.Length == 0) {
-                return;
-            }
-            int best = 0;
-            for (int i = 1; i < snapshots.Length && weights != null && i < weights.Length; i++) {
-                if (weights[i] > weights[best]) {
-                    best = i;
-                }
-            }
-            currentSnapshot = snapshots[best];
-        }
-
-        internal void SetCurrentSnapshot(AudioMixerSnapshot snapshot) {
-            currentSnapshot = snapshot;
-        }
-    }
-
-    public enum AudioMixerUpdateMode {
-        Normal = 0,
-        UnscaledTime = 1
     }
 
     public class AudioMixerGroup : Object {
-        public AudioMixer audioMixer { get; internal set; }
-    }
-
-    public class AudioMixerSnapshot : Object {
-        public AudioMixer audioMixer { get; internal set; }
-
-        public void TransitionTo(float timeToReach) {
-            if (audioMixer != null) {
-                audioMixer.SetCurrentSnapshot(this);
-            }
-        }
+        public AudioMixer audioMixer { get; set; }
     }
 }
 
@@ -325,10 +245,6 @@ namespace UnityEngine {
             Play();
         }
 
-        public void PlayScheduled(double time) {
-            Play();
-        }
-
         /// <summary>A one-shot does not change the source's own playback state.</summary>
         public void PlayOneShot(AudioClip clip) {
             PlayOneShot(clip, 1f);
@@ -366,12 +282,6 @@ namespace UnityEngine {
             m_Paused = false;
         }
 
-        public void SetScheduledStartTime(double time) {
-        }
-
-        public void SetScheduledEndTime(double time) {
-        }
-
         /// <summary>A custom curve as set, or the engine's default for that curve type.</summary>
         public AnimationCurve GetCustomCurve(AudioSourceCurveType type) {
             switch (type) {
@@ -395,23 +305,6 @@ namespace UnityEngine {
             }
         }
 
-        /// <summary>No sound is produced, so the output is silence.</summary>
-        public void GetOutputData(float[] samples, int channel) {
-            Array.Clear(samples, 0, samples.Length);
-        }
-
-        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) {
-            Array.Clear(samples, 0, samples.Length);
-        }
-    }
-
-    public enum FFTWindow {
-        Rectangular = 0,
-        Triangle = 1,
-        Hamming = 2,
-        Hanning = 3,
-        Blackman = 4,
-        BlackmanHarris = 5
     }
 
     public class AudioListener : Behaviour {
@@ -425,13 +318,5 @@ namespace UnityEngine {
         public static bool pause { get; set; }
 
         public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
-
-        public static void GetOutputData(float[] samples, int channel) {
-            Array.Clear(samples, 0, samples.Length);
-        }
-
-        public static void GetSpectrumData(float[] samples, int channel, FFTWindow window) {
-            Array.Clear(samples, 0, samples.Length);
-        }
     }
 }

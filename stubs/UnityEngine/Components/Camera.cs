@@ -181,8 +181,6 @@ namespace UnityEngine {
         private Matrix4x4 m_WorldToCameraMatrix;
         private bool m_HasWorldToCameraMatrix;
 
-        public static Camera current { get { return null; } }
-
         private static List<Camera> EnabledCameras() {
             List<Camera> result = new List<Camera>();
             foreach (Camera camera in FindObjectsOfType<Camera>()) {
@@ -203,18 +201,6 @@ namespace UnityEngine {
                 }
                 return null;
             }
-        }
-
-        public static Camera[] allCameras { get { return EnabledCameras().ToArray(); } }
-        public static int allCamerasCount { get { return EnabledCameras().Count; } }
-
-        public static int GetAllCameras(Camera[] cameras) {
-            List<Camera> all = EnabledCameras();
-            int count = Math.Min(all.Count, cameras.Length);
-            for (int i = 0; i < count; i++) {
-                cameras[i] = all[i];
-            }
-            return count;
         }
 
         public float fieldOfView {
@@ -418,31 +404,6 @@ namespace UnityEngine {
             return ViewportPointToRay(ScreenToViewportPoint(position));
         }
 
-        // ---------------------------------------------------------------- rendering (not simulated)
-
-        public void Render() {
-        }
-
-        public void CopyFrom(Camera other) {
-            if (other == null) {
-                throw new ArgumentNullException("other");
-            }
-            m_FieldOfView = other.m_FieldOfView;
-            m_NearClipPlane = other.m_NearClipPlane;
-            m_FarClipPlane = other.m_FarClipPlane;
-            m_Orthographic = other.m_Orthographic;
-            m_OrthographicSize = other.m_OrthographicSize;
-            m_Rect = other.m_Rect;
-            m_Aspect = other.m_Aspect;
-            m_HasAspect = other.m_HasAspect;
-            depth = other.depth;
-            cullingMask = other.cullingMask;
-            clearFlags = other.clearFlags;
-            backgroundColor = other.backgroundColor;
-            targetTexture = other.targetTexture;
-            transform.position = other.transform.position;
-            transform.rotation = other.transform.rotation;
-        }
     }
 
     public enum LightType {

@@ -259,50 +259,6 @@ namespace UnityEngine {
         public void AddRelativeTorque(Vector3 torque) { AddRelativeTorque(torque, ForceMode.Force); }
         public void AddRelativeTorque(float x, float y, float z) { AddRelativeTorque(new Vector3(x, y, z), ForceMode.Force); }
         public void AddRelativeTorque(float x, float y, float z, ForceMode mode) { AddRelativeTorque(new Vector3(x, y, z), mode); }
-
-        /// <summary>A force at a point is a force plus a torque about the centre of mass.</summary>
-        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode) {
-            AddForce(force, mode);
-            AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
-        }
-
-        public void AddForceAtPosition(Vector3 force, Vector3 position) { AddForceAtPosition(force, position, ForceMode.Force); }
-
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius) {
-        }
-
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode) {
-            if (mode != ForceMode.Impulse && mode != ForceMode.VelocityChange) {
-                return;
-            }
-            Vector3 offset = worldCenterOfMass - explosionPosition;
-            float distance = offset.magnitude;
-            if (explosionRadius > 0f && distance > explosionRadius) {
-                return;
-            }
-            float falloff = explosionRadius > 0f ? 1f - distance / explosionRadius : 1f;
-            Vector3 direction = distance > 0f ? offset / distance : Vector3.up;
-            AddForce(direction * explosionForce * falloff, mode);
-        }
-
-        /// <summary>The velocity of a point of the body: linear plus angular about the centre of mass.</summary>
-        public Vector3 GetPointVelocity(Vector3 worldPoint) {
-            return m_Velocity + Vector3.Cross(m_AngularVelocity, worldPoint - worldCenterOfMass);
-        }
-
-        public Vector3 GetRelativePointVelocity(Vector3 relativePoint) {
-            return GetPointVelocity(transform.TransformPoint(relativePoint));
-        }
-
-        public bool SweepTest(Vector3 direction, out RaycastHit hitInfo) {
-            hitInfo = new RaycastHit();
-            return false;
-        }
-
-        public bool SweepTest(Vector3 direction, out RaycastHit hitInfo, float maxDistance) {
-            hitInfo = new RaycastHit();
-            return false;
-        }
     }
 
     public struct RaycastHit {
@@ -854,16 +810,6 @@ namespace UnityEngine {
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) { return new RaycastHit[0]; }
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return new RaycastHit[0]; }
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) { return new RaycastHit[0]; }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results) { return 0; }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance) { return 0; }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) { return 0; }
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance, int layerMask) { return 0; }
-
-        public static bool Linecast(Vector3 start, Vector3 end) { return false; }
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask) { return false; }
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo) { return Miss(out hitInfo); }
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask) { return Miss(out hitInfo); }
-
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo) { return Miss(out hitInfo); }
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { return Miss(out hitInfo); }
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { return Miss(out hitInfo); }
@@ -873,9 +819,6 @@ namespace UnityEngine {
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo) { return Miss(out hitInfo); }
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance) { return Miss(out hitInfo); }
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask) { return Miss(out hitInfo); }
-        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance) { return new RaycastHit[0]; }
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask) { return new RaycastHit[0]; }
-
         public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction) { return false; }
         public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, float maxDistance) { return false; }
         public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo) { return Miss(out hitInfo); }
@@ -883,29 +826,11 @@ namespace UnityEngine {
         public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { return Miss(out hitInfo); }
         public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) { return Miss(out hitInfo); }
 
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction) { return false; }
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo) { return Miss(out hitInfo); }
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance) { return Miss(out hitInfo); }
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance, int layerMask) { return Miss(out hitInfo); }
-
         public static bool CheckSphere(Vector3 position, float radius) { return false; }
         public static bool CheckSphere(Vector3 position, float radius, int layerMask) { return false; }
         public static bool CheckSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction queryTriggerInteraction) { return false; }
-        public static bool CheckCapsule(Vector3 start, Vector3 end, float radius) { return false; }
-        public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask) { return false; }
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents) { return false; }
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation) { return false; }
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layermask) { return false; }
-
         public static Collider[] OverlapSphere(Vector3 position, float radius) { return new Collider[0]; }
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) { return new Collider[0]; }
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction queryTriggerInteraction) { return new Collider[0]; }
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results) { return 0; }
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask) { return 0; }
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) { return new Collider[0]; }
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation) { return new Collider[0]; }
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask) { return new Collider[0]; }
-        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius) { return new Collider[0]; }
-        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask) { return new Collider[0]; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Renderer, MeshRenderer, SkinnedMeshRenderer, MeshFilter,
-// LineRenderer, TrailRenderer and the UnityEngine.Rendering enums they use (the Unity engine
+// TrailRenderer and the UnityEngine.Rendering enums they use (the Unity engine
 // cannot be had here): renderers keep their materials (instanced per renderer on first use of
 // material/materials, as the engine does), property block and settings, and report world bounds
 // from their mesh and transform; nothing is drawn. Skinning is not simulated: BakeMesh gives the
@@ -28,18 +28,6 @@ namespace UnityEngine.Rendering {
         BlendProbesAndSkybox = 2,
         Simple = 3
     }
-
-    public enum CompareFunction {
-        Disabled = 0,
-        Never = 1,
-        Less = 2,
-        Equal = 3,
-        LessEqual = 4,
-        Greater = 5,
-        NotEqual = 6,
-        GreaterEqual = 7,
-        Always = 8
-    }
 }
 
 namespace UnityEngine {
@@ -54,18 +42,6 @@ namespace UnityEngine {
         Bone1 = 1,
         Bones2 = 2,
         Bones4 = 4
-    }
-
-    public enum LineAlignment {
-        View = 0,
-        TransformZ = 1
-    }
-
-    public enum LineTextureMode {
-        Stretch = 0,
-        Tile = 1,
-        DistributePerSegment = 2,
-        RepeatPerSegment = 3
     }
 
     internal static class BoundsUtility {
@@ -367,77 +343,6 @@ namespace UnityEngine {
                 m_SharedMesh = value;
                 m_OwnInstance = value;
             }
-        }
-    }
-
-    public class LineRenderer : Renderer {
-        private Vector3[] m_Positions = new Vector3[0];
-
-        public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public int numCornerVertices { get; set; }
-        public int numCapVertices { get; set; }
-        public LineAlignment alignment { get; set; }
-        public LineTextureMode textureMode { get; set; }
-        public AnimationCurve widthCurve { get; set; }
-        public Gradient colorGradient { get; set; }
-
-        public int positionCount {
-            get { return m_Positions.Length; }
-            set {
-                Vector3[] resized = new Vector3[Math.Max(0, value)];
-                Array.Copy(m_Positions, resized, Math.Min(resized.Length, m_Positions.Length));
-                m_Positions = resized;
-            }
-        }
-
-        public void SetPosition(int index, Vector3 position) {
-            if (index < 0 || index >= m_Positions.Length) {
-                throw new ArgumentOutOfRangeException("index");
-            }
-            Vector3[] copy = (Vector3[])m_Positions.Clone();
-            copy[index] = position;
-            m_Positions = copy;
-        }
-
-        public Vector3 GetPosition(int index) {
-            if (index < 0 || index >= m_Positions.Length) {
-                throw new ArgumentOutOfRangeException("index");
-            }
-            return m_Positions[index];
-        }
-
-        public void SetPositions(Vector3[] positions) {
-            m_Positions = positions == null ? new Vector3[0] : (Vector3[])positions.Clone();
-        }
-
-        public int GetPositions(Vector3[] positions) {
-            int count = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(m_Positions, positions, count);
-            return count;
-        }
-
-        public override Bounds localBounds {
-            get {
-                if (m_Positions.Length == 0) {
-                    return new Bounds(Vector3.zero, Vector3.zero);
-                }
-                Bounds b = new Bounds(m_Positions[0], Vector3.zero);
-                for (int i = 1; i < m_Positions.Length; i++) {
-                    b.Encapsulate(m_Positions[i]);
-                }
-                return b;
-            }
-            set { }
-        }
-
-        public override Bounds bounds {
-            get { return useWorldSpace ? localBounds : base.bounds; }
         }
     }
 

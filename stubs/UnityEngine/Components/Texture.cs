@@ -508,8 +508,6 @@ namespace UnityEngine {
     }
 
     public class RenderTexture : Texture {
-        private static RenderTexture s_Active;
-
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) {
         }
 
@@ -527,10 +525,6 @@ namespace UnityEngine {
         public override int height { get { return m_Height; } set { m_Height = value; } }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; } = true;
-        public bool enableRandomWrite { get; set; }
 
         private bool m_Created;
 
@@ -545,34 +539,6 @@ namespace UnityEngine {
 
         public void Release() {
             m_Created = false;
-        }
-
-        public void DiscardContents() {
-        }
-
-        public static RenderTexture active {
-            get { return s_Active; }
-            set { s_Active = value; }
-        }
-
-        public static RenderTexture GetTemporary(int width, int height) {
-            return GetTemporary(width, height, 0, RenderTextureFormat.Default);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) {
-            return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) {
-            RenderTexture texture = new RenderTexture(width, height, depthBuffer, format);
-            texture.Create();
-            return texture;
-        }
-
-        public static void ReleaseTemporary(RenderTexture temp) {
-            if (temp != null) {
-                temp.Release();
-            }
         }
     }
 }

@@ -9,7 +9,7 @@ using VALTERO.Parallelism;
 using VALTERO.Geometry;
 using VALTERO.Tools;
 using VALTERO.NodeBasedLevelEditing.Layout1D;
-using ZS.DelayedUpdateQueue;
+using VALTERO.DelayedUpdateQueue;
 using SportGamesCollection.LevelEditing.SplineTracks;
 using static VALTERO.NodeBasedLevelEditing.SplineMeshGenerator;
 
@@ -119,6 +119,7 @@ namespace SportGamesCollection.LevelEditing.SplineTracks
         {
             if (asynchronousBuilder == null)
                 asynchronousBuilder = new AsyncBuilder(this);
+            UpdateQueue.Enqueue(this);
         }
 
         private void Start()
@@ -143,7 +144,7 @@ namespace SportGamesCollection.LevelEditing.SplineTracks
             int buildingVersion = 0;
 
             GeometryBuildJob renderMeshJob = new GeometryBuildJob(MeshType.RenderMesh);
-            GeometryBuildJob collisionMeshJob = new GeometryBuildJob(MeshType.PhysicsMesh);
+            GeometryBuildJob collisionMeshJob = new GeometryBuildJob(MeshType.CollisionMesh);
 
             JobNetwork jobGroup = new JobNetwork(GlobalJobSystem.Instance);
 
@@ -209,7 +210,7 @@ namespace SportGamesCollection.LevelEditing.SplineTracks
 
                     if (!asset.fastIterationMode)
                     {
-                        collisionMeshJob = new GeometryBuildJob(MeshType.PhysicsMesh);
+                        collisionMeshJob = new GeometryBuildJob(MeshType.CollisionMesh);
                         collisionMeshJob.Setup(spline,
                                                             spaceTransform,
                                                             asset.Tileset,
@@ -428,7 +429,7 @@ namespace SportGamesCollection.LevelEditing.SplineTracks
                                                                             spaceTransform,
                                                                             generationOptions,
                                                                             preprocessedSourceMeshes);
-                        if (forMeshType==MeshType.PhysicsMesh && weldVerticesForCollider)
+                        if (forMeshType==MeshType.CollisionMesh && weldVerticesForCollider)
                         {
                             try
                             {

@@ -1,0 +1,7 @@
+namespace VALTERO.NodeBasedLevelEditing
+{
+    public interface IOffsetsWidthCalculator
+    {
+        void CalculateWidthAndOffset(float localSegmentPosition, ref float width);
+    }
+}

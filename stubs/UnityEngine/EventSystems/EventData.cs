@@ -1,0 +1,46 @@
+// Stand-in for the UnityEngine.EventSystems event data (the Unity UI package cannot be had here):
+// what an event carries to its handlers; a handler marks it used to stop it going further.
+
+namespace UnityEngine.EventSystems {
+    public enum MoveDirection {
+        Left,
+        Up,
+        Right,
+        Down,
+        None
+    }
+
+    public abstract class AbstractEventData {
+        protected bool m_Used;
+
+        public virtual void Reset() {
+            m_Used = false;
+        }
+
+        public virtual void Use() {
+            m_Used = true;
+        }
+
+        public virtual bool used {
+            get { return m_Used; }
+        }
+    }
+
+    public class BaseEventData : AbstractEventData {
+        private readonly EventSystem m_EventSystem;
+
+        public BaseEventData(EventSystem eventSystem) {
+            m_EventSystem = eventSystem;
+        }
+    }
+
+    public class AxisEventData : BaseEventData {
+        public Vector2 moveVector { get; set; }
+        public MoveDirection moveDir { get; set; }
+
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem) {
+            moveVector = Vector2.zero;
+            moveDir = MoveDirection.None;
+        }
+    }
+}

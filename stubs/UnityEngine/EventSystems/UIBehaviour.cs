@@ -1,0 +1,25 @@
+// Stand-in for UnityEngine.EventSystems.UIBehaviour (the Unity UI package cannot be had here): the
+// base of the UI components, with the messages as overridable methods.
+
+namespace UnityEngine.EventSystems {
+    public abstract class UIBehaviour : MonoBehaviour {
+        protected virtual void Awake() {
+        }
+
+        protected virtual void OnEnable() {
+        }
+
+        protected virtual void Start() {
+        }
+
+        protected virtual void OnDisable() {
+        }
+
+        protected virtual void OnDestroy() {
+        }
+
+        public virtual bool IsActive() {
+            return isActiveAndEnabled;
+        }
+    }
+}
