@@ -8,6 +8,7 @@ using VALTERO.Achievements;
 using VALTERO.Logging;
 using VALTERO.Platform;
 using VALTERO.Steam;
+using VALTERO.Versioning;
 
 namespace VALTERO.Steam
 {
