@@ -468,14 +468,14 @@ namespace VALTERO.CharacterCreator
 			{
 				// "none" is kept even with no matching headgear so the no-hair choice survives
 				// filtering.
-				if (Headgears.Count(x => x.Type == HeadgearType.HAIR_OR_HAT && x.IdName == hairStyle && x.MatchesBody == bodyType) > 0 ||
+				if (Headgears.Count(x => x.Type == HeadgearType.TopHair && x.IdName == hairStyle && x.MatchesBody == bodyType) > 0 ||
 				    hairStyle == "none")
 				{
 					result.Add(hairStyle);
 				}
 			}
-			// Caches the result per body type; any body type other than FEMALE is stored as male.
-			if (bodyType == BodyDescription.BodyType.FEMALE)
+			// Caches the result per body type; any body type other than Female is stored as male.
+			if (bodyType == BodyDescription.BodyType.Female)
 			{
 				FemaleHairstyles = result;
 			}
@@ -494,7 +494,7 @@ namespace VALTERO.CharacterCreator
 		public List<string> GetFilteredHairstyle (List<string> hairStyles)
 		{
 
-			if (bodyType == BodyDescription.BodyType.FEMALE)
+			if (bodyType == BodyDescription.BodyType.Female)
 			{
 				if (FemaleHairstyles != null)
 					return FemaleHairstyles;

@@ -45,7 +45,7 @@ namespace VALTERO.CharacterCreator.Utilities
 				Vector3 scaleFactors = Vector3.one;
 				Quaternion rotationPostMultiply = Quaternion.identity;
 
-				rigAdjuster.GetLocalBoneOffset(originalBone.name, out positionOffset, out rotationPostMultiply, out scaleFactors);
+				rigAdjuster.GetLocalBoneOffset(originalBone.name, ref positionOffset, ref rotationPostMultiply, ref scaleFactors);
 				originalBone.position += positionOffset;
 				// The rotation is post-multiplied, so the extra turn applies in the bone's local
 				// frame. Scale is per axis: (1,2,1) with factors (0.5,1,2) gives (0.5,2,2).

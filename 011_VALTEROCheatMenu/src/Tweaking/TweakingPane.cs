@@ -582,15 +582,14 @@ namespace VALTERO.CheatMenu.Tweaking
 
             if (constructor != null)
             {
-                // Just get the last part of the name.
                 int lastDotIndex = name.LastIndexOf('.');
-                // The option is given only the last segment, so its Path is that segment and
-                // dependency lookup compares against it, while the prefix decides the submenu. For
-                // "Audio.Music.Volume" the option path is "Volume" under Audio > Music.
+                // The option keeps the full name as its Path, which a DependsOnFlag names, while
+                // the prefix decides the submenu. For "Audio.Music.Volume" the option sits under
+                // Audio > Music.
                 var newOption =
                     constructor.Invoke(new object[]
                         {
-                            lastDotIndex >= 0 ? name.Substring(lastDotIndex + 1) : name,
+                            name,
                             tweakable.Attribute, tweakable
                         }) as MenuOption;
 

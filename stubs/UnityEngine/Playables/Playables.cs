@@ -36,10 +36,6 @@ namespace UnityEngine.Playables {
             return graph;
         }
 
-        public bool IsValid() {
-            return m_Nodes != null;
-        }
-
         internal Node AddNode(PlayableBehaviour behaviour, int inputCount) {
             if (m_Nodes == null) {
                 throw new InvalidOperationException("The PlayableGraph is invalid.");
@@ -84,10 +80,6 @@ namespace UnityEngine.Playables {
         /// <summary>A playable with no behaviour and inputCount empty inputs.</summary>
         public static Playable Create(PlayableGraph graph, int inputCount = 0) {
             return new Playable(graph.AddNode(null, inputCount));
-        }
-
-        public bool IsNull() {
-            return m_Node == null;
         }
 
         public int GetInputCount() {
