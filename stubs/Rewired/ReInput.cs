@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 namespace Rewired {
-    public static class ReInput {
+    public static partial class ReInput {
         internal static readonly object s_Lock = new object();
         internal static bool s_Ready;
         internal static readonly PlayerHelper s_Players = new PlayerHelper();
@@ -93,7 +93,7 @@ namespace Rewired {
         }
     }
 
-    public class Player {
+    public partial class Player {
         internal const int SystemPlayerId = 9999999;
 
         // One action's value: what the host last set, what was seen before, and from which frame
@@ -136,7 +136,7 @@ namespace Rewired {
         private float Value(int actionId) {
             lock (ReInput.s_Lock) {
                 ActionState state;
-                if (!m_Actions.TryGetValue(actionId, out state)) {
+                if (!m_Actions.TryGetValue(actionId, out state) || !MapsAllow(actionId)) {
                     return 0f;
                 }
                 return Time.frameCount >= state.visibleFrom ? state.current : state.previous;
@@ -146,7 +146,7 @@ namespace Rewired {
         private bool Changed(int actionId, bool toPressed) {
             lock (ReInput.s_Lock) {
                 ActionState state;
-                if (!m_Actions.TryGetValue(actionId, out state) || Time.frameCount != state.visibleFrom) {
+                if (!m_Actions.TryGetValue(actionId, out state) || Time.frameCount != state.visibleFrom || !MapsAllow(actionId)) {
                     return false;
                 }
                 return (state.current > 0f) == toPressed && (state.previous > 0f) != toPressed;
@@ -190,7 +190,7 @@ namespace Rewired {
     /// Host-facing (no part of Rewired's API): sets up the players and actions the Rewired Input
     /// Manager would define, and presses buttons and moves axes for them.
     /// </summary>
-    public static class ReInputHost {
+    public static partial class ReInputHost {
         // Game players 0..gamePlayerCount-1 (named "Player0"...) and the System player, each
         // playing and with nothing pressed; forgets the actions. Rewired is ready from then on.
         public static void Initialize(int gamePlayerCount) {
@@ -229,6 +229,7 @@ namespace Rewired {
 
         // No players, no actions; Rewired is not ready.
         public static void Reset() {
+            ReInput.ResetControllers();
             lock (ReInput.s_Lock) {
                 ReInput.s_Players.m_Players.Clear();
                 ReInput.s_Players.m_SystemPlayer = null;

@@ -91,7 +91,7 @@ namespace SportGamesCollection.Audio
             // Reads back from the mixer, so a muted SFX value would be saved as it is.
             profile.MusicVolume = GetMusicVolume();
             profile.SfxVolume = GetSFXVolume();
-            yield return ProfileManager.Instance.EnsureProfileSaved();
+            yield return ProfileManager.Instance.EnsureProfileSaved(0);
         }
 
         public void SaveAudioOptions()

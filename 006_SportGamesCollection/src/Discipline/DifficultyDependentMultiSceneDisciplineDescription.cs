@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
-using ZS.Logging;
+using VALTERO.Logging;
 using VALTERO.Tools;
 using VALTERO.Versioning;
 using SportGamesCollection.GameLogic;

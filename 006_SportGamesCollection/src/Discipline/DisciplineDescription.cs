@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 using SportGamesCollection.GameLogic;
 
 namespace SportGamesCollection.Discipline

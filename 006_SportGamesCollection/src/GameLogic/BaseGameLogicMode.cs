@@ -132,12 +132,12 @@ namespace SportGamesCollection.GameLogic
 
         public YieldInstruction UnloadDiscipline()
         {
-            return PersistentApplicationManager.Instance.UnloadDiscipline(gameObject.scene);
+            return PersistentApplicationManager.Instance.UnloadDiscipline(new[] { gameObject.scene });
         }
 
         public void FinishDiscipline(DisciplineResult result)
         {
-            PersistentApplicationManager.Instance.FinishDiscipline(gameObject.scene, result);
+            PersistentApplicationManager.Instance.FinishDiscipline(new[] { gameObject.scene }, result);
         }
 
         private static BaseGameLogicMode instance;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ZS.Logging;
+using VALTERO.Logging;
 using SportGamesCollection.UI.GameUI;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,4 +1,4 @@
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.Localization
 {

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using SportGamesCollection.GameLogic;
 using UnityEngine;
-using ZS.Logging;
+using VALTERO.Logging;
 using VALTERO.Tools.Serialization;
 using VALTERO.Tools.Serialization.BinaryData;
 using VALTERO.Versioning;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using UnityEngine;
-using ZS.Logging;
+using VALTERO.Logging;
 using VALTERO.Parallelism;
 
 namespace SportGamesCollection.Profile

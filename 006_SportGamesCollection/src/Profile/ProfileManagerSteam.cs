@@ -2,11 +2,11 @@ using System;
 using System.Collections;
 using System.IO;
 using UnityEngine;
-using ZS.Logging;
+using VALTERO.Logging;
 using VALTERO.Parallelism;
-using ZS.Platform;
+using VALTERO.Platform;
 using VALTERO.Steam;
-using VALTERO.Steam.SteamCloud;
+using static VALTERO.Steam.SteamCloud;
 
 namespace SportGamesCollection.Profile
 {

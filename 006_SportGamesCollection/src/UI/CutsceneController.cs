@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Playables;
 using VALTERO.Achievements;
 using VALTERO.Tools;
-using ZS.Localization;
+using VALTERO.Localization;
 using SportGamesCollection.Localization;
 using TMPro;
 

@@ -2,7 +2,7 @@ using System;
 using Rewired;
 using Rewired.Components;
 using SportGamesCollection.UI.RewiredExt;
-using ZS.Logging;
+using VALTERO.Logging;
 using UnityEngine;
 
 namespace SportGamesCollection.UI

@@ -182,6 +182,9 @@ namespace UnityEngine {
             copyTransform.m_LocalRotation = sourceTransform.m_LocalRotation;
             copyTransform.m_LocalScale = sourceTransform.m_LocalScale;
             copyTransform.hideFlags = sourceTransform.hideFlags;
+            if (sourceTransform is RectTransform) {
+                ((RectTransform)sourceTransform).CopyLayoutTo((RectTransform)copyTransform);
+            }
             CoreLoop.RegisterComponent(copyTransform);
             foreach (Component component in source.m_Components) {
                 if (ReferenceEquals(component, sourceTransform) || component.m_Destroyed) {

@@ -43,4 +43,10 @@ namespace UnityEngine.EventSystems {
             moveDir = MoveDirection.None;
         }
     }
+
+    // A pointer's event; nothing here moves a pointer, so it carries no more than the base.
+    public class PointerEventData : BaseEventData {
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) {
+        }
+    }
 }

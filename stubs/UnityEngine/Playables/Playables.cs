@@ -148,5 +148,10 @@ namespace UnityEngine.Playables {
 
     public abstract class PlayableAsset : ScriptableObject {
         public abstract Playable CreatePlayable(PlayableGraph graph, GameObject owner);
+
+        /// <summary>The streams the asset gives out (a timeline's tracks); none unless a subclass names them.</summary>
+        public virtual IEnumerable<PlayableBinding> outputs {
+            get { return new PlayableBinding[0]; }
+        }
     }
 }

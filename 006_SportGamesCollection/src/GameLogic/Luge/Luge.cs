@@ -1,5 +1,4 @@
 using System.Collections;
-using SportGamesCollection.GameLogic.Common;
 using SportGamesCollection.GameLogic.IceTrackCommon;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
-using ZS.Platform;
+using VALTERO.Platform;
 
 namespace SportGamesCollection.UI.ControlMethods
 {

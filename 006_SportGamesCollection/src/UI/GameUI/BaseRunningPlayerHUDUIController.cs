@@ -1,6 +1,5 @@
 using SportGamesCollection.GameLogic;
 using SportGamesCollection.UI.ControlMethods;
-using SportGamesCollection.UI.ControlMethods.RewiredExt;
 using SportGamesCollection.UI.GameUI.Running;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 using SportGamesCollection.GameLogic;
 using SportGamesCollection.Localization;
 

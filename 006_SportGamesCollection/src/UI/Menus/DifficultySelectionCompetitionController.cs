@@ -4,7 +4,7 @@ using SportGamesCollection.Discipline;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using ZS.Localization;
+using VALTERO.Localization;
 using Rewired;
 using SportGamesCollection.GameLogic;
 using SportGamesCollection.Profile;

@@ -5,7 +5,7 @@ using SportGamesCollection.Localization;
 using SportGamesCollection.Profile;
 using TMPro;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 using Rewired;
 
 namespace SportGamesCollection.UI.Menus

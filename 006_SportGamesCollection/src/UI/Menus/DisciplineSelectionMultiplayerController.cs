@@ -9,7 +9,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using ZS.Localization;
+using VALTERO.Localization;
 using Rewired;
 
 namespace SportGamesCollection.UI.Menus

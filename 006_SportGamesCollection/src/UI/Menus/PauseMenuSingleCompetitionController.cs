@@ -61,7 +61,7 @@ namespace SportGamesCollection.UI.Menus
                 this.isOpen = true;
             }
 
-            Profile.Profile profile = ProfileManager.Instance.CurrentProfile;
+            Profile.Profile profile = ProfileManager.Instance.CurrentProfile as Profile.Profile;
 
             // The best result is looked up by discipline name and difficulty. The Score of -1.0 is
             // passed as the fallback when no result is stored.

@@ -8,7 +8,7 @@ using SportGamesCollection.Localization;
 using SportGamesCollection.PuzzleLogic;
 using UnityEngine;
 using VALTERO.Achievements;
-using ZS.Localization;
+using VALTERO.Localization;
 using static SportGamesCollection.GameLogic.GameLogicModeArchery;
 using Cinemachine;
 

@@ -5,7 +5,7 @@ using SportGamesCollection.Localization;
 using SportGamesCollection.PuzzleLogic;
 using TMPro;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 using static SportGamesCollection.GameLogic.GameLogicModeArchery;
 
 namespace SportGamesCollection.UI.GameUI.Archery

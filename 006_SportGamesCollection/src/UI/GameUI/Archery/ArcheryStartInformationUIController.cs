@@ -24,8 +24,8 @@ namespace SportGamesCollection.UI.GameUI.Archery
         /// </summary>
         public IEnumerator Show(int set, int totalSetCount, int arrow, int totalArrowCount, BaseGameLogicMode.PlayerDescription currentPlayer)
         {
-            SetNumber.text = string.Format(ZS.Localization.Localizer.Translated(Terms.UI.Game.SetCount), set + 1, totalSetCount);
-            ArrowNumber.text = string.Format(ZS.Localization.Localizer.Translated(Terms.UI.Game.AttemptCount), arrow + 1, totalArrowCount);
+            SetNumber.text = string.Format(VALTERO.Localization.Localizer.Translated(Terms.UI.Game.SetCount), set + 1, totalSetCount);
+            ArrowNumber.text = string.Format(VALTERO.Localization.Localizer.Translated(Terms.UI.Game.AttemptCount), arrow + 1, totalArrowCount);
 
             CanvasRoot.SetActive(true);
             CanvasRoot.GetComponentInChildren<Animator>().SetBool("Enable", true);

@@ -1,8 +1,7 @@
 using VALTERO.Achievements;
-using SportGamesCollection.Character.CharacterTypeB;
+using static SportGamesCollection.Character.CharacterTypeB;
 using SportGamesCollection.Discipline;
 using SportGamesCollection.GameLogic;
-using SportGamesCollection.UI.Character;
 using System;
 using System.Collections;
 using System.Collections.Generic;

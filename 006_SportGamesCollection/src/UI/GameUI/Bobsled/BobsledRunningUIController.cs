@@ -129,7 +129,7 @@ namespace SportGamesCollection.UI.GameUI.Bobsled
             updateTimeLoop = StartCoroutine(UpdateTimeLoop());
 
 
-            while (!rewiredPlayer.GetButtonDown(RewiredConsts.Action.Confirm))
+            while (!rewiredPlayer.GetButtonDown(RewiredConsts.Action.SledStart))
             {
                 yield return null;
             }
@@ -155,7 +155,7 @@ namespace SportGamesCollection.UI.GameUI.Bobsled
             yield return new WaitForFixedUpdate();
             while (!endSprintTirggerReached)
             {
-                if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.Confirm))
+                if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.SledStart))
                 {
                     puzzle.RegisterPress();
                 }
@@ -172,7 +172,7 @@ namespace SportGamesCollection.UI.GameUI.Bobsled
             ControlsUI.EnableJump();
             while (!playerJumped)
             {
-                if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.Jump))
+                if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.SledJump))
                 {
                     playerJumped = true;
                     

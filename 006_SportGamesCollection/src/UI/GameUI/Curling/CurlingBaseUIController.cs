@@ -1,10 +1,9 @@
 using System;
-using Platform.Coaches;
 using SportGamesCollection.GameLogic;
 using UnityEngine;
 using System.Linq;
 using SportGamesCollection.Localization;
-using ZS.Localization;
+using VALTERO.Localization;
 using UnityEngine.UI;
 
 namespace SportGamesCollection.UI.GameUI.Curling
@@ -39,7 +38,7 @@ namespace SportGamesCollection.UI.GameUI.Curling
         var result = new DisciplineResult(DisciplineResult.DisciplineResultSortType.HighIsBest);
         for (var i = 0; i < this.PlayerCount; i++)
         {
-          result.AddPlayerScore(this.GetPlayerDescription(i), this.GetTotalPoints(i));
+          result.AddPlayerScore(this.GetPlayerDescription(i), this.GetTotalPoints(i), false);
         }
 
         return result;

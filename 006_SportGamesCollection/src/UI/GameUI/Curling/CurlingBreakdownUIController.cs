@@ -6,7 +6,7 @@ using SportGamesCollection.Localization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.Curling
 {

@@ -1,11 +1,9 @@
 using System;
 using Random = UnityEngine.Random;
-using Platform;
 using Rewired;
 using SportGamesCollection.GameLogic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using VALTERO.Tools.Extensions;
 using Object = UnityEngine.Object;
 
 namespace SportGamesCollection.UI.GameUI.Curling

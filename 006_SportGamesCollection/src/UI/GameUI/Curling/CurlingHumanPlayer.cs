@@ -1,5 +1,4 @@
 using System.Collections;
-using Platform;
 using SportGamesCollection.GameLogic;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,10 +1,9 @@
 using System;
 using System.Collections;
 using JetBrains.Annotations;
-using ZS.Logging;
+using VALTERO.Logging;
 using SportGamesCollection.GameLogic;
 using UnityEngine;
-using SportGamesCollection.Utils;
 
 namespace SportGamesCollection.UI.GameUI.Curling
 {

@@ -4,8 +4,6 @@ using Cinemachine;
 using Rewired;
 using SportGamesCollection.Character;
 using SportGamesCollection.GameLogic;
-using SportGamesCollection.Hot.Scripts.Runtime.Utils.Localization;
-using SportGamesCollection.UI.Scripts.Runtime.Menu;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -641,7 +639,7 @@ public class CurlingUIController : CurlingBaseUIController {
   /// are not seen.
   /// </summary>
   private IEnumerator OnAfterAttemptForOnePlayerCoroutine(System.Action callback, int playerIndex) {
-    YieldInstruction fadeIn = ScreenFader.WaitForFadeOut("Fade");
+    IEnumerator fadeIn = ScreenFader.WaitForFadeOut("Fade");
     yield return fadeIn;
 
     var curlingPlayerState = CurlingLogic.PlayerStates[playerIndex] as BaseGameLogicModeCurling.CurlingPlayerState;

@@ -1,5 +1,5 @@
 using System.Collections;
-using SportGamesCollection.GameLogic.BaseGameLogicModeRunning;
+using static SportGamesCollection.GameLogic.BaseGameLogicModeRunning;
 using UnityEngine;
 
 namespace SportGamesCollection.UI.GameUI.DashRun

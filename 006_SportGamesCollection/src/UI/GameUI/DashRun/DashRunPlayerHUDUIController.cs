@@ -1,5 +1,5 @@
 using SportGamesCollection.GameLogic;
-using SportGamesCollection.GameLogic.BaseGameLogicModeRunning;
+using static SportGamesCollection.GameLogic.BaseGameLogicModeRunning;
 using SportGamesCollection.UI.GameUI.Common;
 using SportGamesCollection.UI.GameUI.Running;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using SportGamesCollection.GameLogic.BaseGameLogicModeRunning;
+using static SportGamesCollection.GameLogic.BaseGameLogicModeRunning;
 using SportGamesCollection.PuzzleLogic;
 
 namespace SportGamesCollection.UI.GameUI.DashRun

@@ -1,10 +1,11 @@
 using System.Collections;
-using SportGamesCollection.GameLogic.BaseGameLogicModeRunning;
+using static SportGamesCollection.GameLogic.BaseGameLogicModeRunning;
+using SportGamesCollection.GameLogic;
 using SportGamesCollection.GameLogic.Running;
 using SportGamesCollection.PuzzleLogic;
 using UnityEngine;
 using UnityEngine.Events;
-using ZS.Logging;
+using VALTERO.Logging;
 
 namespace SportGamesCollection.UI.GameUI.DashRun
 {

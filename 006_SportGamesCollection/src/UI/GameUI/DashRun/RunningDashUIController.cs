@@ -3,11 +3,11 @@ using System.Collections;
 using System.Linq;
 using SportGamesCollection.Audio;
 using SportGamesCollection.GameLogic;
-using SportGamesCollection.GameLogic.BaseGameLogicModeRunning;
+using static SportGamesCollection.GameLogic.BaseGameLogicModeRunning;
 using SportGamesCollection.PuzzleLogic;
 using SportGamesCollection.UI.GameUI.Running;
 using UnityEngine;
-using ZS.Logging;
+using VALTERO.Logging;
 
 namespace SportGamesCollection.UI.GameUI.DashRun
 {
@@ -86,7 +86,7 @@ namespace SportGamesCollection.UI.GameUI.DashRun
 
 		protected IEnumerator EveryoneReadyForLaunchCoroutine(System.Action callback)
 		{
-			yield return ScreenFader.WaitForFadeOut();
+			yield return ScreenFader.WaitForFadeOut("Fade");
 			// ReadyForStart is set while the screen is dark so the athletes reset out of view.
 			for (var i = 0; i < gameLogic.PlayerStates.Length; ++i)
 			{
@@ -100,7 +100,7 @@ namespace SportGamesCollection.UI.GameUI.DashRun
 			
 			ShowAllHUDs();
 			
-			yield return ScreenFader.WaitForFadeIn();
+			yield return ScreenFader.WaitForFadeIn("Fade");
 			callback();
 		}
 

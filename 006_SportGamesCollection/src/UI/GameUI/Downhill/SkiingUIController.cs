@@ -4,7 +4,7 @@ using SportGamesCollection.Character;
 using SportGamesCollection.GameLogic;
 using SportGamesCollection.UI.GameUI.Skiing;
 using UnityEngine;
-using ZS.Logging;
+using VALTERO.Logging;
 
 namespace SportGamesCollection.UI.GameUI.Downhill {
     

@@ -5,7 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 using static SportGamesCollection.GameLogic.BaseGameLogicMode;
 
 namespace SportGamesCollection.UI.GameUI.HammerThrow

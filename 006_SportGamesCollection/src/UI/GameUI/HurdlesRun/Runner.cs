@@ -5,7 +5,7 @@ using static SportGamesCollection.GameLogic.GameLogicModeRunningHurdles;
 using SportGamesCollection.GameLogic.Running;
 using UnityEngine;
 using UnityEngine.Events;
-using ZS.Logging;
+using VALTERO.Logging;
 using Random = UnityEngine.Random;
 
 namespace SportGamesCollection.UI.GameUI.HurdlesRun

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 
-using ZS.Localization;
+using VALTERO.Localization;
 
 using SportGamesCollection.Localization;
 

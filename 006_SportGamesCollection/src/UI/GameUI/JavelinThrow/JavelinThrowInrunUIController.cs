@@ -3,7 +3,7 @@ using TMPro;
 
 using static SportGamesCollection.Localization.Terms.UI.Game;
 
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.JavelinThrow
 {

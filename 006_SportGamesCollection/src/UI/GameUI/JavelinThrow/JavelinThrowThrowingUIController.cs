@@ -4,7 +4,7 @@ using SportGamesCollection.Audio;
 using SportGamesCollection.Character;
 using SportGamesCollection.GameLogic;
 using SportGamesCollection.UI.GameUI.Common;
-using ZS.Logging;
+using VALTERO.Logging;
 using SportGamesCollection.PuzzleLogic;
 using VALTERO.NodeBasedLevelEditing;
 using Rewired;

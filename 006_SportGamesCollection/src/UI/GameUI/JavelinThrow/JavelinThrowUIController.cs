@@ -7,7 +7,7 @@ using SportGamesCollection.Character;
 using SportGamesCollection.UI.GameUI.Common;
 using VALTERO.Achievements;
 using SportGamesCollection.Discipline;
-using ZS.Logging;
+using VALTERO.Logging;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -114,7 +114,7 @@ namespace SportGamesCollection.UI.GameUI.JavelinThrow
 
 			IsPauseBlocked = false;
 
-			Input.UIInputController.Instance.PopMainPlayer();
+			UIInputController.Instance.PopMainPlayer();
 
 			// This list is filled but not used further here.
 			var sortedPlayerList = new System.Collections.Generic.List<BaseGameLogicMode.PlayerDescription>();

@@ -235,7 +235,7 @@ namespace SportGamesCollection.UI.GameUI.LongJump
 
             // The run does not start until the first press, and that press also counts as the
             // first mash.
-            while (!rewiredPlayer.GetButtonDown(RewiredActionID.InitDiscipline))
+            while (!rewiredPlayer.GetButtonDown(RewiredConsts.Action.Accelerate))
             {
                 yield return null;
             }
@@ -246,7 +246,7 @@ namespace SportGamesCollection.UI.GameUI.LongJump
 
             while (d < runinPhaseDistance)
             {
-                if (rewiredPlayer.GetButtonDown(RewiredActionID.InitDiscipline))
+                if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.Accelerate))
                 {
                     puzzle.RegisterPress();
                 }
@@ -319,7 +319,7 @@ namespace SportGamesCollection.UI.GameUI.LongJump
                         JumpPointChoiceUI.UpdateChoice(bonus);
                         jumpOffPoint = bonus;
 
-                        if (rewiredPlayer.GetButtonDown(RewiredActionID.Interact))
+                        if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.QuickActionA))
                         {
                             JumpPointChoiceUI.Hide();
                             chosen = true;
@@ -387,7 +387,7 @@ namespace SportGamesCollection.UI.GameUI.LongJump
 
                         AngleChoiceUI.UpdateAngle(angle, chosenAngle);
 
-                        if (rewiredPlayer.GetButtonDown(RewiredActionID.Interact))
+                        if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.QuickActionA))
                         {
                             chosen = true;
                             Time.timeScale = 1.0f;

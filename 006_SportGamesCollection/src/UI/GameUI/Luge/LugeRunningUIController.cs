@@ -5,7 +5,7 @@ using SportGamesCollection.GameLogic.Luge;
 using SportGamesCollection.PuzzleLogic;
 using SportGamesCollection.UI.GameUI.IcedTrackDriving;
 using VALTERO.Achievements;
-using ZS.Logging;
+using VALTERO.Logging;
 using Rewired;
 using UnityEngine;
 
@@ -109,7 +109,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
                 if (rewiredPlayer.GetButtonDown(qteRewiredAction))
                 {
                     qteFinished = true;
-                    qteUI.Hide();
+                    qteUI.Hide(false);
                     // exit while loop
                     break;
                 }
@@ -321,7 +321,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
                 yield return new WaitForFixedUpdate();
             }
 
-            Phase02Button.Hide();
+            Phase02Button.Hide(false);
 
             // enable visibility of speed
             GeneralUI.ShowSpeed();
@@ -359,7 +359,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
                     if (rewiredPlayer.GetButtonDown(54))
                     {
                         qteFinished = true;
-                        Phase03Down.Hide();
+                        Phase03Down.Hide(false);
                         // exit while loop
                         break;
                     }

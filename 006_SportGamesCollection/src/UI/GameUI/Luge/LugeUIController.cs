@@ -1,12 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SportGamesCollection.Character.CharacterTypeB;
+using static SportGamesCollection.Character.CharacterTypeB;
 using SportGamesCollection.Discipline;
 using SportGamesCollection.GameLogic;
 using SportGamesCollection.UI.GameUI.IcedTrackDriving;
 using VALTERO.Achievements;
-using ZS.Logging;
+using VALTERO.Logging;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -6,18 +6,16 @@ using Rewired.Integration.UnityUI;
 using SportGamesCollection.Audio;
 using SportGamesCollection.GameLogic;
 using SportGamesCollection.GameLogic.Running;
-using SportGamesCollection.GameLogic.VerticalJump;
 using SportGamesCollection.PuzzleLogic;
 using SportGamesCollection.RewiredConsts;
 using SportGamesCollection.UI.GameUI.Common;
 using SportGamesCollection.UI.GameUI.HighJump;
 using SportGamesCollection.UI.GameUI.VerticalJump;
 using UnityEngine;
-using UnityEngine.Experimental.Director;
 using UnityEngine.Serialization;
 using Action = SportGamesCollection.RewiredConsts.Action;
 using Time = UnityEngine.Time;
-using ZS.Logging;
+using VALTERO.Logging;
 
 namespace SportGamesCollection.UI.GameUI.PoleVault {
     public class PoleVaultJumpingUIController : MonoBehaviour {
@@ -161,7 +159,7 @@ namespace SportGamesCollection.UI.GameUI.PoleVault {
             AthleteCarriage.transform.position = InrunLane.LookupPosition(0.0f);
             AthleteCarriage.transform.rotation = Quaternion.LookRotation(InrunLane.LookupDirection(0.0f));
 
-            Player rewiredPlayer = ReInput.players.GetPlayer(player.Description.ControllingReWiredPlayerId);
+            Rewired.Player rewiredPlayer = ReInput.players.GetPlayer(player.Description.ControllingReWiredPlayerId);
 
             CharacterRunupCamera.gameObject.SetActive(true);
             JumpCamera.gameObject.SetActive(false);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Rewired;
 using Rewired.Integration.UnityUI;
 using SportGamesCollection.GameLogic;
-using SportGamesCollection.GameLogic.VerticalJump;
 using SportGamesCollection.UI.GameUI.Common;
 using SportGamesCollection.UI.GameUI.VerticalJump;
 using UnityEngine;

@@ -1,10 +1,10 @@
 using System.Collections;
 using SportGamesCollection.GameLogic;
-using SportGamesCollection.GameLogic.GameLogicModeRunningRelay;
+using static SportGamesCollection.GameLogic.GameLogicModeRunningRelay;
 using System;
 using System.Collections.Generic;
 using SportGamesCollection.PuzzleLogic;
-using ZS.Logging;
+using VALTERO.Logging;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

@@ -1,11 +1,11 @@
 using System.Collections;
 using SportGamesCollection.GameLogic;
-using SportGamesCollection.GameLogic.GameLogicModeRunningRelay;
+using static SportGamesCollection.GameLogic.GameLogicModeRunningRelay;
 using System;
 using System.Collections.Generic;
 using Rewired;
 using SportGamesCollection.PuzzleLogic;
-using ZS.Logging;
+using VALTERO.Logging;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

@@ -1,12 +1,12 @@
 using System.Collections;
 using SportGamesCollection.GameLogic;
-using SportGamesCollection.GameLogic.GameLogicModeRunningRelay;
+using static SportGamesCollection.GameLogic.GameLogicModeRunningRelay;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using SportGamesCollection.GameLogic.Running;
 using SportGamesCollection.PuzzleLogic;
-using ZS.Logging;
+using VALTERO.Logging;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
@@ -68,7 +68,7 @@ namespace SportGamesCollection.UI.GameUI.RelayRun
 		[Serializable]
 		public class SharedParameters
 		{
-			public BaseGameLogicModeRunning GameLogic;
+			public GameLogicModeRunningRelay GameLogic;
 			public ButtonSmashing.Configuration ButtonMashingConfig;
 			public float PlayerVelocityFactor;
 			

@@ -4,9 +4,8 @@ using SportGamesCollection.RewiredConsts;
 using SportGamesCollection.UI.GameUI.Running;
 using UnityEngine;
 using UnityEngine.Serialization;
-using ZS.Logging;
+using VALTERO.Logging;
 using System.Collections;
-using SportGamesCollection.UI.ControlMethods.RewiredExt;
 
 
 namespace SportGamesCollection.UI.GameUI.RelayRun {

@@ -12,7 +12,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using ZS.Logging;
+using VALTERO.Logging;
 
 namespace SportGamesCollection.UI.GameUI.Running {
 
@@ -437,10 +437,10 @@ namespace SportGamesCollection.UI.GameUI.Running {
 
             if (this.IndividualCamerasForHumansOnly) {
                 // Layouts are consecutive enum values, so with 2 humans this picks
-                // CharacterCamForAll + 1. Zero humans would give an offset of -1.
-                this.splitscreenCameraManager.ChangeLayout(SplitscreenCameraManager.SplitscreenLayout.CharacterCamForAll + (split - 1));
+                // OnePlayer + 1. Zero humans would give an offset of -1.
+                this.splitscreenCameraManager.ChangeLayout(SplitscreenCameraManager.SplitscreenLayout.OnePlayer + (split - 1));
             } else {
-                this.splitscreenCameraManager.ChangeLayout(SplitscreenCameraManager.SplitscreenLayout.CharacterCamForAll + (this.gameLogic.PlayerStates.Length - 1));
+                this.splitscreenCameraManager.ChangeLayout(SplitscreenCameraManager.SplitscreenLayout.OnePlayer + (this.gameLogic.PlayerStates.Length - 1));
             }
 
             UIController.Instance.SplitScreen.Open(this.IndividualCamerasForHumansOnly ? split : this.gameLogic.PlayerStates.Length);

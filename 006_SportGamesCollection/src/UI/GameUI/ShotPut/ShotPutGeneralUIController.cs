@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using SportGamesCollection.Localization;
 using TMPro;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.ShotPut
 {

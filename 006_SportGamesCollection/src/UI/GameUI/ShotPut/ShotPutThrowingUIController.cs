@@ -140,7 +140,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
             GameLogicModeShotPut.ShotPutPlayerState player,
             GameLogicModeShotPut.ThrowResult result)
         {
-            yield return ScreenFader.WaitForFadeOut();
+            yield return ScreenFader.WaitForFadeOut("Fade");
 
             this.Ball.SetActive(false);
             this.CharacterRunupCamera.gameObject.SetActive(false);
@@ -149,7 +149,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
             GameObject playerCharacter = Athletes[player.Index];
             playerCharacter.SetActive(true);
 
-            yield return ScreenFader.WaitForFadeIn();
+            yield return ScreenFader.WaitForFadeIn("Fade");
 
             float runinPhaseDistance = 0.50f;
             float runinPhaseEndDelay = 0.2f;
@@ -178,7 +178,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
             // The initial 12 matches maxVelocity below.
             InrunUI.UpdateVelocity(velocityComputator.Velocity, 12);
             result.DistanceInCentimeters = 100;
-            while (!rewiredPlayer.GetButtonDown((int) PlayerInputMappings.ShotPut.Start))
+            while (!rewiredPlayer.GetButtonDown((int) RewiredConsts.Action.ThrowStart))
             {
                 yield return null;
             }
@@ -203,7 +203,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
                 {
                     // Presses stop counting once the speed cap is reached, but the speed can still
                     // overshoot the cap within a tick.
-                    if (velocityComputator.Velocity < maxVelocity && rewiredPlayer.GetButtonDown((int) PlayerInputMappings.ShotPut.Action))
+                    if (velocityComputator.Velocity < maxVelocity && rewiredPlayer.GetButtonDown((int) RewiredConsts.Action.AccelerateThrow))
                     {
                         puzzle.RegisterPress();
                     }
@@ -263,7 +263,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
                     chosenAngle = Mathf.Lerp(MinThrowAngleToChoose, MaxThrowAngleToChoose, angle);
                     AngleUI.UpdateAngle(angle, chosenAngle);
 
-                    if (rewiredPlayer.GetButtonDown((int) PlayerInputMappings.ShotPut.ChooseAngle)) {
+                    if (rewiredPlayer.GetButtonDown((int) RewiredConsts.Action.ThrowAngleShotPut)) {
                         chosen = true;
                     }
                 }
@@ -295,7 +295,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
                     float a = t / maxTimePuzzleTime;
                     TimingPuzzleUI.UpdateAngle(a);
 
-                    if (rewiredPlayer.GetButtonDown((int) PlayerInputMappings.ShotPut.Release))
+                    if (rewiredPlayer.GetButtonDown((int) RewiredConsts.Action.QuicktimeThrowShotPut))
                     {
                         hasChoosen = true;
 
@@ -375,7 +375,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
             while(Time.timeScale == 0){
                 yield return null;
             }
-            yield return ScreenFader.WaitForFadeOut();
+            yield return ScreenFader.WaitForFadeOut("Fade");
             // The world is frozen while the character is posed. The forced animator update applies
             // the pose immediately, despite timeScale being 0.
             Time.timeScale = 0;
@@ -397,7 +397,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
 
             yield return null;
 
-            yield return ScreenFader.WaitForFadeIn();
+            yield return ScreenFader.WaitForFadeIn("Fade");
 
             if (wasFoul)
             {
@@ -429,13 +429,13 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
 
             GeneralUI.Show();
 
-            yield return ScreenFader.WaitForFadeOut();
+            yield return ScreenFader.WaitForFadeOut("Fade");
 
             CharacterFinishCamera.gameObject.SetActive(false);
 
             playerCharacter.SetActive(false);
             Time.timeScale = 1.0f;
-            yield return ScreenFader.WaitForFadeIn();
+            yield return ScreenFader.WaitForFadeIn("Fade");
         }
     }
 }

@@ -7,7 +7,6 @@ using SportGamesCollection.Localization;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using SportGamesCollection.CameraSystem;
 using UnityEngine.SceneManagement;
 using SportGamesCollection.Character;
 using SportGamesCollection.UI.GameUI.ShotPut;

@@ -136,7 +136,7 @@ namespace SportGamesCollection.UI.GameUI.SkiJump
                     BaseGameLogicModeSkiJump.SkiJumpPlayerState playerState = sortedPlayers[i];
                     float score = playerState.TotalPoints;
 
-                    results.AddPlayerScore(sortedPlayers[i].Description, score, achievementValue: (int)playerState.TotalPoints);
+                    results.AddPlayerScore(sortedPlayers[i].Description, score, false);
                 }
 
                 return results;

@@ -4,7 +4,7 @@ using SportGamesCollection.Localization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using ZS.Localization;
+using VALTERO.Localization;
 using static SportGamesCollection.UI.GameUI.SkiJump.SkiJumpCharReset.Skier;
 
 namespace SportGamesCollection.UI.GameUI.SkiJump

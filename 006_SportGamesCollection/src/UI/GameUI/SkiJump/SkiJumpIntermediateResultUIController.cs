@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using SportGamesCollection.GameLogic;
-using SportGamesCollection.UIComponents;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

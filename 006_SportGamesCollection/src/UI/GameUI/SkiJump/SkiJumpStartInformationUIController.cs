@@ -2,10 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using SportGamesCollection.GameLogic;
 using SportGamesCollection.Localization;
-using SportGamesCollection.UIComponents;
 using TMPro;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.SkiJump
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SportGamesCollection.Character.CharacterTypeB;
+using static SportGamesCollection.Character.CharacterTypeB;
 using SportGamesCollection.Discipline;
 using SportGamesCollection.GameLogic;
 using UnityEngine;

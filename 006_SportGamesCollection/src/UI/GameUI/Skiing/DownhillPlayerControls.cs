@@ -29,7 +29,7 @@ namespace SportGamesCollection.UI.GameUI.Skiing
         SkiingCharReset.Skier currentSkier;
         GameObject currentGate;
 
-        readonly Player player;
+        readonly Rewired.Player player;
         /// <summary>
         /// The skier is treated as grounded until a collision exit with a track piece says
         /// otherwise.

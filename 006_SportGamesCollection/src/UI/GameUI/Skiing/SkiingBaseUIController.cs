@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Animations;
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.Skiing {
     /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SportGamesCollection.GameLogic;
 using TMPro;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.Skiing
 {

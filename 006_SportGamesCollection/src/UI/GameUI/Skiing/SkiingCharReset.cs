@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using Rewired;
 using SportGamesCollection.Audio;
-using SportGamesCollection.CameraSystem;
 using SportGamesCollection.GameLogic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;
 using VALTERO.Audio;
-using ZS.Localization;
+using VALTERO.Localization;
 using Random = UnityEngine.Random;
 
 
@@ -128,7 +127,7 @@ namespace SportGamesCollection.UI.GameUI.Skiing
             // already.
             if (Skier.CurrentSkier == null) {
                 var skiingPlayerState =
-                    new BaseGameLogicModeSkiing.SkiingPlayerState(SportGamesCollection.Discipline.DisciplineType.SlalomKing);
+                    new BaseGameLogicModeSkiing.SkiingPlayerState(2); // NumberOfAttempts of the ski modes
                 Skier.CurrentSkier = new Skier(skiingPlayerState);
             }
             Skier.CurrentSkier.Reset();

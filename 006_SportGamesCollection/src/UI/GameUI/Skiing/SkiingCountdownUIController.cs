@@ -1,6 +1,5 @@
 using System.Collections;
 using SportGamesCollection.GameLogic;
-using SportGamesCollection.UI.MainMenusUI;
 using UnityEngine;
 
 namespace SportGamesCollection.UI.GameUI.Skiing

@@ -6,7 +6,7 @@ using SportGamesCollection.GameLogic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.Skiing
 {

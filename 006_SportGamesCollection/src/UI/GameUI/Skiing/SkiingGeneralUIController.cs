@@ -1,9 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using SportGamesCollection.Timing;
 using TMPro;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.Skiing
 {

@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 
 using SportGamesCollection.GameLogic;
-using ZS.Localization;
+using VALTERO.Localization;
 using SportGamesCollection.Character;
 
 

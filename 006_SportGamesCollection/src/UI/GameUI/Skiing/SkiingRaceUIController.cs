@@ -3,8 +3,7 @@ using SportGamesCollection.GameLogic;
 using TMPro;
 
 
-using ZS.Localization;
-using SportGamesCollection.UI.GameUI.Skiing.Animations;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.Skiing
 {

@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 
 using SportGamesCollection.GameLogic;
-using ZS.Localization;
+using VALTERO.Localization;
 
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Rewired;
-using SportGamesCollection.UI.GameUI.Athletics;
 using UnityEngine;
 using UnityEngine.Events;
 using SportGamesCollection;

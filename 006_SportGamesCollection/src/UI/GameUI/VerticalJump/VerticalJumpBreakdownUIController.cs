@@ -4,7 +4,7 @@ using SportGamesCollection.GameLogic;
 using SportGamesCollection.UI.GameUI.VerticalJump;
 using TMPro;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.VerticalJump
 {

@@ -1,7 +1,7 @@
 using SportGamesCollection.Localization;
 using TMPro;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.VerticalJump
 {

@@ -2,7 +2,7 @@ using System.Collections;
 using SportGamesCollection.GameLogic;
 using TMPro;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.Weightlifting
 {

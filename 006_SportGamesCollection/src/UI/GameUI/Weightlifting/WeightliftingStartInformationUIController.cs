@@ -4,7 +4,7 @@ using SportGamesCollection.GameLogic;
 using SportGamesCollection.Localization;
 using TMPro;
 using UnityEngine;
-using ZS.Localization;
+using VALTERO.Localization;
 
 namespace SportGamesCollection.UI.GameUI.Weightlifting
 {

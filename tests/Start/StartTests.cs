@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using UnityEngine;
+using VALTERO.Platform;
+using VALTERO.Steam;
+using Xunit;
+
+namespace Tests.Start
+{
+    public class StartTests
+    {
+        [Fact]
+        public void TheBootChainQuitsAtTheSteamCheck()
+        {
+            EngineHost.Reset();
+            CurrentPlatform.Instance = null;
+            var log = new List<string>();
+            Application.LogCallback collect = (message, stackTrace, type) => log.Add(message);
+            Application.logMessageReceived += collect;
+            try
+            {
+                Player.Program.LoadFirstScene();
+                int frames = EngineHost.Run(Player.Program.MaxFrames);
+
+                Assert.True(EngineHost.QuitRequested);
+                Assert.True(frames < Player.Program.MaxFrames);
+                Assert.IsType<SteamPlatform>(CurrentPlatform.Instance);
+                Assert.Contains(log, line => line.StartsWith("Check resolution"));
+                Assert.Contains(log, line => line.Contains("Beginning initialization of steam platform"));
+                Assert.DoesNotContain(log, line => line.Contains("Steamworks initialized"));
+            }
+            finally
+            {
+                Application.logMessageReceived -= collect;
+            }
+        }
+    }
+}
