@@ -31,6 +31,9 @@ namespace Tests.Start
             finally
             {
                 Application.logMessageReceived -= collect;
+                // The game quit before the boot closed its loading request; the next test starts
+                // without it.
+                SportGamesCollection.UI.LoadingScreen.FinishLoading("Boot");
             }
         }
     }
