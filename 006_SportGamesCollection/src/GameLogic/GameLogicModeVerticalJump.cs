@@ -256,7 +256,7 @@ namespace SportGamesCollection.GameLogic
 
                     if(probabilityOfSuccess > safetyTarget)
                     {
-                        maxHeight = Mathf.Max(maxHeight, currentAttempt);
+                        maxHeight = maxProb > safetyTarget ? Mathf.Max(maxHeight, currentAttempt) : currentAttempt;
                         maxProb = probabilityOfSuccess;
                     }
                     else

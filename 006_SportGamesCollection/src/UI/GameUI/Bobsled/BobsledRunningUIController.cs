@@ -67,6 +67,7 @@ namespace SportGamesCollection.UI.GameUI.Bobsled
             lateJump = false;
             playerJumped = false;
             reachedFinish = false;
+            hasCrashed = false;
 
             GameObject playerCharacter = Athletes[player.Index];
             Rigidbody rb = playerCharacter.GetComponent<Rigidbody>();

@@ -39,8 +39,9 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
 
         public void Hide()
         {
-            // Set the bool while the canvas is still active, so the Animator can still be found.
-            CanvasRoot.GetComponentInChildren<Animator>().SetBool("Enabled", false);
+            // The throw hides the gauge on release and again after the window, so the second call
+            // finds the Animator under the already hidden canvas.
+            CanvasRoot.GetComponentInChildren<Animator>(true).SetBool("Enabled", false);
             CanvasRoot.SetActive(false);
         }
 

@@ -115,7 +115,7 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
 
             var hammer = Hammer;
             hammer.SetActive(false);
-            hammer.GetComponentInChildren<Hammer>().SetColor(player.Description.Flag);
+            hammer.GetComponentInChildren<Hammer>(true).SetColor(player.Description.Flag);
 
             var hammerAnimator = hammer.GetComponentInChildren<Animator>(true);
             playerAnimator.SetTrigger("Throw");

@@ -182,6 +182,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
             // ------------------------Reset Everything ----------------------------- //
             playerJumped = false;
             reachedFinish = false;
+            hasCrashed = false;
 
             // Athletes is indexed by player index and filled by LugeUIController.InitPlayer.
             GameObject playerCharacter = Athletes[player.Index];

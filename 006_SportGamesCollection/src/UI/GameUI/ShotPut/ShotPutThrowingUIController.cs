@@ -184,8 +184,8 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
             }
             InrunUI.BeginButtonSmashing();
 
-            Ball.GetComponentInChildren<SportGamesCollection.Character.Ball>().SetColor(player.Description.Flag);
-            Animator ballAnimator = Ball.GetComponentInChildren<Animator>();
+            Ball.GetComponentInChildren<SportGamesCollection.Character.Ball>(true).SetColor(player.Description.Flag);
+            Animator ballAnimator = Ball.GetComponentInChildren<Animator>(true);
 
             playerAnimator.SetTrigger("Throw");
 

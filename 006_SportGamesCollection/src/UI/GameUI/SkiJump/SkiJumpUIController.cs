@@ -288,8 +288,8 @@ namespace SportGamesCollection.UI.GameUI.SkiJump
                         GeneralUI.ShowHidePanelSets(false);
                         GeneralUI.ShowHideWindIndicator(false);
                         GeneralUI.ShowHideHeightBar(false);
-                        GeneralUI.ShowHideControlsUI(false);
                         GeneralUI.ShowHideSteer(false);
+                        GeneralUI.ShowHideControlsUI(false);
                         // A foul shows the fail panel and skips scoring, comment and achievement.
                         if (SkiJumpCharReset.Skier.CurrentSkier.Foul)
                         {

@@ -87,7 +87,7 @@ namespace SportGamesCollection.UI.GameUI.Skiing {
 
                     // Scores are passed in seconds as well as hundredths, e.g. 83.47 s becomes
                     // 8347.
-                    result.AddPlayerScore(sortedPlayers[i].Description, score, 0, false,
+                    result.AddPlayerScore(sortedPlayers[i].Description, score, 0, playerState.Disqualified,
                         (int)(playerState.FinalTimeSeconds * 100.0f));
                 }
 
