@@ -2,7 +2,7 @@ using System;
 using SportGamesCollection;
 using UnityEngine;
 
-namespace Player
+namespace GamePlayer
 {
     /// <summary>
     /// Does the Unity player's part and no more: creates what the game's first scenes hold, with

@@ -18,11 +18,11 @@ namespace Tests.Start
             Application.logMessageReceived += collect;
             try
             {
-                Player.Program.LoadFirstScene();
-                int frames = EngineHost.Run(Player.Program.MaxFrames);
+                GamePlayer.Program.LoadFirstScene();
+                int frames = EngineHost.Run(GamePlayer.Program.MaxFrames);
 
                 Assert.True(EngineHost.QuitRequested);
-                Assert.True(frames < Player.Program.MaxFrames);
+                Assert.True(frames < GamePlayer.Program.MaxFrames);
                 Assert.IsType<SteamPlatform>(CurrentPlatform.Instance);
                 Assert.Contains(log, line => line.StartsWith("Check resolution"));
                 Assert.Contains(log, line => line.Contains("Beginning initialization of steam platform"));
