@@ -24,7 +24,7 @@ namespace Tests.Game
         [Fact]
         public void ThrownStoneSlowsToAStandstillAndSweepingCarriesItFurther()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var plain = Stone(Vector3.zero, 0);
             var swept = Stone(Vector3.right * 5, 0);
             Assert.True(plain.IsStandingStill);
@@ -48,7 +48,7 @@ namespace Tests.Game
         [Fact]
         public void FailedStoneLeavesTheScoringWhileASuccessfulOneStaysInPlay()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var match = new GloballySharedActiveCurlingMatchData();
             GloballySharedActiveCurlingMatchData.CurrentMatch = match;
             var house = Vector3.forward * 40;

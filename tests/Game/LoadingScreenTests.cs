@@ -10,7 +10,7 @@ namespace Tests.Game
         [Fact]
         public void LoadingLastsUntilEveryBegunTagIsFinished()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             // Begun before the screen exists, as the boot does: the screen shows it once it awakes.
             LoadingScreen.BeginLoading("Boot");
             var screen = new GameObject("LoadingScreen").AddComponent<LoadingScreen>();
@@ -47,7 +47,7 @@ namespace Tests.Game
         [Fact]
         public void WaitingForTheScreenEndsWhileTimeIsFrozen()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var waiter = new GameObject("Waiter").AddComponent<Waiter>();
             waiter.StartCoroutine(waiter.Prepare());
             EngineHost.Step();

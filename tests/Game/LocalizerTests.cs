@@ -18,7 +18,7 @@ namespace Tests.Game
         [Fact]
         public void TranslatedGivesTheCurrentLanguagesTextAndTheKeyWhereThereIsNone()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             try
             {
                 Localizer.Instance.Terms = null;

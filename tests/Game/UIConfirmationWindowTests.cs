@@ -15,7 +15,7 @@ namespace Tests.Game
     {
         private static ConfirmationWindowController Setup()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             ReInputHost.Initialize(1);
             ReInputHost.AddAction(Action.UISubmit, "UISubmit");
             ReInputHost.AddAction(Action.UICancel, "UICancel");

@@ -11,7 +11,7 @@ namespace Tests.Start
         [Fact]
         public void TheBootChainQuitsAtTheSteamCheck()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             CurrentPlatform.Instance = null;
             var log = new List<string>();
             Application.LogCallback collect = (message, stackTrace, type) => log.Add(message);
@@ -31,9 +31,6 @@ namespace Tests.Start
             finally
             {
                 Application.logMessageReceived -= collect;
-                // The game quit before the boot closed its loading request; the next test starts
-                // without it.
-                SportGamesCollection.UI.LoadingScreen.FinishLoading("Boot");
             }
         }
     }

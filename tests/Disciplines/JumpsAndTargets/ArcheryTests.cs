@@ -49,7 +49,7 @@ namespace Tests.Disciplines.JumpsAndTargets
         [Fact]
         public void ArcheryPlaysThreeSetsToTheStandings()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             Random.InitState(11);
             var discipline = Stage.Description<ArcheryDescription>("Archery");
             var players = Stage.Players(discipline, 0.1f, 0.5f, 1f);
@@ -94,7 +94,7 @@ namespace Tests.Disciplines.JumpsAndTargets
         [Fact]
         public void ComputerArrowsComeFromTheRingsAroundItsStrengthsPeak()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             Random.InitState(3);
             var ai = new GameLogicModeArchery.ArcheryCPUAI();
             var weakest = new int[3000];

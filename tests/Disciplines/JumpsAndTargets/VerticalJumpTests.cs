@@ -54,7 +54,7 @@ namespace Tests.Disciplines.JumpsAndTargets
         [Fact]
         public void HighJumpPlaysFiveRoundsToTheStandings()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             Random.InitState(7);
             var discipline = Stage.Description<HighJumpDescription>("HighJump");
             var players = Stage.Players(discipline, 0.1f, 0.5f, 0.9f);
@@ -93,7 +93,7 @@ namespace Tests.Disciplines.JumpsAndTargets
         [Fact]
         public void PoleVaultPlaysFiveRoundsToTheStandings()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             Random.InitState(7);
             var discipline = Stage.Description<PoleVaultDescription>("PoleVault");
             var players = Stage.Players(discipline, 0.1f, 0.5f, 0.9f);
@@ -159,7 +159,7 @@ namespace Tests.Disciplines.JumpsAndTargets
         [Fact]
         public void FailedAttemptsAreFoulsAndTiesGoToTheEarlierClearThenFewerFouls()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var logic = new GameObject("GameLogic").AddComponent<GameLogicModePoleVault>();
             int[][] heights = { new[] { 0, 420, 410, 0, 0 }, new[] { 420, 0, 0, 0, 0 }, new[] { 0, 420, 0, 400, 400 }, new[] { 0, 0, 0, 0, 0 } };
             logic.ExecuteAttemptForPlayer.AddListener((done, i) =>

@@ -16,7 +16,7 @@ namespace Tests.Disciplines.JumpsAndTargets
         [Fact]
         public void WeightliftingPlaysThreeRoundsToTheStandings()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             Random.InitState(5);
             var discipline = Stage.Description<WeightliftingDescription>("Weightlifting");
             var players = Stage.Players(discipline, 0.1f, 0.5f, 1f);

@@ -131,7 +131,7 @@ namespace Tests.Disciplines.Skiing
         [Fact]
         public void SkiJumpIsJumpedToAResult()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var hill = Build(true);
             Jump(hill, 95f);
 
@@ -157,7 +157,7 @@ namespace Tests.Disciplines.Skiing
         [Fact]
         public void LateTakeOffAndPlainLandingLowerThePoints()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var hill = Build(false);
             Jump(hill, 80f, late: true, landingTap: false);
 
@@ -172,7 +172,7 @@ namespace Tests.Disciplines.Skiing
         [Fact]
         public void FallScoresNothingAndEndsTheJumps()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var hill = Build(true);
             Jump(hill, 95f, fall: true);
 

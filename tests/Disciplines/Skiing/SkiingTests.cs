@@ -27,7 +27,7 @@ namespace Tests.Disciplines.Skiing
         [Fact]
         public void DownhillIsSkiedToAResult()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var race = SkiRace(false, true);
             Ski(race, 120, null, 6000);
 
@@ -47,7 +47,7 @@ namespace Tests.Disciplines.Skiing
         [Fact]
         public void SlalomIsSkiedToAResult()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var race = SkiRace(true, false);
             Ski(race, 120, (r, attempt) => Send(r.Controls, "OnTriggerEnter", r.GatePass), 6000);
 
@@ -62,7 +62,7 @@ namespace Tests.Disciplines.Skiing
         [Fact]
         public void MissedSlalomGateAddsThreeSeconds()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var race = SkiRace(true, false);
             Ski(race, 240, (r, attempt) => Send(r.Controls, "OnTriggerEnter", attempt == 1 ? r.GateMiss : r.GatePass), 8000);
 
@@ -75,7 +75,7 @@ namespace Tests.Disciplines.Skiing
         [Fact]
         public void CrashDisqualifiesAndPlacesLast()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var race = SkiRace(true, true);
             var terrain = Child("TerrainSlalomSkiingTrack01", null).AddComponent<BoxCollider>();
             Ski(race, 120, (r, attempt) => Send(r.Controls, "OnCollisionEnter", new Collision(terrain, Vector3.zero, Vector3.zero, new ContactPoint[0])), 6000);
