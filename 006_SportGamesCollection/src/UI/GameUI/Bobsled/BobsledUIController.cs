@@ -46,7 +46,7 @@ namespace SportGamesCollection.UI.GameUI.Bobsled
 			// Clears whatever sits under the athlete anchor before athletes are spawned into it.
 			for (int i = 0; i < AthleteAnchor.transform.childCount; i++)
 			{
-				Destroy(AthleteAnchor.transform.GetChild(i));
+				Destroy(AthleteAnchor.transform.GetChild(i).gameObject);
 			}
 
 			icedTrackDrivingLogic = BaseGameLogicMode.Instance as GameLogicModeIcedTrackDriving;
