@@ -53,6 +53,9 @@ namespace Tests.Disciplines.Running
             Rewired.ReInputHost.AddAction(3, "UIHorizontal");
             Rewired.ReInputHost.AddAction(4, "UIVertical");
 
+            // The session's manager, left inactive (its start would load the menus): the start
+            // screen reads IsSingleplayer from it. Its FinishDiscipline comes after the breakdown,
+            // where the tests stop; it needs the session begun from the menus.
             var pam = Inactive("PersistentApplicationManager").AddComponent<PersistentApplicationManager>();
             PersistentApplicationManager.Instance = pam;
             var fader = Inactive("ScreenFader");

@@ -26,7 +26,7 @@ namespace Tests.Disciplines.Running
         [Fact]
         public void HundredMetresDashPlaysToTheBreakdown()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var scene = Dash();
             var logic = (GameLogicModeRunningDash)scene.Logic;
             bool went = false;
@@ -44,7 +44,7 @@ namespace Tests.Disciplines.Running
         [Fact]
         public void SecondFalseStartDisqualifiesAndRanksLast()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var scene = Dash();
             var logic = (GameLogicModeRunningDash)scene.Logic;
             var human = (BaseGameLogicModeRunning.BaseRunningPlayerState)logic.PlayerStates[0];
@@ -81,7 +81,7 @@ namespace Tests.Disciplines.Running
         [Fact]
         public void FourHundredMetresHurdlesPlaysToTheBreakdown()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var scene = RunningScene.Build<GameLogicModeRunningHurdles, RunningHurdlesUIController, RunningHurdlesPlayerHUDUIController, FourHundredMetresHurdlesDescription>(400f, 1, (logic, ui) =>
             {
                 ui.SpeedUpActionName = "Sprint";
@@ -147,7 +147,7 @@ namespace Tests.Disciplines.Running
         [Fact]
         public void EightHundredMetresPlaysToTheBreakdown()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var scene = RunningScene.Build<GameLogicModeRunningLongDistance, RunningLongDistanceUIController, LongDistanceRunPlayerHUDUIController, EighthundredMetresDescription>(800f, 1, (logic, ui) =>
             {
                 ui.SpeedUpActionId = RunningScene.SprintAction;
@@ -175,7 +175,7 @@ namespace Tests.Disciplines.Running
         [Fact]
         public void FourTimesHundredMetresRelayPlaysToTheBreakdown()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             var scene = RunningScene.Build<GameLogicModeRunningRelay, RunningRelayUIController, RunningRelayPlayerHUDUIController, FourXHundredMetresRelayDescription>(400f, 1, (logic, ui) =>
             {
                 logic.RelayDistance = 100f;

@@ -14,11 +14,8 @@ using SportGamesCollection.UI;
 using SportGamesCollection.UI.GameUI;
 using SportGamesCollection.UI.Menus;
 using SportGamesCollection.UI.RewiredExt;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VALTERO.Achievements;
-using VALTERO.Achievements.DummyBackend;
 using VALTERO.Tools;
 using Xunit;
 using Action = SportGamesCollection.RewiredConsts.Action;
@@ -28,8 +25,8 @@ namespace Tests.Disciplines.Throws
     /// <summary>
     /// A throwing or jumping discipline as the game joins it: the persistent objects (session
     /// manager, UI input, fader, crowd, standings screen), the discipline's scene (its game logic
-    /// and screen controller, every panel the screen names) loaded by the session manager's
-    /// multiplayer start, one human (Rewired player 0) and three computer players.
+    /// and screen controller with every panel it names) loaded by the session manager's
+    /// multiplayer start, one human (Rewired player 0) and computer players.
     /// </summary>
     internal sealed class ThrowsScene<TLogic, TScreen> where TLogic : BaseGameLogicMode where TScreen : DisciplineUIController
     {
@@ -46,7 +43,7 @@ namespace Tests.Disciplines.Throws
         /// </summary>
         public ThrowsScene(DisciplineDescription description, Action<TScreen> configure, Action<GameObject> athlete, params float[] computerStrengths)
         {
-            EngineHost.Reset();
+            Fresh.Start();
             Application.logMessageReceived += OnLog;
             ReInputHost.Initialize(1);
             ReInputHost.AddAction(Action.UISubmit, "UISubmit");
@@ -54,7 +51,6 @@ namespace Tests.Disciplines.Throws
             ReInputHost.AddAction(Action.UIHorizontal, "UIHorizontal");
             ReInputHost.AddAction(Action.UIVertical, "UIVertical");
             ReInputHost.AddAction(Action.UIPause, "UIPause");
-            Achievements.Instance = new DummyAchievementHandler();
 
             // The session manager's own start-up (profile, menus) is kept off; it only runs the
             // discipline and takes its result.
@@ -104,8 +100,9 @@ namespace Tests.Disciplines.Throws
                 });
             });
 
-            // The session manager's start of a multiplayer session with this one discipline: it
-            // loads the scene, initializes the logic with the players and hands over to the screen.
+            // The session manager's start of a multiplayer session with this one discipline (what
+            // its discipline selection runs once its menu has closed): it loads the scene,
+            // initializes the logic with the players and hands over to the screen.
             var discipline = new GameObject("Discipline").AddComponent<DisciplineData>();
             discipline.Description = description;
             var start = typeof(PersistentApplicationManager).GetMethod("StartMultipLayerGame", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -123,7 +120,6 @@ namespace Tests.Disciplines.Throws
                 if (States == null && Logic != null && Logic.IsInitialized)
                     States = Logic.PlayerStates;
             }
-            Achievements.Instance = null;
             Application.logMessageReceived -= OnLog;
             Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
             Assert.True(Standings.Root.activeSelf, "the standings screen did not open");

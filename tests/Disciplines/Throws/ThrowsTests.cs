@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Globalization;
+using System.Linq;
 using SportGamesCollection.Character;
 using SportGamesCollection.Discipline;
 using SportGamesCollection.GameLogic;
