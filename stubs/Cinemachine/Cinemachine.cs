@@ -38,8 +38,6 @@ namespace Cinemachine {
         [Serializable]
         public struct Target {
             public Transform target;
-            public float weight;
-            public float radius;
         }
 
         public Target[] m_Targets = new Target[0];

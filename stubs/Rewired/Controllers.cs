@@ -6,8 +6,8 @@
 // host last set to a non-zero value is the last active one, for ReInput.controllers and for each
 // player that has it; the last-active-changed delegates are called when it changes, at once. A player's
 // controller maps (made by the host, ReInputHost.AddMap) belong to a category and hold element maps
-// for actions; the game switches maps and element maps on and off, and an action all of whose element
-// maps in the player's maps are off reads as not pressed (see PlayerInput.cs).
+// for actions; the game switches element maps on and off, and an action all of whose element maps in
+// the player's maps are off reads as not pressed (see PlayerInput.cs).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -133,12 +133,9 @@ namespace Rewired {
 
     public sealed class ControllerStatusChangedEventArgs : EventArgs {
         internal ControllerStatusChangedEventArgs(Controller controller) {
-            name = controller.name;
             controllerId = controller.id;
             controllerType = controller.type;
         }
-
-        public string name { get; private set; }
 
         public int controllerId { get; private set; }
 
@@ -151,7 +148,7 @@ namespace Rewired {
             enabled = true;
         }
 
-        public int actionId { get; private set; }
+        internal int actionId { get; private set; }
 
         public bool enabled { get; set; }
     }
@@ -161,15 +158,12 @@ namespace Rewired {
 
         internal ControllerMap(string categoryName, IEnumerable<int> actionIds) {
             this.categoryName = categoryName;
-            enabled = true;
             foreach (int actionId in actionIds) {
                 m_Maps.Add(new ActionElementMap(actionId));
             }
         }
 
-        public string categoryName { get; private set; }
-
-        public bool enabled { get; set; }
+        internal string categoryName { get; private set; }
 
         public IEnumerable<ActionElementMap> AllMaps {
             get { return m_Maps.ToArray(); }
@@ -380,13 +374,12 @@ namespace Rewired {
                     }
                 }
 
-                // False when the action is in some map and every element map for it is off
-                // (or in a map that is off).
+                // False when the action is in some map and every element map for it is off.
                 internal bool Allows(int actionId) {
                     bool mapped = false;
                     foreach (ControllerMap map in m_Maps) {
                         foreach (ActionElementMap element in map.MapsOf(actionId)) {
-                            if (map.enabled && element.enabled) {
+                            if (element.enabled) {
                                 return true;
                             }
                             mapped = true;

@@ -4,8 +4,8 @@
 // value became negative; GetButtonRepeating (GetNegativeButtonRepeating for the negative side) is
 // true on the frame of the press and then, while it is held, once after RepeatDelay seconds and then
 // every 1/RepeatRate seconds of unscaled time. Input event delegates are called in the Update loop
-// (FixedUpdate loop if asked) of every frame in which their event happened to their action, by an
-// object the first AddInputEventDelegate creates ("Rewired Input Manager", kept across scene loads, as
+// of every frame in which their event happened to their action, by an object the first
+// AddInputEventDelegate creates ("Rewired Input Manager", kept across scene loads, as
 // Rewired's own input manager object is). An action whose every element map the player has is
 // disabled (see ControllerMap) reads as not pressed; an action in no map reads as the host set it.
 // GetButtonSinglePressDown is true during the one frame in which DoublePressTime (unscaled) has passed
@@ -17,8 +17,7 @@ using UnityEngine;
 
 namespace Rewired {
     public enum UpdateLoopType {
-        Update,
-        FixedUpdate
+        Update
     }
 
     public enum InputActionEventType {
@@ -26,15 +25,8 @@ namespace Rewired {
         ButtonJustReleased
     }
 
-    // What an input event delegate is told: whose action fired.
+    // What an input event delegate is given (the game's delegates read nothing from it).
     public struct InputActionEventData {
-        public readonly int playerId;
-        public readonly int actionId;
-
-        internal InputActionEventData(int playerId, int actionId) {
-            this.playerId = playerId;
-            this.actionId = actionId;
-        }
     }
 
     public partial class Player {
@@ -251,7 +243,7 @@ namespace Rewired {
                     continue;
                 }
                 try {
-                    entry.callback(new InputActionEventData(id, actionId));
+                    entry.callback(new InputActionEventData());
                 } catch (Exception e) {
                     Debug.LogException(e);
                 }
@@ -273,9 +265,7 @@ namespace Rewired {
 
         internal static void DispatchInputEvents(UpdateLoopType updateLoop) {
             foreach (Player player in players.GetPlayers(true)) {
-                if (updateLoop == UpdateLoopType.Update) {
-                    player.NotePresses();
-                }
+                player.NotePresses();
                 player.DispatchInputEvents(updateLoop);
             }
         }
@@ -284,10 +274,6 @@ namespace Rewired {
     internal sealed class InputEventDispatcher : MonoBehaviour {
         private void Update() {
             ReInput.DispatchInputEvents(UpdateLoopType.Update);
-        }
-
-        private void FixedUpdate() {
-            ReInput.DispatchInputEvents(UpdateLoopType.FixedUpdate);
         }
     }
 }

@@ -8,7 +8,7 @@ namespace TMPro {
     public class TMP_TextInfo {
         public TMP_Text textComponent;
 
-        public TMP_TextInfo(TMP_Text textComponent) {
+        internal TMP_TextInfo(TMP_Text textComponent) {
             this.textComponent = textComponent;
         }
     }

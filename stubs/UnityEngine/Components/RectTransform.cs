@@ -12,24 +12,11 @@ namespace UnityEngine {
     [Flags]
     public enum DrivenTransformProperties {
         None = 0,
-        AnchoredPositionX = 1 << 1,
-        AnchoredPositionY = 1 << 2,
-        AnchoredPosition = AnchoredPositionX | AnchoredPositionY,
-        AnchorMinX = 1 << 8,
-        AnchorMinY = 1 << 9,
-        AnchorMaxX = 1 << 10,
-        AnchorMaxY = 1 << 11,
-        Anchors = AnchorMinX | AnchorMinY | AnchorMaxX | AnchorMaxY,
-        SizeDeltaX = 1 << 12,
-        SizeDeltaY = 1 << 13,
-        SizeDelta = SizeDeltaX | SizeDeltaY,
-        PivotX = 1 << 14,
-        PivotY = 1 << 15,
-        Pivot = PivotX | PivotY,
-        ScaleX = 1 << 5,
-        ScaleY = 1 << 6,
-        ScaleZ = 1 << 7,
-        Scale = ScaleX | ScaleY | ScaleZ
+        AnchoredPosition = 1 << 0,
+        Anchors = 1 << 1,
+        SizeDelta = 1 << 2,
+        Pivot = 1 << 3,
+        Scale = 1 << 4
     }
 
     // In Unity the tracker only locks the driven values against editing in the editor; there is no

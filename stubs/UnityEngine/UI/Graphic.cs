@@ -14,10 +14,6 @@ namespace UnityEngine.UI {
             get { return m_Color; }
             set { m_Color = value; }
         }
-
-        public RectTransform rectTransform {
-            get { return transform as RectTransform; }
-        }
     }
 
     public abstract class MaskableGraphic : Graphic {

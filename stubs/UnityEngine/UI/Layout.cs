@@ -70,9 +70,7 @@ namespace UnityEngine.UI {
             if (rect == null) {
                 return;
             }
-            m_Tracker.Add(this, rect, DrivenTransformProperties.Anchors
-                | (axis == 0 ? DrivenTransformProperties.AnchoredPositionX | DrivenTransformProperties.SizeDeltaX
-                    : DrivenTransformProperties.AnchoredPositionY | DrivenTransformProperties.SizeDeltaY));
+            m_Tracker.Add(this, rect, DrivenTransformProperties.Anchors | DrivenTransformProperties.AnchoredPosition | DrivenTransformProperties.SizeDelta);
             rect.SetInsetAndSizeFromLeftOrTop(axis, pos, size);
         }
     }

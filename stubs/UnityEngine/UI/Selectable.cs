@@ -1,12 +1,12 @@
 // Stand-in for UnityEngine.UI's Selectable, Navigation, Button and Slider (the Unity UI package
 // cannot be had here). A Selectable keeps whether it is interactable (made not interactable while
-// selected, it gives up the event system's selection) and whether it holds the selection, and a move
-// event selects its neighbour in that direction: the explicit one, or with automatic navigation the
-// enabled, interactable selectable that lies most nearly that way from its edge, closer ones first.
-// A Button invokes onClick when it is submitted while active and interactable. A Slider keeps its
-// value inside minValue..maxValue (rounded with wholeNumbers) and invokes onValueChanged whenever
-// the value changes, however it is set; a move along its axis steps the value (one tenth of the
-// range, or 1 with whole numbers) when there is no neighbour that way. Nothing is drawn here.
+// selected, it gives up the event system's selection), and a move event selects its neighbour in
+// that direction: the explicit one, or with automatic navigation the enabled, interactable
+// selectable that lies most nearly that way from its edge, closer ones first. A Button invokes
+// onClick when it is submitted while active and interactable. A Slider keeps its value inside
+// minValue..maxValue and invokes onValueChanged whenever the value changes, however it is set; a
+// move along its axis steps the value (one tenth of the range) when there is no neighbour that way.
+// Nothing is drawn here.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -51,14 +51,13 @@ namespace UnityEngine.UI {
     }
 
     [DisallowMultipleComponent]
-    public class Selectable : UIBehaviour, IMoveHandler, ISelectHandler, IDeselectHandler {
+    public class Selectable : UIBehaviour, IMoveHandler {
         private static readonly List<Selectable> s_Selectables = new List<Selectable>();
 
         [SerializeField]
         private Navigation m_Navigation = Navigation.defaultNavigation;
         [SerializeField]
         private bool m_Interactable = true;
-        private bool m_HasSelection;
 
         public Navigation navigation {
             get { return m_Navigation; }
@@ -76,12 +75,7 @@ namespace UnityEngine.UI {
             }
         }
 
-        // True while this holds the event system's selection.
-        protected bool hasSelection {
-            get { return m_HasSelection; }
-        }
-
-        public virtual bool IsInteractable() {
+        internal bool IsInteractable() {
             return m_Interactable;
         }
 
@@ -92,16 +86,7 @@ namespace UnityEngine.UI {
 
         protected override void OnDisable() {
             s_Selectables.Remove(this);
-            m_HasSelection = false;
             base.OnDisable();
-        }
-
-        public virtual void OnSelect(BaseEventData eventData) {
-            m_HasSelection = true;
-        }
-
-        public virtual void OnDeselect(BaseEventData eventData) {
-            m_HasSelection = false;
         }
 
         public virtual void OnMove(AxisEventData eventData) {
@@ -128,19 +113,19 @@ namespace UnityEngine.UI {
             }
         }
 
-        public virtual Selectable FindSelectableOnLeft() {
+        internal Selectable FindSelectableOnLeft() {
             return FindNeighbour(m_Navigation.selectOnLeft, Navigation.Mode.Horizontal, new Vector3(-1f, 0f, 0f));
         }
 
-        public virtual Selectable FindSelectableOnRight() {
+        internal Selectable FindSelectableOnRight() {
             return FindNeighbour(m_Navigation.selectOnRight, Navigation.Mode.Horizontal, Vector3.right);
         }
 
-        public virtual Selectable FindSelectableOnUp() {
+        internal Selectable FindSelectableOnUp() {
             return FindNeighbour(m_Navigation.selectOnUp, Navigation.Mode.Vertical, Vector3.up);
         }
 
-        public virtual Selectable FindSelectableOnDown() {
+        internal Selectable FindSelectableOnDown() {
             return FindNeighbour(m_Navigation.selectOnDown, Navigation.Mode.Vertical, Vector3.down);
         }
 
@@ -242,8 +227,6 @@ namespace UnityEngine.UI {
         [SerializeField]
         private float m_MaxValue = 1f;
         [SerializeField]
-        private bool m_WholeNumbers;
-        [SerializeField]
         protected float m_Value;
         [SerializeField]
         private SliderEvent m_OnValueChanged = new SliderEvent();
@@ -263,13 +246,8 @@ namespace UnityEngine.UI {
             set { m_MaxValue = value; Set(m_Value); }
         }
 
-        public bool wholeNumbers {
-            get { return m_WholeNumbers; }
-            set { m_WholeNumbers = value; Set(m_Value); }
-        }
-
         public virtual float value {
-            get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+            get { return m_Value; }
             set { Set(value); }
         }
 
@@ -289,7 +267,7 @@ namespace UnityEngine.UI {
         }
 
         private float stepSize {
-            get { return m_WholeNumbers ? 1f : (m_MaxValue - m_MinValue) * 0.1f; }
+            get { return (m_MaxValue - m_MinValue) * 0.1f; }
         }
 
         private bool horizontal {
@@ -306,8 +284,7 @@ namespace UnityEngine.UI {
         }
 
         private float ClampValue(float input) {
-            float clamped = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            return m_WholeNumbers ? Mathf.Round(clamped) : clamped;
+            return Mathf.Clamp(input, m_MinValue, m_MaxValue);
         }
 
         protected virtual void Set(float input, bool sendCallback = true) {
