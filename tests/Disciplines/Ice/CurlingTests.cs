@@ -4,6 +4,7 @@ using SportGamesCollection.GameLogic;
 using SportGamesCollection.UI.GameUI.Curling;
 using UnityEngine;
 using Xunit;
+using static Tests.Disciplines.DisciplineStage;
 using static Tests.Disciplines.Ice.IceScene;
 using Phases = SportGamesCollection.UI.GameUI.Curling.GloballySharedActiveCurlingMatchData.Phases;
 
@@ -90,7 +91,7 @@ namespace Tests.Disciplines.Ice
                 throwLine.isTrigger = true;
                 throwLine.transform.position = new Vector3(0f, 0f, -17f);
             });
-            Load(discipline, players);
+            Load(discipline, players, 2000);
             var logic = (GameLogicModeCurling)BaseGameLogicMode.Instance;
 
             int humanThrows = 0, throws = 0;

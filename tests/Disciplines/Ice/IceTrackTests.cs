@@ -10,6 +10,7 @@ using SportGamesCollection.UI.GameUI.IcedTrackDriving;
 using SportGamesCollection.UI.GameUI.Luge;
 using UnityEngine;
 using Xunit;
+using static Tests.Disciplines.DisciplineStage;
 using static Tests.Disciplines.Ice.IceScene;
 
 namespace Tests.Disciplines.Ice
@@ -120,7 +121,7 @@ namespace Tests.Disciplines.Ice
                 finish = Trigger<BoxCollider>("Finish", start.transform);
                 Add<BobsledStartPoint>(start, p => { p.StartJumpingCollider = jump; p.RedLineCollider = redLine; p.FinishLineCollider = finish; });
             });
-            Load(discipline, players);
+            Load(discipline, players, 2000);
             var logic = (GameLogicModeIcedTrackDriving)BaseGameLogicMode.Instance;
             Assert.Equal(1f, Time.timeScale);
             var clicks = Clicks(ui.GameStartUI, ui.IntermediateResultUI, ui.BreakdownUI);
@@ -188,7 +189,7 @@ namespace Tests.Disciplines.Ice
                 finish = Trigger<BoxCollider>("Finish", start.transform);
                 Add<LugeStartPoint>(start, p => p.FinishLineCollider = finish);
             });
-            Load(discipline, players);
+            Load(discipline, players, 2000);
             var logic = (GameLogicModeIcedTrackDriving)BaseGameLogicMode.Instance;
             var clicks = Clicks(ui.GameStartUI, ui.IntermediateResultUI, ui.BreakdownUI);
 

@@ -22,7 +22,7 @@ namespace Tests.Disciplines.JumpsAndTargets
                 var texts = Stage.Many<TextMeshProUGUI>(4, "Text");
                 rows[i] = new ArcheryBreakdownUIController.RowDefinition
                 {
-                    RowRoot = Stage.Canvas("Row" + i), PlayerName = texts[0], PointsPerRound = Stage.Many<TextMeshProUGUI>(3, "Set"),
+                    RowRoot = DisciplineStage.Canvas("Row" + i), PlayerName = texts[0], PointsPerRound = Stage.Many<TextMeshProUGUI>(3, "Set"),
                     TotalPoints = texts[1], Rank = texts[2], RankHighlighted = texts[3], PlayerColors = new List<GameObject>(), TeamIcons = new List<GameObject>()
                 };
             }
@@ -38,7 +38,7 @@ namespace Tests.Disciplines.JumpsAndTargets
             a.Arrows = new GameObject[3];
             for (int i = 0; i < 3; i++)
             {
-                a.Arrows[i] = Stage.Canvas("Arrow" + i);
+                a.Arrows[i] = DisciplineStage.Canvas("Arrow" + i);
                 a.Arrows[i].transform.position = new Vector3(i * 5, 0, -5);
             }
             a.WorldTargetCenter.position = new Vector3(0, 1.3f, 70);
@@ -68,12 +68,12 @@ namespace Tests.Disciplines.JumpsAndTargets
                     Aiming(u.AimingUI);
                 });
             });
-            Stage.Load(discipline, players);
+            DisciplineStage.Load(discipline, players, 200);
             var aim = ui.AimingUI;
 
             // The human fires to start each arrow, then holds the aim on the wind-shifted target
             // marker and looses the arrow once the crosshair sits on it.
-            Stage.RunUntil(() => Stage.Standings.Rows[0].Points.Count == 1, 20000, f =>
+            DisciplineStage.RunUntil(() => DisciplineStage.Standings.Rows[0].Points.Count == 1, 20000, f =>
             {
                 if (ui.GameStartUI.CanvasRoot.activeSelf) ui.GameStartUI.ContinueButtonPressed();
                 if (ui.BreakdownUI.CanvasRoot.activeSelf) ui.BreakdownUI.ContinueButtonPressed();
@@ -82,13 +82,13 @@ namespace Tests.Disciplines.JumpsAndTargets
                 Rewired.ReInputHost.SetAxis(0, Action.AimHorizontal, aiming ? target.x : 0);
                 Rewired.ReInputHost.SetAxis(0, Action.AimVertical, aiming ? target.y : 0);
                 bool onTarget = (aim.Crosshair.localPosition - target).magnitude < 0.02f;
-                Stage.Hold(Action.Shoot, f % 2 == 0 && (!aiming || onTarget));
+                DisciplineStage.Hold(Action.Shoot, f % 2 == 0 && (!aiming || onTarget));
             });
 
             var human = (ArcheryPlayerState)logic.PlayerStates[0];
             Assert.All(human.sets, s => Assert.Equal(new[] { 10, 10, 10 }, s.shotPoints));
             Assert.All(logic.PlayerStates, s => Assert.All(((ArcheryPlayerState)s).sets, set => Assert.DoesNotContain(-1, set.shotPoints)));
-            Assert.Equal(new[] { 5, 1, 2, 3 }, players.Select(p => Stage.Standings.Rows.First(r => r.Player == p).Points[0]));
+            Assert.Equal(new[] { 5, 1, 2, 3 }, players.Select(p => DisciplineStage.Standings.Rows.First(r => r.Player == p).Points[0]));
         }
 
         [Fact]

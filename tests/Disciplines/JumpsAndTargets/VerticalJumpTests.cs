@@ -22,7 +22,7 @@ namespace Tests.Disciplines.JumpsAndTargets
             for (int i = 0; i < rows.Length; i++)
                 rows[i] = new VerticalJumpBreakdownUIController.RowDefinition
                 {
-                    RowRoot = Stage.Canvas("Row" + i), PlayerName = Stage.Many<TextMeshProUGUI>(1, "Name")[0],
+                    RowRoot = DisciplineStage.Canvas("Row" + i), PlayerName = Stage.Many<TextMeshProUGUI>(1, "Name")[0],
                     Heights = Stage.Many<TextMeshProUGUI>(attempts, "Height"), PlayerColors = new List<GameObject>(), TeamIcons = new List<GameObject>(),
                     Rank = Stage.Many<TextMeshProUGUI>(1, "Rank")[0], RankHighlighted = Stage.Many<TextMeshProUGUI>(1, "RankHi")[0]
                 };
@@ -46,9 +46,9 @@ namespace Tests.Disciplines.JumpsAndTargets
             Transform carriage, float window, bool jumpThisAttempt, int reactAction, bool react)
         {
             if (panels.Any(p => p.activeSelf)) continueAll();
-            Stage.Hold(Action.Accelerate, inrun.CanvasRoot.activeSelf && frame % 2 == 0);
-            Stage.Hold(Action.JumpUp, jumpThisAttempt && carriage.position.z >= window + 0.5f && carriage.position.z < window + 3f);
-            Stage.Hold(reactAction, react);
+            DisciplineStage.Hold(Action.Accelerate, inrun.CanvasRoot.activeSelf && frame % 2 == 0);
+            DisciplineStage.Hold(Action.JumpUp, jumpThisAttempt && carriage.position.z >= window + 0.5f && carriage.position.z < window + 3f);
+            DisciplineStage.Hold(reactAction, react);
         }
 
         [Fact]
@@ -74,20 +74,20 @@ namespace Tests.Disciplines.JumpsAndTargets
                         { ActionQTEUp = Action.HighJumpReactUp, ActionQTEDown = Action.HighJumpReactDown, ActionQTELeft = Action.HighJumpReactLeft, ActionQTERight = Action.HighJumpReactRight };
                 });
             });
-            Stage.Load(discipline, players);
+            DisciplineStage.Load(discipline, players, 200);
             var human = (VerticalJumpPlayerState)logic.PlayerStates[0];
             var j = ui.JumpingUI;
             var panels = new[] { ui.GameStartUI.CanvasRoot, j.ChooseHeightUI.CanvasRoot, ui.BreakdownUI.CanvasRoot };
             System.Action next = () => { ui.GameStartUI.ContinueButtonPressed(); j.ChooseHeightUI.ContinueButtonPressed(); ui.BreakdownUI.ContinueButtonPressed(); };
 
             // The human leaves out the take-off on the second attempt: a foul.
-            Stage.RunUntil(() => Stage.Standings.Rows[0].Points.Count == 1, 20000,
+            DisciplineStage.RunUntil(() => DisciplineStage.Standings.Rows[0].Points.Count == 1, 20000,
                 f => Human(f, panels, next, j.InrunUI, j.AthleteCarriage, 29, human.attemptIndex != 1, 0, false));
 
             Assert.Equal(new[] { 170, 0, 170, 170, 170 }, human.attempts);
             Assert.Equal(1, human.Fouls);
             Assert.All(logic.PlayerStates, s => Assert.DoesNotContain(-1, ((VerticalJumpPlayerState)s).attempts));
-            Assert.Equal(new[] { 1, 2, 3, 5 }, players.Select(p => Stage.Standings.Rows.First(r => r.Player == p).Points[0]));
+            Assert.Equal(new[] { 1, 2, 3, 5 }, players.Select(p => DisciplineStage.Standings.Rows.First(r => r.Player == p).Points[0]));
         }
 
         [Fact]
@@ -112,7 +112,7 @@ namespace Tests.Disciplines.JumpsAndTargets
                     j.MapReleaseTimeToTension = AnimationCurve.Linear(0, 0, 1, 1);
                 });
             });
-            Stage.Load(discipline, players);
+            DisciplineStage.Load(discipline, players, 200);
             var human = (VerticalJumpPlayerState)logic.PlayerStates[0];
             var j = ui.JumpingUI;
             var panels = new[] { ui.GameStartUI.CanvasRoot, j.ChooseHeightUI.CanvasRoot, ui.BreakdownUI.CanvasRoot };
@@ -120,13 +120,13 @@ namespace Tests.Disciplines.JumpsAndTargets
 
             // The pole is let go high in its tension window, except on the fourth attempt, where
             // it is never let go: a late release, a foul.
-            Stage.RunUntil(() => Stage.Standings.Rows[0].Points.Count == 1, 20000,
+            DisciplineStage.RunUntil(() => DisciplineStage.Standings.Rows[0].Points.Count == 1, 20000,
                 f => Human(f, panels, next, j.InrunUI, j.AthleteCarriage, 114, true, Action.QuickActionA,
                     human.attemptIndex != 3 && j.ReleasePoleQTE.Animator.GetFloat("ThrowPoint") >= 0.85f && f % 2 == 0));
 
             Assert.Equal(new[] { 400, 400, 400, 0, 400 }, human.attempts);
             Assert.Equal(1, human.Fouls);
-            Assert.Equal(new[] { 1, 2, 3, 5 }, players.Select(p => Stage.Standings.Rows.First(r => r.Player == p).Points[0]));
+            Assert.Equal(new[] { 1, 2, 3, 5 }, players.Select(p => DisciplineStage.Standings.Rows.First(r => r.Player == p).Points[0]));
         }
 
         /// <summary>Gives the upper bound of the first range asked for, the lower bound after that.</summary>
@@ -170,10 +170,10 @@ namespace Tests.Disciplines.JumpsAndTargets
             var players = heights.Select((h, i) => new BaseGameLogicMode.PlayerDescription { Name = "P" + i }).ToArray();
             Time.timeScale = 0;
             logic.BeginInitialization(players);
-            Stage.RunUntil(() => logic.IsInitialized, 50);
+            DisciplineStage.RunUntil(() => logic.IsInitialized, 50);
             Time.timeScale = 1;
             logic.BeginGame();
-            Stage.RunUntil(() => completed, 200);
+            DisciplineStage.RunUntil(() => completed, 200);
 
             Assert.Equal(new[] { 3, 4, 2, 5 }, logic.PlayerStates.Select(s => ((VerticalJumpPlayerState)s).Fouls));
             DisciplineResult result = Standings.Of(logic);

@@ -30,7 +30,7 @@ namespace Tests.Disciplines.JumpsAndTargets
                 {
                     u.BreakdownUI.RowDefinitions = Enumerable.Range(0, 4).Select(i => new WeightliftingBreakdownUIController.RowDefinition
                     {
-                        RowRoot = Stage.Canvas("Row" + i), PlayerName = Stage.Many<TextMeshProUGUI>(1, "Name")[0], BestResult = Stage.Many<TextMeshProUGUI>(1, "Best")[0],
+                        RowRoot = DisciplineStage.Canvas("Row" + i), PlayerName = Stage.Many<TextMeshProUGUI>(1, "Name")[0], BestResult = Stage.Many<TextMeshProUGUI>(1, "Best")[0],
                         Rank = Stage.Many<TextMeshProUGUI>(1, "Rank")[0], RankHighlighted = Stage.Many<TextMeshProUGUI>(1, "RankHi")[0],
                         PlayerColors = new List<GameObject>(), TeamIcons = new List<GameObject>()
                     }).ToArray();
@@ -40,7 +40,7 @@ namespace Tests.Disciplines.JumpsAndTargets
                     u.HoldOverTimeUI.Indicators = Stage.Many<RectTransform>(2, "Indicator");
                 });
             });
-            Stage.Load(discipline, players);
+            DisciplineStage.Load(discipline, players, 200);
             var human = (WeightliftingPlayerState)logic.PlayerStates[0];
             var timing = ui.TimedPressUI.Animator;
             int chosenFor = -1;
@@ -49,7 +49,7 @@ namespace Tests.Disciplines.JumpsAndTargets
             // The human asks for 30 kg more on each attempt, mashes to build and keep strength,
             // holds both arms, and presses in the timing window, except on the second attempt,
             // where the press comes far too early: a failed lift.
-            Stage.RunUntil(() => Stage.Standings.Rows[0].Points.Count == 1, 20000, f =>
+            DisciplineStage.RunUntil(() => DisciplineStage.Standings.Rows[0].Points.Count == 1, 20000, f =>
             {
                 if (human.BestLiftedWeight != bests.Last()) bests.Add(human.BestLiftedWeight);
                 if (ui.GameStartUI.CanvasRoot.activeSelf) ui.GameStartUI.ContinueButtonPressed();
@@ -62,14 +62,14 @@ namespace Tests.Disciplines.JumpsAndTargets
                 }
                 bool timed = timing.GetBool("Enabled");
                 float pressAt = human.AttemptIndex == 1 ? 0.3f : 0.85f;
-                Stage.Hold(Action.WeightliftingPowerUp, f % 2 == 0 && (!timed || timing.GetFloat("ThrowPoint") >= pressAt));
-                Stage.Hold(Action.WeightliftingHoldLeft, true);
-                Stage.Hold(Action.WeightliftingHoldRight, true);
+                DisciplineStage.Hold(Action.WeightliftingPowerUp, f % 2 == 0 && (!timed || timing.GetFloat("ThrowPoint") >= pressAt));
+                DisciplineStage.Hold(Action.WeightliftingHoldLeft, true);
+                DisciplineStage.Hold(Action.WeightliftingHoldRight, true);
             });
 
             Assert.Equal(new[] { 0, 100, 160 }, bests.Append(human.BestLiftedWeight).Distinct());
             Assert.Equal(new[] { 160, 170, 179, 173 }, logic.PlayerStates.Select(s => ((WeightliftingPlayerState)s).BestLiftedWeight));
-            Assert.Equal(new[] { 1, 2, 5, 3 }, players.Select(p => Stage.Standings.Rows.First(r => r.Player == p).Points[0]));
+            Assert.Equal(new[] { 1, 2, 5, 3 }, players.Select(p => DisciplineStage.Standings.Rows.First(r => r.Player == p).Points[0]));
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Reflection;
 using SportGamesCollection;
 using SportGamesCollection.Audio;
 using SportGamesCollection.Camera;
-using SportGamesCollection.Character;
 using SportGamesCollection.Discipline;
 using SportGamesCollection.GameLogic;
 using SportGamesCollection.GameLogic.Running;
@@ -13,25 +12,12 @@ using SportGamesCollection.UI;
 using SportGamesCollection.UI.GameUI;
 using SportGamesCollection.UI.GameUI.Common;
 using SportGamesCollection.UI.GameUI.Running;
-using SportGamesCollection.UI.RewiredExt;
 using UnityEngine;
 using UnityEngine.Events;
+using static Tests.Disciplines.DisciplineStage;
 
 namespace Tests.Disciplines.Running
 {
-    // Plays the fade animation's part: the fader's Animator would raise its "is opaque" /
-    // "is transparent" events once the fade count is above / back at zero.
-    internal class FadeAnimation : MonoBehaviour
-    {
-        public ScreenFader Fader;
-
-        private void Update()
-        {
-            if (Fader.StateMachine.GetInteger("FadingOperations") > 0) Fader.AnimationEventIsOpaque();
-            else Fader.AnimationEventIsTransparent();
-        }
-    }
-
     /// <summary>
     /// Builds what a running discipline's scene (and the persistent UI scene) holds, as plain
     /// GameObjects with the game's components, and plays the loader's part.
@@ -59,18 +45,16 @@ namespace Tests.Disciplines.Running
             var pam = Inactive("PersistentApplicationManager").AddComponent<PersistentApplicationManager>();
             PersistentApplicationManager.Instance = pam;
             var fader = Inactive("ScreenFader");
-            var screenFader = fader.AddComponent<ScreenFader>();
-            screenFader.StateMachine = fader.AddComponent<Animator>();
-            fader.AddComponent<FadeAnimation>().Fader = screenFader;
+            AddFader(fader);
             fader.SetActive(true);
             Filled<CrowdNoise>("Crowd");
             New<SGAchievementUnlocker>("AchievementUnlocker");
             ProfileManager.CreateInstance();
             ProfileManager.Instance.CurrentProfile = new Profile();
             New<AudioOptions>("AudioOptions").MainAudioMixer = new UnityEngine.Audio.AudioMixer();
-            var uiInput = Inactive("UIInput").AddComponent<UIInputController>();
-            uiInput.CurrentEventSystem = new GameObject("EventSystem").AddComponent<RewiredStandaloneInputModuleExtended>();
-            uiInput.gameObject.SetActive(true);
+            var uiInput = Inactive("UIInput");
+            AddUIInput(uiInput, new GameObject("EventSystem"));
+            uiInput.SetActive(true);
             var uiController = Inactive("UIController").AddComponent<UIController>();
             uiController.SplitScreen = Filled<SplitScreenController>("SplitScreen");
             uiController.gameObject.SetActive(true);
@@ -127,10 +111,8 @@ namespace Tests.Disciplines.Running
             configure?.Invoke(logic, ui);
             ui.gameObject.SetActive(true);
 
-            var athlete = Inactive("AthletePrefab");
-            athlete.AddComponent<Animator>();
-            var character = ScriptableObject.CreateInstance<CharacterTypeB>();
-            character.ListOfDisciplineAthletes = new[] { new CharacterTypeB.DisciplineAthletes { Discipline = ScriptableObject.CreateInstance<TDiscipline>(), AthletePrefab = athlete } };
+            var athlete = AthletePrefab("AthletePrefab");
+            var character = Character(ScriptableObject.CreateInstance<TDiscipline>(), athlete);
             var players = new BaseGameLogicMode.PlayerDescription[4];
             for (int i = 0; i < 4; i++)
                 players[i] = new BaseGameLogicMode.PlayerDescription { Character = character, IsComputer = i >= humans, ComputerStrength = 0.25f * i, ControllingReWiredPlayerId = i, Name = "P" + i, Flag = i, Icon = i };
@@ -140,25 +122,10 @@ namespace Tests.Disciplines.Running
         /// <summary>The loader's part: initialization with time frozen, then time runs again.</summary>
         public void Load()
         {
-            Time.timeScale = 0;
-            Logic.BeginInitialization(Players);
-            for (int i = 0; i < 100 && !Logic.IsInitialized; i++) EngineHost.Step();
-            Time.timeScale = 1;
+            Initialize(Logic, Players);
             // The start screen ignores presses during its first second.
             for (int i = 0; i < 90; i++) EngineHost.Step();
             Ui.GameStartUI.ContinueButtonPressed();
-        }
-
-        /// <summary>Steps frames, calling perFrame before each, until done or the limit.</summary>
-        public bool RunUntil(Func<bool> done, Action<int> perFrame, int maxFrames)
-        {
-            for (int frame = 0; frame < maxFrames; frame++)
-            {
-                if (done()) return true;
-                perFrame?.Invoke(frame);
-                EngineHost.Step();
-            }
-            return done();
         }
 
         public bool BreakdownShown => Ui.BreakdownUI.CanvasRoot.activeSelf;
@@ -212,13 +179,6 @@ namespace Tests.Disciplines.Running
             var made = child.AddComponent(t);
             if (t.Assembly == typeof(BaseGameLogicMode).Assembly) Fill(made, depth + 1);
             return made;
-        }
-
-        private static GameObject Inactive(string name)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            return go;
         }
 
         private static T Filled<T>(string name) where T : Component

@@ -32,8 +32,8 @@ namespace Tests.Disciplines.Running
             bool went = false;
             logic.OnGo.AddListener(() => went = true);
             // The human mashes the sprint button from the gun on: pressed every third frame.
-            Assert.True(scene.RunUntil(() => scene.BreakdownShown,
-                f => Rewired.ReInputHost.SetButton(0, RunningScene.SprintAction, went && f % 3 == 0), 20000));
+            Assert.True(DisciplineStage.StepUntil(() => scene.BreakdownShown, 20000,
+                f => DisciplineStage.Hold(RunningScene.SprintAction, went && f % 3 == 0), 1f / 60f));
 
             Assert.All(logic.PlayerStates, s => Assert.True(((BaseGameLogicModeRunning.BaseRunningPlayerState)s).Finished));
             // The breakdown ranks come from the DisciplineResult (low time is best): the mashing
@@ -53,8 +53,8 @@ namespace Tests.Disciplines.Running
             logic.OnGo.AddListener(() => gos++);
             // The human mashes before every gun: the first false start restarts the race, the
             // second disqualifies, and the computers then run it alone.
-            Assert.True(scene.RunUntil(() => scene.BreakdownShown,
-                f => Rewired.ReInputHost.SetButton(0, RunningScene.SprintAction, f % 3 == 0), 20000));
+            Assert.True(DisciplineStage.StepUntil(() => scene.BreakdownShown, 20000,
+                f => DisciplineStage.Hold(RunningScene.SprintAction, f % 3 == 0), 1f / 60f));
 
             Assert.Equal(2, falseStarts);
             Assert.Equal(1, gos);
@@ -126,11 +126,11 @@ namespace Tests.Disciplines.Running
                 if (player == 0 && info == RunningHurdlesPlayerState.JumpInfo.Fail) failed++;
             });
             // The human sprints while stamina lasts and jumps once inside a hurdle's best zone.
-            Assert.True(scene.RunUntil(() => scene.BreakdownShown, f =>
+            Assert.True(DisciplineStage.StepUntil(() => scene.BreakdownShown, 10000, f =>
             {
-                Rewired.ReInputHost.SetButton(0, RunningScene.SprintAction, went && human.Stamina > 0.3f);
-                Rewired.ReInputHost.SetButton(0, Jump, human.CanJump && NextHurdleWithin(human.Distance, 1.4f));
-            }, 10000));
+                DisciplineStage.Hold(RunningScene.SprintAction, went && human.Stamina > 0.3f);
+                DisciplineStage.Hold(Jump, human.CanJump && NextHurdleWithin(human.Distance, 1.4f));
+            }, 1f / 60f));
 
             Assert.Equal(0, failed);
             Assert.True(perfect > 0);
@@ -162,11 +162,11 @@ namespace Tests.Disciplines.Running
             bool went = false;
             logic.OnGo.AddListener(() => went = true);
             // The human holds "ready" until the gun, then sprints while stamina lasts.
-            Assert.True(scene.RunUntil(() => scene.BreakdownShown, f =>
+            Assert.True(DisciplineStage.StepUntil(() => scene.BreakdownShown, 10000, f =>
             {
-                Rewired.ReInputHost.SetButton(0, ReadyAction, !went);
-                Rewired.ReInputHost.SetButton(0, RunningScene.SprintAction, went && human.Stamina > 0.3f);
-            }, 10000));
+                DisciplineStage.Hold(ReadyAction, !went);
+                DisciplineStage.Hold(RunningScene.SprintAction, went && human.Stamina > 0.3f);
+            }, 1f / 60f));
 
             Assert.Matches("^P0#1 P[1-3]#2 P[1-3]#3 P[1-3]#4$", string.Join(" ", scene.BreakdownRanks()));
         }
@@ -202,20 +202,20 @@ namespace Tests.Disciplines.Running
             int perfectHandovers = 0;
             // The human mashes from the gun and, at each handover, presses the shown direction
             // when the timing marker reaches its mark.
-            Assert.True(scene.RunUntil(() => scene.BreakdownShown, f =>
+            Assert.True(DisciplineStage.StepUntil(() => scene.BreakdownShown, 20000, f =>
             {
-                Rewired.ReInputHost.SetButton(0, RunningScene.SprintAction, went && f % 3 == 0);
+                DisciplineStage.Hold(RunningScene.SprintAction, went && f % 3 == 0);
                 if (qte == null) qte = Object.FindObjectOfType<RunningRelayQualityQTEUIController>();
                 if (qte == null) return;
                 bool shown = qte.Animator.GetBool("Enabled");
                 float marker = qte.Animator.GetFloat("ThrowPoint");
                 int[] actions = { 10, 12, 13, 11 }; // Variant order: Up, Down, Left, Right
                 for (int v = 0; v < 4; v++)
-                    Rewired.ReInputHost.SetButton(0, actions[v], shown && v == qte.Animator.GetInteger("Variant") && marker >= 0.985f);
+                    DisciplineStage.Hold(actions[v], shown && v == qte.Animator.GetInteger("Variant") && marker >= 0.985f);
                 // The comment's animation would consume its trigger.
                 var perfect = qte.GetComponent<RunningRelayQTEResultController>().Perfect.Animator;
                 if (perfect.GetBool("Enable")) { perfectHandovers++; perfect.ResetTrigger("Enable"); }
-            }, 20000));
+            }, 1f / 60f));
 
             Assert.True(perfectHandovers > 0);
             Assert.Matches("^P0#1 P[1-3]#2 P[1-3]#3 P[1-3]#4$", string.Join(" ", scene.BreakdownRanks()));

@@ -5,6 +5,7 @@ using SportGamesCollection.UI;
 using SportGamesCollection.UI.GameUI.SkiJump;
 using UnityEngine;
 using Xunit;
+using static Tests.Disciplines.DisciplineStage;
 using static Tests.Disciplines.Skiing.SkiScene;
 using Act = SportGamesCollection.RewiredConsts.Action;
 using Phases = SportGamesCollection.UI.GameUI.SkiJump.SkiJumpCharReset.Skier.Phases;
@@ -48,12 +49,11 @@ namespace Tests.Disciplines.Skiing
             reset.OutOfFlightPoseTimeDiff = 0.5f; reset.TimeTillFoul = 1f; reset.StartWindStrengthMax = 1;
             reset.gameObject.SetActive(true);
 
-            var athlete = Inactive("Jumper");
-            athlete.AddComponent<Animator>();
+            var athlete = AthletePrefab("Jumper");
             athlete.AddComponent<Rigidbody>();
             var c = Wire(athlete.AddComponent<SkiJumpPlayerControls>());
             c.StartId = Act.Start; c.SteerId = Act.Steer; c.StartCountdown = 5f; c.PushFromBarCountdown = 5f;
-            var discipline = ScriptableObject.CreateInstance(typeof(SkiJumpUIController).Assembly.GetType("SportGamesCollection.Discipline.SkiJumpDescription")); // internal to the game
+            var discipline = (SportGamesCollection.Discipline.DisciplineDescription)ScriptableObject.CreateInstance(typeof(SkiJumpUIController).Assembly.GetType("SportGamesCollection.Discipline.SkiJumpDescription")); // internal to the game
             var character = Character(discipline, athlete);
             hill.Logic = new GameObject("GameLogic").AddComponent<GameLogicModeSkiJump>();
 
@@ -85,7 +85,7 @@ namespace Tests.Disciplines.Skiing
             Assert.False(LoadingScreen.IsLoading);
             int pulse = 0, frames = 0;
             Phases last = Phases.None;
-            Until(() => LoadingScreen.IsLoading, 20000, () => {
+            RunUntil(() => LoadingScreen.IsLoading, 20000, () => {
                 var ui = hill.UI;
                 if (ui.GameStartUI.CanvasRoot.activeSelf) ui.GameStartUI.ContinueButtonPressed();
                 if (ui.IntermediateUI.CanvasRoot.activeSelf) ui.IntermediateUI.ContinueButtonPressed();
@@ -93,14 +93,14 @@ namespace Tests.Disciplines.Skiing
                 var s = SkiJumpCharReset.Skier.CurrentSkier;
                 if (s.CurrentPhase != last) { last = s.CurrentPhase; frames = 0; }
                 frames++;
-                if (pulse > 0) { if (--pulse == 1) Button(Act.Start, false); return; }
+                if (pulse > 0) { if (--pulse == 1) Hold(Act.Start, false); return; }
                 bool tap = false;
                 switch (s.CurrentPhase)
                 {
                     case Phases.PreStart: tap = frames == 20; break;
                     case Phases.Start:
-                        if (frames == 2) Button(Act.Start, true);
-                        if (frames > 2 && s.PushStrength >= 0.9f) { Button(Act.Start, false); pulse = 1; }
+                        if (frames == 2) Hold(Act.Start, true);
+                        if (frames > 2 && s.PushStrength >= 0.9f) { Hold(Act.Start, false); pulse = 1; }
                         break;
                     case Phases.InRun: if (frames == 30) Send(hill.Controls, "OnTriggerEnter", hill.JumpZone); break;
                     case Phases.Jump:
@@ -118,7 +118,7 @@ namespace Tests.Disciplines.Skiing
                         }
                         break;
                 }
-                if (tap) { Button(Act.Start, true); pulse = 2; }
+                if (tap) { Hold(Act.Start, true); pulse = 2; }
             }, 0.02f);
             LoadingScreen.FinishLoading("UnloadDiscipline");
         }

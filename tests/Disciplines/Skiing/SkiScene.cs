@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Rewired;
 using SportGamesCollection;
 using SportGamesCollection.Character;
 using SportGamesCollection.GameLogic;
@@ -9,27 +8,15 @@ using SportGamesCollection.UI;
 using SportGamesCollection.UI.GameUI.Common;
 using SportGamesCollection.UI.GameUI.Downhill;
 using SportGamesCollection.UI.GameUI.Skiing;
-using SportGamesCollection.UI.RewiredExt;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.Disciplines.DisciplineStage;
 using Act = SportGamesCollection.RewiredConsts.Action;
 
 namespace Tests.Disciplines.Skiing
 {
-    // The fade animation's two animation events, as the fader's Animator controller raises them:
-    // opaque while fade operations are counted, transparent when none are.
-    public class FadeAnimationEvents : MonoBehaviour
-    {
-        void Update()
-        {
-            var fader = GetComponent<ScreenFader>();
-            if (fader.StateMachine.GetInteger("FadingOperations") > 0) fader.AnimationEventIsOpaque();
-            else fader.AnimationEventIsTransparent();
-        }
-    }
-
     // The objects the ski scenes and the persistent scene hold around a discipline, created as
     // plain GameObjects with the game's components.
     public static class SkiScene
@@ -38,23 +25,19 @@ namespace Tests.Disciplines.Skiing
 
         public static void Common()
         {
-            ReInputHost.Initialize(2);
-            ReInputHost.AddAction(Act.UIPause, "UIPause");
+            Actions(2, "UIPause");
 
             var fader = Inactive("ScreenFader");
-            fader.AddComponent<ScreenFader>().StateMachine = fader.AddComponent<Animator>();
-            fader.AddComponent<FadeAnimationEvents>();
+            AddFader(fader);
             fader.SetActive(true);
 
             var ui = Inactive("UIInput");
-            ui.AddComponent<UIInputController>().CurrentEventSystem = ui.AddComponent<RewiredStandaloneInputModuleExtended>();
+            AddUIInput(ui);
             ui.SetActive(true);
             new GameObject("Achievements").AddComponent<WGAchievementUnlocker>();
             // The persistent manager is held but does not start the application (its Start loads the
             // world and menus); it stands as the Instance the discipline scenes call.
-            var pam = new GameObject("PersistentApplicationManager").AddComponent<PersistentApplicationManager>();
-            pam.enabled = false;
-            PersistentApplicationManager.Instance = pam;
+            KeepSessionManager(new GameObject("PersistentApplicationManager").AddComponent<PersistentApplicationManager>());
         }
 
         public class Race
@@ -92,10 +75,9 @@ namespace Tests.Disciplines.Skiing
             reset.startLight.AddComponent<Animator>();
             reset.gameObject.SetActive(true);
 
-            var athlete = Inactive("Skier");
-            athlete.AddComponent<Animator>();
+            var athlete = AthletePrefab("Skier");
             athlete.AddComponent<Rigidbody>();
-            ScriptableObject discipline;
+            SportGamesCollection.Discipline.DisciplineDescription discipline;
             if (slalom)
             {
                 var c = Wire(athlete.AddComponent<SlalomPlayerControls>());
@@ -158,35 +140,27 @@ namespace Tests.Disciplines.Skiing
             Assert.False(LoadingScreen.IsLoading);
             bool held = false;
             int onTrack = 0, attempt = 0;
-            Until(() => LoadingScreen.IsLoading, maxFrames, () => {
+            RunUntil(() => LoadingScreen.IsLoading, maxFrames, () => {
                 if (race.Intro.CanvasRoot.activeSelf) race.Intro.ContinueButtonPressed();
                 if (race.Intermediate.CanvasRoot.activeSelf) race.Intermediate.ContinueButtonPressed();
                 if (race.Breakdown.CanvasRoot.activeSelf) race.Breakdown.ContinueButtonPressed();
                 var s = SkiingCharReset.Skier.CurrentSkier;
                 if (s == null) return;
-                if (s.Ready && !s.OpenGate && !held) { Button(Act.Start, true); held = true; }
-                else if (s.OpenGate && held) { Button(Act.Start, false); held = false; onTrack = 0; attempt++; }
+                if (s.Ready && !s.OpenGate && !held) { Hold(Act.Start, true); held = true; }
+                else if (s.OpenGate && held) { Hold(Act.Start, false); held = false; onTrack = 0; attempt++; }
                 else if (s.OpenGate && !held && !s.StopTimer)
                 {
                     onTrack++;
                     if (onTrack == framesToFinish / 2) onCourse?.Invoke(race, attempt);
                     if (onTrack == framesToFinish) Send(race.Controls, "OnTriggerEnter", race.Finish);
                 }
-            });
+            }, 1f / 60f);
             LoadingScreen.FinishLoading("UnloadDiscipline");
         }
 
         public static void Send(MonoBehaviour target, string message, object arg)
         {
             target.GetType().GetMethod(message).Invoke(target, new[] { arg });
-        }
-
-        public static GameObject Inactive(string name, Transform parent = null)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            if (parent != null) go.transform.SetParent(parent, false);
-            return go;
         }
 
         public static GameObject Child(string name, Transform parent)
@@ -196,46 +170,12 @@ namespace Tests.Disciplines.Skiing
             return go;
         }
 
-        public static CharacterTypeB Character(ScriptableObject discipline, GameObject athletePrefab)
-        {
-            var c = ScriptableObject.CreateInstance<CharacterTypeB>();
-            c.ListOfDisciplineAthletes = new[] {
-                new CharacterTypeB.DisciplineAthletes { Discipline = (SportGamesCollection.Discipline.DisciplineDescription)discipline, AthletePrefab = athletePrefab }
-            };
-            return c;
-        }
-
         public static BaseGameLogicMode.PlayerDescription Player(string name, CharacterTypeB c, bool computer, int flag)
         {
             return new BaseGameLogicMode.PlayerDescription {
                 Name = name, Character = c, IsComputer = computer, ComputerStrength = 0.5f,
                 ControllingReWiredPlayerId = computer ? 1 : Human, Flag = flag, Icon = flag
             };
-        }
-
-        // The loader's part: initialise with time frozen, then let time run.
-        public static void Initialize(BaseGameLogicMode logic, params BaseGameLogicMode.PlayerDescription[] players)
-        {
-            Time.timeScale = 0f;
-            logic.BeginInitialization(players);
-            Until(() => logic.IsInitialized, 100);
-            Time.timeScale = 1f;
-        }
-
-        public static void Until(Func<bool> done, int maxFrames, Action eachFrame = null, float dt = 1f / 60f)
-        {
-            for (int i = 0; i < maxFrames; i++)
-            {
-                if (done()) return;
-                eachFrame?.Invoke();
-                EngineHost.Step(dt);
-            }
-            Assert.True(done(), "not reached within " + maxFrames + " frames");
-        }
-
-        public static void Button(int actionId, bool pressed)
-        {
-            ReInputHost.SetButton(Human, actionId, pressed);
         }
 
         // Fills a screen controller's unset scene references as its prefab holds them: panels

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Rewired;
 using SportGamesCollection;
 using SportGamesCollection.Audio;
 using SportGamesCollection.Character;
@@ -13,10 +12,8 @@ using SportGamesCollection.Profile;
 using SportGamesCollection.UI;
 using SportGamesCollection.UI.GameUI;
 using SportGamesCollection.UI.Menus;
-using SportGamesCollection.UI.RewiredExt;
 using UnityEngine;
 using UnityEngine.UI;
-using VALTERO.Tools;
 using Xunit;
 using Action = SportGamesCollection.RewiredConsts.Action;
 
@@ -45,23 +42,17 @@ namespace Tests.Disciplines.Throws
         {
             Fresh.Start();
             Application.logMessageReceived += OnLog;
-            ReInputHost.Initialize(1);
-            ReInputHost.AddAction(Action.UISubmit, "UISubmit");
-            ReInputHost.AddAction(Action.UICancel, "UICancel");
-            ReInputHost.AddAction(Action.UIHorizontal, "UIHorizontal");
-            ReInputHost.AddAction(Action.UIVertical, "UIVertical");
-            ReInputHost.AddAction(Action.UIPause, "UIPause");
+            DisciplineStage.Actions(1, "UISubmit", "UICancel", "UIHorizontal", "UIVertical", "UIPause");
 
             // The session manager's own start-up (profile, menus) is kept off; it only runs the
             // discipline and takes its result.
-            var app = new GameObject("App").AddComponent<PersistentApplicationManager>();
-            app.enabled = false;
-            PersistentApplicationManager.Instance = app;
-            var input = new GameObject("EventSystem");
-            input.SetActive(false);
-            input.AddComponent<UIInputController>().CurrentEventSystem = input.AddComponent<RewiredStandaloneInputModuleExtended>();
+            var app = DisciplineStage.KeepSessionManager(new GameObject("App").AddComponent<PersistentApplicationManager>());
+            var input = DisciplineStage.Inactive("EventSystem");
+            DisciplineStage.AddUIInput(input);
             input.SetActive(true);
-            Build<ScreenFader>("Fader", null, fader => fader.gameObject.AddComponent<FadeAnimation>().Fader = fader);
+            var fader = DisciplineStage.Inactive("Fader");
+            DisciplineStage.AddFader(fader);
+            fader.SetActive(true);
             Build<CrowdNoise>("Crowd", null, null);
             Build<SGAchievementUnlocker>("Achievements", null, null);
             Build<MusicManager>("Music", null, null);
@@ -76,20 +67,16 @@ namespace Tests.Disciplines.Throws
             ui.SetActive(true);
             Player = new GameObject("Human").AddComponent<Human>();
 
-            var prefab = new GameObject("AthletePrefab");
-            prefab.SetActive(false);
-            prefab.AddComponent<Animator>();
+            var prefab = DisciplineStage.AthletePrefab("AthletePrefab");
             athlete?.Invoke(prefab);
-            var character = ScriptableObject.CreateInstance<CharacterTypeB>();
+            var character = DisciplineStage.Character(description, prefab);
             character.CharacterGender = CharacterTypeB.Gender.Female;
-            character.ListOfDisciplineAthletes = new[] { new CharacterTypeB.DisciplineAthletes { Discipline = description, AthletePrefab = prefab } };
             Players.Add(new BaseGameLogicMode.PlayerDescription { Character = character, Name = "P1" });
             for (int i = 0; i < computerStrengths.Length; i++)
                 Players.Add(new BaseGameLogicMode.PlayerDescription { Character = character, Name = "COM" + (i + 1), IsComputer = true, ComputerStrength = computerStrengths[i], Flag = i + 1, Icon = i + 1 });
 
             // The discipline's scene holds the game logic and the screen controller with its panels.
-            var sceneReference = new SerializableSceneReference();
-            typeof(SerializableSceneReference).GetField("scenePath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sceneReference, "Assets/Scenes/" + typeof(TLogic).Name + ".unity");
+            var sceneReference = DisciplineStage.SceneRef("Assets/Scenes/" + typeof(TLogic).Name + ".unity");
             ((SingleSceneDisciplineDescription)description).SceneAsset = sceneReference;
             EngineHost.SetSceneContent(sceneReference.ScenePath, scene => {
                 Logic = new GameObject("GameLogic").AddComponent<TLogic>();
@@ -114,12 +101,11 @@ namespace Tests.Disciplines.Throws
         /// </summary>
         public void PlayToStandings(int maxFrames = 40000)
         {
-            for (int frame = 0; frame < maxFrames && !Standings.Root.activeSelf; frame++)
+            DisciplineStage.StepUntil(() => Standings.Root.activeSelf, maxFrames, frame =>
             {
-                EngineHost.Step();
                 if (States == null && Logic != null && Logic.IsInitialized)
                     States = Logic.PlayerStates;
-            }
+            }, 1f / 60f);
             Application.logMessageReceived -= OnLog;
             Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
             Assert.True(Standings.Root.activeSelf, "the standings screen did not open");
@@ -255,23 +241,6 @@ namespace Tests.Disciplines.Throws
     }
 
     /// <summary>
-    /// The fader's animation: opaque once fades are asked for, transparent when none are (the
-    /// clip's animation events).
-    /// </summary>
-    internal sealed class FadeAnimation : MonoBehaviour
-    {
-        public ScreenFader Fader;
-
-        private void Update()
-        {
-            if (Fader.StateMachine.GetInteger("FadingOperations") > 0)
-                Fader.AnimationEventIsOpaque();
-            else
-                Fader.AnimationEventIsTransparent();
-        }
-    }
-
-    /// <summary>
     /// The human at Rewired player 0: each frame Hold says which actions are held; mashed actions
     /// and confirm (UISubmit) go down every fourth frame. A change is seen the frame after it is
     /// made, so an action changes at most every other frame.
@@ -302,7 +271,7 @@ namespace Tests.Disciplines.Throws
                 int last;
                 if (now.Contains(action) == held.Contains(action) || changed.TryGetValue(action, out last) && last >= Time.frameCount - 1)
                     continue;
-                ReInputHost.SetButton(0, action, now.Contains(action));
+                DisciplineStage.Hold(action, now.Contains(action));
                 changed[action] = Time.frameCount;
                 if (now.Contains(action))
                     held.Add(action);
