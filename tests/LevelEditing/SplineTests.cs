@@ -141,6 +141,31 @@ namespace Tests.LevelEditing
             Assert.Equal(Vector3.up, flat.GetLocalUp(0.5f));
         }
 
+        [Fact]
+        public void ObjectPlacedByDistanceStandsThatFarAlongItsSpline()
+        {
+            Fresh.Start();
+            var spline = new GameObject("track").AddComponent<BSpline>();
+            spline.points = Straight().points;
+            spline.up = Straight().up;
+            var placed = new GameObject("marker").AddComponent<SportGamesCollection.LevelEditing.SplinePositionedObject>();
+            placed.transform.SetParent(spline.transform, false);
+
+            placed.PositionOnSpline = new SportGamesCollection.LevelEditing.SplinePositionedObject.SplineRelativePosition
+            {
+                Positioning = SportGamesCollection.LevelEditing.SplinePositionedObject.SplineRelativePosition.PositionMode.Distance,
+                PositionOnSpline = 2.5f
+            };
+            Assert.Equal(2.5f, placed.transform.position.z, 1);
+
+            placed.PositionOnSpline = new SportGamesCollection.LevelEditing.SplinePositionedObject.SplineRelativePosition
+            {
+                Positioning = SportGamesCollection.LevelEditing.SplinePositionedObject.SplineRelativePosition.PositionMode.Distance,
+                PositionOnSpline = -2.5f
+            };
+            Assert.Equal(7.5f, placed.transform.position.z, 1);
+        }
+
         private sealed class ChangeListener : MonoBehaviour
         {
             public readonly List<BSpline.SplineChangedArgs> Received = new List<BSpline.SplineChangedArgs>();

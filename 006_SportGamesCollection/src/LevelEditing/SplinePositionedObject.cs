@@ -116,7 +116,7 @@ namespace SportGamesCollection.LevelEditing
           spline = new ReversedSpline(spline);
         }
 
-        t = new SplineTApproximatorBinarySearch(spline, new BSplineLengthCalculator().ComputeApproximateLength(spline, 0, 1)).ApproximateTForDistance(0, splinePosition.PositionOnSpline);
+        t = new SplineTApproximatorBinarySearch(spline).ApproximateTForDistance(0, splinePosition.PositionOnSpline);
       }
 
       var position = spline.GetLocalPoint(t);

@@ -165,7 +165,7 @@ namespace SportGamesCollection.UI.GameUI.Bobsled
                 bobsledRigidbody.AddRelativeForce(0.0f, 0.0f, (float)puzzle.CurrentState.Intensity * BobsledBasePushingForce * Time.fixedDeltaTime);
                 yield return new WaitForFixedUpdate();
             }
-            // Waits one frame so a Confirm press in the last step is not carried into the jump
+            // Waits one frame so a SledStart press in the last step is not carried into the jump
             // phase.
             yield return null;
 
