@@ -27,12 +27,13 @@ namespace Tests.Session
         [Fact]
         public void ASingleDashUnlocksTheRecordAndTheMasterNeedsFirstPlaceOnEveryDifficulty()
         {
-            string folder = ProfileTests.NewCloudFolder();
+            string folder = SessionHost.NewCloudFolder();
             try
             {
                 EngineHost.Reset();
-                ProfileTests.SteamWithCloud(folder);
+                SessionHost.SteamWithCloud(folder);
                 Achievements.Instance = new VALTERO.Achievements.DebugBackend.AchievementHandler("achievements");
+                Achievements.Instance.Initialize();
                 var race = SingleEventTests.PlaySingleDash(DifficultLevel.Difficult05, session =>
                 {
                     var sg = (SGAchievementUnlocker)CommonAchievementUnlocker.Instance;
@@ -62,7 +63,7 @@ namespace Tests.Session
             finally
             {
                 Achievements.Instance = null;
-                ProfileTests.SteamGone(folder);
+                SessionHost.SteamGone(folder);
                 Rewired.ReInputHost.Reset();
             }
         }

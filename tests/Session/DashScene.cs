@@ -55,6 +55,8 @@ namespace Tests.Session
             foreach (var d in disciplines)
                 list.Add(new CharacterTypeB.DisciplineAthletes { Discipline = d, AthletePrefab = athlete });
             character.ListOfDisciplineAthletes = list.ToArray();
+            character.WinnerPrefab = athlete;
+            character.InGamePrefab = athlete;
         }
 
         // World-scene parts the running screens use: fader, crowd, achievement unlocker, cameras.
@@ -93,6 +95,8 @@ namespace Tests.Session
             foreach (var f in logic.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
                 if (typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(f.FieldType) && f.GetValue(logic) == null)
                     f.SetValue(logic, System.Activator.CreateInstance(f.FieldType));
+            Went = false;
+            logic.OnGo.AddListener(() => Went = true);
 
             var go = new GameObject("RunningUI");
             go.SetActive(false);
@@ -142,8 +146,24 @@ namespace Tests.Session
             go.SetActive(true);
         }
 
+        static bool Went;
+        internal static string RaceScene;
+        // Frames between two presses of the sprint button.
+        internal static int MashEvery = 3;
+
+        // A race from its loading on, run frame by frame until the session has moved on.
+        internal static GameLogicModeRunningDash Race(int humans, System.Func<bool> over)
+        {
+            SessionHost.StepWhile(() => BaseGameLogicMode.Instance == null || !BaseGameLogicMode.Instance.IsInitialized);
+            var race = (GameLogicModeRunningDash)BaseGameLogicMode.Instance;
+            RaceScene = race.gameObject.scene.name;
+            int frame = 0;
+            SessionHost.StepWhile(() => { Play(humans, frame++); return !over(); }, 20000);
+            return race;
+        }
+
         // The human players at the start screen, in the race and at the results, frame by frame:
-        // they confirm the start screen and the breakdown and mash the sprint button.
+        // they confirm the start screen and the breakdown and mash the sprint button from the gun on.
         internal static void Play(int humans, int frame)
         {
             var ui = Object.FindObjectOfType<RunningDashUIController>();
@@ -154,7 +174,7 @@ namespace Tests.Session
             if (ui.BreakdownUI.CanvasRoot.activeSelf && frame % 30 == 0)
                 ui.BreakdownUI.ContinueButtonPressed();
             for (int p = 0; p < humans; p++)
-                Rewired.ReInputHost.SetButton(p, SportGamesCollection.RewiredConsts.Action.Accelerate, frame % 3 == 0);
+                Rewired.ReInputHost.SetButton(p, SportGamesCollection.RewiredConsts.Action.Accelerate, Went && frame % MashEvery == 0);
         }
     }
 }

@@ -12,19 +12,17 @@ namespace Tests.Session
         [Fact]
         public void VolumesSetInTheOptionsMenuAreSavedAndComeBackInTheNextSession()
         {
-            string folder = ProfileTests.NewCloudFolder();
+            string folder = SessionHost.NewCloudFolder();
             try
             {
                 EngineHost.Reset();
-                ProfileTests.SteamWithCloud(folder);
+                SessionHost.SteamWithCloud(folder);
                 SessionHost.Rewired(1);
                 SessionHost.UiScene();
                 SessionHost.SplashScene();
                 var session = SessionHost.Start();
                 SessionHost.UntilStarted();
-                Object.FindObjectOfType<StartGameOnSplashScreen>().StartGameNow();
-                SessionHost.StepFor(2f);
-                Assert.True(UIController.Instance.MainMenu.Root.activeSelf);
+                SessionHost.ToMainMenu();
 
                 UIController.Instance.MainMenu.OnOptions();
                 SessionHost.StepFor(2.5f);
@@ -41,7 +39,7 @@ namespace Tests.Session
                 Assert.Equal(0.25f, ((SportGamesCollection.Profile.Profile)ProfileManager.Instance.CurrentProfile).SfxVolume, 3);
 
                 EngineHost.Reset();
-                ProfileTests.SteamWithCloud(folder);
+                SessionHost.SteamWithCloud(folder);
                 SessionHost.Start();
                 SessionHost.UntilStarted();
                 Assert.Equal(0.5f, AudioOptions.Instance.GetMusicVolume(), 3);
@@ -49,7 +47,7 @@ namespace Tests.Session
             }
             finally
             {
-                ProfileTests.SteamGone(folder);
+                SessionHost.SteamGone(folder);
                 Rewired.ReInputHost.Reset();
             }
         }

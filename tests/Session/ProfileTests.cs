@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using SportGamesCollection.GameLogic;
 using SportGamesCollection.Profile;
 using Steamworks;
@@ -47,55 +46,25 @@ namespace Tests.Session
             Assert.Equal(10, profile.LastBreakDownData.Rows[0].GetSum());
         }
 
-        // The platform as SteamPlatform leaves it once Steam has let the game in: its cloud on the bridge.
-        internal static string NewCloudFolder()
-        {
-            return Path.Combine(Path.GetTempPath(), "sgc-h8-" + Guid.NewGuid().ToString("N"));
-        }
-
-        internal static void SteamWithCloud(string folder)
-        {
-            SteamworksHost.Reset();
-            SteamworksHost.RemoteStorageFolder = folder;
-            var platform = new SteamPlatform(new SteamConfiguration { AppId = 480, UsesSteamCloud = true });
-            typeof(SteamPlatform).GetProperty("SteamCloud").SetValue(platform,
-                new GameObject("SteamPlatformBridge").AddComponent<SteamCloud>());
-            CurrentPlatform.Instance = platform;
-        }
-
-        internal static void SteamGone(string folder)
-        {
-            CurrentPlatform.Instance = null;
-            SteamworksHost.Reset();
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-        }
-
-        static bool Saving()
-        {
-            return (bool)typeof(ProfileManager).GetField("isCurrentlySavingAProfile", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(ProfileManager.Instance);
-        }
-
         [Fact]
         public void TheSessionSavesItsProfileToTheSteamCloudAndTheNextSessionLoadsIt()
         {
-            string folder = NewCloudFolder();
+            string folder = SessionHost.NewCloudFolder();
             try
             {
                 EngineHost.Reset();
-                SteamWithCloud(folder);
+                SessionHost.SteamWithCloud(folder);
                 var session = SessionHost.Start();
                 SessionHost.UntilStarted();
                 Assert.Same(session.PlayerProfile, ProfileManager.Instance.CurrentProfile);
                 Assert.Equal(1f, session.PlayerProfile.MusicVolume); // no slot yet: a new player
                 Play(session.PlayerProfile);
                 session.SaveGame();
-                SessionHost.StepWhile(Saving);
-                Assert.True(((SteamPlatform)CurrentPlatform.Instance).SteamCloud.GetStorageElement("slot0.bin") != null, string.Join("\n", SessionHost.Log));
+                SessionHost.StepWhile(() => SportGamesCollection.UI.SavingScreen.IsLoading);
+                Assert.True(((SteamPlatform)CurrentPlatform.Instance).SteamCloud.GetStorageElement("slot0.bin").Size > 0);
 
                 EngineHost.Reset();
-                SteamWithCloud(folder);
+                SessionHost.SteamWithCloud(folder);
                 session = SessionHost.Start();
                 SessionHost.UntilStarted();
                 AssertPlayed(session.PlayerProfile);
@@ -103,7 +72,7 @@ namespace Tests.Session
             }
             finally
             {
-                SteamGone(folder);
+                SessionHost.SteamGone(folder);
             }
         }
 
@@ -111,43 +80,41 @@ namespace Tests.Session
         public void ProfileManagerPCWritesTheSlotFileAndAMissingSlotLoadsAsANewProfile()
         {
             EngineHost.Reset();
-            string folder = NewCloudFolder();
-            SteamWithCloud(folder);
+            string folder = SessionHost.NewCloudFolder();
+            SessionHost.SteamWithCloud(folder);
             SessionHost.Start(); // the breakdown's players are saved by character id through it
             EngineHost.Step();
-            var pc = new GameObject("_profileManager").AddComponent<ProfileManagerPC>();
-            IProfileManager manager = pc;
+            IProfileManager manager = new GameObject("_profileManager").AddComponent<ProfileManagerPC>();
             File.Delete(Path.Combine(Application.persistentDataPath, "slot2.bin"));
             manager.Init();
+            var runner = new GameObject("Session").AddComponent<CoroutineRunner>();
+            void Await(YieldInstruction instruction)
+            {
+                bool done = false;
+                runner.Run(instruction, () => done = true);
+                SessionHost.StepWhile(() => !done);
+            }
+            SaveProfile Read()
+            {
+                var read = new MemoryStream();
+                Await(manager.GetSaveGame(2, read));
+                read.Position = 0;
+                var loaded = new SaveProfile();
+                loaded.Load(read);
+                return loaded;
+            }
             try
             {
                 var written = new MemoryStream();
                 Play(new SaveProfile()).Save(written);
-                bool done = false;
-                var runner = new GameObject("Session").AddComponent<CoroutineRunner>();
-                runner.Run(manager.SaveGame(2, new MemoryStream(written.ToArray())), () => done = true);
-                SessionHost.StepWhile(() => !done);
+                Await(manager.SaveGame(2, new MemoryStream(written.ToArray())));
                 manager.LastSlot = 2;
-
-                var read = new MemoryStream();
-                done = false;
-                runner.Run(manager.GetSaveGame(2, read), () => done = true);
-                SessionHost.StepWhile(() => !done);
-                read.Position = 0;
-                var loaded = new SaveProfile();
-                loaded.Load(read);
-                AssertPlayed(loaded);
+                AssertPlayed(Read());
                 Assert.Equal(2, PlayerPrefs.GetInt("LastSlot", -1));
 
                 // A slot never written reads as nothing: the profile keeps a new player's state.
                 File.Delete(Path.Combine(Application.persistentDataPath, "slot2.bin"));
-                read = new MemoryStream();
-                done = false;
-                runner.Run(manager.GetSaveGame(2, read), () => done = true);
-                SessionHost.StepWhile(() => !done);
-                read.Position = 0;
-                var fresh = new SaveProfile();
-                fresh.Load(read);
+                var fresh = Read();
                 Assert.Equal(1f, fresh.MusicVolume);
                 Assert.Equal(DifficultLevel.Difficult01, fresh.CurrentUnlockedLevel);
                 Assert.Empty(fresh.LastBreakDownData.Rows);
@@ -155,7 +122,7 @@ namespace Tests.Session
             finally
             {
                 File.Delete(Path.Combine(Application.persistentDataPath, "slot2.bin"));
-                SteamGone(folder);
+                SessionHost.SteamGone(folder);
             }
         }
     }

@@ -1,22 +1,35 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Rewired;
+using SportGamesCollection;
+using SportGamesCollection.Audio;
 using SportGamesCollection.UI;
 using SportGamesCollection.UI.GameUI;
 using SportGamesCollection.UI.Menus;
 using SportGamesCollection.UI.RewiredExt;
-using UnityEngine.UI;
-using SportGamesCollection;
-using SportGamesCollection.Audio;
+using Steamworks;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.UI;
+using VALTERO.Platform;
+using VALTERO.Steam;
 using VALTERO.Tools;
 using Xunit;
 
 namespace Tests.Session
 {
+    // The podium cutscene's timeline, without tracks.
+    internal class CutsceneTimeline : UnityEngine.Playables.PlayableAsset
+    {
+        public override UnityEngine.Playables.Playable CreatePlayable(UnityEngine.Playables.PlayableGraph graph, GameObject owner)
+        {
+            return UnityEngine.Playables.Playable.Null;
+        }
+    }
+
     // The persistent objects of the game's start-up scene, as that scene holds them.
     internal static class SessionHost
     {
@@ -26,6 +39,31 @@ namespace Tests.Session
             typeof(LightweightSerializableSceneReference).GetField("scenePath", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(reference, path);
             return (LightweightSerializableSceneReference)reference;
+        }
+
+        // A folder of its own for Steam's remote storage.
+        internal static string NewCloudFolder()
+        {
+            return Path.Combine(Path.GetTempPath(), "sgc-h8-" + Guid.NewGuid().ToString("N"));
+        }
+
+        // The platform as SteamPlatform leaves it once Steam has let the game in: its cloud on the bridge.
+        internal static void SteamWithCloud(string folder)
+        {
+            SteamworksHost.Reset();
+            SteamworksHost.RemoteStorageFolder = folder;
+            var platform = new SteamPlatform(new SteamConfiguration { AppId = 480, UsesSteamCloud = true });
+            typeof(SteamPlatform).GetProperty("SteamCloud").SetValue(platform,
+                new GameObject("SteamPlatformBridge").AddComponent<SteamCloud>());
+            CurrentPlatform.Instance = platform;
+        }
+
+        internal static void SteamGone(string folder)
+        {
+            CurrentPlatform.Instance = null;
+            SteamworksHost.Reset();
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
         }
 
         internal static readonly List<GameObject> UiRoots = new List<GameObject>();
@@ -48,6 +86,8 @@ namespace Tests.Session
             go.transform.SetParent(ui.MenuRoot);
             var menu = go.AddComponent<T>();
             Fill(menu, 0);
+            if (typeof(T).GetField("Root")?.GetValue(menu) is GameObject root)
+                root.SetActive(false); // closed until opened
             FieldInfo slot = typeof(UIController).GetFields().FirstOrDefault(f => f.FieldType == typeof(T));
             if (slot != null)
                 slot.SetValue(ui, menu);
@@ -83,7 +123,7 @@ namespace Tests.Session
                 return t == typeof(Transform) ? (object)go.transform : go;
             }
             if (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract || depth > 3
-                || typeof(SportGamesCollection.UI.GameUI.DisciplineUIController).IsAssignableFrom(t))
+                || typeof(DisciplineUIController).IsAssignableFrom(t))
                 return null;
             var child = new GameObject(name);
             child.SetActive(false);
@@ -95,8 +135,25 @@ namespace Tests.Session
             return made;
         }
 
-        // The UI scene: UIController, the input controller on the event system, the menu backdrop,
-        // main and options menus; build adds the menus a test needs.
+        // A score table's rows: name, rank, sum, one cell per discipline, colours and team icons.
+        static void ScoreRows(List<ScoreRow> rows)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                var row = Fill(new GameObject("ScoreRow" + i).AddComponent<ScoreRow>(), 1);
+                for (int d = 0; d < 3; d++)
+                    row.ScoresText.Add(new GameObject("Score" + d).AddComponent<TMPro.TextMeshProUGUI>());
+                for (int f = 0; f < 10; f++)
+                {
+                    row.PlayerColor.Add(new GameObject("Color" + f));
+                    row.PlayerTeam.Add(new GameObject("Team" + f));
+                }
+                rows.Add(row);
+            }
+        }
+
+        // The UI scene: UIController, the input controller on the event system, the menu backdrop
+        // and every menu the session manager opens; build sets what a test needs on them.
         internal static void UiScene(Action<UIController> build = null)
         {
             EngineHost.SetSceneContent("Assets/Scenes/UI.unity", scene =>
@@ -113,7 +170,9 @@ namespace Tests.Session
                 var background = new GameObject("MenuBackground").AddComponent<MenuBackgroundController>();
                 background.Root = new GameObject("Backdrop");
                 Menu<MainMenuController>(ui);
-                Menu<CharacterTeamSelectionSinglePlayerController>(ui);
+                var single = Menu<CharacterTeamSelectionSinglePlayerController>(ui);
+                for (int i = 0; i < 10; i++)
+                    single.TeamSelection.Teams.Add(new GameObject("Team" + i, typeof(Animator)));
                 Menu<DisciplineSelectionSingleCompetitionController>(ui);
                 Menu<DifficultySelectionSingleCompetitionController>(ui);
                 Menu<DifficultySelectionCompetitionController>(ui);
@@ -122,9 +181,30 @@ namespace Tests.Session
                 Menu<PauseMenuSingleCompetitionController>(ui);
                 Menu<PauseMenuCompetitionController>(ui);
                 Menu<PauseMenuMultiplayerController>(ui);
-                Menu<BreakDownController>(ui);
+                ScoreRows(Menu<BreakDownController>(ui).ScoreRows);
+                ScoreRows(ui.PauseMenuCompetition.ScoreRows);
+                ScoreRows(ui.PauseMenuMultiplayer.ScoreRows);
+                foreach (var slot in Enumerable.Range(0, 4).Select(i => new CharacterTeamSelectionMultiplayerController.PlayerSlot()))
+                {
+                    slot.JoinInfo = new GameObject("Join");
+                    slot.SelectionRoot = new GameObject("Selection");
+                    slot.ReadyInfo = new GameObject("Ready");
+                    var picker = new GameObject("Team", typeof(Animator));
+                    picker.SetActive(false);
+                    picker.transform.SetParent(ui.CharacterTeamSelectionMultiplayer.transform);
+                    slot.Team = Fill(picker.AddComponent<TeamSelection>(), 1);
+                    slot.Team.ActiveOnEnable = false;
+                    picker.SetActive(true);
+                    for (int i = 0; i < 10; i++)
+                        slot.Team.Teams.Add(new GameObject("Team" + i, typeof(Animator)));
+                    ui.CharacterTeamSelectionMultiplayer.Slots.Add(slot);
+                }
                 Menu<ConfirmationWindowController>(ui);
-                Menu<CutsceneController>(ui);
+                var cutscene = Menu<CutsceneController>(ui);
+                cutscene.Director.playableAsset = ScriptableObject.CreateInstance<CutsceneTimeline>();
+                foreach (var podium in new[] { cutscene.WinnerRoot, cutscene.RunnerUpRoot, cutscene.ThirdRoot, cutscene.LoserRoot })
+                    for (int i = 0; i < 4; i++)
+                        new GameObject("Place" + i).transform.SetParent(podium.transform);
                 Menu<SplitScreenController>(ui);
                 var options = Menu<OptionsMenuController>(ui);
                 options.MusicSlider = new GameObject("Music").AddComponent<Slider>();
@@ -143,6 +223,8 @@ namespace Tests.Session
             EngineHost.SetSceneContent("Assets/Scenes/Splash.unity", scene => new GameObject("Splash").AddComponent<StartGameOnSplashScreen>());
         }
 
+        // The start-up scene's session manager with audio options, music, loading and saving
+        // screens, one character, and the world scene's parts.
         internal static PersistentApplicationManager Start()
         {
             Log.Clear();
@@ -157,8 +239,8 @@ namespace Tests.Session
             music.IngameMusicClips = new AudioClip[0];
             var screens = new GameObject("LoadingAndSavingScreens");
             screens.AddComponent<Animator>();
-            screens.AddComponent<SportGamesCollection.UI.SavingScreen>().StateMachine = screens.GetComponent<Animator>();
-            screens.AddComponent<SportGamesCollection.UI.LoadingScreen>().StateMachine = screens.GetComponent<Animator>();
+            screens.AddComponent<SavingScreen>().StateMachine = screens.GetComponent<Animator>();
+            screens.AddComponent<LoadingScreen>().StateMachine = screens.GetComponent<Animator>();
             var manager = go.AddComponent<PersistentApplicationManager>();
             manager.UIScene = Scene("Assets/Scenes/UI.unity");
             manager.SplashScreenScene = Scene("Assets/Scenes/Splash.unity");
@@ -174,7 +256,8 @@ namespace Tests.Session
             Assert.False(condition(), string.Join("\n", Log));
         }
 
-        internal static readonly System.Collections.Generic.List<string> Log = new System.Collections.Generic.List<string>();
+        // The game's warnings and errors of the running session, shown when a wait runs out.
+        internal static readonly List<string> Log = new List<string>();
 
         static SessionHost()
         {
@@ -193,6 +276,15 @@ namespace Tests.Session
         {
             StepFor(1f);
             StepWhile(() => LoadingScreen.IsLoading);
+        }
+
+        // The splash scene's end: the session manager opens the main menu.
+        internal static UIController ToMainMenu()
+        {
+            UnityEngine.Object.FindObjectOfType<StartGameOnSplashScreen>().StartGameNow();
+            StepFor(2f);
+            Assert.True(UIController.Instance.MainMenu.Root.activeSelf);
+            return UIController.Instance;
         }
 
         internal static void StepFor(float seconds)

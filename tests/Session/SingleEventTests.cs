@@ -18,7 +18,7 @@ namespace Tests.Session
     {
         // Main menu, character and team, the dash, the difficulty; the race run by a mashing human
         // and three computers until the session is back at the discipline selection.
-        internal static GameLogicModeRunningDash PlaySingleDash(DifficultLevel difficulty, Action<PersistentApplicationManager> before = null)
+        internal static GameLogicModeRunningDash PlaySingleDash(DifficultLevel difficulty, Action<PersistentApplicationManager> before = null, Func<bool> over = null)
         {
             SessionHost.Rewired(4);
             SessionHost.UiScene();
@@ -28,9 +28,7 @@ namespace Tests.Session
             DashScene.Athletes(session.AvailableCharacters[0], dash);
             SessionHost.UntilStarted();
             before?.Invoke(session);
-            UnityEngine.Object.FindObjectOfType<StartGameOnSplashScreen>().StartGameNow();
-            SessionHost.StepFor(2f);
-            var ui = UIController.Instance;
+            var ui = SessionHost.ToMainMenu();
 
             ui.MainMenu.OnSingleCompetition();
             SessionHost.StepFor(2.5f);
@@ -45,27 +43,24 @@ namespace Tests.Session
             typeof(SportGamesCollection.UI.Menus.DifficultySelectionSingleCompetitionController).GetMethod("OnDifficult" + ((int)difficulty + 1))
                 .Invoke(ui.DifficultySelectionSingleCompetition, null);
 
-            SessionHost.StepWhile(() => BaseGameLogicMode.Instance == null || !BaseGameLogicMode.Instance.IsInitialized);
-            var race = (GameLogicModeRunningDash)BaseGameLogicMode.Instance;
-            int frame = 0;
-            SessionHost.StepWhile(() => { DashScene.Play(1, frame++); return !ui.DisciplineSelectionSingleCompetition.Root.activeSelf; }, 20000);
-            return race;
+            return DashScene.Race(1, over ?? (() => ui.DisciplineSelectionSingleCompetition.Root.activeSelf));
         }
 
         [Fact]
         public void ASingleDashFromTheMainMenuIsRecordedInTheProfileAndSaved()
         {
-            string folder = ProfileTests.NewCloudFolder();
+            string folder = SessionHost.NewCloudFolder();
             try
             {
                 EngineHost.Reset();
-                ProfileTests.SteamWithCloud(folder);
+                SessionHost.SteamWithCloud(folder);
                 var race = PlaySingleDash(DifficultLevel.Difficult02);
 
                 Assert.Equal(new[] { false, true, true, true }, race.PlayerStates.Select(p => p.Description.IsComputer));
                 var human = (BaseGameLogicModeRunning.BaseRunningPlayerState)race.PlayerStates[0];
                 var best = ((SaveProfile)ProfileManager.Instance.CurrentProfile).GetBestDisciplineResult(
                     new SaveProfile.DisciplineVariant { DisciplineName = "Dash100m", Difficulty = DifficultLevel.Difficult02 }, default);
+                Assert.True(human.Finished && human.FinalTimeSeconds > 0);
                 Assert.Equal(human.FinalTimeSeconds, (float)best.Score, 3);
                 Assert.Equal(0, best.Placement); // the masher beats the computers
                 Assert.Null(UnityEngine.Object.FindObjectOfType<GameLogicModeRunningDash>());
@@ -74,7 +69,7 @@ namespace Tests.Session
             }
             finally
             {
-                ProfileTests.SteamGone(folder);
+                SessionHost.SteamGone(folder);
                 Rewired.ReInputHost.Reset();
             }
         }
