@@ -30,7 +30,7 @@ namespace Tests.Session
             string folder = SessionHost.NewCloudFolder();
             try
             {
-                EngineHost.Reset();
+                Fresh.Start();
                 SessionHost.SteamWithCloud(folder);
                 Achievements.Instance = new VALTERO.Achievements.DebugBackend.AchievementHandler("achievements");
                 Achievements.Instance.Initialize();

@@ -23,7 +23,7 @@ namespace Tests.Session
         [Fact]
         public void TheCheatMenuOpensOnItsKeyAndItsPanesBrowseTheSceneAndSwitchTheOverlays()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             SessionHost.Rewired(1);
             EngineHost.SetSceneContent("Assets/Scenes/Stadium.unity", scene =>
                 new GameObject("Floodlight").transform.SetParent(new GameObject("Lights").transform));

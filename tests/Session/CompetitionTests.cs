@@ -17,7 +17,7 @@ namespace Tests.Session
     {
         static PersistentApplicationManager Session(string folder)
         {
-            EngineHost.Reset();
+            Fresh.Start();
             SessionHost.SteamWithCloud(folder);
             SessionHost.Rewired(4);
             var heats = new[] { DashScene.Description("DashHeat"), DashScene.Description("DashFinal") };
@@ -78,7 +78,7 @@ namespace Tests.Session
                 // Later: the saved standings are offered and the competition goes on with the final.
                 Session(folder);
                 ui = UIController.Instance;
-                Assert.Equal(1, Profile.LastBreakDownData.Rows[0].Points.Count);
+                Assert.Single(Profile.LastBreakDownData.Rows[0].Points);
                 ui.MainMenu.OnCompetition();
                 SessionHost.StepFor(2.5f);
                 Assert.True(ui.ConfirmationWindow.IsOpen);

@@ -35,7 +35,7 @@ namespace Tests.Session
         [Fact]
         public void SteamsLanguageChoosesTheTermsAndAnUnknownOneFallsBackToTheFirst()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             try
             {
                 Assert.Equal("Hauptmenü", StartWithSteamLanguage("german"));

@@ -31,7 +31,7 @@ namespace Tests.Session
             string folder = SessionHost.NewCloudFolder();
             try
             {
-                EngineHost.Reset();
+                Fresh.Start();
                 SessionHost.SteamWithCloud(folder);
                 SessionHost.Rewired(4);
                 SessionHost.UiScene();

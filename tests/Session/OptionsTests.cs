@@ -15,7 +15,7 @@ namespace Tests.Session
             string folder = SessionHost.NewCloudFolder();
             try
             {
-                EngineHost.Reset();
+                Fresh.Start();
                 SessionHost.SteamWithCloud(folder);
                 SessionHost.Rewired(1);
                 SessionHost.UiScene();
@@ -38,7 +38,7 @@ namespace Tests.Session
                 Assert.True(UIController.Instance.MainMenu.Root.activeSelf);
                 Assert.Equal(0.25f, ((SportGamesCollection.Profile.Profile)ProfileManager.Instance.CurrentProfile).SfxVolume, 3);
 
-                EngineHost.Reset();
+                Fresh.Start();
                 SessionHost.SteamWithCloud(folder);
                 SessionHost.Start();
                 SessionHost.UntilStarted();

@@ -25,7 +25,7 @@ namespace Tests.Session
             string folder = SessionHost.NewCloudFolder();
             try
             {
-                EngineHost.Reset();
+                Fresh.Start();
                 SessionHost.SteamWithCloud(folder);
                 bool continued = false;
                 var first = SingleEventTests.PlaySingleDash(DifficultLevel.Difficult01, over: () =>

@@ -52,7 +52,7 @@ namespace Tests.Session
             string folder = SessionHost.NewCloudFolder();
             try
             {
-                EngineHost.Reset();
+                Fresh.Start();
                 SessionHost.SteamWithCloud(folder);
                 var session = SessionHost.Start();
                 SessionHost.UntilStarted();
@@ -63,7 +63,7 @@ namespace Tests.Session
                 SessionHost.StepWhile(() => SportGamesCollection.UI.SavingScreen.IsLoading);
                 Assert.True(((SteamPlatform)CurrentPlatform.Instance).SteamCloud.GetStorageElement("slot0.bin").Size > 0);
 
-                EngineHost.Reset();
+                Fresh.Start();
                 SessionHost.SteamWithCloud(folder);
                 session = SessionHost.Start();
                 SessionHost.UntilStarted();
@@ -79,7 +79,7 @@ namespace Tests.Session
         [Fact]
         public void ProfileManagerPCWritesTheSlotFileAndAMissingSlotLoadsAsANewProfile()
         {
-            EngineHost.Reset();
+            Fresh.Start();
             string folder = SessionHost.NewCloudFolder();
             SessionHost.SteamWithCloud(folder);
             SessionHost.Start(); // the breakdown's players are saved by character id through it

@@ -228,8 +228,6 @@ namespace Tests.Session
         internal static PersistentApplicationManager Start()
         {
             Log.Clear();
-            // A new process: no loading left over from an earlier test's session.
-            ((System.Collections.IList)typeof(LoadingScreen).GetField("loadingTags", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             var go = new GameObject("PersistentApplicationManager");
             go.AddComponent<AudioOptions>().MainAudioMixer = new AudioMixer();
             var music = go.AddComponent<MusicManager>();

@@ -52,7 +52,7 @@ namespace Tests.Session
             string folder = SessionHost.NewCloudFolder();
             try
             {
-                EngineHost.Reset();
+                Fresh.Start();
                 SessionHost.SteamWithCloud(folder);
                 var race = PlaySingleDash(DifficultLevel.Difficult02);
 
