@@ -13,23 +13,11 @@ namespace UnityEngine {
         public object owner;
         public readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         public readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
-        public readonly Dictionary<int, Vector4> vectors = new Dictionary<int, Vector4>();
         public readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
-
-        public bool IsEmpty {
-            get {
-                return floats.Count == 0 && colors.Count == 0 && vectors.Count == 0 && textures.Count == 0;
-            }
-        }
-
-        public bool Has(int id) {
-            return floats.ContainsKey(id) || colors.ContainsKey(id) || vectors.ContainsKey(id) || textures.ContainsKey(id);
-        }
 
         public void Clear() {
             floats.Clear();
             colors.Clear();
-            vectors.Clear();
             textures.Clear();
         }
 
@@ -41,43 +29,16 @@ namespace UnityEngine {
         public void AddFrom(ShaderPropertySheet other) {
             foreach (KeyValuePair<int, float> p in other.floats) { floats[p.Key] = p.Value; }
             foreach (KeyValuePair<int, Color> p in other.colors) { colors[p.Key] = p.Value; }
-            foreach (KeyValuePair<int, Vector4> p in other.vectors) { vectors[p.Key] = p.Value; }
             foreach (KeyValuePair<int, Texture> p in other.textures) { textures[p.Key] = p.Value; }
         }
 
-        // Colours and vectors are one kind of property to a shader: either setter serves either getter.
         public void SetColor(int id, Color value) {
             colors[id] = value;
-            vectors.Remove(id);
-        }
-
-        public void SetVector(int id, Vector4 value) {
-            vectors[id] = value;
-            colors.Remove(id);
         }
 
         public Color GetColor(int id) {
             Color c;
-            if (colors.TryGetValue(id, out c)) {
-                return c;
-            }
-            Vector4 v;
-            if (vectors.TryGetValue(id, out v)) {
-                return new Color(v.x, v.y, v.z, v.w);
-            }
-            return new Color(0f, 0f, 0f, 0f);
-        }
-
-        public Vector4 GetVector(int id) {
-            Vector4 v;
-            if (vectors.TryGetValue(id, out v)) {
-                return v;
-            }
-            Color c;
-            if (colors.TryGetValue(id, out c)) {
-                return new Vector4(c.r, c.g, c.b, c.a);
-            }
-            return Vector4.zero;
+            return colors.TryGetValue(id, out c) ? c : new Color(0f, 0f, 0f, 0f);
         }
 
         public float GetFloat(int id) {
@@ -136,8 +97,6 @@ namespace UnityEngine {
 
         public static void SetGlobalFloat(string name, float value) { SetGlobalFloat(PropertyToID(name), value); }
         public static void SetGlobalFloat(int nameID, float value) { lock (s_Lock) { s_Globals.floats[nameID] = value; } }
-        public static float GetGlobalFloat(string name) { return GetGlobalFloat(PropertyToID(name)); }
-        public static float GetGlobalFloat(int nameID) { lock (s_Lock) { return s_Globals.GetFloat(nameID); } }
 
     }
 
@@ -214,29 +173,15 @@ namespace UnityEngine {
         /// No shader declares properties here, so a material has the properties that were set on
         /// it (or copied into it).
         /// </summary>
-        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
-        public bool HasProperty(int nameID) { return m_Properties.Has(nameID); }
 
-        public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
-        public void SetFloat(int nameID, float value) { m_Properties.floats[nameID] = value; }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-        public float GetFloat(int nameID) { return m_Properties.GetFloat(nameID); }
 
         // The engine keeps integer properties as floats.
-        public void SetInt(string name, int value) { SetFloat(name, value); }
-        public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
 
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
         public void SetColor(int nameID, Color value) { m_Properties.SetColor(nameID, value); }
         public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { return m_Properties.GetColor(nameID); }
 
-        public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
-        public void SetVector(int nameID, Vector4 value) { m_Properties.SetVector(nameID, value); }
-        public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { return m_Properties.GetVector(nameID); }
 
         public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { m_Properties.textures[nameID] = value; }
@@ -247,36 +192,19 @@ namespace UnityEngine {
     public sealed class MaterialPropertyBlock {
         private readonly ShaderPropertySheet m_Properties = new ShaderPropertySheet();
 
-        public bool isEmpty { get { return m_Properties.IsEmpty; } }
-
         public void Clear() { m_Properties.Clear(); }
 
         internal void CopyFrom(MaterialPropertyBlock other) { m_Properties.CopyFrom(other.m_Properties); }
 
-        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
-        public bool HasProperty(int nameID) { return m_Properties.Has(nameID); }
 
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { m_Properties.floats[nameID] = value; }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-        public float GetFloat(int nameID) { return m_Properties.GetFloat(nameID); }
 
-        public void SetInt(string name, int value) { SetFloat(name, value); }
-        public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
 
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
         public void SetColor(int nameID, Color value) { m_Properties.SetColor(nameID, value); }
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
-        public Color GetColor(int nameID) { return m_Properties.GetColor(nameID); }
 
-        public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
-        public void SetVector(int nameID, Vector4 value) { m_Properties.SetVector(nameID, value); }
-        public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { return m_Properties.GetVector(nameID); }
 
-        public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
 
         /// <summary>A property block can not hold a null texture; the engine throws.</summary>
         public void SetTexture(int nameID, Texture value) {
@@ -286,7 +214,5 @@ namespace UnityEngine {
             m_Properties.textures[nameID] = value;
         }
 
-        public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
-        public Texture GetTexture(int nameID) { return m_Properties.GetTexture(nameID); }
     }
 }

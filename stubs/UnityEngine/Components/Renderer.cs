@@ -158,20 +158,6 @@ namespace UnityEngine {
             return instance;
         }
 
-        public void GetSharedMaterials(List<Material> m) {
-            m.Clear();
-            m.AddRange(m_Materials);
-        }
-
-        public void GetMaterials(List<Material> m) {
-            m.Clear();
-            m.AddRange(materials);
-        }
-
-        public bool HasPropertyBlock() {
-            return m_PropertyBlock != null && !m_PropertyBlock.isEmpty;
-        }
-
         /// <summary>Fills the given block with a copy of the renderer's (empty when none was set).</summary>
         public void GetPropertyBlock(MaterialPropertyBlock properties) {
             if (properties == null) {
