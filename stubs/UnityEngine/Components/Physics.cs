@@ -1,10 +1,11 @@
 // Stand-in for UnityEngine's physics module: Rigidbody, Collider and its kinds (Box, Sphere,
 // Capsule, Mesh, Wheel), PhysicMaterial, Collision, ContactPoint, RaycastHit and Physics (the
-// Unity engine cannot be had here). Nothing is simulated: bodies keep their settings and velocity
-// (impulses and velocity changes act on it at once; continuous forces need the simulation and are
-// not kept), MovePosition/MoveRotation place the transform, colliders report their world bounds,
-// and the world queries of Physics find nothing. A collider's own Raycast is plain geometry
-// against its shape and does answer.
+// Unity engine cannot be had here). The physics step only moves each body by its velocity and
+// turns it by its angular velocity; there is no gravity, drag, contact, trigger or collision.
+// Bodies keep their settings and velocity (impulses and velocity changes act on it at once;
+// continuous forces are not kept), MovePosition/MoveRotation place the transform, colliders
+// report their world bounds, and the world queries of Physics find nothing. A collider's own
+// Raycast is plain geometry against its shape and does answer.
 using System;
 using System.Collections.Generic;
 
@@ -189,6 +190,19 @@ namespace UnityEngine {
             return m_Sleeping;
         }
 
+        // The physics step for this body: carried by its velocity and turned by its angular
+        // velocity over the step, frozen axes excepted.
+        internal void Advance(float step) {
+            Vector3 move = WithoutFrozenAxes(m_Velocity, RigidbodyConstraints.FreezePositionX, RigidbodyConstraints.FreezePositionY, RigidbodyConstraints.FreezePositionZ) * step;
+            Vector3 turn = WithoutFrozenAxes(m_AngularVelocity, RigidbodyConstraints.FreezeRotationX, RigidbodyConstraints.FreezeRotationY, RigidbodyConstraints.FreezeRotationZ) * step;
+            if (move != Vector3.zero) {
+                transform.position += move;
+            }
+            if (turn != Vector3.zero) {
+                transform.rotation = Quaternion.AngleAxis(turn.magnitude * Mathf.Rad2Deg, turn) * transform.rotation;
+            }
+        }
+
         private Vector3 ClampAngular(Vector3 w) {
             float max = maxAngularVelocity;
             return w.sqrMagnitude > max * max ? w.normalized * max : w;
@@ -201,8 +215,9 @@ namespace UnityEngine {
 
         /// <summary>
         /// An impulse or velocity change alters the velocity at once (frozen axes excepted); a
-        /// continuous force or acceleration would act over the next physics step, which is not
-        /// simulated, so nothing of it is kept. Kinematic bodies are not moved by forces.
+        /// continuous force or acceleration would act over the next physics step, which here only
+        /// moves bodies by their velocity, so nothing of it is kept. Kinematic bodies are not
+        /// moved by forces.
         /// </summary>
         public void AddForce(Vector3 force, ForceMode mode) {
             if (isKinematic) {
@@ -620,7 +635,7 @@ namespace UnityEngine {
         public float sidewaysSlip { get; set; }
     }
 
-    /// <summary>Keeps its settings; the wheel never touches ground since nothing is simulated.</summary>
+    /// <summary>Keeps its settings; the wheel never touches ground since no contacts are simulated.</summary>
     public class WheelCollider : Collider {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
@@ -729,7 +744,7 @@ namespace UnityEngine {
         }
     }
 
-    /// <summary>World queries: no physics scene is simulated here, so they find nothing.</summary>
+    /// <summary>World queries and the physics step: no colliders are simulated here, so the queries find nothing.</summary>
     public static class Physics {
         public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
@@ -748,7 +763,16 @@ namespace UnityEngine {
         public static int defaultSolverIterations { get; set; } = 6;
         public static int defaultSolverVelocityIterations { get; set; } = 1;
 
+        /// <summary>
+        /// One physics step: every active, awake, non-kinematic body moves by its velocity and
+        /// turns by its angular velocity. No gravity, drag, contacts, triggers or collisions.
+        /// </summary>
         public static void Simulate(float step) {
+            foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>()) {
+                if (!body.isKinematic && !body.IsSleeping()) {
+                    body.Advance(step);
+                }
+            }
         }
 
         public static void SyncTransforms() {

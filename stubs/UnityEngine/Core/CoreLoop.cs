@@ -2,10 +2,10 @@
 // here). Like the player: Awake (on active objects, enabled or not) and OnEnable when a behaviour
 // is created or its object activated, Start before its first update (an IEnumerator Start runs as
 // a coroutine), then each frame: async operations, FixedUpdate at fixed steps as the scaled time
-// allows (then WaitForFixedUpdate), Update, coroutines, LateUpdate, WaitForEndOfFrame, and the
-// destroys of the frame (OnDisable, OnDestroy). Messages are found by reflection at any access
-// level, in the order given by [DefaultExecutionOrder]; an exception in one is logged through
-// Debug.LogException and the loop goes on.
+// allows (then the physics step and WaitForFixedUpdate), Update, coroutines, LateUpdate,
+// WaitForEndOfFrame, and the destroys of the frame (OnDisable, OnDestroy). Messages are found by
+// reflection at any access level, in the order given by [DefaultExecutionOrder]; an exception in
+// one is logged through Debug.LogException and the loop goes on.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -793,6 +793,9 @@ namespace UnityEngine {
                 Time.s_InFixedTimeStep = true;
                 try {
                     RunPhase(Phase.FixedUpdate);
+                    if (Physics.autoSimulation) {
+                        Physics.Simulate(Time.s_FixedDeltaTime);
+                    }
                     ResumeList(s_FixedWaits, WaitKind.FixedUpdate);
                 } finally {
                     Time.s_InFixedTimeStep = false;
