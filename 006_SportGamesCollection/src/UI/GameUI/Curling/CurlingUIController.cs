@@ -335,7 +335,7 @@ public class CurlingUIController : CurlingBaseUIController {
       UIInputController.Instance.PushSinglePlayer(activePlayer.id);
     }
 
-    Athletes[curlingPlayerState.Description.Flag].Root.SetActive(true);
+    Athletes[playerIndex].Root.SetActive(true);
     // Reset must come before currentPlayer.Init and the camera set-up below, which read
     // CurrentStone from the match data.
     GloballySharedActiveCurlingMatchData.CurrentMatch.Reset();
@@ -410,7 +410,7 @@ public class CurlingUIController : CurlingBaseUIController {
     UnityAction throwTriggerEntered = () => {
       currentPlayer.ForceThrow();
     };
-    var throwingAthlete = Athletes[curlingPlayerState.Description.Flag].Athletes[0].GetComponent<CurlingAthlete>();
+    var throwingAthlete = Athletes[playerIndex].Athletes[0].GetComponent<CurlingAthlete>();
     throwingAthlete.OnThrowTriggerEntered.AddListener(throwTriggerEntered);
     bool stoneCrossedFreeGuardLine = false;
 
@@ -652,7 +652,7 @@ public class CurlingUIController : CurlingBaseUIController {
 
     HouseTopDownCam.gameObject.SetActive(false);
     CourseOverviewCam.gameObject.SetActive(true);
-    Athletes[curlingPlayerState.Description.Flag].Root.SetActive(false);
+    Athletes[playerIndex].Root.SetActive(false);
 
     fadeIn = ScreenFader.WaitForFadeIn("Fade");
     yield return fadeIn;
