@@ -12,7 +12,7 @@ namespace Tests.Disciplines.Ice
 {
     public class CurlingTests
     {
-        private const int Confirm = 56, Aim = 57, SweepRight = 59, SweepLeft = 60;
+        private const int Confirm = 56, SweepRight = 59, SweepLeft = 60;
 
         /// <summary>
         /// A curler as its prefab is built: animator, body, the stone in hand (a renderer and its
@@ -38,20 +38,22 @@ namespace Tests.Disciplines.Ice
             return curler;
         }
 
-        [Fact]
-        public void ThreePlayerLadderIsThrownEndByEndToTheResult()
+        /// <summary>
+        /// A curling game of these players on a sheet as the scenes would hold it, played until
+        /// the result stands: the thrower starts at z -20, the throw line at -17, the free guard
+        /// line at 60, the house (radius 1.8) at 66 and the back line at 68. A human aims
+        /// straight, pushes as hard as strength(his Rewired player, end) says (0 to 1, held on the
+        /// strength bar) and sweeps both sides. The engine's part is played: the sliding thrower
+        /// enters the throw line's trigger and the unhand clip raises its event.
+        /// </summary>
+        private static GameLogicModeCurling Play(BaseGameLogicMode.PlayerDescription[] players, Func<int, int, float> strength, int maxFrames, out int throws, out int humanThrows)
         {
             EngineHost.Reset();
             UnityEngine.Random.InitState(7);
             var discipline = Description("CurlingDescription", "Assets/Scenes/Curling.unity", "Assets/Scenes/CurlingSheet01.unity");
             var character = Character(discipline, CurlerPrefab());
-            var players = new[]
-            {
-                new BaseGameLogicMode.PlayerDescription { Character = character, Name = "P1", Flag = 0 },
-                new BaseGameLogicMode.PlayerDescription { Character = character, Name = "COM1", Flag = 1, IsComputer = true, ComputerStrength = 0.5f },
-                new BaseGameLogicMode.PlayerDescription { Character = character, Name = "COM2", Flag = 2, IsComputer = true, ComputerStrength = 0.5f }
-            };
-            Persistent(discipline, players);
+            foreach (var p in players) p.Character = character;
+            Persistent(discipline, players, 3);
             var stone = new GameObject("CurlingStone");
             stone.SetActive(false);
             stone.AddComponent<Rigidbody>();
@@ -71,7 +73,7 @@ namespace Tests.Disciplines.Ice
                     c.HouseOuterRadius = 1.8f;
                     c.SpawnPointThrower = new GameObject("Thrower").transform;
                     c.SpawnPointThrower.position = new Vector3(0f, 0f, -20f);
-                    foreach (var (name, z) in new[] { ("House", 40f), ("Hog", 10f), ("FreeGuard", 30f), ("Back", 42f) })
+                    foreach (var (name, z) in new[] { ("House", 66f), ("Hog", 10f), ("FreeGuard", 60f), ("Back", 68f) })
                     {
                         var t = new GameObject(name).transform;
                         t.position = new Vector3(0f, 0f, z);
@@ -94,7 +96,7 @@ namespace Tests.Disciplines.Ice
             Load(discipline, players, 2000);
             var logic = (GameLogicModeCurling)BaseGameLogicMode.Instance;
 
-            int humanThrows = 0, throws = 0;
+            int humans = 0, all = 0;
             bool lineCrossed = false, held = false;
             Action everyFrame = () =>
             {
@@ -102,13 +104,19 @@ namespace Tests.Disciplines.Ice
                 if (Anim(ui.BreakdownUI.CanvasRoot).GetBool("Enable")) ui.BreakdownUI.ContinueButtonPressed();
                 var match = GloballySharedActiveCurlingMatchData.CurrentMatch;
                 if (match == null) return;
-                bool human = ui.GetComponent<CurlingHumanPlayer>() != null;
-                // The player aims a little right and confirms, confirms the strength, then sweeps.
-                Rewired.ReInputHost.SetAxis(0, Aim, human && match.CurrentPhase == Phases.Aiming ? 0.5f : 0f);
-                held = human && !held && (match.CurrentPhase == Phases.Aiming || match.CurrentPhase == Phases.StrengthSelection);
-                Rewired.ReInputHost.SetButton(0, Confirm, held);
-                Rewired.ReInputHost.SetButton(0, SweepLeft, human && match.CurrentPhase == Phases.Sweeping);
-                Rewired.ReInputHost.SetButton(0, SweepRight, human && match.CurrentPhase == Phases.Sweeping);
+                var human = ui.GetComponent<CurlingHumanPlayer>();
+                if (human != null)
+                {
+                    // Confirm is tapped to end the aiming, held on the strength bar up to the
+                    // push wanted and let go; then both sides are swept.
+                    int id = human.RewiredPlayer.id;
+                    var state = (BaseGameLogicModeCurling.CurlingPlayerState)logic.PlayerStates.First(s => s.Description.ControllingReWiredPlayerId == id && !s.Description.IsComputer);
+                    held = match.CurrentPhase == Phases.Aiming ? !held
+                        : match.CurrentPhase == Phases.StrengthSelection && (!held || match.PushStrength < strength(id, state.EndIndex));
+                    Rewired.ReInputHost.SetButton(id, Confirm, held);
+                    Rewired.ReInputHost.SetButton(id, SweepLeft, match.CurrentPhase == Phases.Sweeping);
+                    Rewired.ReInputHost.SetButton(id, SweepRight, match.CurrentPhase == Phases.Sweeping);
+                }
                 if (match.CurrentPhase != Phases.Inrun) { lineCrossed = false; return; }
                 foreach (var team in logic.Athletes)
                 {
@@ -125,25 +133,58 @@ namespace Tests.Disciplines.Ice
                     {
                         animator.ResetTrigger("Unhand");
                         thrower.GetComponent<CurlingAthlete>().Unhand();
-                        throws++;
-                        if (human) humanThrows++;
+                        all++;
+                        if (human != null) humans++;
                     }
                 }
             };
-            RunUntil(() => Standings.Rows[0].Points.Count == 1, 40000, everyFrame, 0.1f);
+            RunUntil(() => Standings.Rows[0].Points.Count == 1, maxFrames, everyFrame, 0.1f);
+            throws = all;
+            humanThrows = humans;
+            return logic;
+        }
+
+        [Fact]
+        public void ThreePlayerLadderIsThrownEndByEndToTheResult()
+        {
+            var players = new[]
+            {
+                new BaseGameLogicMode.PlayerDescription { Name = "P1", Flag = 0 },
+                new BaseGameLogicMode.PlayerDescription { Name = "COM1", Flag = 1, IsComputer = true, ComputerStrength = 0.5f },
+                new BaseGameLogicMode.PlayerDescription { Name = "COM2", Flag = 2, IsComputer = true, ComputerStrength = 0.5f }
+            };
+            // The player pushes softly, except in the second end of each match, where he pushes
+            // at full strength.
+            var logic = Play(players, (id, end) => end == 1 ? 1f : 0f, 40000, out int throws, out int humanThrows);
 
             // 3 matches, the computers' own without throws; 2 x 3 ends x 8 stones thrown.
             Assert.Equal(48, throws);
             Assert.Equal(24, humanThrows);
-            // Every stone stopped where it was let go, short of the free guard line: all failed,
-            // so the player's matches stayed 0:0 in every end (a draw is allowed in the ladder).
-            var human0 = (BaseGameLogicModeCurling.CurlingPlayerState)logic.PlayerStates[0];
-            Assert.Equal(new[] { 0, 0, 0 }, human0.PointsPerEnd);
-            Assert.Equal(0, human0.PointsAcrossAllEnds);
-            Assert.Equal("P1", Standings.Rows.Last().Player.Name);
-            Assert.Equal(0, Standings.Rows.Last().GetSum());
-            Assert.Equal(5, Standings.Rows[0].GetSum());
-            Assert.StartsWith("COM", Standings.Rows[0].Player.Name);
+            // A soft push, swept all the way, stops a metre short of the tee; the computers stop
+            // sweeping a metre short of it and glide past the tee. Both are in the house, the
+            // player's closer: he scores his 4 stones. A full push slides past the back line to
+            // the pile, and the computer scores.
+            var ends = logic.PlayerStates.Select(s => ((BaseGameLogicModeCurling.CurlingPlayerState)s).PointsPerEnd.ToArray()).ToArray();
+            Assert.Equal(new[] { 4, 0, 4 }, ends[0]);
+            Assert.True(ends[2][0] == 0 && ends[2][1] > 0 && ends[2][2] == 0);
+            Assert.Equal("P1", Standings.Rows[0].Player.Name);
+        }
+
+        [Fact]
+        public void TwoHumansOnRewiredPlayersZeroAndTwoPlayTheirDuelToAWinner()
+        {
+            var players = new[]
+            {
+                new BaseGameLogicMode.PlayerDescription { Name = "P1", Flag = 0, ControllingReWiredPlayerId = 0 },
+                new BaseGameLogicMode.PlayerDescription { Name = "P3", Flag = 2, ControllingReWiredPlayerId = 2 }
+            };
+            // P1 pushes softly into the house, P3 at full strength past the back line.
+            var logic = Play(players, (id, end) => id == 2 ? 1f : 0f, 20000, out int throws, out int humanThrows);
+
+            Assert.Equal(24, humanThrows);
+            Assert.Equal(new[] { 4, 4, 4 }, ((BaseGameLogicModeCurling.CurlingPlayerState)logic.PlayerStates[0]).PointsPerEnd);
+            Assert.Equal(0, ((BaseGameLogicModeCurling.CurlingPlayerState)logic.PlayerStates[1]).PointsAcrossAllEnds);
+            Assert.Equal("P1", Standings.Rows[0].Player.Name);
         }
 
         private static CurlingStoneBehaviour Stone(float distanceFromHouse, int playerId, Vector3 house)

@@ -12,10 +12,10 @@ namespace Tests.Disciplines.Ice
     /// </summary>
     internal static class IceScene
     {
-        /// <summary>Two Rewired players with the UI actions, and the persistent objects (DisciplineStage.Persistent) without a crowd.</summary>
-        public static void Persistent(DisciplineDescription discipline, BaseGameLogicMode.PlayerDescription[] players)
+        /// <summary>Rewired players (two unless asked) with the UI actions, and the persistent objects (DisciplineStage.Persistent) without a crowd.</summary>
+        public static void Persistent(DisciplineDescription discipline, BaseGameLogicMode.PlayerDescription[] players, int rewiredPlayers = 2)
         {
-            DisciplineStage.Actions(2, "UISubmit", "UICancel", "UIHorizontal", "UIVertical", "UIPause");
+            DisciplineStage.Actions(rewiredPlayers, "UISubmit", "UICancel", "UIHorizontal", "UIVertical", "UIPause");
             DisciplineStage.Persistent<WGAchievementUnlocker>(discipline, players, false);
         }
 
