@@ -64,6 +64,24 @@ namespace Tests.Disciplines.Running
             Assert.Equal("-", scene.Ui.BreakdownUI.RowDefinitions[3].BestTimeSeconds.text);
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void OneFalseStartLeavesTheNextStartClean(bool relay)
+        {
+            Fresh.Start();
+            var scene = relay ? Relay() : Dash();
+            var human = (BaseGameLogicModeRunning.BaseRunningPlayerState)scene.Logic.PlayerStates[0];
+            bool went = false;
+            ((BaseGameLogicMode.GenericEvent)scene.Logic.GetType().GetField("OnGo").GetValue(scene.Logic)).AddListener(() => went = true);
+            // The human mashes until the first false start, then waits for the gun.
+            Assert.True(DisciplineStage.StepUntil(() => went || human.IsDisqualified, 20000,
+                f => DisciplineStage.Hold(RunningScene.SprintAction, human.FalseStartCount == 0 && f % 3 == 0), 1f / 60f));
+
+            Assert.Equal(1, human.FalseStartCount);
+            Assert.False(human.IsDisqualified);
+        }
+
         private static RunningScene Dash()
         {
             var scene = RunningScene.Build<GameLogicModeRunningDash, RunningDashUIController, DashRunPlayerHUDUIController, HundredMetresDashDescription>(100f, 1, (logic, ui) =>
@@ -172,10 +190,8 @@ namespace Tests.Disciplines.Running
         }
     
 
-        [Fact]
-        public void FourTimesHundredMetresRelayPlaysToTheBreakdown()
+        private static RunningScene Relay()
         {
-            Fresh.Start();
             var scene = RunningScene.Build<GameLogicModeRunningRelay, RunningRelayUIController, RunningRelayPlayerHUDUIController, FourXHundredMetresRelayDescription>(400f, 1, (logic, ui) =>
             {
                 logic.RelayDistance = 100f;
@@ -195,6 +211,14 @@ namespace Tests.Disciplines.Running
             }, typeof(RunningRelayGeneralUIController), typeof(RunningRelayQualityQTEUIController), typeof(RunningRelayQTEResultController));
             Rewired.ReInputHost.AddAction(7, "Switch");
             scene.Load();
+            return scene;
+        }
+
+        [Fact]
+        public void FourTimesHundredMetresRelayPlaysToTheBreakdown()
+        {
+            Fresh.Start();
+            var scene = Relay();
             var logic = (GameLogicModeRunningRelay)scene.Logic;
             bool went = false;
             logic.OnGo.AddListener(() => went = true);

@@ -74,6 +74,7 @@ namespace SportGamesCollection.UI.GameUI.DashRun
 				IsReadyForStart = true;
 				StumblingTimeLeft = 0.0f;
 				StumblingVelocity = 0.0f;
+				PlayerState.Velocity = 0.0f;
 				Log.I("Waiting for ready-for-start");
 				while (!ReadyForStart)
 				{

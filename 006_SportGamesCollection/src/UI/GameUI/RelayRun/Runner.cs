@@ -124,6 +124,7 @@ namespace SportGamesCollection.UI.GameUI.RelayRun
 				IsReadyForStart = true;
 				StumblingTimeLeft = 0;
 				StumblingVelocity = 0;
+				PlayerState.Velocity = 0;
 				// This resets the athlete index, but it takes place before the animators are
 				// rebound.
 				runnerIndex = 0;
