@@ -77,8 +77,8 @@ namespace SportGamesCollection
 		}
 		
 		/// <summary>
-		/// Always reports disciplineList[0], so it only describes the running discipline when the
-		/// list holds a single entry, as in a single event. A new instance is built on every read.
+		/// Reports disciplineList[currentDiscipline], the discipline being played. A new instance
+		/// is built on every read.
 		/// </summary>
 		public Profile.Profile.DisciplineVariant CurrentlyRunningDisciplineVariant
 		{
@@ -87,7 +87,7 @@ namespace SportGamesCollection
 				return new Profile.Profile.DisciplineVariant()
 				{
 					Difficulty = CurrentDifficult,
-					DisciplineName = disciplineList[0].name
+					DisciplineName = disciplineList[currentDiscipline].name
 				};
 			}
 		}

@@ -83,8 +83,15 @@ namespace Tests.Session
                 SessionHost.StepFor(2.5f);
                 Assert.True(ui.ConfirmationWindow.IsOpen);
                 ui.ConfirmationWindow.Yes();
-                DashScene.Race(1, () => ui.BreakDown.Root.activeSelf);
+                var final = DashScene.Race(1, () => ui.BreakDown.Root.activeSelf);
                 Assert.Equal("DashFinal", DashScene.RaceScene);
+                // A master achievement is checked against the final's records, not the heat's.
+                var won = new DisciplineResult(DisciplineResult.DisciplineResultSortType.LowIsBest);
+                won.AddPlayerScore(final.PlayerStates[0].Description, 10, false);
+                for (var level = DifficultLevel.Difficult01; level <= DifficultLevel.Difficult05; level++)
+                    Profile.SetBestDisciplineResult(new SaveProfile.DisciplineVariant { DisciplineName = "DashHeat", Difficulty = level }, new SaveProfile.DisciplineScore { Score = 12 });
+                PersistentApplicationManager.CheckMasterAchievementUnlock(won, AchievementTests.Asset("Master"), final);
+                Assert.DoesNotContain("Master", AchievementTests.Unlocked());
                 SessionHost.StepFor(3f);
                 AssertStandings(Profile.LastBreakDownData, 2);
                 Assert.False(Profile.LastBreakDownData.Rows[0].Player.IsComputer);
