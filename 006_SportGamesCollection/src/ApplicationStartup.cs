@@ -168,9 +168,8 @@ namespace SportGamesCollection
             // Used as the fallback code when Steam reports a language that is not in the table
             // below.
             string chosenLanguageCode = "en";
-            // A failed lookup gives null through the out parameter, which overwrites "en". The
-            // Find below then matches nothing, so the first localisation is used.
-            LanguageCodeFromSteam(out chosenLanguageCode);
+            if (LanguageCodeFromSteam(out string steamLanguageCode))
+                chosenLanguageCode = steamLanguageCode;
 
             var overrideLanguageCode = ExtractLanguageCodeFromCommandLine(SystemEnvironment.CommandLine);
             if (!string.IsNullOrEmpty(overrideLanguageCode))

@@ -33,14 +33,14 @@ namespace Tests.Session
         }
 
         [Fact]
-        public void SteamsLanguageChoosesTheTermsAndAnUnknownOneFallsBackToTheFirst()
+        public void SteamsLanguageChoosesTheTermsAndAnUnknownOneFallsBackToEnglish()
         {
             Fresh.Start();
             try
             {
                 Assert.Equal("Hauptmenü", StartWithSteamLanguage("german"));
                 Assert.Equal("Main menu", StartWithSteamLanguage("english"));
-                Assert.Equal("Menu principal", StartWithSteamLanguage("klingon"));
+                Assert.Equal("Main menu", StartWithSteamLanguage("esperanto"));
                 Assert.Equal("de", ApplicationStartup.ExtractLanguageCodeFromCommandLine("SportGames.exe --language=de -developer"));
                 Assert.Equal("it", ApplicationStartup.ExtractLanguageCodeFromCommandLine("-language=it"));
                 Assert.Null(ApplicationStartup.ExtractLanguageCodeFromCommandLine("SportGames.exe --languages=de"));
