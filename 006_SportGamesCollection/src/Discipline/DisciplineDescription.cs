@@ -87,10 +87,10 @@ namespace SportGamesCollection.Discipline
                         {
                             // Splits seconds into parts, e.g. 75.5 gives minutes 1, seconds 15,
                             // hundredths 50.
-                            float time = (float) score;
-                            int minutes = Mathf.FloorToInt(time / 60f);
-                            int seconds = Mathf.FloorToInt(time - minutes * 60);
-                            int mseconds = Mathf.FloorToInt((time - minutes * 60 - seconds) * 100);
+                            int hundredths = (int) Math.Round(score * 100);
+                            int minutes = hundredths / 6000;
+                            int seconds = hundredths / 100 % 60;
+                            int mseconds = hundredths % 100;
 
                             // Times under one minute show only seconds.
                             if (minutes > 0)
@@ -108,10 +108,10 @@ namespace SportGamesCollection.Discipline
                     
                     case DisciplineScoreType.TimeMinutes:
                     {
-                        float time = (float) score;
-                        int minutes = Mathf.FloorToInt(time / 60f);
-                        int seconds = Mathf.FloorToInt(time - minutes * 60);
-                        int mseconds = Mathf.FloorToInt((time - minutes * 60 - seconds) * 100);
+                        int hundredths = (int) Math.Round(score * 100);
+                        int minutes = hundredths / 6000;
+                        int seconds = hundredths / 100 % 60;
+                        int mseconds = hundredths % 100;
 
                         // TimeMinutes always shows the minutes part, even when it is zero.
                         result += string.Format("--:--", minutes, seconds) + "." +
@@ -139,10 +139,10 @@ namespace SportGamesCollection.Discipline
                 {
                     case DisciplineScoreType.Time:
                         {
-                            float time = (float) score;
-                            int minutes = Mathf.FloorToInt(time / 60f);
-                            int seconds = Mathf.FloorToInt(time - minutes * 60);
-                            int mseconds = Mathf.FloorToInt((time - minutes * 60 - seconds) * 100);
+                            int hundredths = (int) Math.Round(score * 100);
+                            int minutes = hundredths / 6000;
+                            int seconds = hundredths / 100 % 60;
+                            int mseconds = hundredths % 100;
 
                             if (minutes > 0)
                             {
@@ -160,10 +160,10 @@ namespace SportGamesCollection.Discipline
                     
                         case DisciplineScoreType.TimeMinutes:
                         {
-                            float time = (float) score;
-                            int minutes = Mathf.FloorToInt(time / 60f);
-                            int seconds = Mathf.FloorToInt(time - minutes * 60);
-                            int mseconds = Mathf.FloorToInt((time - minutes * 60 - seconds) * 100);
+                            int hundredths = (int) Math.Round(score * 100);
+                            int minutes = hundredths / 6000;
+                            int seconds = hundredths / 100 % 60;
+                            int mseconds = hundredths % 100;
 
                             result += string.Format("{0:00}:{1:00}", minutes, seconds) + "." +
                                       string.Format("{0:00}", mseconds) + " min";

@@ -69,6 +69,9 @@ namespace Tests.Disciplines.Running
             Assert.Equal("#1 (09.50s)", GetScoreString(9.5, 0, DisciplineScoreType.Time));
             Assert.Equal("#2 (01:15.50 min)", GetScoreString(75.5, 1, DisciplineScoreType.Time));
             Assert.Equal("#3 (00:45.25 min)", GetScoreString(45.25, 2, DisciplineScoreType.TimeMinutes));
+            // Hundredths that float arithmetic puts a hair below themselves still show as they are.
+            Assert.Equal("#1 (12.04s)", GetScoreString(12.04, 0, DisciplineScoreType.Time));
+            Assert.Equal("#1 (01:23.07 min)", GetScoreString(83.07, 0, DisciplineScoreType.TimeMinutes));
             Assert.Equal("#1 (12.34m)", GetScoreString(1234, 0, DisciplineScoreType.Distance));
             Assert.Equal("#4 (42 P)", GetScoreString(42, 3, DisciplineScoreType.Points));
             Assert.Equal("#1 (180 KG)", GetScoreString(180, 0, DisciplineScoreType.Weight));
