@@ -60,8 +60,8 @@ namespace VALTERO.Messaging
                 mListenerMap.Add(messageType, registeredListeners);
             }
 
-            // A registration is identified by the delegate together with its four filter values,
-            // so one delegate can be registered several times under different filters.
+            // A registration is identified by the delegate together with its filter values and
+            // mask, so one delegate can be registered several times under different filters.
             RegisteredListener listenerToFind = new RegisteredListener {
                 Listener = listener,
                 Filter = Shared.Filter.MakeFilter(filterA, filterB, filterC, filterD)

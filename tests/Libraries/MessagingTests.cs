@@ -30,6 +30,10 @@ namespace Tests.Libraries
             dispatcher.AddListener(Msg.Scored, any);
             dispatcher.AddListener(Msg.Scored, a3, 3);
             dispatcher.AddListener(Msg.Scored, a3b7, 3, 7);
+            // A filter on 0 is not the absence of one: both registrations stay.
+            MessageDelegate p0 = d => calls.Add("p0:" + d);
+            dispatcher.AddListener(Msg.Fouled, p0, 0);
+            dispatcher.AddListener(Msg.Fouled, p0);
 
             dispatcher.Emit(Msg.Scored, "none", null, null, null, null);
             dispatcher.Emit(Msg.Scored, "A3", 3);
@@ -37,7 +41,7 @@ namespace Tests.Libraries
             dispatcher.Emit(Msg.Scored, "A4", 4);
             dispatcher.Emit(Msg.Scored, "B7", null, 7, null, null);
             dispatcher.Emit(Msg.Fouled, "other", 3);
-            Assert.Equal(new[] { "any:none", "any:A3", "a3:A3", "any:A3B7", "a3:A3B7", "a3b7:A3B7", "any:A4", "any:B7" }, calls);
+            Assert.Equal(new[] { "any:none", "any:A3", "a3:A3", "any:A3B7", "a3:A3B7", "a3b7:A3B7", "any:A4", "any:B7", "p0:other" }, calls);
 
             calls.Clear();
             dispatcher.RemoveListener(Msg.Scored, a3);

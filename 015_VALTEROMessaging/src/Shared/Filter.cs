@@ -85,7 +85,7 @@ namespace VALTERO.Messaging.Shared
         public bool Equals(Filter other) {
             return
                 FilterA == other.FilterA && FilterB == other.FilterB &&
-                FilterC == other.FilterC && FilterD == other.FilterD;
+                FilterC == other.FilterC && FilterD == other.FilterD && Mask == other.Mask;
         }
 
         /// <summary>
