@@ -36,10 +36,9 @@ namespace VALTERO.Messaging
                     // Throws when the name is not in the cache. The catch turns that into a null
                     // result.
                     var enumType = MessageEnumTypes.Find(EnumTypeName);
-                    // This is the position of the name among the enum's names, or -1 when the name
-                    // is absent. Enum.ToObject then turns that position into the value.
-                    var messageIndex = Array.IndexOf(Enum.GetNames(enumType), MessageName);
-                    var messageObject = Enum.ToObject(enumType, messageIndex);
+                    // The value the name stands for; a name the enum does not have throws, which
+                    // the catch also turns into null.
+                    var messageObject = Enum.Parse(enumType, MessageName);
                     return messageObject;
                 }
                 catch

@@ -10,6 +10,7 @@ namespace Tests.Libraries
     public class MessagingTests
     {
         enum Msg { Scored, Fouled }
+        [Messages] enum Signal { Start = 10, Stop = 20 }
 
         static IMessageDispatcher Make(string kind)
         {
@@ -81,6 +82,15 @@ namespace Tests.Libraries
             // The dispatcher is still usable after the failed emit.
             Assert.Throws<InvalidOperationException>(() => dispatcher.EmitWithoutData(Msg.Fouled));
             Assert.Equal(new[] { "first", "first" }, calls);
+        }
+
+        [Fact]
+        public void AMessageTypeGivesTheNamedValueOfItsEnum()
+        {
+            Fresh.Start();
+            EngineHost.Step(); // the start's initializers find the [Messages] enums
+            Assert.Equal(Signal.Stop, new MessageType { EnumTypeName = typeof(Signal).FullName, MessageName = "Stop" }.MessageObject);
+            Assert.Null(new MessageType { EnumTypeName = typeof(Signal).FullName, MessageName = "Pause" }.MessageObject);
         }
 
         [Fact]
