@@ -189,6 +189,7 @@ namespace VALTERO.Parallelism
 			if (threads != null)         // ignore multiple calls of this function
 				return;
 
+			doAbortThreads = false;
 			int workersToCreate = workers;
 
 			threads = new Thread[workersToCreate];

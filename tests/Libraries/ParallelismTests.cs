@@ -43,6 +43,25 @@ namespace Tests.Libraries
         }
 
         [Fact]
+        public void AJobSystemStartedAgainAfterStopRunsJobsOnItsWorkers()
+        {
+            var system = new JobSystem("Test");
+            system.Start(2);
+            system.Stop();
+            system.Start(2);
+            try
+            {
+                var job = new AutoFinishWorkDelegateJob("after restart", () => { });
+                system.AddJob(job);
+                WaitUntil(() => job.IsWorkDone);
+            }
+            finally
+            {
+                system.Stop();
+            }
+        }
+
+        [Fact]
         public void SynchronousJobSystemRunsEachJobInlineAndSwallowsItsFaults()
         {
             var network = new JobNetwork(new SynchronousJobSystem());
