@@ -555,8 +555,8 @@ namespace VALTERO.Geometry
 			for (int i = 0; i < indices.Length; ++i)
 			{
 				int firstVertexIndex = remapTable[indices[i]];
-				// The mapped target is never itself removed, because it is the lowest matching
-				// index and its own SAT entry did not add 1 for it.
+				// The mapped target is never itself removed: FindCoincidingVertexPairs maps to the
+				// survivor, and its own SAT entry did not add 1 for it.
 				indices[i] = firstVertexIndex - removalSAT[firstVertexIndex];
 			}
 		}
@@ -577,9 +577,9 @@ namespace VALTERO.Geometry
 		}
 
 		/// <summary>
-		/// For each vertex, records the lowest lower index it can merge with, or itself. It flags
-		/// merged vertices in removalSAT and then turns the flags into a running total. Both arrays
-		/// must hold vertexCount entries.
+		/// For each vertex, records the lowest lower index it can merge with, or itself, and then
+		/// the vertex that one survives as. It flags merged vertices in removalSAT and then turns
+		/// the flags into a running total. Both arrays must hold vertexCount entries.
 		/// </summary>
 		public void FindCoincidingVertexPairs(IMesh mesh, int[] firstCoincidingVertexMap, int[] removalSAT)
 		{
@@ -685,6 +685,11 @@ namespace VALTERO.Geometry
 					removalSAT[i] = 1;
 				firstCoincidingVertexMap[i] = coincident;
 			}
+
+			// A vertex merged with one that is merged in turn follows it to the survivor; going up,
+			// the lower one is already resolved.
+			for (var i = 1; i < mesh.vertexCount; ++i)
+				firstCoincidingVertexMap[i] = firstCoincidingVertexMap[firstCoincidingVertexMap[i]];
 
 			// Calculate summed area table
 			for (var i = 1; i < mesh.vertexCount; ++i)

@@ -64,6 +64,13 @@ namespace Tests.Libraries
 
             Assert.Equal(new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(1f, 1f, 0f) }, mesh.vertices);
             Assert.Equal(new[] { 0, 1, 2, 1, 3, 2 }, mesh.GetTriangles(0));
+
+            // A chain of near vertices (0.008 apart) is welded onto the one that survives.
+            mesh = new SoftwareMesh();
+            mesh.vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, new Vector3(0.008f, 0f, 0f), new Vector3(0.016f, 0f, 0f) };
+            mesh.SetTriangles(new[] { 4, 1, 2 }, 0);
+            new VertexWelder(options).Apply(mesh);
+            Assert.Equal(new[] { 0, 1, 2 }, mesh.GetTriangles(0));
         }
 
         [Fact]
