@@ -84,6 +84,51 @@ namespace VALTERO.NodeBasedLevelEditing {
 		}
 
 		public void UpdateMesh() {
+			// A road marking decal is configured with no lane part; it has no lane mesh here.
+			if(part == null) return;
+			var inner = GenerateBaseExtrusionEvaluator();
+			var outer = new ExtrusionEvaluator(this.transform, this, inner, part.AttachSide);
+			var rows = inner.PointCount;
+			var innerPoints = new Vector3[rows];
+			var outerPoints = new Vector3[rows];
+			Vector3 direction;
+			float widest = 0;
+			for(uint i = 0; i < rows; ++i) {
+				inner.Evaluate(i, true, out innerPoints[i], out direction);
+				outer.Evaluate(i, true, out outerPoints[i], out direction);
+				widest = Mathf.Max(widest, Vector3.Distance(innerPoints[i], outerPoints[i]));
+			}
+			// SubdivisionU is points per unit across the lane, as SubdivisionV is along it; every
+			// row gets as many as the widest one needs, spread evenly between its two edges.
+			var columns = Mathf.Max(2, Mathf.CeilToInt(widest * SubdivisionU) + 1);
+			var vertices = new Vector3[rows * columns];
+			var uvs = new Vector2[rows * columns];
+			var triangles = new List<int>();
+			// v runs along the inner edge by distance, u from the inner edge (0) to the outer (1).
+			float v = 0;
+			for(int i = 0; i < rows; ++i) {
+				if(i > 0) v += Vector3.Distance(innerPoints[i - 1], innerPoints[i]);
+				for(int j = 0; j < columns; ++j) {
+					var u = (float)j / (columns - 1);
+					vertices[i * columns + j] = Vector3.Lerp(innerPoints[i], outerPoints[i], u);
+					uvs[i * columns + j] = new Vector2(u, v);
+					if(i == 0 || j == 0) continue;
+					// Clockwise seen from above; outwards is to the left on the left side, so its
+					// quads are wound the other way.
+					int a = (i - 1) * columns + j - 1, b = a + 1, c = i * columns + j - 1, d = c + 1;
+					if(part.AttachSide == RoadDefinitionPart.Side.Left)
+						triangles.AddRange(new int[] { a, b, c, b, d, c });
+					else triangles.AddRange(new int[] { a, c, b, b, c, d });
+				}
+			}
+			var meshFilter = GetComponent<MeshFilter>();
+			var mesh = meshFilter.sharedMesh;
+			if(mesh == null) meshFilter.sharedMesh = mesh = new Mesh();
+			mesh.Clear(true);
+			mesh.vertices = vertices;
+			mesh.uv = uvs;
+			mesh.triangles = triangles.ToArray();
+			mesh.RecalculateNormals();
 		}
 
 		#region From VALTERO.NodeBasedLevelEditing.IRoadPartGenerator

@@ -119,7 +119,17 @@ namespace VALTERO.NodeBasedLevelEditing
 
         private void DoUpdateMesh()
         {
-
+			if (asynchronousBuilder == null)
+			{
+				asynchronousBuilder = new AsyncBuilder(this);
+			}
+			// As UpdateMeshImmediately, but without blocking: the build runs on the job system
+			// and is applied on the first frame on which its jobs have finished.
+			if (asynchronousBuilder.FinishBuild())
+			{
+				asynchronousBuilder.BeginBuild();
+			}
+			StartCoroutine(new WaitUntil(asynchronousBuilder.FinishBuild));
         }
 
         private Mesh CreateOrClearMesh()
@@ -542,6 +552,7 @@ namespace VALTERO.NodeBasedLevelEditing
         }
         void IDelayUpdateable.DelayUpdate()
         {
+            UpdateMesh();
         }
         #endregion
 

@@ -483,6 +483,57 @@ namespace VALTERO.NodeBasedLevelEditing
 
         public void UpdateMesh()
         {
+            // The blend into the neighbouring strips uses their parameters as they are now.
+            ResetPrevTerrainParameters();
+            ResetNextTerrainParameters();
+            var meshFilter = GetComponent<MeshFilter>();
+            var mesh = meshFilter.sharedMesh;
+            if (mesh == null)
+            {
+                meshFilter.sharedMesh = mesh = new Mesh();
+            }
+            mesh.Clear(true);
+            var vertexCount = ComputeVertexCount();
+            if (vertexCount == 0)
+            {
+                return;
+            }
+            var wire = new WireEvaluator(this);
+            var rings = (uint)Mathf.Min(SegmentCount, SegmentSizes.Length - 1);
+            var points = (uint)wire.ExtrusionPointCount;
+            var vertices = new Vector3[vertexCount];
+            var colors = new Color32[vertexCount];
+            var triangles = new int[(points - 1) * rings * 6];
+            var blend = SlopeBasedColorBitsPacker.Pack(new SlopeBasedColorBitsPackerForDefaultShader().PackTextureIndices(
+                DefaultBlendParamters.VerticalLayer, DefaultBlendParamters.HorizontalLayer, DefaultBlendParamters.SlopeThreshold,
+                DefaultBlendParamters.UVScale, DefaultBlendParamters.FoliageDensity));
+            var left = part.AttachSide == RoadDefinitionPart.Side.Left;
+            int k = 0;
+            for (uint n = 0; n < points; ++n)
+            {
+                for (uint s = 0; s < rings; ++s)
+                {
+                    // Each ring is a strip of its own: at every extrusion point it has its inner
+                    // edge (vertex (n * rings + s) * 2) and its outer edge (the next vertex).
+                    int v = (int)((n * rings + s) * 2);
+                    vertices[v] = wire.GetSegmentOffsetVertex(n, s);
+                    vertices[v + 1] = wire.GetSegmentOffsetVertex(n, s + 1);
+                    colors[v] = colors[v + 1] = blend;
+                    if (n == 0)
+                    {
+                        continue;
+                    }
+                    // The same ring at the point before; clockwise seen from above, mirrored on
+                    // the left side.
+                    int p = v - (int)rings * 2;
+                    triangles[k++] = p; triangles[k++] = left ? p + 1 : v; triangles[k++] = left ? v : p + 1;
+                    triangles[k++] = p + 1; triangles[k++] = left ? v + 1 : v; triangles[k++] = left ? v : v + 1;
+                }
+            }
+            mesh.vertices = vertices;
+            mesh.colors32 = colors;
+            mesh.triangles = triangles;
+            mesh.RecalculateNormals();
         }
 
         /// <summary>

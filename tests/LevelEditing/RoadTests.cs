@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using SportGamesCollection.LevelEditing.SplineTracks;
 using UnityEngine;
 using VALTERO.NodeBasedLevelEditing;
 using Xunit;
@@ -50,39 +51,44 @@ namespace Tests.LevelEditing
             return creator;
         }
 
-        // The terrain strip's inner edge: where it starts and ends and which way it extends.
-        private static void AssertTerrainEdge(RoadSideTerrain terrain, float x, float outwards)
+        // The vertices of a part's mesh, whose faces all look up (the left side's wound the other way).
+        private static Vector3[] Vertices(RoadCreator creator, int segment, int part)
         {
-            var edge = ((IRoadPartGenerator)terrain).CreateExtrusionEvaluatorForPart(terrain.transform, terrain.Side);
-            edge.Evaluate(0, true, out var start, out var direction);
-            edge.Evaluate(edge.PointCount - 1, true, out var end, out _);
-            Near(new Vector3(x, 0, 0), start);
-            Near(new Vector3(x, 0, 10), end);
-            Near(new Vector3(outwards, 0, 0), direction.normalized);
+            var mesh = creator.GetPartInSegment(segment, part).GetComponent<MeshFilter>().sharedMesh;
+            Assert.All(mesh.normals, n => Near(Vector3.up, n));
+            return mesh.vertices;
         }
 
         [Fact]
         public void TheRoadCreatorBuildsTheLanesAndTheTerrainBesideTheOuterLanes()
         {
             EngineHost.Reset();
-            var creator = Road(StraightSpline("road", 1),
-                Lane(1, Side.Left, 3), Lane(2, Side.Right, 2), Lane(3, Side.Left, 1.5f),
+            var creator = Road(StraightSpline("road", 2),
+                Lane(1, Side.Left, 2.5f), Lane(2, Side.Right, 2), Lane(3, Side.Left, 1.5f),
                 Terrain(4, Side.Left), Terrain(5, Side.Right));
             creator.BuildRoad(true);
 
-            var leftTerrain = creator.GetPartInSegment(0, 4).GetComponent<RoadSideTerrain>();
-            var rightTerrain = creator.GetPartInSegment(0, 5).GetComponent<RoadSideTerrain>();
-            Assert.Same(creator.GetPartInSegment(0, 3).GetComponent<ProceduralRoad>(), leftTerrain.Road);
-            Assert.Same(creator.GetPartInSegment(0, 2).GetComponent<ProceduralRoad>(), rightTerrain.Road);
-            // The left lanes stack: 3 + 1.5 to the left; the right lane is 2 wide.
-            AssertTerrainEdge(leftTerrain, -4.5f, -1);
-            AssertTerrainEdge(rightTerrain, 2, 1);
-
-            // Rings past the strip's own ones lie flat at their distance from the road (1.5 for ring 3).
-            leftTerrain.SegmentCount = 2;
-            var wire = new RoadSideTerrain.WireEvaluator(leftTerrain);
-            Near(new Vector3(-6, 0, 10), wire.GetSegmentOffsetVertex((uint)wire.ExtrusionPointCount - 1, 3));
-            Assert.Equal((uint)wire.ExtrusionPointCount * 2 * 2, leftTerrain.ComputeVertexCount());
+            Assert.Same(creator.GetPartInSegment(1, 3).GetComponent<ProceduralRoad>(), creator.GetPartInSegment(1, 4).GetComponent<RoadSideTerrain>().Road);
+            Assert.Same(creator.GetPartInSegment(1, 2).GetComponent<ProceduralRoad>(), creator.GetPartInSegment(1, 5).GetComponent<RoadSideTerrain>().Road);
+            // Segment 1 runs from z = 10 to 20, in rows and columns about a unit apart (11 x 4 for
+            // 2.5 wide), each lane from the edge it stacks on: 2.5 + 1.5 to the left, 2 to the right.
+            var lane = Vertices(creator, 1, 1);
+            Assert.Equal(11 * 4, lane.Length);
+            Near(new Vector3(0, 0, 10), lane[0]);
+            Near(new Vector3(-2.5f, 0, 10), lane[3]);
+            Near(new Vector3(-2.5f, 0, 20), lane[43]);
+            var outerLane = Vertices(creator, 1, 3);
+            Near(new Vector3(-2.5f, 0, 10), outerLane[0]);
+            Near(new Vector3(-4, 0, 20), outerLane.Last());
+            Near(new Vector3(2, 0, 20), Vertices(creator, 1, 2).Last());
+            // Each of the terrain's 10 rings has both its edges at every row; the first ring runs
+            // from the outer lane's edge 0.5 outwards.
+            var terrain = Vertices(creator, 1, 4);
+            Assert.Equal(11 * 10 * 2, terrain.Length);
+            Near(new Vector3(-4, 0, 10), terrain[0]);
+            Near(new Vector3(-4.5f, 0, 10), terrain[1]);
+            Near(new Vector3(-4, 0, 20), terrain[10 * 10 * 2]);
+            Near(new Vector3(2.5f, 0, 20), Vertices(creator, 1, 5)[10 * 10 * 2 + 1]);
         }
 
         [Fact]
@@ -138,6 +144,20 @@ namespace Tests.LevelEditing
             return template;
         }
 
+        // Steps frames until the component's queued update has built its mesh on the worker
+        // threads and applied it.
+        private static Mesh BuiltMesh(Component component)
+        {
+            var filter = component.GetComponent<MeshFilter>();
+            Assert.Null(filter.sharedMesh);
+            for (int frame = 0; frame < 5000 && (filter.sharedMesh == null || filter.sharedMesh.vertexCount == 0); frame++)
+            {
+                EngineHost.Step();
+                System.Threading.Thread.Sleep(1);
+            }
+            return filter.sharedMesh;
+        }
+
         [Fact]
         public void RoadAssetRepeatBendsItsTemplateAlongItsSegment()
         {
@@ -151,15 +171,38 @@ namespace Tests.LevelEditing
             var decoration = decorationObject.AddComponent<RoadAssetRepeat>();
             decoration.Template = Template("post*");
 
-            decoration.UpdateMeshImmediately();
-
             // Five posts of 2 along the second curve, z 10 to 20; the render mesh is the collider.
-            var mesh = decorationObject.GetComponent<MeshFilter>().sharedMesh;
+            var mesh = BuiltMesh(decoration);
             Assert.Equal(5 * 4, mesh.vertexCount);
             Assert.Equal(10, mesh.vertices.Min(v => v.z), 2);
             Assert.Equal(20, mesh.vertices.Max(v => v.z), 2);
             Assert.Same(mesh, decorationObject.GetComponent<MeshCollider>().sharedMesh);
             Assert.True(ProceduralMeshContainerUtility.GetContainerRelatedToGameObject(decorationObject).Contains(mesh));
+        }
+
+        [Fact]
+        public void SplineTrackLaysItsTilesFromStartToFinish()
+        {
+            EngineHost.Reset();
+            EngineHost.Step();
+            var spline = StraightSpline("track", 1);
+            var trackObject = new GameObject("track mesh");
+            trackObject.transform.SetParent(spline.transform, false);
+            var track = trackObject.AddComponent<SplineTrack>();
+            track.Sections = new SplineTrack.Section[0];
+            track.Tileset = ScriptableObject.CreateInstance<SplineTrackTileset>();
+            track.Tileset.StartPrefab = Quad(1);
+            track.Tileset.StraightPrefab = Quad(2);
+            track.Tileset.FinishPrefab = Quad(1);
+            track.Tileset.PlaceableSections = new SplineTrackTileset.SectionTiles[0];
+
+            // Start 1, four straights of 2 and finish 1 over the length of 10; the collider gets a
+            // mesh of its own.
+            var mesh = BuiltMesh(track);
+            Assert.Equal(6 * 4, mesh.vertexCount);
+            Assert.Equal(0, mesh.vertices.Min(v => v.z), 2);
+            Assert.Equal(10, mesh.vertices.Max(v => v.z), 2);
+            Assert.NotSame(mesh, trackObject.GetComponent<MeshCollider>().sharedMesh);
         }
 
         [Fact]

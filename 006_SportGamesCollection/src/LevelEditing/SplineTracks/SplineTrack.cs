@@ -512,7 +512,7 @@ namespace SportGamesCollection.LevelEditing.SplineTracks
             return mesh;
         }
 
-        void IDelayUpdateable.DelayUpdate()  { }
+        void IDelayUpdateable.DelayUpdate()  { UpdateMesh(); }
 
         MonoBehaviour IDelayUpdateable.Behaviour => this;
 
@@ -543,6 +543,15 @@ namespace SportGamesCollection.LevelEditing.SplineTracks
 
         void DoUpdateMesh()
         {
+            if (asynchronousBuilder == null)
+                asynchronousBuilder = new AsyncBuilder(this);
+
+            // As UpdateMeshImmediately, but without blocking: the build runs on the job system and
+            // is applied on the first frame on which its jobs have finished.
+            if (asynchronousBuilder.FinishBuild())
+                asynchronousBuilder.BeginBuild();
+
+            StartCoroutine(new WaitUntil(asynchronousBuilder.FinishBuild));
         }
 
         void IQuicklyIterableProceduralGenerator.BeginQuickIteration() { fastIterationMode = true; }
