@@ -166,6 +166,38 @@ namespace Tests.LevelEditing
             Assert.Equal(7.5f, placed.transform.position.z, 1);
         }
 
+        [Fact]
+        public void RepeatedObjectsAreLaidOverTheirLengthAndFollowTheSpline()
+        {
+            Fresh.Start();
+            var spline = new GameObject("track").AddComponent<BSpline>();
+            spline.transform.position = new Vector3(5, 0, 0);
+            spline.points = Straight().points;
+            spline.up = Straight().up;
+            var repeated = new GameObject("posts").AddComponent<SportGamesCollection.LevelEditing.SplineSegmentRepeatedObjects>();
+            repeated.transform.SetParent(spline.transform, false);
+            repeated.Prefab = new GameObject("post");
+            repeated.Count = 3;
+            repeated.Length = 4;
+            repeated.Offset.X = AnimationCurve.Linear(0, 1, 1, 1);
+            repeated.Offset.Y = AnimationCurve.Linear(0, 0, 1, 1);
+
+            // From 2 along the spline, 1 to its right and rising from 0 to 1 over the copies.
+            ((SportGamesCollection.LevelEditing.ISplinePositionableObject)repeated).SplinePosition = 0.2f;
+            Assert.Equal(3, repeated.transform.childCount);
+            var first = repeated.transform.GetChild(0);
+            Near(new Vector3(6, 0, 2), first.position);
+            Near(new Vector3(6, 0.5f, 4), repeated.transform.GetChild(1).position);
+            Near(new Vector3(6, 1, 6), repeated.transform.GetChild(2).position);
+            Near(Vector3.forward, first.forward);
+
+            // A changed spline moves the copies already laid.
+            spline.SetControlPoint(0, new Vector3(0, 0, -10));
+            Assert.Equal(3, repeated.transform.childCount);
+            Assert.Same(first, repeated.transform.GetChild(0));
+            Near(spline.GetPoint(0.2f) + Vector3.right, first.position);
+        }
+
         private sealed class ChangeListener : MonoBehaviour
         {
             public readonly List<BSpline.SplineChangedArgs> Received = new List<BSpline.SplineChangedArgs>();

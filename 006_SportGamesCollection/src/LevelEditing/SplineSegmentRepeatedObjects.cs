@@ -6,7 +6,7 @@ using VALTERO.NodeBasedLevelEditing;
 namespace SportGamesCollection.LevelEditing
 {
   /// <summary>
-  /// Editor helper meant to lay Count copies of Prefab over Length along the spline, with a
+  /// Editor helper that lays Count copies of Prefab over Length along the spline, with a
   /// per-copy Offset curve.
   /// </summary>
   [ExecuteInEditMode]
@@ -80,6 +80,33 @@ namespace SportGamesCollection.LevelEditing
 
     public void TweakChilds(bool rebuild)
     {
+      var spline = RootSpline;
+      if (spline == null)
+        return;
+
+      if (rebuild || transform.childCount != Count)
+      {
+        for (int i = transform.childCount - 1; i >= 0; --i)
+          DestroyImmediate(transform.GetChild(i).gameObject);
+        for (int i = 0; i < Count; ++i)
+          Instantiate(Prefab, transform);
+      }
+
+      // Copy i lies i / (Count - 1) of the way over Length (a single copy at the start), measured
+      // from PositionOnSpline; its Offset is taken at that same fraction, in the spline's frame
+      // (x right, y up, z forward), in world space as RootSpline is.
+      ITransformedOffsetComputator offset = new AnimatedTransformedOffset(Offset);
+      for (int i = 0; i < Count; ++i)
+      {
+        float fraction = Count > 1 ? (float)i / (Count - 1) : 0f;
+        float t = new SplineTApproximatorBinarySearch(spline).ApproximateTForDistance(PositionOnSpline, Length * fraction);
+        var forward = spline.GetLocalVelocity(t).normalized;
+        var right = spline.GetLocalRight(t).normalized;
+        var up = spline.GetLocalUp(t).normalized;
+        var o = offset.ComputeOffset(fraction);
+        transform.GetChild(i).SetPositionAndRotation(spline.GetLocalPoint(t) + o.x * right + o.y * up + o.z * forward,
+          Quaternion.LookRotation(forward, up));
+      }
     }
 
     [Serializable]
