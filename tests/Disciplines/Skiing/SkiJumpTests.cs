@@ -47,6 +47,9 @@ namespace Tests.Disciplines.Skiing
             var reset = Wire(Inactive("SkiJump").AddComponent<SkiJumpCharReset>());
             reset.PushBarFillSpeed = 0.05f; reset.EndOfRampZ = 0f; reset.JumpCommentDiff = 2f;
             reset.OutOfFlightPoseTimeDiff = 0.5f; reset.TimeTillFoul = 1f; reset.StartWindStrengthMax = 1;
+            // The jump button's anchor, 10 in front of the main camera.
+            reset.JumpButtonAnchor.position = new Vector3(0, 0, 10);
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             reset.gameObject.SetActive(true);
 
             var athlete = AthletePrefab("Jumper");
@@ -145,6 +148,8 @@ namespace Tests.Disciplines.Skiing
             }
             Assert.Equal(2 * 95f * 1.5f * 1.5f, anna.TotalPoints, 2);
             Assert.Equal("95 m", hill.UI.GeneralUI.Distance.text);
+            // During the in-run the jump button stood where the camera sees its anchor: the screen's middle.
+            Assert.Equal(new Vector3(960, 540, 10), hill.UI.GeneralUI.JumpButton.transform.position);
             Assert.Equal(200f, State(hill, 1).TotalPoints);
             var result = SkiJumpResult.Of(hill.Logic);
             Assert.Equal(0, result.GetResultFor(hill.Players[0]).Rank);

@@ -347,6 +347,10 @@ namespace SportGamesCollection.UI.GameUI.SkiJump
 
         public void UpdateJumpButtonPosition()
         {
+            // The button sits on the screen where the main camera sees the skier's jump anchor.
+            worldPos = Skier.CurrentSkier.JumpButtonAnchor;
+            screenPos = UnityEngine.Camera.main.WorldToScreenPoint(worldPos);
+            JumpButton.transform.position = screenPos;
         }
 
         public void ShowHideSteer(bool show)
