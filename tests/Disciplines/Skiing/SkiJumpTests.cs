@@ -148,8 +148,9 @@ namespace Tests.Disciplines.Skiing
             }
             Assert.Equal(2 * 95f * 1.5f * 1.5f, anna.TotalPoints, 2);
             Assert.Equal("95 m", hill.UI.GeneralUI.Distance.text);
-            // During the in-run the jump button stood where the camera sees its anchor: the screen's middle.
-            Assert.Equal(new Vector3(960, 540, 10), hill.UI.GeneralUI.JumpButton.transform.position);
+            // During the in-run the jump button stood where the camera sees its anchor: the screen's
+            // middle (the screen's size is whatever an earlier test's options left it at).
+            Assert.Equal(new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 10), hill.UI.GeneralUI.JumpButton.transform.position);
             Assert.Equal(200f, State(hill, 1).TotalPoints);
             var result = SkiJumpResult.Of(hill.Logic);
             Assert.Equal(0, result.GetResultFor(hill.Players[0]).Rank);
