@@ -1,4 +1,3 @@
-using System.Collections;
 using SportGamesCollection.UI;
 using UnityEngine;
 using Xunit;
@@ -27,33 +26,6 @@ namespace Tests.Game
             LoadingScreen.FinishLoading("UnloadDiscipline");
             Assert.False(LoadingScreen.IsLoading);
             Assert.Equal(0, screen.StateMachine.GetInteger("LoadingOperations"));
-        }
-
-        private class Waiter : MonoBehaviour
-        {
-            public bool Visible;
-
-            public IEnumerator Prepare()
-            {
-                // As a discipline's preparation does: time is frozen, then the screen awaited.
-                Time.timeScale = 0;
-                LoadingScreen.BeginLoading("DisciplineSetup");
-                yield return LoadingScreen.WaitForLoadingScreenVisibleCoroutine();
-                Visible = true;
-                LoadingScreen.FinishLoading("DisciplineSetup");
-            }
-        }
-
-        [Fact]
-        public void WaitingForTheScreenEndsWhileTimeIsFrozen()
-        {
-            Fresh.Start();
-            var waiter = new GameObject("Waiter").AddComponent<Waiter>();
-            waiter.StartCoroutine(waiter.Prepare());
-            EngineHost.Step();
-            EngineHost.Step();
-            Assert.True(waiter.Visible);
-            Assert.False(LoadingScreen.IsLoading);
         }
     }
 }

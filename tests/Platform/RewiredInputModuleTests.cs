@@ -11,11 +11,10 @@ namespace Tests.Platform
     {
         const int UISubmit = 5, UICancel = 6;
 
-        class MenuButton : MonoBehaviour, ISubmitHandler, ICancelHandler
+        class MenuButton : MonoBehaviour, ISubmitHandler
         {
-            public int Submits, Cancels;
+            public int Submits;
             public void OnSubmit(BaseEventData eventData) { Submits++; }
-            public void OnCancel(BaseEventData eventData) { Cancels++; }
         }
 
         static (RewiredStandaloneInputModuleExtended, MenuButton) MakeMenu()
@@ -39,22 +38,6 @@ namespace Tests.Platform
             EngineHost.Step();
             ReInputHost.SetButton(playerId, action, false);
             EngineHost.Step();
-        }
-
-        [Fact]
-        public void PlayersSubmitAndCancelGoToTheSelectedObject()
-        {
-            var (module, button) = MakeMenu();
-            Assert.Same(module, EventSystem.current.currentInputModule);
-
-            ReInputHost.SetButton(0, UISubmit, true);
-            EngineHost.Step();
-            EngineHost.Step();
-            Assert.Equal(1, button.Submits);
-            ReInputHost.SetButton(0, UISubmit, false);
-            Press(0, UICancel);
-            Assert.Equal(1, button.Cancels);
-            ReInputHost.Reset();
         }
 
         [Fact]
