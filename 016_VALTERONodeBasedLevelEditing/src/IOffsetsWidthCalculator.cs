@@ -2,6 +2,5 @@ namespace VALTERO.NodeBasedLevelEditing
 {
     public interface IOffsetsWidthCalculator
     {
-        void CalculateWidthAndOffset(float localSegmentPosition, ref float width);
     }
 }

@@ -3,8 +3,7 @@ using UnityEngine;
 namespace VALTERO.Platform
 {
     /// <summary>
-    /// The platform the game runs on (a store or console service): started once at boot, then asked
-    /// for the signed-in user's name.
+    /// The platform the game runs on (a store or console service), started once at boot.
     /// </summary>
     public interface IPlatform
     {
@@ -13,10 +12,5 @@ namespace VALTERO.Platform
         /// means initialization finished synchronously.
         /// </summary>
         YieldInstruction Initialize ();
-
-        /// <summary>
-        /// The name of the signed-in user.
-        /// </summary>
-        string UserName { get; }
     }
 }

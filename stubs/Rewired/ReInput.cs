@@ -45,10 +45,6 @@ namespace Rewired {
             internal readonly List<Player> m_Players = new List<Player>();
             internal Player m_SystemPlayer;
 
-            public int playerCount {
-                get { lock (s_Lock) { return m_Players.Count; } }
-            }
-
             // The game players, without the System player.
             public IList<Player> Players {
                 get { lock (s_Lock) { return m_Players.AsReadOnly(); } }
@@ -180,10 +176,6 @@ namespace Rewired {
         public bool GetButtonUp(int actionId) {
             return Changed(actionId, false);
         }
-
-        public bool GetButtonUp(string actionName) {
-            return GetButtonUp(ReInput.ActionId(actionName));
-        }
     }
 
     /// <summary>
@@ -229,7 +221,6 @@ namespace Rewired {
 
         // No players, no actions; Rewired is not ready.
         public static void Reset() {
-            ReInput.ResetControllers();
             lock (ReInput.s_Lock) {
                 ReInput.s_Players.m_Players.Clear();
                 ReInput.s_Players.m_SystemPlayer = null;

@@ -62,10 +62,6 @@ namespace Steamworks {
             SteamUserStats.Define(name, false, defaultValue);
         }
 
-        public static void DefineStat(string name, float defaultValue) {
-            SteamUserStats.Define(name, true, defaultValue);
-        }
-
         public static void DefineAchievement(string name) {
             SteamUserStats.Define(name, false, 0, true);
         }

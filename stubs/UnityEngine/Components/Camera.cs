@@ -1,50 +1,17 @@
-// Stand-in for UnityEngine's Camera, Screen, Resolution, Light and their enums (the Unity engine
-// cannot be had here): cameras keep their settings and do the real projection maths (from the
-// transform, field of view or orthographic size, clip planes and viewport rect, at the Screen's
-// size or the target texture's); the screen is 1920x1080 and takes a new resolution a frame after
-// it is asked for. Nothing is rendered or lit.
+// Stand-in for UnityEngine's Camera, Screen, Resolution and FullScreenMode (the Unity engine cannot
+// be had here): cameras keep their settings and do the real perspective projection maths (from the
+// transform, field of view, clip planes and viewport rect, at the Screen's size or the target
+// texture's); the screen is 1920x1080 and takes a new resolution a frame after it is asked for.
+// Nothing is rendered.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-    public enum CameraClearFlags {
-        Skybox = 1,
-        Color = 2,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
-    }
-
-    [Flags]
-    public enum DepthTextureMode {
-        None = 0,
-        Depth = 1,
-        DepthNormals = 2,
-        MotionVectors = 4
-    }
-
-    public enum RenderingPath {
-        UsePlayerSettings = -1,
-        VertexLit = 0,
-        Forward = 1,
-        DeferredLighting = 2,
-        DeferredShading = 3
-    }
-
     public enum FullScreenMode {
         ExclusiveFullScreen = 0,
         FullScreenWindow = 1,
         MaximizedWindow = 2,
         Windowed = 3
-    }
-
-    public enum ScreenOrientation {
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5,
-        Landscape = 3
     }
 
     public struct Resolution {
@@ -69,19 +36,16 @@ namespace UnityEngine {
         private static readonly object s_Lock = new object();
         private static int s_Width = DisplayWidth;
         private static int s_Height = DisplayHeight;
-        private static FullScreenMode s_FullScreenMode = FullScreenMode.FullScreenWindow;
         // A requested change waits for the next frame, as the engine applies it at the frame's end.
         private static bool s_Pending;
         private static int s_PendingWidth;
         private static int s_PendingHeight;
-        private static FullScreenMode s_PendingMode;
         private static int s_PendingFrame;
 
         private static void ApplyPending() {
             if (s_Pending && Time.frameCount > s_PendingFrame) {
                 s_Width = s_PendingWidth;
                 s_Height = s_PendingHeight;
-                s_FullScreenMode = s_PendingMode;
                 s_Pending = false;
             }
         }
@@ -93,8 +57,6 @@ namespace UnityEngine {
         public static int height {
             get { lock (s_Lock) { ApplyPending(); return s_Height; } }
         }
-
-        public static float dpi { get { return 96f; } }
 
         /// <summary>The display's own mode, whatever the window's size.</summary>
         public static Resolution currentResolution {
@@ -121,22 +83,8 @@ namespace UnityEngine {
             }
         }
 
-        public static bool fullScreen {
-            get { lock (s_Lock) { ApplyPending(); return s_FullScreenMode != FullScreenMode.Windowed; } }
-            set { SetResolution(width, height, value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed); }
-        }
-
-        public static FullScreenMode fullScreenMode {
-            get { lock (s_Lock) { ApplyPending(); return s_FullScreenMode; } }
-            set { SetResolution(width, height, value); }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen) {
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) {
-            SetResolution(width, height, fullscreen);
         }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) {
@@ -152,27 +100,15 @@ namespace UnityEngine {
                 s_Pending = true;
                 s_PendingWidth = width;
                 s_PendingHeight = height;
-                s_PendingMode = fullscreenMode;
                 s_PendingFrame = Time.frameCount;
             }
         }
-
-        public static Rect safeArea { get { return new Rect(0f, 0f, width, height); } }
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static int sleepTimeout { get; set; } = -2;
-        public static float brightness { get; set; } = 1f;
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-        public static bool autorotateToLandscapeRight { get; set; } = true;
     }
 
     public class Camera : Behaviour {
         private float m_FieldOfView = 60f;
         private float m_NearClipPlane = 0.3f;
         private float m_FarClipPlane = 1000f;
-        private bool m_Orthographic;
-        private float m_OrthographicSize = 5f;
         private Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
         private float m_Aspect;
         private bool m_HasAspect;
@@ -203,30 +139,7 @@ namespace UnityEngine {
             }
         }
 
-        public float fieldOfView {
-            get { return m_FieldOfView; }
-            set { m_FieldOfView = Mathf.Clamp(value, 1e-5f, 179f); }
-        }
-
-        public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
-        public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
-        public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
-        public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public RenderTexture targetTexture { get; set; }
-        public int targetDisplay { get; set; }
-        public DepthTextureMode depthTextureMode { get; set; }
-        public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
-        public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
-        public bool useOcclusionCulling { get; set; } = true;
-        public bool stereoEnabled { get { return false; } }
-        public float[] layerCullDistances { get; set; } = new float[32];
-        public bool layerCullSpherical { get; set; }
 
         /// <summary>Normalised viewport rectangle, kept inside 0..1 as the engine keeps it.</summary>
         public Rect rect {
@@ -256,11 +169,6 @@ namespace UnityEngine {
             }
         }
 
-        public int pixelWidth { get { return (int)Math.Round(m_Rect.width * TargetWidth); } }
-        public int pixelHeight { get { return (int)Math.Round(m_Rect.height * TargetHeight); } }
-        public int scaledPixelWidth { get { return pixelWidth; } }
-        public int scaledPixelHeight { get { return pixelHeight; } }
-
         /// <summary>Width over height of the viewport, unless set.</summary>
         public float aspect {
             get {
@@ -274,10 +182,6 @@ namespace UnityEngine {
                 m_Aspect = value;
                 m_HasAspect = true;
             }
-        }
-
-        public void ResetAspect() {
-            m_HasAspect = false;
         }
 
         /// <summary>Looks down its forward axis: the view matrix is the unscaled transform inverted, z negated.</summary>
@@ -295,12 +199,6 @@ namespace UnityEngine {
             }
         }
 
-        public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
-
-        public void ResetWorldToCameraMatrix() {
-            m_HasWorldToCameraMatrix = false;
-        }
-
         /// <summary>OpenGL-style projection from the field of view (or size), aspect and clip planes, unless set.</summary>
         public Matrix4x4 projectionMatrix {
             get {
@@ -311,21 +209,12 @@ namespace UnityEngine {
                 float far = m_FarClipPlane;
                 float a = aspect;
                 Matrix4x4 m = new Matrix4x4();
-                if (m_Orthographic) {
-                    float size = m_OrthographicSize;
-                    m.m00 = 1f / (size * a);
-                    m.m11 = 1f / size;
-                    m.m22 = -2f / (far - near);
-                    m.m23 = -(far + near) / (far - near);
-                    m.m33 = 1f;
-                } else {
-                    float f = 1f / (float)Math.Tan(m_FieldOfView * Mathf.Deg2Rad * 0.5f);
-                    m.m00 = f / a;
-                    m.m11 = f;
-                    m.m22 = -(far + near) / (far - near);
-                    m.m23 = -2f * far * near / (far - near);
-                    m.m32 = -1f;
-                }
+                float f = 1f / (float)Math.Tan(m_FieldOfView * Mathf.Deg2Rad * 0.5f);
+                m.m00 = f / a;
+                m.m11 = f;
+                m.m22 = -(far + near) / (far - near);
+                m.m23 = -2f * far * near / (far - near);
+                m.m32 = -1f;
                 return m;
             }
             set {
@@ -333,17 +222,6 @@ namespace UnityEngine {
                 m_HasProjectionMatrix = true;
             }
         }
-
-        public Matrix4x4 nonJitteredProjectionMatrix {
-            get { return projectionMatrix; }
-            set { projectionMatrix = value; }
-        }
-
-        public void ResetProjectionMatrix() {
-            m_HasProjectionMatrix = false;
-        }
-
-        public Vector3 velocity { get { return Vector3.zero; } }
 
         // ---------------------------------------------------------------- projections
 
@@ -360,87 +238,9 @@ namespace UnityEngine {
             return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
         }
 
-        public Vector3 ScreenToViewportPoint(Vector3 position) {
-            Rect r = pixelRect;
-            return new Vector3(r.width == 0f ? 0f : (position.x - r.x) / r.width, r.height == 0f ? 0f : (position.y - r.y) / r.height, position.z);
-        }
-
         /// <summary>Pixel coordinates from the bottom-left of the screen; z the distance in front of the camera.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position) {
             return ViewportToScreenPoint(WorldToViewportPoint(position));
         }
-
-        /// <summary>The world point at viewport x, y that lies z units in front of the camera.</summary>
-        public Vector3 ViewportToWorldPoint(Vector3 position) {
-            Vector3 cameraSpace = ViewportToCameraSpace(position.x, position.y, position.z);
-            return cameraToWorldMatrix.MultiplyPoint(cameraSpace);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
-        }
-
-        private Vector3 ViewportToCameraSpace(float vx, float vy, float distance) {
-            // Unproject the points on the near and far planes; the view ray runs between them.
-            Matrix4x4 inverseProjection = projectionMatrix.inverse;
-            float nx = vx * 2f - 1f;
-            float ny = vy * 2f - 1f;
-            Vector4 nearH = inverseProjection * new Vector4(nx, ny, -1f, 1f);
-            Vector4 farH = inverseProjection * new Vector4(nx, ny, 1f, 1f);
-            Vector3 near = new Vector3(nearH.x, nearH.y, nearH.z) / nearH.w;
-            Vector3 far = new Vector3(farH.x, farH.y, farH.z) / farH.w;
-            float dz = far.z - near.z;
-            float t = dz == 0f ? 0f : (-distance - near.z) / dz;
-            return near + (far - near) * t;
-        }
-
-        public Ray ViewportPointToRay(Vector3 position) {
-            Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, m_NearClipPlane));
-            Vector3 through = ViewportToWorldPoint(new Vector3(position.x, position.y, m_FarClipPlane));
-            return new Ray(origin, (through - origin).normalized);
-        }
-
-        public Ray ScreenPointToRay(Vector3 position) {
-            return ViewportPointToRay(ScreenToViewportPoint(position));
-        }
-
-    }
-
-    public enum LightType {
-        Spot = 0,
-        Directional = 1,
-        Point = 2,
-        Area = 3,
-        Rectangle = 3,
-        Disc = 4
-    }
-
-    public enum LightShadows {
-        None = 0,
-        Hard = 1,
-        Soft = 2
-    }
-
-    public enum LightRenderMode {
-        Auto = 0,
-        ForcePixel = 1,
-        ForceVertex = 2
-    }
-
-    public class Light : Behaviour {
-        public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
-        public float bounceIntensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public LightShadows shadows { get; set; } = LightShadows.None;
-        public float shadowStrength { get; set; } = 1f;
-        public float shadowBias { get; set; } = 0.05f;
-        public float shadowNormalBias { get; set; } = 0.4f;
-        public LightRenderMode renderMode { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Texture cookie { get; set; }
-        public float colorTemperature { get; set; } = 6570f;
     }
 }

@@ -44,22 +44,10 @@ namespace UnityEngine {
         public GUIContent(string text) : this(text, null, "") {
         }
 
-        public GUIContent(Texture image) : this("", image, "") {
-        }
-
-        public GUIContent(string text, string tooltip) : this(text, null, tooltip) {
-        }
-
-        public GUIContent(string text, Texture image) : this(text, image, "") {
-        }
-
         public GUIContent(string text, Texture image, string tooltip) {
             this.text = text;
             this.image = image;
             this.tooltip = tooltip;
-        }
-
-        public GUIContent(GUIContent src) : this(src.text, src.image, src.tooltip) {
         }
 
         public static GUIContent none { get { return s_None; } }
@@ -180,15 +168,6 @@ namespace UnityEngine {
         public bool stretchHeight { get; set; }
         public float lineHeight { get { return fontSize > 0 ? fontSize * 1.15f : 15f; } }
 
-        /// <summary>No text is measured here: the size of the style's padding alone.</summary>
-        public Vector2 CalcSize(GUIContent content) {
-            return new Vector2(padding.left + padding.right, padding.top + padding.bottom);
-        }
-
-        public float CalcHeight(GUIContent content, float width) {
-            return lineHeight + padding.top + padding.bottom;
-        }
-
         public override string ToString() {
             return "GUIStyle '" + name + "'";
         }
@@ -268,36 +247,9 @@ namespace UnityEngine {
             }
             return null;
         }
-
-        public GUIStyle GetStyle(string styleName) {
-            GUIStyle style = FindStyle(styleName);
-            if (style == null) {
-                Debug.LogWarning("Unable to find style '" + styleName + "' in skin '" + name + "'");
-                return GUIStyle.none;
-            }
-            return style;
-        }
     }
 
     public sealed class GUILayoutOption {
-        internal enum Kind {
-            FixedWidth,
-            FixedHeight,
-            MinWidth,
-            MaxWidth,
-            MinHeight,
-            MaxHeight,
-            ExpandWidth,
-            ExpandHeight
-        }
-
-        internal readonly Kind kind;
-        internal readonly float value;
-
-        internal GUILayoutOption(Kind kind, float value) {
-            this.kind = kind;
-            this.value = value;
-        }
     }
 
     public static class GUI {
@@ -320,12 +272,9 @@ namespace UnityEngine {
 
         public static void Label(Rect position, string text) { GUIHost.s_Labels.Add(text); }
         public static void Label(Rect position, string text, GUIStyle style) { GUIHost.s_Labels.Add(text); }
-        public static void Label(Rect position, GUIContent content) { GUIHost.s_Labels.Add(content.text); }
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { GUIHost.s_Labels.Add(content.text); }
         public static void DrawTexture(Rect position, Texture image) { GUIHost.s_Textures.Add(image); }
 
         public static string TextField(Rect position, string text) { return text; }
-        public static string TextField(Rect position, string text, GUIStyle style) { return text; }
 
         internal static float SliderValue(float value, float start, float end) {
             return Mathf.Clamp(value, Math.Min(start, end), Math.Max(start, end));
@@ -333,31 +282,25 @@ namespace UnityEngine {
     }
 
     public static class GUILayout {
-        public static GUILayoutOption Width(float width) { return new GUILayoutOption(GUILayoutOption.Kind.FixedWidth, width); }
-        public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption(GUILayoutOption.Kind.MinWidth, minWidth); }
-        public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(GUILayoutOption.Kind.ExpandWidth, expand ? 1f : 0f); }
+        public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
+        public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption(); }
+        public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(); }
 
         public static void Label(string text, params GUILayoutOption[] options) { GUIHost.s_Labels.Add(text); }
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUIHost.s_Labels.Add(text); }
         public static void Label(GUIContent content, params GUILayoutOption[] options) { GUIHost.s_Labels.Add(content.text); }
-        public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { GUIHost.s_Labels.Add(content.text); }
 
         /// <summary>Pressed only when the host clicked this text (GUIHost.Click).</summary>
         public static bool Button(string text, params GUILayoutOption[] options) { return GUIHost.TakeClick(text); }
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUIHost.TakeClick(text); }
-        public static bool Button(GUIContent content, params GUILayoutOption[] options) { return GUIHost.TakeClick(content.text); }
 
         /// <summary>Flips only when the host clicked this text (GUIHost.Click).</summary>
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUIHost.TakeClick(text) ? !value : value; }
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { return GUIHost.TakeClick(text) ? !value : value; }
-        public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return GUIHost.TakeClick(content.text) ? !value : value; }
 
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return GUI.SliderValue(value, leftValue, rightValue); }
 
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
-        public static void BeginVertical(params GUILayoutOption[] options) { }
         public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndVertical() { }
         public static void BeginArea(Rect screenRect) { }

@@ -2,9 +2,8 @@
 // (the Unity engine cannot be had here). There is no graphics device: SystemInfo reports the
 // machine's processor, memory and operating system and a null graphics device (as a player run
 // without graphics does); Graphics checks its arguments as the engine does and draws nothing;
-// Gizmos keep their colour and matrix; QualitySettings keep the level and settings set on them.
+// Gizmos keep their colour and matrix; QualitySettings keep the level and vSync count set on them.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -78,15 +77,6 @@ namespace UnityEngine {
             CheckInstancedDraw(mesh, submeshIndex, material, count < 0 ? matrices.Length : count, matrices.Length);
         }
 
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices,
-                MaterialPropertyBlock properties = null, Rendering.ShadowCastingMode castShadows = Rendering.ShadowCastingMode.On,
-                bool receiveShadows = true, int layer = 0, Camera camera = null) {
-            if (matrices == null) {
-                throw new ArgumentNullException("matrices");
-            }
-            CheckInstancedDraw(mesh, submeshIndex, material, matrices.Count, matrices.Count);
-        }
-
         private static void CheckInstancedDraw(Mesh mesh, int submeshIndex, Material material, int count, int available) {
             if (mesh == null) {
                 throw new ArgumentNullException("mesh");
@@ -104,22 +94,6 @@ namespace UnityEngine {
                 throw new ArgumentOutOfRangeException("count", "Count must be in the range of 0 to 1023 and not more than the number of matrices.");
             }
         }
-
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) {
-            if (mesh == null) {
-                throw new ArgumentNullException("mesh");
-            }
-        }
-
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) {
-            DrawMesh(mesh, Matrix4x4.TRS(position, rotation, Vector3.one), material, layer);
-        }
-
-        public static void Blit(Texture source, RenderTexture dest) {
-        }
-
-        public static void Blit(Texture source, RenderTexture dest, Material mat) {
-        }
     }
 
     public static class Gizmos {
@@ -127,14 +101,8 @@ namespace UnityEngine {
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawRay(Ray r) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawIcon(Vector3 center, string name) { }
-        public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
     }
 
     public static class QualitySettings {
@@ -142,15 +110,8 @@ namespace UnityEngine {
         private static int s_Level = s_Names.Length - 1;
         private static int s_VSyncCount = 1;
 
-        /// <summary>The engine's default quality levels (the project's own settings are not here).</summary>
-        public static string[] names { get { return (string[])s_Names.Clone(); } }
-
         public static int GetQualityLevel() {
             return s_Level;
-        }
-
-        public static void SetQualityLevel(int index) {
-            SetQualityLevel(index, true);
         }
 
         /// <summary>An index outside the levels is refused with the engine's error.</summary>
@@ -162,33 +123,11 @@ namespace UnityEngine {
             s_Level = index;
         }
 
-        public static void IncreaseLevel(bool applyExpensiveChanges = false) {
-            if (s_Level < s_Names.Length - 1) {
-                s_Level++;
-            }
-        }
-
-        public static void DecreaseLevel(bool applyExpensiveChanges = false) {
-            if (s_Level > 0) {
-                s_Level--;
-            }
-        }
-
         /// <summary>Frames per vertical blank, 0 to 4.</summary>
         public static int vSyncCount {
             get { return s_VSyncCount; }
             set { s_VSyncCount = Mathf.Clamp(value, 0, 4); }
         }
-
-        public static int antiAliasing { get; set; }
-        public static float lodBias { get; set; } = 2f;
-        public static int maximumLODLevel { get; set; }
-        public static float shadowDistance { get; set; } = 150f;
-        public static int pixelLightCount { get; set; } = 4;
-        public static int masterTextureLimit { get; set; }
-        public static bool softParticles { get; set; } = true;
-        public static bool realtimeReflectionProbes { get; set; } = true;
-        public static int maxQueuedFrames { get; set; } = 2;
     }
 
     /// <summary>The machine this runs on, with a null graphics device (nothing is rendered here).</summary>

@@ -1,9 +1,7 @@
 // Stand-in for UnityEngine's legacy Input manager and KeyCode (the Unity engine cannot be had
 // here): there is no keyboard, mouse or joystick, so Input reports no input unless the host
-// sets some through InputHost. As in Unity, a change the host makes is seen from the next frame
-// on, and GetKeyDown/GetKeyUp (GetMouseButtonDown/Up, GetButtonDown/Up) are true during that one
-// frame only.
-using System;
+// sets some through InputHost. As in Unity, a key the host presses is seen from the next frame
+// on, and GetKeyDown is true during that one frame only.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -162,45 +160,18 @@ namespace UnityEngine {
     }
 
     /// <summary>
-    /// Host-facing (no part of Unity's API): lets the host (player/, a test) press keys, mouse
-    /// buttons and virtual buttons, move the mouse and set axes for the legacy Input manager.
+    /// Host-facing (no part of Unity's API): lets the host (player/, a test) press keys for the
+    /// legacy Input manager.
     /// </summary>
     public static class InputHost {
         public static void SetKey(KeyCode key, bool down) {
             Input.SetState("key:" + (int)key, down);
         }
 
-        public static void SetMouseButton(int button, bool down) {
-            Input.SetState("mouse:" + button, down);
-        }
-
-        public static void SetButton(string buttonName, bool down) {
-            Input.SetState("button:" + buttonName, down);
-        }
-
-        public static void SetAxis(string axisName, float value) {
-            lock (Input.s_Lock) {
-                Input.s_Axes[axisName] = value;
-            }
-        }
-
-        public static Vector3 mousePosition {
-            get { return Input.mousePosition; }
-            set { lock (Input.s_Lock) { Input.s_MousePosition = value; } }
-        }
-
-        public static Vector2 mouseScrollDelta {
-            get { return Input.mouseScrollDelta; }
-            set { lock (Input.s_Lock) { Input.s_MouseScrollDelta = value; } }
-        }
-
-        /// <summary>Releases everything and clears the axes.</summary>
+        /// <summary>Releases every key.</summary>
         public static void Reset() {
             lock (Input.s_Lock) {
                 Input.s_States.Clear();
-                Input.s_Axes.Clear();
-                Input.s_MousePosition = Vector3.zero;
-                Input.s_MouseScrollDelta = Vector2.zero;
             }
         }
     }
@@ -215,9 +186,6 @@ namespace UnityEngine {
 
         internal static readonly object s_Lock = new object();
         internal static readonly Dictionary<string, ButtonState> s_States = new Dictionary<string, ButtonState>();
-        internal static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
-        internal static Vector3 s_MousePosition;
-        internal static Vector2 s_MouseScrollDelta;
 
         internal static void SetState(string id, bool down) {
             lock (s_Lock) {
@@ -234,16 +202,6 @@ namespace UnityEngine {
             }
         }
 
-        private static bool Held(string id) {
-            lock (s_Lock) {
-                ButtonState state;
-                if (!s_States.TryGetValue(id, out state)) {
-                    return false;
-                }
-                return Time.frameCount >= state.visibleFrom ? state.current : state.previous;
-            }
-        }
-
         private static bool Changed(string id, bool toDown) {
             lock (s_Lock) {
                 ButtonState state;
@@ -254,72 +212,6 @@ namespace UnityEngine {
             }
         }
 
-        public static bool GetKey(KeyCode key) { return Held("key:" + (int)key); }
         public static bool GetKeyDown(KeyCode key) { return Changed("key:" + (int)key, true); }
-        public static bool GetKeyUp(KeyCode key) { return Changed("key:" + (int)key, false); }
-
-        public static bool GetMouseButton(int button) { return Held("mouse:" + button); }
-        public static bool GetMouseButtonDown(int button) { return Changed("mouse:" + button, true); }
-        public static bool GetMouseButtonUp(int button) { return Changed("mouse:" + button, false); }
-
-        public static bool GetButton(string buttonName) { return Held("button:" + buttonName); }
-        public static bool GetButtonDown(string buttonName) { return Changed("button:" + buttonName, true); }
-        public static bool GetButtonUp(string buttonName) { return Changed("button:" + buttonName, false); }
-
-        public static float GetAxis(string axisName) {
-            lock (s_Lock) {
-                float value;
-                return s_Axes.TryGetValue(axisName, out value) ? value : 0f;
-            }
-        }
-
-        public static float GetAxisRaw(string axisName) {
-            float value = GetAxis(axisName);
-            return value > 0f ? 1f : value < 0f ? -1f : 0f;
-        }
-
-        public static Vector3 mousePosition { get { lock (s_Lock) { return s_MousePosition; } } }
-        public static Vector2 mouseScrollDelta { get { lock (s_Lock) { return s_MouseScrollDelta; } } }
-        public static bool mousePresent { get { return false; } }
-        public static bool touchSupported { get { return false; } }
-        public static int touchCount { get { return 0; } }
-        public static string inputString { get { return ""; } }
-        public static bool simulateMouseWithTouches { get; set; } = true;
-
-        public static bool anyKey {
-            get {
-                lock (s_Lock) {
-                    foreach (KeyValuePair<string, ButtonState> pair in s_States) {
-                        if (!pair.Key.StartsWith("button:", StringComparison.Ordinal) && Held(pair.Key)) {
-                            return true;
-                        }
-                    }
-                    return false;
-                }
-            }
-        }
-
-        public static bool anyKeyDown {
-            get {
-                lock (s_Lock) {
-                    foreach (KeyValuePair<string, ButtonState> pair in s_States) {
-                        if (!pair.Key.StartsWith("button:", StringComparison.Ordinal) && Changed(pair.Key, true)) {
-                            return true;
-                        }
-                    }
-                    return false;
-                }
-            }
-        }
-
-        public static string[] GetJoystickNames() {
-            return new string[0];
-        }
-
-        public static void ResetInputAxes() {
-            lock (s_Lock) {
-                s_Axes.Clear();
-            }
-        }
     }
 }

@@ -41,11 +41,6 @@ namespace UnityEngine {
             return colors.TryGetValue(id, out c) ? c : new Color(0f, 0f, 0f, 0f);
         }
 
-        public float GetFloat(int id) {
-            float f;
-            return floats.TryGetValue(id, out f) ? f : 0f;
-        }
-
         public Texture GetTexture(int id) {
             Texture t;
             return textures.TryGetValue(id, out t) ? t : null;
@@ -92,9 +87,6 @@ namespace UnityEngine {
             }
         }
 
-        public bool isSupported { get { return true; } }
-        public int renderQueue { get; internal set; } = 2000;
-
         public static void SetGlobalFloat(string name, float value) { SetGlobalFloat(PropertyToID(name), value); }
         public static void SetGlobalFloat(int nameID, float value) { lock (s_Lock) { s_Globals.floats[nameID] = value; } }
 
@@ -102,7 +94,6 @@ namespace UnityEngine {
 
     public class Material : Object {
         private static readonly int s_ColorId = Shader.PropertyToID("_Color");
-        private static readonly int s_MainTexId = Shader.PropertyToID("_MainTex");
 
         private Shader m_Shader;
         private ShaderPropertySheet m_OwnProperties;
@@ -146,45 +137,16 @@ namespace UnityEngine {
             m_OwnProperties = properties;
         }
 
-        public Shader shader {
-            get { return m_Shader; }
-            set { m_Shader = value; }
-        }
-
         public Color color {
             get { return GetColor(s_ColorId); }
             set { SetColor(s_ColorId, value); }
         }
 
-        public Texture mainTexture {
-            get { return GetTexture(s_MainTexId); }
-            set { SetTexture(s_MainTexId, value); }
-        }
-
-        /// <summary>-1 (the default) means the shader's queue.</summary>
-        public int renderQueue {
-            get { return m_RenderQueue >= 0 ? m_RenderQueue : (m_Shader != null ? m_Shader.renderQueue : 2000); }
-            set { m_RenderQueue = value; }
-        }
-
         public bool enableInstancing { get; set; }
 
-        /// <summary>
-        /// No shader declares properties here, so a material has the properties that were set on
-        /// it (or copied into it).
-        /// </summary>
-
-
-        // The engine keeps integer properties as floats.
-
-        public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
         public void SetColor(int nameID, Color value) { m_Properties.SetColor(nameID, value); }
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { return m_Properties.GetColor(nameID); }
 
-
-        public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
-        public void SetTexture(int nameID, Texture value) { m_Properties.textures[nameID] = value; }
         public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
         public Texture GetTexture(int nameID) { return m_Properties.GetTexture(nameID); }
     }
@@ -196,15 +158,9 @@ namespace UnityEngine {
 
         internal void CopyFrom(MaterialPropertyBlock other) { m_Properties.CopyFrom(other.m_Properties); }
 
-
-        public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { m_Properties.floats[nameID] = value; }
 
-
-        public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
         public void SetColor(int nameID, Color value) { m_Properties.SetColor(nameID, value); }
-
-
 
         /// <summary>A property block can not hold a null texture; the engine throws.</summary>
         public void SetTexture(int nameID, Texture value) {

@@ -126,10 +126,6 @@ namespace UnityEngine {
             m_IsReadable = true;
         }
 
-        public void Clear() {
-            Clear(true);
-        }
-
         private bool CheckReadable(string channel) {
             if (m_IsReadable) {
                 return true;
@@ -147,14 +143,6 @@ namespace UnityEngine {
 
         public void SetVertices(List<Vector3> inVertices) {
             SetVerticesInternal(inVertices == null ? new Vector3[0] : inVertices.ToArray());
-        }
-
-        public void SetVertices(Vector3[] inVertices) {
-            vertices = inVertices;
-        }
-
-        public void GetVertices(List<Vector3> vertices) {
-            FillList(vertices, this.vertices);
         }
 
         private void SetVerticesInternal(Vector3[] newVertices) {
@@ -206,14 +194,6 @@ namespace UnityEngine {
             return result;
         }
 
-        private static void FillList<T>(List<T> list, T[] values) {
-            if (list == null) {
-                throw new ArgumentNullException("list");
-            }
-            list.Clear();
-            list.AddRange(values);
-        }
-
         /// <summary>
         /// Checks a vertex channel against the vertex count: null or empty removes the channel, a
         /// different size is refused with the engine's error and leaves the channel unchanged.
@@ -247,14 +227,6 @@ namespace UnityEngine {
             normals = inNormals == null ? null : inNormals.ToArray();
         }
 
-        public void SetNormals(Vector3[] inNormals) {
-            normals = inNormals;
-        }
-
-        public void GetNormals(List<Vector3> normals) {
-            FillList(normals, this.normals);
-        }
-
         public Vector4[] tangents {
             get {
                 if (!CheckReadable("tangents") || m_Tangents == null || m_Vertices.Length == 0) {
@@ -268,18 +240,6 @@ namespace UnityEngine {
                     m_Tangents = length == 0 ? null : (Vector4[])value.Clone();
                 }
             }
-        }
-
-        public void SetTangents(List<Vector4> inTangents) {
-            tangents = inTangents == null ? null : inTangents.ToArray();
-        }
-
-        public void SetTangents(Vector4[] inTangents) {
-            tangents = inTangents;
-        }
-
-        public void GetTangents(List<Vector4> tangents) {
-            FillList(tangents, this.tangents);
         }
 
         public Color[] colors {
@@ -323,40 +283,12 @@ namespace UnityEngine {
             }
         }
 
-        public void SetColors(List<Color> inColors) {
-            colors = inColors == null ? null : inColors.ToArray();
-        }
-
-        public void SetColors(Color[] inColors) {
-            colors = inColors;
-        }
-
-        public void SetColors(List<Color32> inColors) {
-            colors32 = inColors == null ? null : inColors.ToArray();
-        }
-
-        public void SetColors(Color32[] inColors) {
-            colors32 = inColors;
-        }
-
-        public void GetColors(List<Color> colors) {
-            FillList(colors, this.colors);
-        }
-
-        public void GetColors(List<Color32> colors) {
-            FillList(colors, colors32);
-        }
-
         // ---------------------------------------------------------------- texture coordinates
 
         public Vector2[] uv { get { return GetUv2D(0); } set { SetUv2D(0, value); } }
         public Vector2[] uv2 { get { return GetUv2D(1); } set { SetUv2D(1, value); } }
         public Vector2[] uv3 { get { return GetUv2D(2); } set { SetUv2D(2, value); } }
         public Vector2[] uv4 { get { return GetUv2D(3); } set { SetUv2D(3, value); } }
-        public Vector2[] uv5 { get { return GetUv2D(4); } set { SetUv2D(4, value); } }
-        public Vector2[] uv6 { get { return GetUv2D(5); } set { SetUv2D(5, value); } }
-        public Vector2[] uv7 { get { return GetUv2D(6); } set { SetUv2D(6, value); } }
-        public Vector2[] uv8 { get { return GetUv2D(7); } set { SetUv2D(7, value); } }
 
         private static void CheckUvChannel(int channel) {
             if (channel < 0 || channel >= UvChannelCount) {
@@ -411,56 +343,8 @@ namespace UnityEngine {
             SetUv2D(channel, uvs == null ? null : uvs.ToArray());
         }
 
-        public void SetUVs(int channel, Vector2[] uvs) {
-            SetUv2D(channel, uvs);
-        }
-
-        public void SetUVs(int channel, List<Vector3> uvs) {
-            SetUVs(channel, uvs == null ? null : uvs.ToArray());
-        }
-
-        public void SetUVs(int channel, Vector3[] uvs) {
-            Vector4[] raw = null;
-            if (uvs != null) {
-                raw = new Vector4[uvs.Length];
-                for (int i = 0; i < uvs.Length; i++) {
-                    raw[i] = new Vector4(uvs[i].x, uvs[i].y, uvs[i].z, 0f);
-                }
-            }
-            SetUvRaw(channel, raw, 3);
-        }
-
         public void SetUVs(int channel, List<Vector4> uvs) {
             SetUvRaw(channel, uvs == null ? null : uvs.ToArray(), 4);
-        }
-
-        public void SetUVs(int channel, Vector4[] uvs) {
-            SetUvRaw(channel, uvs == null ? null : (Vector4[])uvs.Clone(), 4);
-        }
-
-        public void GetUVs(int channel, List<Vector2> uvs) {
-            FillList(uvs, GetUv2D(channel));
-        }
-
-        public void GetUVs(int channel, List<Vector3> uvs) {
-            Vector4[] raw = GetUvRaw(channel);
-            if (uvs == null) {
-                throw new ArgumentNullException("uvs");
-            }
-            uvs.Clear();
-            foreach (Vector4 v in raw) {
-                uvs.Add(new Vector3(v.x, v.y, v.z));
-            }
-        }
-
-        public void GetUVs(int channel, List<Vector4> uvs) {
-            FillList(uvs, GetUvRaw(channel));
-        }
-
-        /// <summary>Number of components the channel was last given (0 when absent).</summary>
-        public int GetUVDimension(int channel) {
-            CheckUvChannel(channel);
-            return m_Uvs[channel] == null ? 0 : m_UvDimensions[channel];
         }
 
         // ---------------------------------------------------------------- skinning
@@ -530,40 +414,12 @@ namespace UnityEngine {
             SetTriangles(triangles, submesh, true, 0);
         }
 
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds) {
-            SetTriangles(triangles, submesh, calculateBounds, 0);
-        }
-
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds, int baseVertex) {
             SetIndices(triangles, MeshTopology.Triangles, submesh, calculateBounds, baseVertex);
         }
 
-        public void SetTriangles(List<int> triangles, int submesh) {
-            SetTriangles(triangles == null ? null : triangles.ToArray(), submesh, true, 0);
-        }
-
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds) {
-            SetTriangles(triangles == null ? null : triangles.ToArray(), submesh, calculateBounds, 0);
-        }
-
-        public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds, int baseVertex) {
-            SetTriangles(triangles == null ? null : triangles.ToArray(), submesh, calculateBounds, baseVertex);
-        }
-
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) {
             SetIndices(indices, topology, submesh, true, 0);
-        }
-
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds) {
-            SetIndices(indices, topology, submesh, calculateBounds, 0);
-        }
-
-        public void SetIndices(List<int> indices, MeshTopology topology, int submesh) {
-            SetIndices(indices == null ? null : indices.ToArray(), topology, submesh, true, 0);
-        }
-
-        public void SetIndices(List<int> indices, MeshTopology topology, int submesh, bool calculateBounds) {
-            SetIndices(indices == null ? null : indices.ToArray(), topology, submesh, calculateBounds, 0);
         }
 
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds, int baseVertex) {
@@ -650,10 +506,6 @@ namespace UnityEngine {
             return CheckReadable("triangles") ? TrianglesOf(sub, applyBaseVertex) : new int[0];
         }
 
-        public void GetTriangles(List<int> triangles, int submesh) {
-            FillList(triangles, GetTriangles(submesh));
-        }
-
         public int[] GetIndices(int submesh) {
             return GetIndices(submesh, true);
         }
@@ -671,29 +523,8 @@ namespace UnityEngine {
             return result;
         }
 
-        public void GetIndices(List<int> indices, int submesh) {
-            FillList(indices, GetIndices(submesh));
-        }
-
         public uint GetIndexCount(int submesh) {
             return (uint)GetSubMesh(submesh).indices.Length;
-        }
-
-        public uint GetIndexStart(int submesh) {
-            GetSubMesh(submesh);
-            uint start = 0;
-            for (int i = 0; i < submesh; i++) {
-                start += (uint)m_SubMeshes[i].indices.Length;
-            }
-            return start;
-        }
-
-        public uint GetBaseVertex(int submesh) {
-            return (uint)GetSubMesh(submesh).baseVertex;
-        }
-
-        public MeshTopology GetTopology(int submesh) {
-            return GetSubMesh(submesh).topology;
         }
 
         // ---------------------------------------------------------------- blend shapes
@@ -813,62 +644,6 @@ namespace UnityEngine {
             m_BlendShapes = new BlendShape[0];
         }
 
-        /// <summary>
-        /// The offsets of one shape at a weight (in the frames' own units, usually 0..100):
-        /// interpolated between neighbouring frames, from zero up to the first frame, and
-        /// extrapolated past the last one.
-        /// </summary>
-        internal void AccumulateBlendShape(int shapeIndex, float weight, Vector3[] positions, Vector3[] normals, Vector4[] tangents) {
-            BlendShape shape = GetShape(shapeIndex);
-            BlendShapeFrame[] frames = shape.frames;
-            if (frames.Length == 0 || weight == 0f) {
-                return;
-            }
-            BlendShapeFrame lower = null;
-            BlendShapeFrame upper;
-            float lowerWeight = 0f;
-            int next = 0;
-            while (next < frames.Length - 1 && frames[next].weight < weight) {
-                next++;
-            }
-            upper = frames[next];
-            if (next > 0) {
-                lower = frames[next - 1];
-                lowerWeight = lower.weight;
-            }
-            float span = upper.weight - lowerWeight;
-            float t = span == 0f ? 1f : (weight - lowerWeight) / span;
-            float lowerFactor = lower == null ? 0f : 1f - t;
-            float upperFactor = t;
-            AddDeltas(positions, lower == null ? null : lower.deltaVertices, lowerFactor, upper.deltaVertices, upperFactor);
-            AddDeltas(normals, lower == null ? null : lower.deltaNormals, lowerFactor, upper.deltaNormals, upperFactor);
-            if (tangents != null) {
-                int count = tangents.Length;
-                Vector3[] tangentDeltas = new Vector3[count];
-                AddDeltas(tangentDeltas, lower == null ? null : lower.deltaTangents, lowerFactor, upper.deltaTangents, upperFactor);
-                for (int i = 0; i < count; i++) {
-                    tangents[i] = new Vector4(tangents[i].x + tangentDeltas[i].x, tangents[i].y + tangentDeltas[i].y, tangents[i].z + tangentDeltas[i].z, tangents[i].w);
-                }
-            }
-        }
-
-        private static void AddDeltas(Vector3[] target, Vector3[] a, float aFactor, Vector3[] b, float bFactor) {
-            if (target == null) {
-                return;
-            }
-            int count = target.Length;
-            if (a != null && aFactor != 0f) {
-                for (int i = 0; i < count && i < a.Length; i++) {
-                    target[i] += a[i] * aFactor;
-                }
-            }
-            if (b != null && bFactor != 0f) {
-                for (int i = 0; i < count && i < b.Length; i++) {
-                    target[i] += b[i] * bFactor;
-                }
-            }
-        }
-
         // ---------------------------------------------------------------- computed data
 
         /// <summary>The axis-aligned box around all vertices (empty at the origin when there are none).</summary>
@@ -985,36 +760,6 @@ namespace UnityEngine {
             m_Bounds = source.m_Bounds;
             m_IndexFormat = source.m_IndexFormat;
             m_IsDynamic = source.m_IsDynamic;
-        }
-
-        /// <summary>
-        /// The mesh as a renderer draws it before skinning: the given blend shape weights applied
-        /// to positions, normals and tangents; the copy keeps submeshes and vertex channels but no
-        /// blend shapes or skinning data.
-        /// </summary>
-        internal void BakeInto(Mesh target, float[] blendShapeWeights) {
-            if (target == null) {
-                throw new ArgumentNullException("mesh");
-            }
-            Vector3[] positions = (Vector3[])m_Vertices.Clone();
-            Vector3[] bakedNormals = m_Normals == null ? null : (Vector3[])m_Normals.Clone();
-            Vector4[] bakedTangents = m_Tangents == null ? null : (Vector4[])m_Tangents.Clone();
-            if (blendShapeWeights != null) {
-                for (int i = 0; i < m_BlendShapes.Length && i < blendShapeWeights.Length; i++) {
-                    AccumulateBlendShape(i, blendShapeWeights[i], positions, bakedNormals, bakedTangents);
-                }
-            }
-            string keptName = target.name;
-            target.CopyDataFrom(this);
-            target.m_Vertices = positions;
-            target.m_Normals = bakedNormals;
-            target.m_Tangents = bakedTangents;
-            target.m_BlendShapes = new BlendShape[0];
-            target.m_BoneWeights = null;
-            target.m_Bindposes = new Matrix4x4[0];
-            target.m_IsReadable = true;
-            target.RecalculateBounds();
-            target.name = keptName;
         }
     }
 }

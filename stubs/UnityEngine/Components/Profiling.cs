@@ -8,14 +8,8 @@ namespace UnityEngine.Profiling {
         // Open samples per thread, to notice an EndSample without its BeginSample.
         private static readonly ThreadLocal<int> s_Depth = new ThreadLocal<int>(() => 0);
 
-        public static bool enabled { get; set; }
-
         public static void BeginSample(string name) {
             s_Depth.Value = s_Depth.Value + 1;
-        }
-
-        public static void BeginSample(string name, Object targetObject) {
-            BeginSample(name);
         }
 
         public static void EndSample() {

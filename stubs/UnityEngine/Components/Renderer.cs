@@ -1,9 +1,8 @@
-// Stand-in for UnityEngine's Renderer, MeshRenderer, SkinnedMeshRenderer, MeshFilter,
-// TrailRenderer and the UnityEngine.Rendering enums they use (the Unity engine
-// cannot be had here): renderers keep their materials (instanced per renderer on first use of
-// material/materials, as the engine does), property block and settings, and report world bounds
-// from their mesh and transform; nothing is drawn. Skinning is not simulated: BakeMesh gives the
-// shared mesh with its blend shapes applied at the renderer's weights.
+// Stand-in for UnityEngine's Renderer, MeshRenderer, SkinnedMeshRenderer, MeshFilter and the
+// UnityEngine.Rendering enum they use (the Unity engine cannot be had here): renderers keep their
+// materials (instanced per renderer on first use of materials, as the engine does), property block
+// and settings, and report world bounds from their mesh and transform; nothing is drawn and
+// skinning is not simulated.
 using System;
 using System.Collections.Generic;
 
@@ -14,36 +13,9 @@ namespace UnityEngine.Rendering {
         TwoSided = 2,
         ShadowsOnly = 3
     }
-
-    public enum LightProbeUsage {
-        Off = 0,
-        BlendProbes = 1,
-        UseProxyVolume = 2,
-        CustomProvided = 4
-    }
-
-    public enum ReflectionProbeUsage {
-        Off = 0,
-        BlendProbes = 1,
-        BlendProbesAndSkybox = 2,
-        Simple = 3
-    }
 }
 
 namespace UnityEngine {
-    public enum MotionVectorGenerationMode {
-        Camera = 0,
-        Object = 1,
-        ForceNoMotion = 2
-    }
-
-    public enum SkinQuality {
-        Auto = 0,
-        Bone1 = 1,
-        Bones2 = 2,
-        Bones4 = 4
-    }
-
     internal static class BoundsUtility {
         /// <summary>The axis-aligned box around a local box after a matrix moves it.</summary>
         public static Bounds Transform(Matrix4x4 m, Bounds local) {
@@ -59,7 +31,7 @@ namespace UnityEngine {
 
     public class Renderer : Component {
         private Material[] m_Materials = new Material[0];
-        // The materials this renderer cloned for itself through material/materials.
+        // The materials this renderer cloned for itself through materials.
         private HashSet<Material> m_OwnInstances = new HashSet<Material>();
         private MaterialPropertyBlock m_PropertyBlock;
         private bool m_Enabled = true;
@@ -68,28 +40,6 @@ namespace UnityEngine {
             get { return m_Enabled; }
             set { m_Enabled = value; }
         }
-
-        /// <summary>Whether any camera draws it; nothing is drawn here.</summary>
-        public bool isVisible { get { return false; } }
-
-        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public Rendering.LightProbeUsage lightProbeUsage { get; set; } = Rendering.LightProbeUsage.BlendProbes;
-        public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; } = Rendering.ReflectionProbeUsage.BlendProbes;
-        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; } = MotionVectorGenerationMode.Object;
-        public bool allowOcclusionWhenDynamic { get; set; } = true;
-        public bool forceRenderingOff { get; set; }
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int rendererPriority { get; set; }
-        public uint renderingLayerMask { get; set; } = 1;
-        public int lightmapIndex { get; set; } = -1;
-        public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
-        public Transform probeAnchor { get; set; }
-
-        public Matrix4x4 localToWorldMatrix { get { return transform.localToWorldMatrix; } }
-        public Matrix4x4 worldToLocalMatrix { get { return transform.worldToLocalMatrix; } }
 
         /// <summary>The box of what it draws in its own space.</summary>
         public virtual Bounds localBounds {
@@ -118,17 +68,6 @@ namespace UnityEngine {
         public Material[] sharedMaterials {
             get { return (Material[])m_Materials.Clone(); }
             set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); }
-        }
-
-        /// <summary>The first material, cloned for this renderer on first use.</summary>
-        public Material material {
-            get {
-                if (m_Materials.Length == 0) {
-                    return null;
-                }
-                return OwnInstance(0);
-            }
-            set { sharedMaterial = value; }
         }
 
         /// <summary>All materials, each cloned for this renderer on first use; the array is a copy.</summary>
@@ -183,8 +122,6 @@ namespace UnityEngine {
     }
 
     public class MeshRenderer : Renderer {
-        public Mesh additionalVertexStreams { get; set; }
-
         /// <summary>The bounds of the mesh in the MeshFilter beside it.</summary>
         public override Bounds localBounds {
             get {
@@ -229,10 +166,6 @@ namespace UnityEngine {
         }
 
         public Transform rootBone { get; set; }
-        public SkinQuality quality { get; set; } = SkinQuality.Auto;
-        public bool updateWhenOffscreen { get; set; }
-        public bool skinnedMotionVectors { get; set; } = true;
-        public bool forceMatrixRecalculationPerRender { get; set; }
 
         public override Bounds localBounds {
             get {
@@ -253,47 +186,6 @@ namespace UnityEngine {
                 Transform space = rootBone != null ? rootBone : transform;
                 return BoundsUtility.Transform(space.localToWorldMatrix, localBounds);
             }
-        }
-
-        private void CheckShapeIndex(int index) {
-            int count = m_SharedMesh == null ? 0 : m_SharedMesh.blendShapeCount;
-            if (index < 0 || index >= count) {
-                throw new ArgumentOutOfRangeException("index", index, "Blend shape index out of range (the mesh has " + count + " blend shapes).");
-            }
-        }
-
-        public float GetBlendShapeWeight(int index) {
-            CheckShapeIndex(index);
-            return index < m_BlendShapeWeights.Count ? m_BlendShapeWeights[index] : 0f;
-        }
-
-        public void SetBlendShapeWeight(int index, float value) {
-            CheckShapeIndex(index);
-            List<float> weights = new List<float>(m_BlendShapeWeights);
-            while (weights.Count <= index) {
-                weights.Add(0f);
-            }
-            weights[index] = value;
-            m_BlendShapeWeights = weights;
-        }
-
-        /// <summary>
-        /// Writes into the given mesh a snapshot of the shared mesh with the blend shapes at their
-        /// current weights. Bones are not applied (skinning is not simulated).
-        /// </summary>
-        public void BakeMesh(Mesh mesh) {
-            BakeMesh(mesh, false);
-        }
-
-        public void BakeMesh(Mesh mesh, bool useScale) {
-            if (mesh == null) {
-                throw new ArgumentNullException("mesh");
-            }
-            if (m_SharedMesh == null) {
-                mesh.Clear(false);
-                return;
-            }
-            m_SharedMesh.BakeInto(mesh, m_BlendShapeWeights.ToArray());
         }
     }
 
@@ -329,28 +221,6 @@ namespace UnityEngine {
                 m_SharedMesh = value;
                 m_OwnInstance = value;
             }
-        }
-    }
-
-    public class TrailRenderer : Renderer {
-        public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public float minVertexDistance { get; set; } = 0.1f;
-        public bool autodestruct { get; set; }
-        public bool emitting { get; set; } = true;
-        public int numCornerVertices { get; set; }
-        public int numCapVertices { get; set; }
-        public AnimationCurve widthCurve { get; set; }
-        public Gradient colorGradient { get; set; }
-
-        /// <summary>No trail is laid down here, so there are never any points.</summary>
-        public int positionCount { get { return 0; } }
-
-        public void Clear() {
         }
     }
 }

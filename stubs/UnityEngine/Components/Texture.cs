@@ -34,34 +34,6 @@ namespace UnityEngine {
         MirrorOnce = 3
     }
 
-    public enum FilterMode {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
-    }
-
-    public enum RenderTextureFormat {
-        ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        Shadowmap = 3,
-        RGB565 = 4,
-        ARGB4444 = 5,
-        ARGB1555 = 6,
-        Default = 7,
-        ARGBFloat = 11,
-        RFloat = 14,
-        RHalf = 15,
-        R8 = 16,
-        DefaultHDR = 9
-    }
-
-    public enum RenderTextureReadWrite {
-        Default = 0,
-        Linear = 1,
-        sRGB = 2
-    }
-
     public class Texture : Object {
         protected int m_Width;
         protected int m_Height;
@@ -80,17 +52,6 @@ namespace UnityEngine {
         }
 
         public TextureWrapMode wrapMode { get; set; }
-        public TextureWrapMode wrapModeU { get { return wrapMode; } set { wrapMode = value; } }
-        public TextureWrapMode wrapModeV { get { return wrapMode; } set { wrapMode = value; } }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public virtual int mipmapCount { get { return 1; } }
-        public virtual bool isReadable { get { return false; } }
-
-        public Vector2 texelSize {
-            get { return new Vector2(m_Width == 0 ? 0f : 1f / m_Width, m_Height == 0 ? 0f : 1f / m_Height); }
-        }
 
         internal static int WrapCoordinate(int coordinate, int size, TextureWrapMode mode) {
             if (size <= 0) {
@@ -111,16 +72,6 @@ namespace UnityEngine {
                 default:
                     return ((coordinate % size) + size) % size;
             }
-        }
-
-        internal static int MipCount(int width, int height) {
-            int count = 1;
-            int size = Math.Max(width, height);
-            while (size > 1) {
-                size /= 2;
-                count++;
-            }
-            return count;
         }
 
         /// <summary>
@@ -173,14 +124,9 @@ namespace UnityEngine {
     public class Texture2D : Texture {
         private TextureFormat m_Format;
         private Color[] m_Pixels;
-        private bool m_MipChain;
-        private bool m_Linear;
         private bool m_IsReadable = true;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) {
-        }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) {
         }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) {
@@ -190,15 +136,8 @@ namespace UnityEngine {
             m_Width = width;
             m_Height = height;
             m_Format = textureFormat;
-            m_MipChain = mipChain;
-            m_Linear = linear;
             m_Pixels = new Color[width * height];
         }
-
-        public TextureFormat format { get { return m_Format; } }
-        public override int mipmapCount { get { return m_MipChain ? MipCount(m_Width, m_Height) : 1; } }
-        public override bool isReadable { get { return m_IsReadable; } }
-        public bool alphaIsTransparency { get; set; }
 
         private void CheckReadable() {
             if (!m_IsReadable) {
@@ -212,10 +151,6 @@ namespace UnityEngine {
                 return Color.clear;
             }
             return m_Pixels[WrapCoordinate(y, m_Height, wrapMode) * m_Width + WrapCoordinate(x, m_Width, wrapMode)];
-        }
-
-        public Color GetPixel(int x, int y, int mipLevel) {
-            return GetPixel(x, y);
         }
 
         /// <summary>
@@ -242,29 +177,6 @@ namespace UnityEngine {
             return bottom * (1f - ty) + top * ty;
         }
 
-        public Color GetPixelBilinear(float u, float v, int mipLevel) {
-            return GetPixelBilinear(u, v);
-        }
-
-        public Color[] GetPixels() {
-            CheckReadable();
-            return (Color[])m_Pixels.Clone();
-        }
-
-        public Color[] GetPixels(int miplevel) {
-            return GetPixels();
-        }
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) {
-            CheckReadable();
-            CheckBlock(x, y, blockWidth, blockHeight);
-            Color[] result = new Color[blockWidth * blockHeight];
-            for (int row = 0; row < blockHeight; row++) {
-                Array.Copy(m_Pixels, (y + row) * m_Width + x, result, row * blockWidth, blockWidth);
-            }
-            return result;
-        }
-
         public Color32[] GetPixels32() {
             CheckReadable();
             Color32[] result = new Color32[m_Pixels.Length];
@@ -272,10 +184,6 @@ namespace UnityEngine {
                 result[i] = m_Pixels[i];
             }
             return result;
-        }
-
-        public Color32[] GetPixels32(int miplevel) {
-            return GetPixels32();
         }
 
         private void CheckBlock(int x, int y, int blockWidth, int blockHeight) {
@@ -291,18 +199,6 @@ namespace UnityEngine {
                 return;
             }
             m_Pixels[WrapCoordinate(y, m_Height, wrapMode) * m_Width + WrapCoordinate(x, m_Width, wrapMode)] = StoreAs(m_Format, color);
-        }
-
-        public void SetPixel(int x, int y, Color color, int mipLevel) {
-            SetPixel(x, y, color);
-        }
-
-        public void SetPixels(Color[] colors) {
-            SetPixels(0, 0, m_Width, m_Height, colors);
-        }
-
-        public void SetPixels(Color[] colors, int miplevel) {
-            SetPixels(colors);
         }
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) {
@@ -325,10 +221,6 @@ namespace UnityEngine {
             SetPixels32(0, 0, m_Width, m_Height, colors);
         }
 
-        public void SetPixels32(Color32[] colors, int miplevel) {
-            SetPixels32(colors);
-        }
-
         public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors) {
             if (colors == null) {
                 throw new ArgumentNullException("colors");
@@ -345,200 +237,19 @@ namespace UnityEngine {
             Apply(true, false);
         }
 
-        public void Apply(bool updateMipmaps) {
-            Apply(updateMipmaps, false);
-        }
-
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) {
             CheckReadable();
             if (makeNoLongerReadable) {
                 m_IsReadable = false;
             }
         }
-
-        public bool Reinitialize(int width, int height) {
-            return Reinitialize(width, height, m_Format, m_MipChain);
-        }
-
-        /// <summary>New size and format; the pixels become undefined (here: clear).</summary>
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) {
-            if (width < 0 || height < 0) {
-                return false;
-            }
-            m_Width = width;
-            m_Height = height;
-            m_Format = format;
-            m_MipChain = hasMipMap;
-            m_Pixels = new Color[width * height];
-            m_IsReadable = true;
-            return true;
-        }
-
-        public bool Resize(int width, int height) {
-            return Reinitialize(width, height);
-        }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) {
-            return Reinitialize(width, height, format, hasMipMap);
-        }
-
-        private static Texture2D s_WhiteTexture;
-        private static Texture2D s_BlackTexture;
-
-        public static Texture2D whiteTexture {
-            get {
-                if (s_WhiteTexture == null) {
-                    s_WhiteTexture = SolidTexture("UnityWhite", Color.white);
-                }
-                return s_WhiteTexture;
-            }
-        }
-
-        public static Texture2D blackTexture {
-            get {
-                if (s_BlackTexture == null) {
-                    s_BlackTexture = SolidTexture("UnityBlack", new Color(0f, 0f, 0f, 0f));
-                }
-                return s_BlackTexture;
-            }
-        }
-
-        private static Texture2D SolidTexture(string textureName, Color color) {
-            Texture2D texture = new Texture2D(4, 4, TextureFormat.RGBA32, false);
-            texture.name = textureName;
-            Color[] pixels = new Color[16];
-            for (int i = 0; i < pixels.Length; i++) {
-                pixels[i] = color;
-            }
-            texture.SetPixels(pixels);
-            texture.Apply(false, true);
-            return texture;
-        }
     }
 
     public sealed class Texture2DArray : Texture {
-        private readonly TextureFormat m_Format;
-        private readonly int m_Depth;
-        private readonly Color[][] m_Slices;
-        private readonly bool m_MipChain;
-
-        public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain) : this(width, height, depth, textureFormat, mipChain, false) {
-        }
-
-        public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain, bool linear) {
-            if (width < 0 || height < 0 || depth <= 0) {
-                throw new ArgumentException("Texture2DArray dimensions must be positive.");
-            }
-            m_Width = width;
-            m_Height = height;
-            m_Depth = depth;
-            m_Format = textureFormat;
-            m_MipChain = mipChain;
-            m_Slices = new Color[depth][];
-            for (int i = 0; i < depth; i++) {
-                m_Slices[i] = new Color[width * height];
-            }
-        }
-
-        public int depth { get { return m_Depth; } }
-        public TextureFormat format { get { return m_Format; } }
-        public override int mipmapCount { get { return m_MipChain ? MipCount(m_Width, m_Height) : 1; } }
-        public override bool isReadable { get { return true; } }
-
-        private Color[] Slice(int arrayElement) {
-            if (arrayElement < 0 || arrayElement >= m_Depth) {
-                throw new ArgumentOutOfRangeException("arrayElement", arrayElement, "Texture2DArray element out of range.");
-            }
-            return m_Slices[arrayElement];
-        }
-
-        public Color[] GetPixels(int arrayElement) {
-            return (Color[])Slice(arrayElement).Clone();
-        }
-
-        public Color[] GetPixels(int arrayElement, int miplevel) {
-            return GetPixels(arrayElement);
-        }
-
-        public Color32[] GetPixels32(int arrayElement) {
-            Color[] slice = Slice(arrayElement);
-            Color32[] result = new Color32[slice.Length];
-            for (int i = 0; i < slice.Length; i++) {
-                result[i] = slice[i];
-            }
-            return result;
-        }
-
-        public void SetPixels(Color[] colors, int arrayElement) {
-            Color[] slice = Slice(arrayElement);
-            if (colors == null || colors.Length < slice.Length) {
-                throw new ArgumentException("Array size must be at least width*height.");
-            }
-            // A new slice array, so a member-wise copy of this texture keeps its own pixels.
-            Color[] stored = new Color[slice.Length];
-            for (int i = 0; i < stored.Length; i++) {
-                stored[i] = StoreAs(m_Format, colors[i]);
-            }
-            m_Slices[arrayElement] = stored;
-        }
-
-        public void SetPixels(Color[] colors, int arrayElement, int miplevel) {
-            SetPixels(colors, arrayElement);
-        }
-
-        public void SetPixels32(Color32[] colors, int arrayElement) {
-            if (colors == null) {
-                throw new ArgumentNullException("colors");
-            }
-            Color[] converted = new Color[colors.Length];
-            for (int i = 0; i < colors.Length; i++) {
-                converted[i] = colors[i];
-            }
-            SetPixels(converted, arrayElement);
-        }
-
-        public void Apply() {
-        }
-
-        public void Apply(bool updateMipmaps) {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) {
-        }
     }
 
     public class RenderTexture : Texture {
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) {
-        }
-
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) {
-            m_Width = width;
-            m_Height = height;
-            this.depth = depth;
-            this.format = format;
-        }
-
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) {
-        }
-
         public override int width { get { return m_Width; } set { m_Width = value; } }
         public override int height { get { return m_Height; } set { m_Height = value; } }
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-
-        private bool m_Created;
-
-        public bool Create() {
-            m_Created = true;
-            return true;
-        }
-
-        public bool IsCreated() {
-            return m_Created;
-        }
-
-        public void Release() {
-            m_Created = false;
-        }
     }
 }

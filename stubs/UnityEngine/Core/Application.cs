@@ -83,14 +83,8 @@ namespace UnityEngine {
         public static event Func<bool> wantsToQuit;
 
         private static readonly object s_LogLock = new object();
-        private static int s_TargetFrameRate = -1;
-        private static bool s_RunInBackground;
 
         public static void Quit() {
-            CoreLoop.RequestQuit();
-        }
-
-        public static void Quit(int exitCode) {
             CoreLoop.RequestQuit();
         }
 
@@ -99,22 +93,6 @@ namespace UnityEngine {
         }
 
         public static bool isEditor {
-            get { return false; }
-        }
-
-        public static bool isFocused {
-            get { return true; }
-        }
-
-        public static bool isBatchMode {
-            get { return false; }
-        }
-
-        public static bool isMobilePlatform {
-            get { return false; }
-        }
-
-        public static bool isConsolePlatform {
             get { return false; }
         }
 
@@ -138,14 +116,6 @@ namespace UnityEngine {
             get { return "DefaultCompany"; }
         }
 
-        public static string identifier {
-            get { return "com." + companyName + "." + productName.Replace(" ", string.Empty); }
-        }
-
-        public static string version {
-            get { return "1.0"; }
-        }
-
         public static string unityVersion {
             get { return "2019.4.40f1"; }
         }
@@ -162,37 +132,8 @@ namespace UnityEngine {
             }
         }
 
-        public static string temporaryCachePath {
-            get {
-                string path = Path.Combine(Path.GetTempPath(), "unity3d-cache", companyName, productName);
-                Directory.CreateDirectory(path);
-                return path.Replace('\\', '/');
-            }
-        }
-
-        public static string dataPath {
-            get { return Path.Combine(AppContext.BaseDirectory, "Data").Replace('\\', '/'); }
-        }
-
-        public static string streamingAssetsPath {
-            get { return Path.Combine(AppContext.BaseDirectory, "Data", "StreamingAssets").Replace('\\', '/'); }
-        }
-
-        public static int targetFrameRate {
-            get { return s_TargetFrameRate; }
-            set { s_TargetFrameRate = value; }
-        }
-
-        public static bool runInBackground {
-            get { return s_RunInBackground; }
-            set { s_RunInBackground = value; }
-        }
-
         public static SystemLanguage systemLanguage {
             get { return LanguageOf(CultureInfo.CurrentUICulture); }
-        }
-
-        public static void OpenURL(string url) {
         }
 
         private static SystemLanguage LanguageOf(CultureInfo culture) {
@@ -294,8 +235,6 @@ namespace UnityEngine {
         }
 
         internal static void ResetSettings() {
-            s_TargetFrameRate = -1;
-            s_RunInBackground = false;
         }
     }
 }

@@ -28,86 +28,29 @@ namespace UnityEngine {
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public abstract class PropertyAttribute : Attribute {
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
     public class HeaderAttribute : PropertyAttribute {
-        public readonly string header;
-
         public HeaderAttribute(string header) {
-            this.header = header;
         }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method, Inherited = true, AllowMultiple = false)]
     public class TooltipAttribute : PropertyAttribute {
-        public readonly string tooltip;
-
         public TooltipAttribute(string tooltip) {
-            this.tooltip = tooltip;
         }
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public sealed class RangeAttribute : PropertyAttribute {
-        public readonly float min;
-        public readonly float max;
-
         public RangeAttribute(float min, float max) {
-            this.min = min;
-            this.max = max;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class MinAttribute : PropertyAttribute {
-        public readonly float min;
-
-        public MinAttribute(float min) {
-            this.min = min;
         }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Class | AttributeTargets.Struct, Inherited = true, AllowMultiple = true)]
     public class SpaceAttribute : PropertyAttribute {
-        public readonly float height;
-
         public SpaceAttribute() {
-            height = 8f;
-        }
-
-        public SpaceAttribute(float height) {
-            this.height = height;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class TextAreaAttribute : PropertyAttribute {
-        public readonly int minLines;
-        public readonly int maxLines;
-
-        public TextAreaAttribute() {
-            minLines = 3;
-            maxLines = 3;
-        }
-
-        public TextAreaAttribute(int minLines, int maxLines) {
-            this.minLines = minLines;
-            this.maxLines = maxLines;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class MultilineAttribute : PropertyAttribute {
-        public readonly int lines;
-
-        public MultilineAttribute() {
-            lines = 3;
-        }
-
-        public MultilineAttribute(int lines) {
-            this.lines = lines;
         }
     }
 
@@ -119,17 +62,6 @@ namespace UnityEngine {
 
         public RequireComponent(Type requiredComponent) {
             m_Type0 = requiredComponent;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-            m_Type2 = requiredComponent3;
         }
     }
 
@@ -145,29 +77,11 @@ namespace UnityEngine {
     public sealed class ExecuteAlways : Attribute {
     }
 
-    [AttributeUsage(AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
-    public sealed class AddComponentMenu : Attribute {
-        public AddComponentMenu(string menuName) {
-            componentMenu = menuName;
-        }
-
-        public AddComponentMenu(string menuName, int order) {
-            componentMenu = menuName;
-            componentOrder = order;
-        }
-
-        public string componentMenu { get; private set; }
-
-        public int componentOrder { get; private set; }
-    }
-
     [AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
     public sealed class CreateAssetMenuAttribute : Attribute {
         public string menuName { get; set; }
 
         public string fileName { get; set; }
-
-        public int order { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
@@ -185,40 +99,15 @@ namespace UnityEngine {
             loadType = RuntimeInitializeLoadType.AfterSceneLoad;
         }
 
-        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) {
-            this.loadType = loadType;
-        }
-
         public RuntimeInitializeLoadType loadType { get; private set; }
     }
 
     [AttributeUsage(AttributeTargets.Method, Inherited = true, AllowMultiple = true)]
     public sealed class ContextMenu : Attribute {
-        public readonly string menuItem;
-        public readonly bool validate;
-        public readonly int priority;
-
         public ContextMenu(string itemName) : this(itemName, false, 1000000) {
         }
 
-        public ContextMenu(string itemName, bool isValidateFunction) : this(itemName, isValidateFunction, 1000000) {
-        }
-
         public ContextMenu(string itemName, bool isValidateFunction, int priority) {
-            menuItem = itemName;
-            validate = isValidateFunction;
-            this.priority = priority;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
-    public class ContextMenuItemAttribute : PropertyAttribute {
-        public readonly string name;
-        public readonly string function;
-
-        public ContextMenuItemAttribute(string name, string function) {
-            this.name = name;
-            this.function = function;
         }
     }
 
@@ -228,15 +117,6 @@ namespace UnityEngine {
 
     [AttributeUsage(AttributeTargets.Class, Inherited = true)]
     public sealed class SelectionBase : Attribute {
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public class HelpURLAttribute : Attribute {
-        public HelpURLAttribute(string url) {
-            URL = url;
-        }
-
-        public string URL { get; private set; }
     }
 }
 

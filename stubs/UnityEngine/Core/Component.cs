@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine {
     public class Component : Object {
@@ -37,11 +36,6 @@ namespace UnityEngine {
             }
         }
 
-        public string tag {
-            get { return gameObject.tag; }
-            set { gameObject.tag = value; }
-        }
-
         public bool CompareTag(string tag) {
             return gameObject.CompareTag(tag);
         }
@@ -54,44 +48,12 @@ namespace UnityEngine {
             return gameObject.GetComponent(type);
         }
 
-        public Component GetComponent(string type) {
-            return gameObject.GetComponent(type);
-        }
-
-        public bool TryGetComponent<T>(out T component) {
-            return gameObject.TryGetComponent(out component);
-        }
-
-        public bool TryGetComponent(Type type, out Component component) {
-            return gameObject.TryGetComponent(type, out component);
-        }
-
         public T[] GetComponents<T>() {
             return gameObject.GetComponents<T>();
         }
 
         public void GetComponents<T>(List<T> results) {
             gameObject.GetComponents(results);
-        }
-
-        public Component[] GetComponents(Type type) {
-            return gameObject.GetComponents(type);
-        }
-
-        public T GetComponentInChildren<T>() {
-            return gameObject.GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive) {
-            return gameObject.GetComponentInChildren<T>(includeInactive);
-        }
-
-        public Component GetComponentInChildren(Type type) {
-            return gameObject.GetComponentInChildren(type, false);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive) {
-            return gameObject.GetComponentInChildren(type, includeInactive);
         }
 
         public T[] GetComponentsInChildren<T>() {
@@ -102,56 +64,12 @@ namespace UnityEngine {
             return gameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public void GetComponentsInChildren<T>(List<T> results) {
-            gameObject.GetComponentsInChildren(false, results);
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) {
-            gameObject.GetComponentsInChildren(includeInactive, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type) {
-            return gameObject.GetComponentsInChildren(type, false);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) {
-            return gameObject.GetComponentsInChildren(type, includeInactive);
-        }
-
         public T GetComponentInParent<T>() {
             return gameObject.GetComponentInParent<T>(false);
         }
 
-        public T GetComponentInParent<T>(bool includeInactive) {
-            return gameObject.GetComponentInParent<T>(includeInactive);
-        }
-
-        public Component GetComponentInParent(Type type) {
-            return gameObject.GetComponentInParent(type, false);
-        }
-
-        public T[] GetComponentsInParent<T>() {
-            return gameObject.GetComponentsInParent<T>(false);
-        }
-
         public T[] GetComponentsInParent<T>(bool includeInactive) {
             return gameObject.GetComponentsInParent<T>(includeInactive);
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) {
-            gameObject.GetComponentsInParent(includeInactive, results);
-        }
-
-        public Component[] GetComponentsInParent(Type type) {
-            return gameObject.GetComponentsInParent(type, false);
-        }
-
-        public Component[] GetComponentsInParent(Type type, bool includeInactive) {
-            return gameObject.GetComponentsInParent(type, includeInactive);
-        }
-
-        public void SendMessage(string methodName) {
-            gameObject.SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         }
 
         public void SendMessage(string methodName, object value) {
@@ -160,38 +78,6 @@ namespace UnityEngine {
 
         public void SendMessage(string methodName, SendMessageOptions options) {
             gameObject.SendMessage(methodName, null, options);
-        }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options) {
-            gameObject.SendMessage(methodName, value, options);
-        }
-
-        public void SendMessageUpwards(string methodName) {
-            gameObject.SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessageUpwards(string methodName, object value) {
-            gameObject.SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) {
-            gameObject.SendMessageUpwards(methodName, null, options);
-        }
-
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) {
-            gameObject.SendMessageUpwards(methodName, value, options);
-        }
-
-        public void BroadcastMessage(string methodName) {
-            gameObject.BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter) {
-            gameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options) {
-            gameObject.BroadcastMessage(methodName, null, options);
         }
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) {
@@ -229,31 +115,11 @@ namespace UnityEngine {
     public class MonoBehaviour : Behaviour {
         internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine) {
             if (routine == null) {
                 throw new NullReferenceException("routine is null");
             }
             return StartCoroutineChecked(routine, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName) {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value) {
-            if (string.IsNullOrEmpty(methodName)) {
-                throw new NullReferenceException("methodName is null or empty");
-            }
-            MethodInfo method = MessageTable.FindMessage(GetType(), methodName, value);
-            if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType)) {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!", this);
-                return null;
-            }
-            object[] args = method.GetParameters().Length == 0 ? null : new object[] { value };
-            IEnumerator routine = (IEnumerator)method.Invoke(this, BindingFlags.DoNotWrapExceptions, null, args, null);
-            return StartCoroutineChecked(routine, methodName);
         }
 
         private Coroutine StartCoroutineChecked(IEnumerator routine, string methodName) {
@@ -266,17 +132,6 @@ namespace UnityEngine {
             return CoreLoop.StartCoroutine(this, routine, methodName);
         }
 
-        public void StopCoroutine(IEnumerator routine) {
-            if (routine == null) {
-                return;
-            }
-            foreach (Coroutine coroutine in m_Coroutines.ToArray()) {
-                if (coroutine.m_Parent == null && ReferenceEquals(coroutine.m_Routine, routine)) {
-                    CoreLoop.StopCoroutine(coroutine);
-                }
-            }
-        }
-
         public void StopCoroutine(Coroutine routine) {
             if (routine == null) {
                 return;
@@ -284,20 +139,8 @@ namespace UnityEngine {
             CoreLoop.StopCoroutine(routine);
         }
 
-        public void StopCoroutine(string methodName) {
-            foreach (Coroutine coroutine in m_Coroutines.ToArray()) {
-                if (coroutine.m_Parent == null && coroutine.m_MethodName == methodName) {
-                    CoreLoop.StopCoroutine(coroutine);
-                }
-            }
-        }
-
         public void StopAllCoroutines() {
             CoreLoop.StopAllCoroutines(this);
-        }
-
-        public static void print(object message) {
-            Debug.Log(message);
         }
     }
 }

@@ -526,7 +526,6 @@ namespace UnityEngine {
             Coroutine coroutine = new Coroutine();
             coroutine.m_Owner = owner;
             coroutine.m_Routine = routine;
-            coroutine.m_MethodName = methodName;
             owner.m_Coroutines.Add(coroutine);
             Resume(coroutine);
             return coroutine;
@@ -1003,17 +1002,6 @@ namespace UnityEngine {
             } catch (Exception) {
                 return new Type[0];
             }
-        }
-
-        internal static Type FindTypeByName(string name) {
-            foreach (Assembly assembly in ScriptAssemblies()) {
-                foreach (Type type in TypesOf(assembly)) {
-                    if (type.Name == name || type.FullName == name) {
-                        return type;
-                    }
-                }
-            }
-            return null;
         }
 
         internal static void Reset() {

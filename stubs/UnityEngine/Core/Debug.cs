@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine's Debug and LogType (the Unity engine cannot be had here): every log
-// call writes its message to the console (stdout; EngineHost.EchoLogToConsole turns that off) and
-// raises Application.logMessageReceived with the message, a stack trace (for errors, asserts and
-// exceptions) and the log type. DrawLine and DrawRay draw nothing.
+// call writes its message to the console (stdout) and raises Application.logMessageReceived with
+// the message, a stack trace (for errors, asserts and exceptions) and the log type.
 using System;
 using System.Diagnostics;
 
@@ -24,15 +23,7 @@ namespace UnityEngine {
             Write(LogType.Log, Text(message), null);
         }
 
-        public static void Log(object message, Object context) {
-            Write(LogType.Log, Text(message), null);
-        }
-
         public static void LogFormat(string format, params object[] args) {
-            Write(LogType.Log, string.Format(format, args), null);
-        }
-
-        public static void LogFormat(Object context, string format, params object[] args) {
             Write(LogType.Log, string.Format(format, args), null);
         }
 
@@ -48,10 +39,6 @@ namespace UnityEngine {
             Write(LogType.Warning, string.Format(format, args), null);
         }
 
-        public static void LogWarningFormat(Object context, string format, params object[] args) {
-            Write(LogType.Warning, string.Format(format, args), null);
-        }
-
         public static void LogError(object message) {
             Write(LogType.Error, Text(message), StackTraceHere());
         }
@@ -61,10 +48,6 @@ namespace UnityEngine {
         }
 
         public static void LogErrorFormat(string format, params object[] args) {
-            Write(LogType.Error, string.Format(format, args), StackTraceHere());
-        }
-
-        public static void LogErrorFormat(Object context, string format, params object[] args) {
             Write(LogType.Error, string.Format(format, args), StackTraceHere());
         }
 
@@ -83,73 +66,6 @@ namespace UnityEngine {
                 stackTrace += "Rethrow as " + inner.GetType().Name + ": " + inner.Message + "\n" + (inner.StackTrace ?? string.Empty);
             }
             Write(LogType.Exception, condition, stackTrace);
-        }
-
-        public static void LogAssertion(object message) {
-            Write(LogType.Assert, Text(message), StackTraceHere());
-        }
-
-        public static void LogAssertion(object message, Object context) {
-            Write(LogType.Assert, Text(message), StackTraceHere());
-        }
-
-        public static void LogAssertionFormat(string format, params object[] args) {
-            Write(LogType.Assert, string.Format(format, args), StackTraceHere());
-        }
-
-        public static void Assert(bool condition) {
-            if (!condition) {
-                Write(LogType.Assert, "Assertion failed", StackTraceHere());
-            }
-        }
-
-        public static void Assert(bool condition, object message) {
-            if (!condition) {
-                Write(LogType.Assert, Text(message), StackTraceHere());
-            }
-        }
-
-        public static void Assert(bool condition, string message) {
-            if (!condition) {
-                Write(LogType.Assert, message ?? "Null", StackTraceHere());
-            }
-        }
-
-        public static void Assert(bool condition, object message, Object context) {
-            Assert(condition, message);
-        }
-
-        public static void AssertFormat(bool condition, string format, params object[] args) {
-            if (!condition) {
-                Write(LogType.Assert, string.Format(format, args), StackTraceHere());
-            }
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end) {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir) {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) {
-        }
-
-        public static void Break() {
         }
 
         private static string Text(object message) {

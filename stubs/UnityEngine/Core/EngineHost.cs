@@ -50,12 +50,6 @@ namespace UnityEngine {
             CoreLoop.Reset();
         }
 
-        // Writes every Debug log to the console (stdout) when true (the default).
-        public static bool EchoLogToConsole {
-            get { return Debug.s_EchoToConsole; }
-            set { Debug.s_EchoToConsole = value; }
-        }
-
         // What loading a scene builds, since the game's scenes are not here: build runs when the
         // scene named (by name, by path, or by path without ".unity") finishes loading, and the game
         // objects it creates go into that scene. Null removes it. Reset forgets them all.

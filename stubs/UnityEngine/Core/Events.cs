@@ -19,7 +19,6 @@ namespace UnityEngine.Events {
 
         public void AddListener(UnityAction call) { m_Calls.Add(call); }
         public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
 
         public void Invoke() {
             foreach (UnityAction call in m_Calls.ToArray()) {
@@ -47,7 +46,6 @@ namespace UnityEngine.Events {
 
         public void AddListener(UnityAction<T0, T1> call) { m_Calls.Add(call); }
         public void RemoveListener(UnityAction<T0, T1> call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
 
         public void Invoke(T0 arg0, T1 arg1) {
             foreach (UnityAction<T0, T1> call in m_Calls.ToArray()) {
@@ -60,8 +58,6 @@ namespace UnityEngine.Events {
         private readonly List<UnityAction<T0, T1, T2>> m_Calls = new List<UnityAction<T0, T1, T2>>();
 
         public void AddListener(UnityAction<T0, T1, T2> call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2> call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2) {
             foreach (UnityAction<T0, T1, T2> call in m_Calls.ToArray()) {
@@ -74,8 +70,6 @@ namespace UnityEngine.Events {
         private readonly List<UnityAction<T0, T1, T2, T3>> m_Calls = new List<UnityAction<T0, T1, T2, T3>>();
 
         public void AddListener(UnityAction<T0, T1, T2, T3> call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) {
             foreach (UnityAction<T0, T1, T2, T3> call in m_Calls.ToArray()) {

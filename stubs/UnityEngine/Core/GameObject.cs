@@ -73,12 +73,6 @@ namespace UnityEngine {
             get { return m_ActiveInHierarchy && !m_Destroyed; }
         }
 
-        [Obsolete("gameObject.active is obsolete. Use GameObject.SetActive(), GameObject.activeSelf or GameObject.activeInHierarchy.")]
-        public bool active {
-            get { return activeInHierarchy; }
-            set { SetActive(value); }
-        }
-
         public void SetActive(bool value) {
             ThrowIfDestroyed(this, "GameObject");
             if (m_ActiveSelf == value) {
@@ -196,26 +190,6 @@ namespace UnityEngine {
             return null;
         }
 
-        public Component GetComponent(string type) {
-            ThrowIfDestroyed(this, "GameObject");
-            foreach (Component component in m_Components) {
-                if (!component.m_Destroyed && (component.GetType().Name == type || component.GetType().FullName == type)) {
-                    return component;
-                }
-            }
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component) {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public bool TryGetComponent(Type type, out Component component) {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>() {
             List<T> results = new List<T>();
             GetComponents(results);
@@ -227,22 +201,12 @@ namespace UnityEngine {
             CollectOwn(typeof(T), results);
         }
 
-        public Component[] GetComponents(Type type) {
-            List<Component> results = new List<Component>();
-            CollectOwn(type, results);
-            return results.ToArray();
-        }
-
         public T GetComponentInChildren<T>() {
             return GetComponentInChildren<T>(false);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive) {
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        }
-
-        public Component GetComponentInChildren(Type type) {
-            return GetComponentInChildren(type, false);
         }
 
         public Component GetComponentInChildren(Type type, bool includeInactive) {
@@ -279,25 +243,10 @@ namespace UnityEngine {
             return results.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results) {
-            GetComponentsInChildren(false, results);
-        }
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) {
             ThrowIfDestroyed(this, "GameObject");
             results.Clear();
             CollectInChildren(this, typeof(T), includeInactive, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type) {
-            return GetComponentsInChildren(type, false);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) {
-            ThrowIfDestroyed(this, "GameObject");
-            List<Component> results = new List<Component>();
-            CollectInChildren(this, type, includeInactive, results);
-            return results.ToArray();
         }
 
         private static void CollectInChildren<T>(GameObject go, Type type, bool includeInactive, List<T> results) {
@@ -327,10 +276,6 @@ namespace UnityEngine {
             return (T)(object)GetComponentInParent(typeof(T), includeInactive);
         }
 
-        public Component GetComponentInParent(Type type) {
-            return GetComponentInParent(type, false);
-        }
-
         public Component GetComponentInParent(Type type, bool includeInactive) {
             ThrowIfDestroyed(this, "GameObject");
             for (GameObject go = this; go != null; go = ParentOf(go)) {
@@ -344,10 +289,6 @@ namespace UnityEngine {
                 }
             }
             return null;
-        }
-
-        public T[] GetComponentsInParent<T>() {
-            return GetComponentsInParent<T>(false);
         }
 
         public T[] GetComponentsInParent<T>(bool includeInactive) {
@@ -367,22 +308,6 @@ namespace UnityEngine {
             }
         }
 
-        public Component[] GetComponentsInParent(Type type) {
-            return GetComponentsInParent(type, false);
-        }
-
-        public Component[] GetComponentsInParent(Type type, bool includeInactive) {
-            ThrowIfDestroyed(this, "GameObject");
-            List<Component> results = new List<Component>();
-            for (GameObject go = this; go != null; go = ParentOf(go)) {
-                if (!includeInactive && !go.m_ActiveInHierarchy) {
-                    continue;
-                }
-                go.CollectOwn(type, results);
-            }
-            return results.ToArray();
-        }
-
         private static GameObject ParentOf(GameObject go) {
             Transform parent = go.m_Transform.m_Parent;
             return ReferenceEquals(parent, null) ? null : parent.m_GameObject;
@@ -398,49 +323,11 @@ namespace UnityEngine {
             SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options) {
-            SendMessage(methodName, null, options);
-        }
-
         public void SendMessage(string methodName, object value, SendMessageOptions options) {
             bool received = Deliver(this, methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver) {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!", this);
             }
-        }
-
-        public void SendMessageUpwards(string methodName) {
-            SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessageUpwards(string methodName, object value) {
-            SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) {
-            SendMessageUpwards(methodName, null, options);
-        }
-
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) {
-            bool received = false;
-            for (GameObject go = this; go != null; go = ParentOf(go)) {
-                received |= Deliver(go, methodName, value);
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver) {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!", this);
-            }
-        }
-
-        public void BroadcastMessage(string methodName) {
-            BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter) {
-            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options) {
-            BroadcastMessage(methodName, null, options);
         }
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) {
@@ -486,28 +373,6 @@ namespace UnityEngine {
 
         public static GameObject Find(string name) {
             return CoreScenes.FindGameObject(name);
-        }
-
-        public static GameObject FindWithTag(string tag) {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag) {
-            GameObject[] found = FindGameObjectsWithTag(tag);
-            return found.Length > 0 ? found[0] : null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) {
-            if (tag == null) {
-                throw new ArgumentNullException("tag");
-            }
-            List<GameObject> results = new List<GameObject>();
-            foreach (GameObject go in CoreScenes.AllGameObjects(false)) {
-                if (go.m_Tag == tag) {
-                    results.Add(go);
-                }
-            }
-            return results.ToArray();
         }
     }
 }

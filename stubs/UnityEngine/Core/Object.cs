@@ -27,9 +27,6 @@ namespace UnityEngine {
 
         public UnityException(string message) : base(message) {
         }
-
-        public UnityException(string message, Exception innerException) : base(message, innerException) {
-        }
     }
 
     public class MissingReferenceException : Exception {
@@ -37,9 +34,6 @@ namespace UnityEngine {
         }
 
         public MissingReferenceException(string message) : base(message) {
-        }
-
-        public MissingReferenceException(string message, Exception innerException) : base(message, innerException) {
         }
     }
 
@@ -107,10 +101,6 @@ namespace UnityEngine {
             return name + " (" + GetType().FullName + ")";
         }
 
-        internal bool IsAlive {
-            get { return !m_Destroyed; }
-        }
-
         private static bool CompareBaseObjects(Object lhs, Object rhs) {
             bool lhsNull = ReferenceEquals(lhs, null) || lhs.m_Destroyed;
             bool rhsNull = ReferenceEquals(rhs, null) || rhs.m_Destroyed;
@@ -175,10 +165,6 @@ namespace UnityEngine {
             CoreLoop.DestroyNow(obj);
         }
 
-        public static void DestroyObject(Object obj) {
-            Destroy(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target) {
             if (ReferenceEquals(target, null) || target.m_Destroyed) {
                 return;
@@ -208,23 +194,9 @@ namespace UnityEngine {
             return ObjectCloner.Clone(original, null, false, false, Vector3.zero, Quaternion.identity);
         }
 
-        public static Object Instantiate(Object original, Transform parent) {
-            return Instantiate(original, parent, false);
-        }
-
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) {
             CheckOriginal(original);
             return ObjectCloner.Clone(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-            CheckOriginal(original);
-            return ObjectCloner.Clone(original, null, true, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) {
-            CheckOriginal(original);
-            return ObjectCloner.Clone(original, parent, true, true, position, rotation);
         }
 
         public static T Instantiate<T>(T original) where T : Object {
@@ -233,18 +205,6 @@ namespace UnityEngine {
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object {
             return (T)Instantiate((Object)original, parent, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object {
-            return (T)Instantiate((Object)original, parent, worldPositionStays);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
-            return (T)Instantiate((Object)original, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object {
-            return (T)Instantiate((Object)original, position, rotation, parent);
         }
 
         private static void CheckOriginal(Object original) {
@@ -257,14 +217,6 @@ namespace UnityEngine {
 
         public static T FindObjectOfType<T>() where T : Object {
             return (T)FindObjectOfType(typeof(T), false);
-        }
-
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object {
-            return (T)FindObjectOfType(typeof(T), includeInactive);
-        }
-
-        public static Object FindObjectOfType(Type type) {
-            return FindObjectOfType(type, false);
         }
 
         public static Object FindObjectOfType(Type type, bool includeInactive) {

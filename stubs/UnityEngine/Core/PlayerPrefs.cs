@@ -1,14 +1,9 @@
-// Stand-in for UnityEngine's PlayerPrefs and PlayerPrefsException (the Unity engine cannot be had here): the preferences
-// are kept in memory for the run (EngineHost.Reset clears them); each key holds an int, a float or
-// a string, and asking for another kind gives the default, as in Unity.
+// Stand-in for UnityEngine's PlayerPrefs (the Unity engine cannot be had here): the preferences
+// are kept in memory for the run (EngineHost.Reset clears them); each key holds an int or a
+// string, and asking for another kind gives the default, as in Unity.
 using System.Collections.Generic;
 
 namespace UnityEngine {
-    public class PlayerPrefsException : System.Exception {
-        public PlayerPrefsException(string error) : base(error) {
-        }
-    }
-
     public class PlayerPrefs {
         private static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
         private static readonly object s_Lock = new object();
@@ -17,26 +12,9 @@ namespace UnityEngine {
             Set(key, value);
         }
 
-        public static int GetInt(string key) {
-            return GetInt(key, 0);
-        }
-
         public static int GetInt(string key, int defaultValue) {
             object value = Get(key);
             return value is int ? (int)value : defaultValue;
-        }
-
-        public static void SetFloat(string key, float value) {
-            Set(key, value);
-        }
-
-        public static float GetFloat(string key) {
-            return GetFloat(key, 0f);
-        }
-
-        public static float GetFloat(string key, float defaultValue) {
-            object value = Get(key);
-            return value is float ? (float)value : defaultValue;
         }
 
         public static void SetString(string key, string value) {
@@ -58,21 +36,10 @@ namespace UnityEngine {
             }
         }
 
-        public static void DeleteKey(string key) {
-            lock (s_Lock) {
-                if (key != null) {
-                    s_Values.Remove(key);
-                }
-            }
-        }
-
         public static void DeleteAll() {
             lock (s_Lock) {
                 s_Values.Clear();
             }
-        }
-
-        public static void Save() {
         }
 
         private static void Set(string key, object value) {

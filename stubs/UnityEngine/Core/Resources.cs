@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Resources, ResourceRequest and TextAsset (the Unity engine cannot be had here):
+// Stand-in for UnityEngine's Resources and TextAsset (the Unity engine cannot be had here):
 // Resources.Load reads the resources the project ships, the files under a folder named
 // "Resources" in the numbered folders (0NN_*/Resources/<path>.<ext> or 0NN_*/src/**/Resources/...).
 // A path names the file without its extension, from its Resources folder, without regard to case.
@@ -39,14 +39,6 @@ namespace UnityEngine {
             }
         }
 
-        public byte[] bytes {
-            get { return (byte[])m_Bytes.Clone(); }
-        }
-
-        public long dataSize {
-            get { return m_Bytes.Length; }
-        }
-
         public override string ToString() {
             return text;
         }
@@ -59,23 +51,11 @@ namespace UnityEngine {
         }
     }
 
-    public class ResourceRequest : AsyncOperation {
-        internal Object m_Asset;
-
-        public Object asset {
-            get { return m_Asset; }
-        }
-    }
-
     public class Resources {
         private static List<string> s_Roots;
         private static Dictionary<string, List<string>> s_Files;
         private static string s_RootsKey;
         private static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
-
-        public static Object Load(string path) {
-            return Load(path, typeof(Object));
-        }
 
         public static T Load<T>(string path) where T : Object {
             return (T)Load(path, typeof(T));
@@ -108,61 +88,10 @@ namespace UnityEngine {
             return null;
         }
 
-        public static Object[] LoadAll(string path) {
-            return LoadAll(path, typeof(Object));
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object {
-            return LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        }
-
-        public static Object[] LoadAll(string path, Type systemTypeInstance) {
-            string folder = Normalize(path);
-            List<Object> result = new List<Object>();
-            foreach (string key in Index().Keys.OrderBy(k => k, StringComparer.Ordinal)) {
-                if (folder.Length == 0 || key == folder || key.StartsWith(folder + "/", StringComparison.Ordinal)) {
-                    Object asset = Load(key, systemTypeInstance);
-                    if (asset != null) {
-                        result.Add(asset);
-                    }
-                }
-            }
-            Array typed = Array.CreateInstance(typeof(Object).IsAssignableFrom(systemTypeInstance) ? systemTypeInstance : typeof(Object), result.Count);
-            for (int i = 0; i < result.Count; i++) {
-                typed.SetValue(result[i], i);
-            }
-            return (Object[])typed;
-        }
-
-        public static ResourceRequest LoadAsync(string path) {
-            return LoadAsync(path, typeof(Object));
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object {
-            return LoadAsync(path, typeof(T));
-        }
-
-        public static ResourceRequest LoadAsync(string path, Type type) {
-            ResourceRequest request = new ResourceRequest();
-            request.m_Step = op => {
-                request.m_Asset = Load(path, type);
-                return true;
-            };
-            CoreLoop.AddOperation(request);
-            return request;
-        }
-
-        public static void UnloadAsset(Object assetToUnload) {
-        }
-
         public static AsyncOperation UnloadUnusedAssets() {
             AsyncOperation operation = new AsyncOperation();
             CoreLoop.AddOperation(operation);
             return operation;
-        }
-
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object {
-            return CoreScenes.FindObjects(typeof(T), true, false).Cast<T>().ToArray();
         }
 
         internal static void ClearCache() {

@@ -14,11 +14,6 @@ namespace UnityEngine.SceneManagement {
         Additive = 1
     }
 
-    public enum UnloadSceneOptions {
-        None = 0,
-        UnloadAllEmbeddedSceneObjects = 1
-    }
-
     public struct Scene : IEquatable<Scene> {
         private readonly int m_Handle;
 
@@ -52,32 +47,10 @@ namespace UnityEngine.SceneManagement {
             }
         }
 
-        public int buildIndex {
-            get {
-                CoreScenes.SceneData data = Data;
-                return data == null ? -1 : data.buildIndex;
-            }
-        }
-
         public bool isLoaded {
             get {
                 CoreScenes.SceneData data = Data;
                 return data != null && data.isLoaded;
-            }
-        }
-
-        public bool isDirty {
-            get { return false; }
-        }
-
-        public bool isSubScene {
-            get { return false; }
-        }
-
-        public int rootCount {
-            get {
-                CoreScenes.SceneData data = Data;
-                return data == null ? 0 : data.roots.Count;
             }
         }
 
@@ -135,14 +108,6 @@ namespace UnityEngine.SceneManagement {
             get { return CoreScenes.LoadedScenes.Count; }
         }
 
-        public static int sceneCountInBuildSettings {
-            get { return 0; }
-        }
-
-        public static Scene GetActiveScene() {
-            return CoreScenes.Active.AsScene();
-        }
-
         public static bool SetActiveScene(Scene scene) {
             CoreScenes.SceneData data = CoreScenes.Get(scene.handle);
             if (data == null || data.isDontDestroyOnLoad) {
@@ -173,73 +138,21 @@ namespace UnityEngine.SceneManagement {
             return data == null ? new Scene() : data.AsScene();
         }
 
-        public static Scene GetSceneByBuildIndex(int buildIndex) {
-            foreach (CoreScenes.SceneData data in CoreScenes.LoadedScenes) {
-                if (data.buildIndex == buildIndex) {
-                    return data.AsScene();
-                }
-            }
-            return new Scene();
-        }
-
-        public static Scene CreateScene(string sceneName) {
-            if (CoreScenes.FindLoaded(sceneName, true) != null) {
-                throw new ArgumentException("A scene named '" + sceneName + "' already exists.");
-            }
-            CoreScenes.SceneData data = CoreScenes.NewScene(sceneName, string.Empty, -1);
-            data.isLoaded = true;
-            CoreScenes.LoadedScenes.Add(data);
-            return data.AsScene();
-        }
-
-        public static void LoadScene(string sceneName) {
-            LoadScene(sceneName, LoadSceneMode.Single);
-        }
-
         public static void LoadScene(string sceneName, LoadSceneMode mode) {
             // Like Unity, the load is finished in the next frame.
             CoreScenes.QueueLoad(sceneName, -1, mode, true);
-        }
-
-        public static void LoadScene(int sceneBuildIndex) {
-            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) {
-            CoreScenes.QueueLoad(null, sceneBuildIndex, mode, true);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) {
             return CoreScenes.QueueLoad(sceneName, -1, mode, false);
         }
 
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) {
-            return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) {
-            return CoreScenes.QueueLoad(null, sceneBuildIndex, mode, false);
-        }
-
         public static AsyncOperation UnloadSceneAsync(Scene scene) {
             return CoreScenes.QueueUnload(CoreScenes.Get(scene.handle));
         }
 
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) {
-            return UnloadSceneAsync(scene);
-        }
-
         public static AsyncOperation UnloadSceneAsync(string sceneName) {
             return CoreScenes.QueueUnload(CoreScenes.FindLoaded(sceneName, true));
-        }
-
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) {
-            Scene scene = GetSceneByBuildIndex(sceneBuildIndex);
-            return CoreScenes.QueueUnload(CoreScenes.Get(scene.handle));
         }
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene) {
@@ -327,7 +240,6 @@ namespace UnityEngine {
         private static SceneData s_DontDestroy;
         // The scene being loaded: the objects its content makes go there.
         private static SceneData s_Building;
-        internal static double s_LevelLoadTime;
 
         static CoreScenes() {
             Reset();
@@ -339,7 +251,6 @@ namespace UnityEngine {
             s_ScriptableObjects.Clear();
             s_Content.Clear();
             s_Building = null;
-            s_LevelLoadTime = 0;
             s_DontDestroy = NewScene("DontDestroyOnLoad", string.Empty, -1);
             s_DontDestroy.isLoaded = true;
             s_DontDestroy.isDontDestroyOnLoad = true;
@@ -361,10 +272,6 @@ namespace UnityEngine {
         internal static SceneData Get(int handle) {
             SceneData data;
             return handle != 0 && s_ByHandle.TryGetValue(handle, out data) ? data : null;
-        }
-
-        internal static SceneData Active {
-            get { return s_Active; }
         }
 
         internal static List<SceneData> LoadedScenes {
@@ -474,21 +381,6 @@ namespace UnityEngine {
 
         internal static void MoveToDontDestroyOnLoad(GameObject go) {
             MoveRoot(go, s_DontDestroy);
-        }
-
-        internal static void MoveSibling(Transform transform, int index) {
-            List<Transform> siblings = ReferenceEquals(transform.m_Parent, null) ? null : transform.m_Parent.m_Children;
-            if (siblings != null) {
-                siblings.Remove(transform);
-                siblings.Insert(Math.Max(0, Math.Min(index, siblings.Count)), transform);
-                return;
-            }
-            GameObject go = transform.m_GameObject;
-            if (go.m_Scene != null) {
-                List<GameObject> roots = go.m_Scene.roots;
-                roots.Remove(go);
-                roots.Insert(Math.Max(0, Math.Min(index, roots.Count)), go);
-            }
         }
 
         // Every scene's root objects, the DontDestroyOnLoad ones last.
@@ -701,7 +593,6 @@ namespace UnityEngine {
             }
             data.isLoaded = true;
             if (mode == LoadSceneMode.Single) {
-                s_LevelLoadTime = Time.s_Time;
             }
             SceneManager.RaiseSceneLoaded(data.AsScene(), mode);
         }

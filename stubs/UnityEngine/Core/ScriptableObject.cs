@@ -11,15 +11,6 @@ namespace UnityEngine {
         public ScriptableObject() {
         }
 
-        public static ScriptableObject CreateInstance(string className) {
-            Type type = CoreLoop.FindTypeByName(className);
-            if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type)) {
-                Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
-                return null;
-            }
-            return CreateInstance(type);
-        }
-
         public static ScriptableObject CreateInstance(Type type) {
             if (type == null) {
                 throw new ArgumentNullException("type");
@@ -42,9 +33,6 @@ namespace UnityEngine {
             ScriptableObject instance = (ScriptableObject)CoreLoop.Construct(type);
             CoreScenes.RegisterScriptableObject(instance);
             return instance;
-        }
-
-        public void SetDirty() {
         }
     }
 }

@@ -36,33 +36,13 @@ namespace UnityEngine {
             get { return (float)s_UnscaledTime; }
         }
 
-        public static double unscaledTimeAsDouble {
-            get { return s_UnscaledTime; }
-        }
-
         public static float unscaledDeltaTime {
             get { return s_UnscaledDeltaTime; }
-        }
-
-        public static float smoothDeltaTime {
-            get { return s_SmoothDeltaTime; }
-        }
-
-        public static float fixedTime {
-            get { return (float)s_FixedTime; }
-        }
-
-        public static double fixedTimeAsDouble {
-            get { return s_FixedTime; }
         }
 
         public static float fixedDeltaTime {
             get { return s_FixedDeltaTime; }
             set { s_FixedDeltaTime = Math.Max(value, 0.0001f); }
-        }
-
-        public static float fixedUnscaledDeltaTime {
-            get { return s_TimeScale == 0f ? s_FixedDeltaTime : s_FixedDeltaTime / s_TimeScale; }
         }
 
         public static float maximumDeltaTime {
@@ -91,23 +71,6 @@ namespace UnityEngine {
 
         public static float realtimeSinceStartup {
             get { return (float)s_UnscaledTime; }
-        }
-
-        public static double realtimeSinceStartupAsDouble {
-            get { return s_UnscaledTime; }
-        }
-
-        public static float timeSinceLevelLoad {
-            get { return (float)(timeAsDouble - CoreScenes.s_LevelLoadTime); }
-        }
-
-        public static bool inFixedTimeStep {
-            get { return s_InFixedTimeStep; }
-        }
-
-        public static int captureFramerate {
-            get { return s_CaptureFramerate; }
-            set { s_CaptureFramerate = Math.Max(0, value); }
         }
 
         internal static void BeginFrame(float step) {

@@ -115,93 +115,18 @@ namespace UnityEngine {
             this.rotation = rotation;
         }
 
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) {
-            this.localPosition = localPosition;
-            this.localRotation = localRotation;
-        }
-
         // ------------------------------------------------------------------ conversions
 
         public Vector3 TransformPoint(Vector3 position) {
             return localToWorldMatrix.MultiplyPoint3x4(position);
         }
 
-        public Vector3 TransformPoint(float x, float y, float z) {
-            return TransformPoint(new Vector3(x, y, z));
-        }
-
-        public Vector3 InverseTransformPoint(Vector3 position) {
-            return worldToLocalMatrix.MultiplyPoint3x4(position);
-        }
-
-        public Vector3 InverseTransformPoint(float x, float y, float z) {
-            return InverseTransformPoint(new Vector3(x, y, z));
-        }
-
         public Vector3 TransformDirection(Vector3 direction) {
             return rotation * direction;
         }
 
-        public Vector3 TransformDirection(float x, float y, float z) {
-            return TransformDirection(new Vector3(x, y, z));
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction) {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public Vector3 InverseTransformDirection(float x, float y, float z) {
-            return InverseTransformDirection(new Vector3(x, y, z));
-        }
-
-        public Vector3 TransformVector(Vector3 vector) {
-            return localToWorldMatrix.MultiplyVector(vector);
-        }
-
-        public Vector3 TransformVector(float x, float y, float z) {
-            return TransformVector(new Vector3(x, y, z));
-        }
-
         public Vector3 InverseTransformVector(Vector3 vector) {
             return worldToLocalMatrix.MultiplyVector(vector);
-        }
-
-        public Vector3 InverseTransformVector(float x, float y, float z) {
-            return InverseTransformVector(new Vector3(x, y, z));
-        }
-
-        // ------------------------------------------------------------------ movement
-
-        public void Translate(Vector3 translation) {
-            Translate(translation, Space.Self);
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo) {
-            if (relativeTo == Space.World) {
-                position += translation;
-            } else {
-                position += TransformDirection(translation);
-            }
-        }
-
-        public void Translate(float x, float y, float z) {
-            Translate(new Vector3(x, y, z), Space.Self);
-        }
-
-        public void Translate(float x, float y, float z, Space relativeTo) {
-            Translate(new Vector3(x, y, z), relativeTo);
-        }
-
-        public void Translate(Vector3 translation, Transform relativeTo) {
-            if (relativeTo != null) {
-                position += relativeTo.TransformDirection(translation);
-            } else {
-                position += translation;
-            }
-        }
-
-        public void Translate(float x, float y, float z, Transform relativeTo) {
-            Translate(new Vector3(x, y, z), relativeTo);
         }
 
         public void Rotate(Vector3 eulers) {
@@ -217,18 +142,6 @@ namespace UnityEngine {
             }
         }
 
-        public void Rotate(float xAngle, float yAngle, float zAngle) {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
-        }
-
-        public void Rotate(Vector3 axis, float angle) {
-            Rotate(axis, angle, Space.Self);
-        }
-
         public void Rotate(Vector3 axis, float angle, Space relativeTo) {
             if (axis.sqrMagnitude == 0f) {
                 return;
@@ -238,36 +151,6 @@ namespace UnityEngine {
                 rotation = rotation * delta;
             } else {
                 rotation = delta * rotation;
-            }
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle) {
-            if (axis.sqrMagnitude == 0f) {
-                return;
-            }
-            Quaternion delta = Quaternion.AngleAxis(angle, axis.normalized);
-            position = point + delta * (position - point);
-            rotation = delta * rotation;
-        }
-
-        public void LookAt(Transform target) {
-            LookAt(target, Vector3.up);
-        }
-
-        public void LookAt(Transform target, Vector3 worldUp) {
-            if (target != null) {
-                LookAt(target.position, worldUp);
-            }
-        }
-
-        public void LookAt(Vector3 worldPosition) {
-            LookAt(worldPosition, Vector3.up);
-        }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp) {
-            Vector3 direction = worldPosition - position;
-            if (direction.sqrMagnitude > 0f) {
-                rotation = Quaternion.LookRotation(direction, worldUp);
             }
         }
 
@@ -315,16 +198,6 @@ namespace UnityEngine {
             CoreLoop.RefreshActivation(m_GameObject);
         }
 
-        public Transform root {
-            get {
-                Transform t = this;
-                while (!ReferenceEquals(t.m_Parent, null)) {
-                    t = t.m_Parent;
-                }
-                return t;
-            }
-        }
-
         public int childCount {
             get { return m_Children.Count; }
         }
@@ -358,46 +231,6 @@ namespace UnityEngine {
                 current = next;
             }
             return current;
-        }
-
-        [Obsolete("FindChild has been deprecated. Use Find instead (UnityUpgradable) -> Find([mscorlib] System.String)", false)]
-        public Transform FindChild(string n) {
-            return Find(n);
-        }
-
-        public bool IsChildOf(Transform parent) {
-            for (Transform t = this; !ReferenceEquals(t, null); t = t.m_Parent) {
-                if (ReferenceEquals(t, parent)) {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public void DetachChildren() {
-            foreach (Transform child in m_Children.ToArray()) {
-                child.SetParent(null, true);
-            }
-        }
-
-        public int GetSiblingIndex() {
-            if (!ReferenceEquals(m_Parent, null)) {
-                return m_Parent.m_Children.IndexOf(this);
-            }
-            GameObject go = m_GameObject;
-            return go.m_Scene == null ? 0 : go.m_Scene.roots.IndexOf(go);
-        }
-
-        public void SetSiblingIndex(int index) {
-            CoreScenes.MoveSibling(this, index);
-        }
-
-        public void SetAsFirstSibling() {
-            CoreScenes.MoveSibling(this, 0);
-        }
-
-        public void SetAsLastSibling() {
-            CoreScenes.MoveSibling(this, int.MaxValue);
         }
 
         public IEnumerator GetEnumerator() {

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's YieldInstruction, Coroutine, WaitForSeconds, WaitForSecondsRealtime,
-// WaitForEndOfFrame, WaitForFixedUpdate, CustomYieldInstruction, WaitUntil, WaitWhile and
+// WaitForEndOfFrame, WaitForFixedUpdate, CustomYieldInstruction, WaitUntil and
 // AsyncOperation (the Unity engine cannot be had here): what a coroutine can yield. CoreLoop reads
 // them and resumes the coroutine when they say, frame by frame.
 using System;
@@ -13,7 +13,6 @@ namespace UnityEngine {
     public sealed class Coroutine : YieldInstruction {
         internal MonoBehaviour m_Owner;
         internal IEnumerator m_Routine;
-        internal string m_MethodName;
         // The coroutine that yielded this one's enumerator and waits for it; null for one started
         // by StartCoroutine.
         internal Coroutine m_Parent;
@@ -102,18 +101,6 @@ namespace UnityEngine {
         }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate) {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting {
-            get { return m_Predicate(); }
-        }
-    }
-
     public class AsyncOperation : YieldInstruction {
         internal bool m_IsDone;
         internal float m_Progress;
@@ -130,22 +117,9 @@ namespace UnityEngine {
             get { return m_Progress; }
         }
 
-        public int priority { get; set; }
-
         public bool allowSceneActivation {
             get { return m_AllowSceneActivation; }
             set { m_AllowSceneActivation = value; }
-        }
-
-        public event Action<AsyncOperation> completed {
-            add {
-                if (m_IsDone) {
-                    value(this);
-                } else {
-                    m_Completed += value;
-                }
-            }
-            remove { m_Completed -= value; }
         }
 
         internal void Complete() {

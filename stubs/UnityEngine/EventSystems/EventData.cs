@@ -1,5 +1,5 @@
 // Stand-in for the UnityEngine.EventSystems event data (the Unity UI package cannot be had here):
-// what an event carries to its handlers; a handler marks it used to stop it going further.
+// what an event carries to its handlers.
 
 namespace UnityEngine.EventSystems {
     public enum MoveDirection {
@@ -17,20 +17,13 @@ namespace UnityEngine.EventSystems {
             m_Used = false;
         }
 
-        public virtual void Use() {
-            m_Used = true;
-        }
-
         public virtual bool used {
             get { return m_Used; }
         }
     }
 
     public class BaseEventData : AbstractEventData {
-        private readonly EventSystem m_EventSystem;
-
         public BaseEventData(EventSystem eventSystem) {
-            m_EventSystem = eventSystem;
         }
     }
 

@@ -43,10 +43,6 @@ namespace UnityEngine.EventSystems {
             get { return m_CurrentSelected; }
         }
 
-        public bool alreadySelecting {
-            get { return m_SelectionGuard; }
-        }
-
         public void UpdateModules() {
             GetComponents(m_SystemInputModules);
             for (int i = m_SystemInputModules.Count - 1; i >= 0; i--) {

@@ -5,8 +5,6 @@ using System.Globalization;
 namespace UnityEngine {
     [Serializable]
     public struct Quaternion : IEquatable<Quaternion> {
-        public const float kEpsilon = 1e-6f;
-
         public float x;
         public float y;
         public float z;
@@ -27,8 +25,6 @@ namespace UnityEngine {
             get { return ToEulerDegrees(Normalize(this)); }
             set { this = Euler(value); }
         }
-
-        public Quaternion normalized { get { return Normalize(this); } }
 
         public static Quaternion Normalize(Quaternion q) {
             float mag = (float)Math.Sqrt(Dot(q, q));
@@ -137,19 +133,6 @@ namespace UnityEngine {
                 a.w + (b.w - a.w) * t));
         }
 
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta) {
-            float angle = Angle(from, to);
-            if (angle == 0f) return to;
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
-        }
-
-        // Angle in degrees between two rotations.
-        public static float Angle(Quaternion a, Quaternion b) {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            if (dot > 1f - kEpsilon) return 0f;
-            return (float)(Math.Acos(dot) * 2.0 * (180.0 / Math.PI));
-        }
-
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs) {
             return new Quaternion(
                 lhs.w * rhs.x + lhs.x * rhs.w + lhs.y * rhs.z - lhs.z * rhs.y,
@@ -169,10 +152,6 @@ namespace UnityEngine {
                 (xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z,
                 (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
         }
-
-        // Unity treats rotations as equal when their dot product is within 1e-6 of one.
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) { return Dot(lhs, rhs) > 1f - kEpsilon; }
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) { return !(lhs == rhs); }
 
         public override bool Equals(object other) { return other is Quaternion && Equals((Quaternion)other); }
         public bool Equals(Quaternion other) { return x == other.x && y == other.y && z == other.z && w == other.w; }

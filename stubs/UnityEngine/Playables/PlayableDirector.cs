@@ -5,23 +5,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Playables {
     public struct PlayableBinding {
-        private readonly string m_StreamName;
-        private readonly Object m_SourceObject;
+        public string streamName { get; }
 
-        // Host-facing (Unity makes bindings inside its track types): a stream of that name whose
-        // key in the director's bindings is sourceObject.
-        public PlayableBinding(string streamName, Object sourceObject) {
-            m_StreamName = streamName;
-            m_SourceObject = sourceObject;
-        }
-
-        public string streamName {
-            get { return m_StreamName; }
-        }
-
-        public Object sourceObject {
-            get { return m_SourceObject; }
-        }
+        public Object sourceObject { get; }
     }
 
     public class PlayableDirector : Behaviour {
@@ -40,11 +26,6 @@ namespace UnityEngine.Playables {
                 return;
             }
             m_Bindings[key] = value;
-        }
-
-        public Object GetGenericBinding(Object key) {
-            Object value;
-            return !ReferenceEquals(key, null) && m_Bindings.TryGetValue(key, out value) ? value : null;
         }
     }
 }

@@ -22,7 +22,6 @@ namespace UnityEngine.Playables {
 
     public struct PlayableGraph {
         internal sealed class Node {
-            internal PlayableGraph graph;
             internal PlayableBehaviour behaviour;
             internal readonly List<Node> inputs = new List<Node>();
             internal readonly List<float> weights = new List<float>();
@@ -41,7 +40,6 @@ namespace UnityEngine.Playables {
                 throw new InvalidOperationException("The PlayableGraph is invalid.");
             }
             Node node = new Node();
-            node.graph = this;
             node.behaviour = behaviour;
             for (int i = 0; i < inputCount; i++) {
                 node.inputs.Add(null);

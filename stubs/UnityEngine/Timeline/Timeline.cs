@@ -43,18 +43,12 @@ namespace UnityEngine.Timeline {
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class TrackClipTypeAttribute : Attribute {
         public TrackClipTypeAttribute(Type clipClass) {
-            inspectedType = clipClass;
         }
-
-        public readonly Type inspectedType;
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TrackBindingTypeAttribute : Attribute {
         public TrackBindingTypeAttribute(Type type) {
-            this.type = type;
         }
-
-        public readonly Type type;
     }
 }

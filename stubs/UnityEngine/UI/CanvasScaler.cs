@@ -36,11 +36,6 @@ namespace UnityEngine.UI {
 
         private Canvas m_Canvas;
 
-        public ScaleMode uiScaleMode {
-            get { return m_UiScaleMode; }
-            set { m_UiScaleMode = value; }
-        }
-
         protected override void OnEnable() {
             base.OnEnable();
             m_Canvas = GetComponent<Canvas>();

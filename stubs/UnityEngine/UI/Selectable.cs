@@ -4,7 +4,7 @@
 // that direction: the explicit one, or with automatic navigation the enabled, interactable
 // selectable that lies most nearly that way from its edge, closer ones first. A Button invokes
 // onClick when it is submitted while active and interactable. A Slider keeps its value inside
-// minValue..maxValue and invokes onValueChanged whenever the value changes, however it is set; a
+// its minimum and maximum and invokes onValueChanged whenever the value changes, however it is set; a
 // move along its axis steps the value (one tenth of the range) when there is no neighbour that way.
 // Nothing is drawn here.
 using System;
@@ -58,11 +58,6 @@ namespace UnityEngine.UI {
         private Navigation m_Navigation = Navigation.defaultNavigation;
         [SerializeField]
         private bool m_Interactable = true;
-
-        public Navigation navigation {
-            get { return m_Navigation; }
-            set { m_Navigation = value; }
-        }
 
         public bool interactable {
             get { return m_Interactable; }
@@ -234,16 +229,6 @@ namespace UnityEngine.UI {
         public Direction direction {
             get { return m_Direction; }
             set { m_Direction = value; }
-        }
-
-        public float minValue {
-            get { return m_MinValue; }
-            set { m_MinValue = value; Set(m_Value); }
-        }
-
-        public float maxValue {
-            get { return m_MaxValue; }
-            set { m_MaxValue = value; Set(m_Value); }
         }
 
         public virtual float value {
