@@ -99,8 +99,14 @@ namespace VALTERO.NodeBasedLevelEditing {
 				widest = Mathf.Max(widest, Vector3.Distance(innerPoints[i], outerPoints[i]));
 			}
 			// SubdivisionU is points per unit across the lane, as SubdivisionV is along it; every
-			// row gets as many as the widest one needs, spread evenly between its two edges.
-			var columns = Mathf.Max(2, Mathf.CeilToInt(widest * SubdivisionU) + 1);
+			// row gets as many as the widest one needs, spread evenly between its two edges. With
+			// exact tesselation the columns stand at the height profile's keys instead, whose last
+			// time is the lane's width.
+			var keys = part.HeightProfile.keys;
+			var profileWidth = part.ExactHeightProfileTesselation ? keys[keys.Length - 1].time : 1;
+			var columns = part.ExactHeightProfileTesselation ? keys.Length : Mathf.Max(2, Mathf.CeilToInt(widest * SubdivisionU) + 1);
+			var spline = GetComponentInParent<BSpline>();
+			var splineToLocal = transform.worldToLocalMatrix * spline.transform.localToWorldMatrix;
 			var vertices = new Vector3[rows * columns];
 			var uvs = new Vector2[rows * columns];
 			var triangles = new List<int>();
@@ -108,9 +114,12 @@ namespace VALTERO.NodeBasedLevelEditing {
 			float v = 0;
 			for(int i = 0; i < rows; ++i) {
 				if(i > 0) v += Vector3.Distance(innerPoints[i - 1], innerPoints[i]);
+				// Each vertex is lifted along the road's up by the height profile at its place
+				// across the lane.
+				var up = splineToLocal.MultiplyVector(spline.GetLocalUp(((float)i / (rows - 1) + WhichCurve) / spline.CurveCount)).normalized;
 				for(int j = 0; j < columns; ++j) {
-					var u = (float)j / (columns - 1);
-					vertices[i * columns + j] = Vector3.Lerp(innerPoints[i], outerPoints[i], u);
+					var u = part.ExactHeightProfileTesselation ? keys[j].time / profileWidth : (float)j / (columns - 1);
+					vertices[i * columns + j] = Vector3.Lerp(innerPoints[i], outerPoints[i], u) + up * part.HeightProfile.Evaluate(u * profileWidth);
 					uvs[i * columns + j] = new Vector2(u, v);
 					if(i == 0 || j == 0) continue;
 					// Clockwise seen from above; outwards is to the left on the left side, so its

@@ -124,11 +124,10 @@ namespace VALTERO.NodeBasedLevelEditing
 				asynchronousBuilder = new AsyncBuilder(this);
 			}
 			// As UpdateMeshImmediately, but without blocking: the build runs on the job system
-			// and is applied on the first frame on which its jobs have finished.
-			if (asynchronousBuilder.FinishBuild())
-			{
-				asynchronousBuilder.BeginBuild();
-			}
+			// and is applied on the first frame on which its jobs have finished. A build still
+			// running is cancelled by BeginBuild, so the latest edit is the one built.
+			asynchronousBuilder.FinishBuild();
+			asynchronousBuilder.BeginBuild();
 			StartCoroutine(new WaitUntil(asynchronousBuilder.FinishBuild));
         }
 

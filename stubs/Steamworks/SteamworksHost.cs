@@ -1,8 +1,8 @@
 // Host-facing part of the Steamworks stand-in (no part of Steamworks.NET): what the Steam client
-// and the app's Steamworks settings would give, set by the host (player/, a test). The stats and
-// achievements the app defines (with their defaults), the app id, the user's name, the game
-// language, and the folder and quota of the remote storage. Reset forgets the user's stats and
-// achievements, the definitions and the queued callbacks; the files in the folder stay.
+// and the app's Steamworks settings would give, set by the host (player/, a test). The stats (int
+// or float) and achievements the app defines (with their defaults), the app id, the user's name,
+// the game language, and the folder and quota of the remote storage. Reset forgets the user's
+// stats and achievements, the definitions and the queued callbacks; the files in the folder stay.
 using System;
 
 namespace Steamworks {
@@ -60,6 +60,10 @@ namespace Steamworks {
 
         public static void DefineStat(string name, int defaultValue) {
             SteamUserStats.Define(name, false, defaultValue);
+        }
+
+        public static void DefineStat(string name, float defaultValue) {
+            SteamUserStats.Define(name, true, defaultValue);
         }
 
         public static void DefineAchievement(string name) {

@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
+using System.Threading;
 using SportGamesCollection.LevelEditing.SplineTracks;
 using UnityEngine;
+using VALTERO.DelayedUpdateQueue;
 using VALTERO.NodeBasedLevelEditing;
+using VALTERO.Parallelism;
 using Xunit;
 using Side = VALTERO.NodeBasedLevelEditing.RoadDefinitionPart.Side;
 
@@ -92,6 +95,28 @@ namespace Tests.LevelEditing
         }
 
         [Fact]
+        public void ALaneIsLiftedByItsHeightProfile()
+        {
+            EngineHost.Reset();
+            var raised = Part<RoadDefinitionPartLaneGeometry>(1, p => { p.AttachSide = Side.Right; p.Width = 2;
+                p.HeightProfile = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 0.3f)); });
+            var exact = Part<RoadDefinitionPartLaneGeometry>(2, p => { p.AttachSide = Side.Left; p.ExactHeightProfileTesselation = true;
+                p.HeightProfile = new AnimationCurve(new Keyframe(0, 0), new Keyframe(2, 0.1f), new Keyframe(5, 0.4f)); });
+            var creator = Road(StraightSpline("road", 1), raised, exact);
+            creator.BuildRoad(true);
+
+            // Three columns across the 2 wide lane, rising to 0.3 at its outer edge.
+            var lane = creator.GetPartInSegment(0, 1).GetComponent<MeshFilter>().sharedMesh.vertices;
+            Near(new Vector3(0, 0, 0), lane[0]);
+            Near(new Vector3(2, 0.3f, 10), lane.Last());
+            // Exact tesselation: 5 wide, one column at each key's time and height.
+            var exactLane = creator.GetPartInSegment(0, 2).GetComponent<MeshFilter>().sharedMesh.vertices;
+            Assert.Equal(11 * 3, exactLane.Length);
+            Near(new Vector3(-2, 0.1f, 0), exactLane[1]);
+            Near(new Vector3(-5, 0.4f, 10), exactLane.Last());
+        }
+
+        [Fact]
         public void RebuildingKeepsThePartsStillDefinedAndRemovesTheRest()
         {
             EngineHost.Reset();
@@ -158,18 +183,68 @@ namespace Tests.LevelEditing
             return filter.sharedMesh;
         }
 
-        [Fact]
-        public void RoadAssetRepeatBendsItsTemplateAlongItsSegment()
+        // Holds every worker of the global job system until disposed (a blocker each, and spares
+        // queued ahead of what comes later), so a build's jobs wait in the queue: the build runs.
+        private sealed class HeldWorkers : IDisposable
         {
-            EngineHost.Reset();
-            EngineHost.Step();
-            var spline = StraightSpline("road", 2);
+            private readonly ManualResetEventSlim released = new ManualResetEventSlim(false);
+            private readonly JobNetwork blockers = new JobNetwork(GlobalJobSystem.Instance);
+
+            public HeldWorkers()
+            {
+                for (int i = 0; i < Environment.ProcessorCount + 2; i++)
+                    blockers.AddJob(new AutoFinishWorkDelegateJob("hold", () => released.Wait()));
+            }
+
+            public void Dispose()
+            {
+                released.Set();
+                blockers.WaitAllFinished();
+            }
+        }
+
+        private static float FarthestZ(Component component) =>
+            component.GetComponent<MeshFilter>().sharedMesh.vertices.Max(v => v.z);
+
+        // Asks for the component's update as the frame loop does, moves the spline's end to z while
+        // that build runs and asks again; once the jobs are done the mesh reaches the new end.
+        private static void EditWhileBuilding(Component component, BSpline spline, float z)
+        {
+            using (new HeldWorkers())
+            {
+                UpdateQueue.Enqueue((IDelayUpdateable)component);
+                EngineHost.Step();
+                spline.SetControlPoint(spline.points.Length - 1, new Vector3(0, 0, z));
+                UpdateQueue.Enqueue((IDelayUpdateable)component);
+                EngineHost.Step();
+            }
+            for (int frame = 0; frame < 2000 && FarthestZ(component) < z - 0.01f; frame++)
+            {
+                EngineHost.Step();
+                Thread.Sleep(1);
+            }
+            Assert.Equal(z, FarthestZ(component), 2);
+        }
+
+        private static RoadAssetRepeat GuardRail(BSpline spline)
+        {
             var segment = new GameObject(RoadCreator.SegmentNamePrefix + 1);
             segment.transform.SetParent(spline.transform, false);
             var decorationObject = new GameObject("guard rail");
             decorationObject.transform.SetParent(segment.transform, false);
             var decoration = decorationObject.AddComponent<RoadAssetRepeat>();
             decoration.Template = Template("post*");
+            return decoration;
+        }
+
+        [Fact]
+        public void RoadAssetRepeatBendsItsTemplateAlongItsSegment()
+        {
+            EngineHost.Reset();
+            EngineHost.Step();
+            var spline = StraightSpline("road", 2);
+            var decoration = GuardRail(spline);
+            var decorationObject = decoration.gameObject;
 
             // Five posts of 2 along the second curve, z 10 to 20; the render mesh is the collider.
             var mesh = BuiltMesh(decoration);
@@ -180,12 +255,8 @@ namespace Tests.LevelEditing
             Assert.True(ProceduralMeshContainerUtility.GetContainerRelatedToGameObject(decorationObject).Contains(mesh));
         }
 
-        [Fact]
-        public void SplineTrackLaysItsTilesFromStartToFinish()
+        private static SplineTrack Track(BSpline spline)
         {
-            EngineHost.Reset();
-            EngineHost.Step();
-            var spline = StraightSpline("track", 1);
             var trackObject = new GameObject("track mesh");
             trackObject.transform.SetParent(spline.transform, false);
             var track = trackObject.AddComponent<SplineTrack>();
@@ -195,6 +266,17 @@ namespace Tests.LevelEditing
             track.Tileset.StraightPrefab = Quad(2);
             track.Tileset.FinishPrefab = Quad(1);
             track.Tileset.PlaceableSections = new SplineTrackTileset.SectionTiles[0];
+            return track;
+        }
+
+        [Fact]
+        public void SplineTrackLaysItsTilesFromStartToFinish()
+        {
+            EngineHost.Reset();
+            EngineHost.Step();
+            var spline = StraightSpline("track", 1);
+            var track = Track(spline);
+            var trackObject = track.gameObject;
 
             // Start 1, four straights of 2 and finish 1 over the length of 10; the collider gets a
             // mesh of its own.
@@ -203,6 +285,32 @@ namespace Tests.LevelEditing
             Assert.Equal(0, mesh.vertices.Min(v => v.z), 2);
             Assert.Equal(10, mesh.vertices.Max(v => v.z), 2);
             Assert.NotSame(mesh, trackObject.GetComponent<MeshCollider>().sharedMesh);
+        }
+
+        [Fact]
+        public void AnEditMadeWhileABuildRunsIsBuiltAndUpdateMeshImmediatelyWaitsForIt()
+        {
+            EngineHost.Reset();
+            EngineHost.Step();
+            var road = StraightSpline("road", 2);
+            var decoration = GuardRail(road);
+            BuiltMesh(decoration);
+            EditWhileBuilding(decoration, road, 30);
+
+            var spline = StraightSpline("track", 1);
+            var track = Track(spline);
+            BuiltMesh(track);
+            EditWhileBuilding(track, spline, 20);
+
+            // Called while a queued build runs, it returns with the mesh of the spline as it is.
+            using (new HeldWorkers())
+            {
+                UpdateQueue.Enqueue(track);
+                EngineHost.Step();
+                spline.SetControlPoint(3, new Vector3(0, 0, 30));
+                track.UpdateMeshImmediately();
+                Assert.Equal(30, FarthestZ(track), 2);
+            }
         }
 
         [Fact]

@@ -33,6 +33,7 @@ namespace Tests.Platform
             SteamworksHost.AppId = 480;
             SteamworksHost.DefineStat("ResetCounter", 0);
             SteamworksHost.DefineStat("Wins", 0);
+            SteamworksHost.DefineStat("LongestJump", 0f);
             SteamworksHost.DefineAchievement("ACH_WIN_ONE_GAME");
             SteamworksHost.DefineAchievement("first_run");
             SteamUserStats.RequestCurrentStats();
@@ -156,6 +157,9 @@ namespace Tests.Platform
             wins.Value = 3;
             Assert.Equal(3, wins.Value);
             Assert.True(lib.StatsSyncing);
+            var longestJump = new SteamLib.Float_Stat("LongestJump");
+            longestJump.Value = 8.95f;
+            Assert.Equal(8.95f, longestJump.Value);
 
             var achievement = new SteamLib.Achievement("ACH_WIN_ONE_GAME");
             Assert.False(achievement.Achieved);

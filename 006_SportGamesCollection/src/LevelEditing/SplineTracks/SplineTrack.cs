@@ -524,10 +524,12 @@ namespace SportGamesCollection.LevelEditing.SplineTracks
                 asynchronousBuilder = new AsyncBuilder(this);
 
             // A finished build is applied first; then a new one starts and is waited on, so this
-            // returns with a mesh built from the current settings.
-            if (asynchronousBuilder.FinishBuild())
-                asynchronousBuilder.BeginBuild();
+            // returns with a mesh built from the current settings. Asked for while a build runs,
+            // the new one starts once the running one is applied, hence the second wait.
+            asynchronousBuilder.FinishBuild();
+            asynchronousBuilder.BeginBuild();
 
+            asynchronousBuilder.WaitFinishBuild();
             asynchronousBuilder.WaitFinishBuild();
         }
 
@@ -547,9 +549,10 @@ namespace SportGamesCollection.LevelEditing.SplineTracks
                 asynchronousBuilder = new AsyncBuilder(this);
 
             // As UpdateMeshImmediately, but without blocking: the build runs on the job system and
-            // is applied on the first frame on which its jobs have finished.
-            if (asynchronousBuilder.FinishBuild())
-                asynchronousBuilder.BeginBuild();
+            // is applied on the first frame on which its jobs have finished. One asked for while a
+            // build runs is started by the running build's WaitFinishBuild.
+            asynchronousBuilder.FinishBuild();
+            asynchronousBuilder.BeginBuild();
 
             StartCoroutine(new WaitUntil(asynchronousBuilder.FinishBuild));
         }
