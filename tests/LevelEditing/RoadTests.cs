@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using SportGamesCollection.LevelEditing.SplineTracks;
+using Tests.Disciplines;
 using UnityEngine;
 using VALTERO.DelayedUpdateQueue;
 using VALTERO.NodeBasedLevelEditing;
@@ -175,11 +176,7 @@ namespace Tests.LevelEditing
         {
             var filter = component.GetComponent<MeshFilter>();
             Assert.Null(filter.sharedMesh);
-            for (int frame = 0; frame < 5000 && (filter.sharedMesh == null || filter.sharedMesh.vertexCount == 0); frame++)
-            {
-                EngineHost.Step();
-                System.Threading.Thread.Sleep(1);
-            }
+            DisciplineStage.StepUntil(() => filter.sharedMesh != null && filter.sharedMesh.vertexCount > 0, 5000, _ => Thread.Sleep(1));
             return filter.sharedMesh;
         }
 
@@ -218,11 +215,7 @@ namespace Tests.LevelEditing
                 UpdateQueue.Enqueue((IDelayUpdateable)component);
                 EngineHost.Step();
             }
-            for (int frame = 0; frame < 2000 && FarthestZ(component) < z - 0.01f; frame++)
-            {
-                EngineHost.Step();
-                Thread.Sleep(1);
-            }
+            DisciplineStage.StepUntil(() => FarthestZ(component) >= z - 0.01f, 2000, _ => Thread.Sleep(1));
             Assert.Equal(z, FarthestZ(component), 2);
         }
 
