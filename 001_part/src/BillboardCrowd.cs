@@ -124,6 +124,6 @@ public class BillboardCrowd : MonoBehaviour {
         mesh.SetIndices(triangles.ToArray(), MeshTopology.Triangles, 0);
         mesh.RecalculateBounds();
         mesh.RecalculateTangents();
-        mesh.UploadMeshData(true);
+        mesh.UploadMeshData(false);
     }
 }
