@@ -3,8 +3,7 @@
 // (SteamworksHost.DefineStat/DefineAchievement, as on Steam's side); none of them can be read or
 // changed before RequestCurrentStats' UserStatsReceived_t is handed out by SteamAPI.RunCallbacks.
 // An int stat takes only ints, a float stat only floats. StoreStats queues UserStatsStored_t, and a
-// UserAchievementStored_t for each achievement unlocked since the last store. The global
-// percentages of players holding an achievement come from Steam's servers, so they are never there.
+// UserAchievementStored_t for each achievement unlocked since the last store.
 using System.Collections.Generic;
 
 namespace Steamworks {
@@ -128,11 +127,6 @@ namespace Steamworks {
                 Achievement achievement = FindAchievement(pchName);
                 return achievement != null && !achievement.Achieved && nCurProgress < nMaxProgress;
             }
-        }
-
-        public static bool GetAchievementAchievedPercent(string pchName, out float pflPercent) {
-            pflPercent = 0f;
-            return false;
         }
 
         public static bool ResetAllStats(bool bAchievementsToo) {

@@ -109,9 +109,9 @@ namespace VALTERO.Steam {
 
 			public static uint GetAchievementState(string mid, uint max)
 			{
-				float p = 0;
-				SteamUserStats.GetAchievementAchievedPercent(mid, out p);
-				return (uint)((float)max * p);
+				bool a = false;
+				SteamUserStats.GetAchievement(mid, out a);
+				return a ? max : 0;
 			}
 		}
 
