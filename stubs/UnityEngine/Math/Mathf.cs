@@ -53,6 +53,7 @@ namespace UnityEngine {
 
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
+        public static float LerpAngle(float a, float b, float t) { return a + DeltaAngle(a, b) * Clamp01(t); }
 
         public static float InverseLerp(float a, float b, float value) {
             if (a != b) return Clamp01((value - a) / (b - a));

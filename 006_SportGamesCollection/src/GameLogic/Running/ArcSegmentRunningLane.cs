@@ -18,22 +18,21 @@ namespace SportGamesCollection.GameLogic.Running
     {
       get
       {
-        // DeltaAngle takes the shortest signed difference, so Length is negative for clockwise
-        // arcs. For example, 90° with Radius 10 gives about 15.7.
-        return Mathf.DeltaAngle(FromAngle, ToAngle) / 180 * Mathf.PI * Radius;
+        // DeltaAngle takes the shortest signed difference, and its magnitude gives Length for
+        // either direction. For example, 90° with Radius 10 gives about 15.7.
+        return Mathf.Abs(Mathf.DeltaAngle(FromAngle, ToAngle)) / 180 * Mathf.PI * Radius;
       }
     }
 
     private float Interpolant(float s)
     {
-      // With a negative Length, a positive s clamps to 0, so only negative distances move along a
-      // clockwise arc.
+      // Length is never negative, so positive distances move along the arc in either direction.
       return Mathf.Clamp01(s / Length);
     }
 
     private float AngleInRadians(float s)
     {
-      return Mathf.Lerp(FromAngle, ToAngle, Interpolant(s)) * Mathf.Deg2Rad;
+      return Mathf.LerpAngle(FromAngle, ToAngle, Interpolant(s)) * Mathf.Deg2Rad;
     }
 
     public override Vector3 LookupDirection(float s)
