@@ -156,7 +156,7 @@ namespace SportGamesCollection.Profile
 					yield return null;
 					tempProfileData.Position = 0;
 					yield return null;
-					SaveGame(slot, tempProfileData);
+					yield return SaveGame(slot, tempProfileData);
 
 					// Throttles successive cloud writes to at most one per 1.5 real seconds,
 					// unaffected by time scale.
