@@ -46,10 +46,10 @@ namespace SportGamesCollection.UI.GameUI.Archery
                 throw new Exception($"ArcheryUIController can not be responsible for a non-archery game logic {BaseGameLogicMode.Instance.GetType()}!");
             }
 
-            // Destroy is given the child Transform rather than its GameObject.
+            // Destroy is given the GameObject of each child Transform.
             for (int i=0;i< AthleteAnchor.transform.childCount;i++)
             {
-                Destroy(AthleteAnchor.transform.GetChild(i));
+                Destroy(AthleteAnchor.transform.GetChild(i).gameObject);
             }
 
             // Listeners are attached before the intro starts so that no set or arrow event fired
