@@ -13,7 +13,7 @@ namespace SportGamesCollection.UI.GameUI.Bobsled
         {
             // The animator is cached before the canvas is activated, so the methods below work
             // even while the canvas is inactive.
-            uiAnimator = CanvasRoot.GetComponentInChildren<Animator>();
+            uiAnimator = CanvasRoot.GetComponentInChildren<Animator>(true);
             CanvasRoot.SetActive(true);
         }
 
