@@ -12,7 +12,7 @@ namespace SportGamesCollection.UI.GameUI.Bobsled
         Animator uiAnimator;
         private void Awake()
         {
-            uiAnimator = CanvasRoot.GetComponentInChildren<Animator>();
+            uiAnimator = CanvasRoot.GetComponentInChildren<Animator>(true);
             CanvasRoot.SetActive(true);
         }
 
