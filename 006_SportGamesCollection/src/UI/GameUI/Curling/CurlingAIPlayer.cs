@@ -190,9 +190,9 @@ namespace SportGamesCollection.UI.GameUI.Curling
 
                         Vector3 direction = CurrentMatch.ActiveStones[i].transform.position - throwerStartPoint;
 
-                        // The capsule runs from the start point to the stone and is then swept
-                        // further along the throw direction.
-                        if (Physics.CapsuleCast(throwerStartPoint, CurrentMatch.ActiveStones[i].transform.position, 0.285f, direction, out hit, 100f, LayerMask.GetMask("CurlingStone")))
+                        // The capsule sits at the start point and is then swept along the throw
+                        // direction towards the stone.
+                        if (Physics.CapsuleCast(throwerStartPoint, throwerStartPoint, 0.285f, direction, out hit, 100f, LayerMask.GetMask("CurlingStone")))
                         {
                             if (hit.transform.gameObject == CurrentMatch.ActiveStones[i].gameObject)
                             {
