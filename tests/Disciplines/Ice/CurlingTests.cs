@@ -251,6 +251,9 @@ namespace Tests.Disciplines.Ice
                 var ends = ((BaseGameLogicModeCurling.CurlingPlayerState)logic.PlayerStates[0]).PointsPerEnd;
                 extended |= ends.Count > 3;
                 Assert.Equal(duel.Player1Result, ends.Sum());
+                // The match's breakdown ranks its winner first, whichever row he stands in.
+                var rows = new CurlingBaseUIController.MatchIntermediateResultsBreakdown(logic, duel);
+                Assert.Equal(duel.Player1Result > duel.Player2Result ? new[] { 1, 2 } : new[] { 2, 1 }, new[] { rows.GetRank(0), rows.GetRank(1) });
             }
             Assert.True(extended);
 

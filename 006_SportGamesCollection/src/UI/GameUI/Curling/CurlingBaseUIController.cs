@@ -75,7 +75,7 @@ namespace SportGamesCollection.UI.GameUI.Curling
 
     /// <summary>
     /// Breakdown for one match between its two players, with one column per end. Row 0 is always
-    /// Player1 and row 1 is Player2, unsorted, so GetRank can rank the lower score first.
+    /// Player1 and row 1 is Player2, unsorted, so GetRank compares each row against every total.
     /// </summary>
     public class MatchIntermediateResultsBreakdown : CurlingBreakdownUIController.IDataModel
     {
@@ -124,17 +124,11 @@ namespace SportGamesCollection.UI.GameUI.Curling
       public int GetRank(int index)
       {
         int rank = 1;
-        int tie = 0;
-        for (int i = 1; i <= index; ++i)
+        for (int i = 0; i < PlayerCount; ++i)
         {
-          if (GetTotalPoints(i) == GetTotalPoints(i - 1))
+          if (GetTotalPoints(i) > GetTotalPoints(index))
           {
-            tie++;
-          }
-          else
-          {
-            rank = rank + 1 + tie;
-            tie = 0;
+            rank++;
           }
         }
         return rank;
