@@ -450,7 +450,7 @@ namespace SportGamesCollection.UI.GameUI.HurdlesRun
                 {
                     targetVelocity = StumblingVelocity;
                 }
-                else if (SpeedBonusDuration < 0 && PlayerState.Stamina < Parameters.LowStaminaThreshold)
+                else if (SpeedBonusDuration <= 0 && PlayerState.Stamina < Parameters.LowStaminaThreshold)
                 {
                     targetVelocity = Parameters.LowStaminaSpeed;
                 }
