@@ -81,7 +81,7 @@ namespace SportGamesCollection.UI.GameUI.IcedTrackDriving {
 		}
 
 		/// <summary>
-		/// The sign of time marks ahead or behind. Example: -65.5 gives minutes -1 and seconds 05,
+		/// The sign of time marks ahead or behind. Example: -65.5 gives sign "-", minutes 1 and seconds 05,
 		/// shown "-01:05".
 		/// </summary>
 		public void ShowSplitTime(bool isFirst, int rank, float time) {
@@ -92,15 +92,15 @@ namespace SportGamesCollection.UI.GameUI.IcedTrackDriving {
 			time = Mathf.Abs(time);
 			var minutes = Mathf.FloorToInt(time / 60f);
 			var seconds = Mathf.FloorToInt(time - minutes * 60);
-			minutes *= posTime ? 1 : -1;
+			var sign = posTime || time == 0 ? "" : "-";
 			
 			this.SplitFirstRank.text = string.Format("#{0}", rank);
-			this.SplitFirstTimeMinSec.text = string.Format("{0:00}:{1:00}", minutes, seconds);
+			this.SplitFirstTimeMinSec.text = string.Format("{0}{1:00}:{2:00}", sign, minutes, seconds);
 			// Both split panels get the same text; the SplitTimesFirst and SplitTimesSecond bools
 			// choose which one is visible.
 			this.SplitFirstTimeHundredth.text = string.Format("{0:00}", Mathf.Abs(Mathf.FloorToInt((time % 1) * 1000)));
 			this.SplitSecondRank.text = string.Format("#{0}", rank);
-			this.SplitSecondTimeMinSec.text = string.Format("{0:00}:{1:00}", minutes, seconds);
+			this.SplitSecondTimeMinSec.text = string.Format("{0}{1:00}:{2:00}", sign, minutes, seconds);
 			this.SplitSecondTimeHundredth.text = string.Format("{0:00}", Mathf.Abs(Mathf.FloorToInt((time % 1) * 1000)));
 			// Each call starts its own five-second timer, so an earlier timer can hide a newer
 			// split early.
