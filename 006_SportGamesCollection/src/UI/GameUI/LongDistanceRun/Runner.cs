@@ -179,6 +179,7 @@ namespace SportGamesCollection.UI.GameUI.LongDistanceRun {
 
 				float actualPhysicalLaneLength = Lane.Length;
 				Vector3 direction = Carriage.transform.forward;
+				Vector3 athleteLocalPosition = AthleteObject.transform.localPosition;
 
 				// Lerp's t is clamped to 1, so speed reaches zero after one second; the remaining
 				// two seconds only let the athlete settle.
@@ -189,6 +190,7 @@ namespace SportGamesCollection.UI.GameUI.LongDistanceRun {
 					tOn += Time.fixedDeltaTime;
 					yield return fixedUpdate;
 				}
+				AthleteObject.transform.localPosition = athleteLocalPosition;
 				IsReadyForStart = true;
 			}
 		}
