@@ -418,10 +418,10 @@ namespace SportGamesCollection.UI.GameUI.LongJump
             Vector3 jumpStart = playerCharacter.transform.position;
             float finalVelocity =
                 velocityComputator.Velocity * TweaksForJumping.RunVelocityContribution + TweaksForJumping.BaseVelocity;
-            // The chosen angle is scaled by 2.0930233 before conversion, so the 10–80 range maps
-            // to a wider launch angle. At 80 the launch angle exceeds 90°, which gives a negative
-            // distance.
-            BallisticCurve c = new BallisticCurve(Mathf.Deg2Rad * (chosenAngle * 2.0930233f),
+            // The chosen angle is scaled by 2.0930233 before conversion, so 21.5 on the gauge
+            // launches at 45°. The launch angle is held at 90° at most, so a steeper choice jumps
+            // no distance instead of a negative one.
+            BallisticCurve c = new BallisticCurve(Mathf.Deg2Rad * Mathf.Min(chosenAngle * 2.0930233f, 90f),
                 finalVelocity,
                 0.0f);
 
