@@ -19,6 +19,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
 
         public void Show()
         {
+            StopAllCoroutines();
             CanvasRoot.SetActive(true);
             Animator.SetBool("Enabled", true);
         }
