@@ -193,26 +193,28 @@ namespace Tests.Disciplines.Ice
             var logic = (GameLogicModeIcedTrackDriving)BaseGameLogicMode.Instance;
             var clicks = Clicks(ui.GameStartUI, ui.IntermediateResultUI, ui.BreakdownUI);
 
-            // The player answers each prompt late in its window (a late press rates best) and
-            // mashes the push button while its prompt shows; one frame pressed, one released.
+            // In the first run the player answers each prompt late in its window (a late press
+            // rates best); in the second he lets every prompt pass. He mashes the push button while
+            // its prompt shows; one frame pressed, one released.
             var prompts = new[] { (run.Phase01Down, LugeDown), (run.Phase01Up, LugeUp), (run.Phase03Down, LugeDown) };
-            int pressed = -1;
+            int pressed = -1, attempt = 0;
             Action player = () =>
             {
                 clicks();
                 if (pressed >= 0) { Rewired.ReInputHost.SetButton(0, pressed, false); pressed = -1; return; }
                 foreach (var (qte, action) in prompts)
-                    if (qte.Animator.GetBool("Enabled") && qte.Animator.GetFloat("ThrowPoint") >= 0.8f) pressed = action;
+                    if (attempt == 0 && qte.Animator.GetBool("Enabled") && qte.Animator.GetFloat("ThrowPoint") >= 0.8f) pressed = action;
                 if (run.Phase02Button.Animator.GetBool("Enabled")) pressed = LugePush;
                 if (pressed >= 0) Rewired.ReInputHost.SetButton(0, pressed, true);
             };
             var controls = Anim(run.ControlsUI.CanvasRoot);
-            for (int attempt = 0; attempt < 2; attempt++)
+            for (; attempt < 2; attempt++)
             {
                 RunUntil(() => controls.GetBool("Enabled"), 2000, player);
                 var sled = ui.Athletes[0].GetComponent<SportGamesCollection.GameLogic.Luge.Luge>();
-                // Release and lay-down impulses (up to 1000 and 200 on 10 kg) are kept: a good start.
-                Assert.InRange(sled.Vehicle.VehicleRigidbody.velocity.z, 80f, 120f);
+                // Release and lay-down impulses (up to 1000 and 200 on 10 kg) are kept: a good start;
+                // unanswered prompts rate nothing.
+                Assert.InRange(sled.Vehicle.VehicleRigidbody.velocity.z, attempt == 0 ? 80f : 0f, attempt == 0 ? 120f : 10f);
                 foreach (var sector in sectors.Sectors)
                 {
                     Run(20);

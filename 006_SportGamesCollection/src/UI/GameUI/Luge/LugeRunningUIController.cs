@@ -62,8 +62,8 @@ namespace SportGamesCollection.UI.GameUI.Luge
 
         /// <summary>
         /// Runs one timed prompt and adds its rating to outQTEResult. The rating is the fraction of
-        /// qteTime that passed before the press, so a later press scores higher; no press scores 1
-        /// but hides the prompt with the animated summary.
+        /// qteTime that passed before the press, so a later press scores higher; no press scores 0
+        /// and hides the prompt with the animated summary.
         /// </summary>
         private IEnumerator PreloadingQTECoroutine(LugeQTEUI qteUI, int qteRewiredAction, Player rewiredPlayer,
             float qteTime, float totalSequenceTime,
@@ -121,6 +121,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
             {
                 // Controller wurde nicht gedrückt. Animated Fazit einblenden!
                 qteUI.Hide(true);
+                neededTime = 0f;
             }
 
             // Ergebnis berechnen
@@ -372,6 +373,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
                 {
                     // Controller wurde nicht gedrückt. Animated Fazit einblenden!
                     Phase03Down.Hide(true);
+                    neededTime = 0f;
                 }
 
                 // Ergebnis berechnen
