@@ -384,13 +384,15 @@ namespace SportGamesCollection.UI.GameUI.RelayRun
 			oldRunnerAnimator.SetBool("Stumbling", false);
 			runnerIndex++;
 			PlayerState.Distance += minPlayerDistance;
-			coroutineContext.StartCoroutine(FirstQTE());
+			var firstQTE = coroutineContext.StartCoroutine(FirstQTE());
 			
 			while (!switchRunner)
 			{
 				AthleteAnimators[runnerIndex].SetFloat("Velocity", StumblingTimeLeft > 0 ? StumblingVelocity : PlayerState.Velocity);
 				yield return wff;
 			}
+			
+			yield return firstQTE;
 			
 			oldRunnerAnimator.SetTrigger("GiveBaton");
 			nextRunnerAnimator.SetTrigger("TakeBaton");
