@@ -89,7 +89,7 @@ namespace SportGamesCollection.UI.GameUI.SkiJump
             GeneralRoot.GetComponentInChildren<Animator>().SetBool("WindIndicatorEnabled", false);
             GeneralRoot.GetComponentInChildren<Animator>().SetBool("WindIndicatorButtonEnabled", false);
             GeneralRoot.GetComponentInChildren<Animator>().SetBool("HeightBarEnabled", false);
-            GeneralRoot.GetComponentInChildren<Animator>().SetBool("PushStreanghtEnabled", false);
+            GeneralRoot.GetComponentInChildren<Animator>().SetBool("PushStrengthEnabled", false);
             // Unlike the other calls, this uses GetComponent on GeneralRoot itself rather than
             // GetComponentInChildren.
             GeneralRoot.GetComponent<Animator>().ResetTrigger("LandingPossible");
@@ -183,7 +183,7 @@ namespace SportGamesCollection.UI.GameUI.SkiJump
 
         public void ShowHidePushBar(bool show)
         {
-            // The parameter name here differs from the one ResetAllUI clears.
+            // The parameter name here matches the one ResetAllUI clears.
             GeneralRoot.GetComponentInChildren<Animator>().SetBool("PushStrengthEnabled", show);
         }
 
