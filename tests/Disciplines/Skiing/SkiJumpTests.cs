@@ -81,8 +81,9 @@ namespace Tests.Disciplines.Skiing
         // step a frame). The start button is tapped to take the wind, let go at a full push bar,
         // tapped at take-off and for the landing; the physics engine's part is played: the
         // take-off zone and landing triggers are sent and the jumper is carried to the landing
-        // point flightMetres down the hill. Faults on request: leaning out of the flight pose
-        // (fall), leaving the take-off zone without jumping (late), no tap for the landing.
+        // point flightMetres down the hill (towards -z, as the take-off rating measures). Faults on
+        // request: leaning out of the flight pose (fall), leaving the take-off zone without jumping
+        // (late), no tap for the landing.
         static void Jump(Hill hill, float flightMetres, bool fall = false, bool late = false, bool landingTap = true)
         {
             Assert.False(LoadingScreen.IsLoading);
@@ -116,7 +117,7 @@ namespace Tests.Disciplines.Skiing
                         tap = frames == 50 && !fall && landingTap;
                         if (frames == 120)
                         {
-                            hill.Controls.transform.position = hill.Controls.transform.position + new Vector3(0, 0, flightMetres);
+                            hill.Controls.transform.position = hill.Controls.transform.position + new Vector3(0, 0, -flightMetres);
                             Send(hill.Controls, "OnTriggerEnter", hill.Floor);
                         }
                         break;

@@ -143,6 +143,7 @@ namespace SportGamesCollection.UI.GameUI.SkiJump
             JumpIceLaneAudioSource.volume = 100 / rb.velocity.magnitude;
             if (currentSkier.Player.GetButtonUp(StartId))
             {
+                JumpFixedUpdate();
                 currentSkier.CurrentPhase = SkiJumpCharReset.Skier.Phases.InFlight;
                 currentSkier.ChangedPhase = true;
                 animator.SetTrigger("Jump");
@@ -292,7 +293,7 @@ namespace SportGamesCollection.UI.GameUI.SkiJump
                 if (currentSkier.PushRightInFlight)
                     currentSkier.PushRightInFlight = false;
 
-                jumpDistance -= transform.position.z * -1f;
+                jumpDistance = (transform.position.z * -1f) - jumpDistance;
 
                 currentSkier.currentResult.Distance = jumpDistance;
 
