@@ -690,7 +690,7 @@ namespace SportGamesCollection.UI.GameUI.Skiing
             colisionTimer = 1.0f;
             hasFinished = false;
             startTimer = 0.0f;
-            this.transform.localRotation = new Quaternion();
+            this.transform.localRotation = Quaternion.identity;
             leanValue = 0.0f;
             stumble = false;
             stumbleTimer = 0.5f;
@@ -898,7 +898,7 @@ namespace SportGamesCollection.UI.GameUI.Skiing
                 this.transform.Rotate(Vector3.up, currentRotationSpeed, Space.World);
 
                 rb.AddForce(this.transform.right * SteerThrust * 0.25f);
-                rb.AddForce(this.transform.forward * SteerThrust * 0.75f);
+                rb.AddForce(this.transform.forward * -SteerThrust * 0.75f);
             }
         }
 
