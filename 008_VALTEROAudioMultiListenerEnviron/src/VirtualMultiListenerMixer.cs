@@ -15,6 +15,7 @@ namespace VALTERO.Audio.MultiListenerEnvironmentAudio
         private static readonly List<VirtualAudioListener> AllVirtualListenersBacking = new List<VirtualAudioListener>();
 
         private readonly ComputeAudioSourcesJob job = new ComputeAudioSourcesJob();
+        private bool resultsPending = false;
 
         public static IList<MultiListenerAudioSource> AllAudioSources
         {
@@ -335,21 +336,22 @@ namespace VALTERO.Audio.MultiListenerEnvironmentAudio
         {
             // A new job starts only after the previous results are applied. While one is running,
             // frames keep the last applied volumes.
-            if ( job.IsWorkDone )
+            if ( job.IsWorkDone && !resultsPending )
             {
                 // Copy collection for start of work
                 AllAudioSourcesBacking.Defragment();
 
                 job.Initialize( AllAudioSources, AllVirtualListeners );
+                resultsPending = true;
                 GlobalJobSystem.Instance.AddJob( job );
             }
         }
 
         private void LateUpdate()
         {
-            // Applying happens in the same frame the job finished, before Update can start the
-            // next run.
-            if ( job.IsWorkDone )
+            // Applying happens in the first LateUpdate after the job finished, before Update can
+            // start the next run.
+            if ( job.IsWorkDone && resultsPending )
             {
                 // Save work done and apply to sources
                 for ( int i = 0; i < job.SourceDataLength; ++i )
@@ -367,6 +369,7 @@ namespace VALTERO.Audio.MultiListenerEnvironmentAudio
                 // Compacting is safe only here, while no job holds indices. Done before Update's
                 // Initialize, it keeps the snapshot free of null entries.
                 AllAudioSourcesBacking.Defragment();
+                resultsPending = false;
             }
         }
     }
