@@ -10,11 +10,13 @@ namespace VALTERO.CharacterCreator.Behaviours
     public class SkinMaterialContainer : ScriptableObject
     {
         /// <summary>
-        /// The fields are private and not marked SerializeField, so Unity does not save them. The
+        /// The fields are private and marked SerializeField, so Unity saves them. The
         /// FormerlySerializedAs names only map old data if the fields are serialized.
         /// </summary>
+        [SerializeField]
         [FormerlySerializedAs("Age")]
         private float age;
+        [SerializeField]
         [FormerlySerializedAs("SkinColor")]
         private Texture2D skinColor;
 
@@ -50,7 +52,7 @@ namespace VALTERO.CharacterCreator.Behaviours
         /// This runs at startup, before scene objects call OnEnable, so the IDs are set before the
         /// first block is built.
         /// </summary>
-        [RuntimeInitializeOnLoadMethod]
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
         private static void SetupIDs()
         {
             ageNameId = Shader.PropertyToID("_Aging");

@@ -99,6 +99,10 @@ namespace UnityEngine {
             loadType = RuntimeInitializeLoadType.AfterSceneLoad;
         }
 
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) {
+            this.loadType = loadType;
+        }
+
         public RuntimeInitializeLoadType loadType { get; private set; }
     }
 
