@@ -439,9 +439,10 @@ namespace VALTERO.CharacterCreator
                 if(!existingChilds.Exists(x => x.name == r.name))
                 {
                     var go = new GameObject(r.name);
-                    // New bones are appended after the existing children. Their transforms are set
+                    // New bones are inserted at their reference index. Their transforms are set
                     // when the recursion visits them.
                     go.transform.SetParent(existing);
+                    go.transform.SetSiblingIndex(j);
                 }
             }
             for(int i = 0; i < existing.childCount; i++)

@@ -209,6 +209,14 @@ namespace UnityEngine {
             return m_Children[index];
         }
 
+        // Moves the transform to that place among its parent's children (a scene's roots keep no
+        // order here).
+        public void SetSiblingIndex(int index) {
+            if (!ReferenceEquals(m_Parent, null)) {
+                CoreScenes.Reparent(this, m_Parent, index);
+            }
+        }
+
         public Transform Find(string n) {
             if (n == null) {
                 throw new ArgumentNullException("n");
