@@ -32,6 +32,8 @@ namespace VALTERO.CharacterCreator.Utilities
 			hd.legStretch = baseHuman.legStretch;
 			hd.lowerArmTwist = baseHuman.lowerArmTwist;
 			hd.lowerLegTwist = baseHuman.lowerLegTwist;
+			hd.upperArmTwist = baseHuman.upperArmTwist;
+			hd.upperLegTwist = baseHuman.upperLegTwist;
 			// Fresh arrays, so adjusting bones never writes into baseHuman's skeleton.
 			hd.skeleton = new SkeletonBone[baseHuman.skeleton.Length];
 			Array.Copy(baseHuman.skeleton, hd.skeleton, hd.skeleton.Length);
