@@ -95,6 +95,8 @@ namespace VALTERO.CheatMenu.UnityLegacyGUI
 
             // Choose the first applicable pane or null.
             activePane = panes.Where(IsPaneApplicable).FirstOrDefault();
+            if (activePane != null)
+                activePane.OnOpen();
         }
 
         public void TeardownLayout()
