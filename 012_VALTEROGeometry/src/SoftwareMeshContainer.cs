@@ -22,6 +22,10 @@ namespace VALTERO.Geometry
 			}
 		}
 
+		public SoftwareMeshContainer()
+		{
+		}
+
 		public SoftwareMeshContainer(SoftwareMesh softwareMesh)
 		{
 			this.softwareMesh = softwareMesh;
