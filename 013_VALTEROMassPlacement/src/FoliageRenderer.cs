@@ -279,10 +279,8 @@ namespace VALTERO.MassPlacement
                         // rejected.
                         int index = kp.Value[prng.Range(0, kp.Value.Count)];
                         var foliage = FoliageSource.Elements[index];
-                        // InverseLerp clamps to [0, 1], so this test never rejects; whether the
-                        // slope falls in the band is not checked here.
-                        float slopeFactor = Mathf.InverseLerp(foliage.MinSlope, foliage.MaxSlope, slope);
-                        if (slopeFactor < 0f || slopeFactor > 1f)
+                        // Samples whose slope falls outside the element's band are rejected.
+                        if (slope < foliage.MinSlope || slope > foliage.MaxSlope)
                         {
                             continue;
                         }
@@ -361,6 +359,10 @@ namespace VALTERO.MassPlacement
 
         void DrawFoliageElement(ref FoliageDatabase.Element foliageElement, ref InstanceGroup group)
         {
+            if (group.Blocks == null)
+            {
+                UpdateAllMatrices();
+            }
             for (int i = 0; i < foliageElement.SharedMesh.subMeshCount; i++)
             {
                 DrawBlocksForSubmesh(ref foliageElement, ref group, i);
@@ -369,16 +371,18 @@ namespace VALTERO.MassPlacement
 
         void DrawBlocksForSubmesh(ref FoliageDatabase.Element foliageElement, ref InstanceGroup group, int submeshIndex)
         {
+            if (foliageElement.SharedMaterials.Length <= submeshIndex)
+            {
+                return;
+            }
             for (int i = 0; i < group.Blocks.Length; i++)
             {
                 InstanceBlock block = group.Blocks[i];
-                // A submesh with no matching material is passed a null material.
+                // A submesh with no matching material is not drawn.
                 Graphics.DrawMeshInstanced(
                     foliageElement.SharedMesh,
                     submeshIndex,
-                    foliageElement.SharedMaterials.Length <= submeshIndex
-                        ? null
-                        : foliageElement.SharedMaterials[submeshIndex],
+                    foliageElement.SharedMaterials[submeshIndex],
                     block.Matrices,
                     block.Matrices.Length,
                     null,

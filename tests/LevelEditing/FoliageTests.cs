@@ -11,8 +11,9 @@ namespace Tests.LevelEditing
     {
         // A flat 10 x 10 terrain around the origin, every vertex painted with vertical layer 1,
         // horizontal layer 0 and the given foliage density, and a renderer growing one kind of
-        // foliage (radius 1, one sample per cell) on growsOnLayer.
-        private static FoliageRenderer Terrain(float density, int growsOnLayer)
+        // foliage (radius 1, one sample per cell, slope band minSlope to 1 with no fuzz at its
+        // edges, so flat ground lies in the default band) on growsOnLayer.
+        private static FoliageRenderer Terrain(float density, int growsOnLayer, float minSlope = 0)
         {
             var mesh = new Mesh { name = "terrain" };
             mesh.vertices = new[] { new Vector3(-5, 0, -5), new Vector3(-5, 0, 5), new Vector3(5, 0, -5), new Vector3(5, 0, 5) };
@@ -25,6 +26,7 @@ namespace Tests.LevelEditing
             var go = new GameObject("terrain");
             go.AddComponent<MeshCollider>().sharedMesh = mesh;
             var renderer = go.AddComponent<FoliageRenderer>();
+            renderer.FuzzyScale = 0;
             var distribution = ScriptableObject.CreateInstance<PlacementDistribution>();
             distribution.SampleSize = 1;
             distribution.Samples.Add(new PlacementDistribution.Sample { Position = new Vector2(0.5f, 0.5f), Probability = 1 });
@@ -32,7 +34,7 @@ namespace Tests.LevelEditing
             database.DefaultPlacementDistribution = distribution;
             database.Elements.Add(new FoliageDatabase.Element
             {
-                Name = "grass", Radius = 1, MinSlope = 0, MaxSlope = 1, MinScale = 1, MaxScale = 1, GrowsOnLayers = new[] { growsOnLayer },
+                Name = "grass", Radius = 1, MinSlope = minSlope, MaxSlope = 1, MinScale = 1, MaxScale = 1, GrowsOnLayers = new[] { growsOnLayer },
             });
             renderer.FoliageSource = database;
             return renderer;
@@ -62,15 +64,17 @@ namespace Tests.LevelEditing
         }
 
         [Fact]
-        public void FoliageGrowsOnlyWherePaintedDenseEnoughOnItsLayers()
+        public void FoliageGrowsOnlyWherePaintedDenseEnoughOnItsLayersWithinItsSlopeBand()
         {
             EngineHost.Reset();
             var sparse = Terrain(0f, 1);
             var otherLayer = Terrain(1f, 7);
+            var steepOnly = Terrain(1f, 1, 0.5f);
             EngineHost.Step();
 
             Assert.Empty(Instances(sparse));
             Assert.Empty(Instances(otherLayer));
+            Assert.Empty(Instances(steepOnly));
         }
     }
 }
