@@ -17,13 +17,17 @@ namespace VALTERO.MassPlacement
         public Instance[] Instances;
         public Material[] Materials;
         /// <summary>
-        /// Draws one mesh many times from the Instances array, with one draw call per submesh.
+        /// Draws one mesh many times from the Instances array, with one draw call per submesh and
+        /// batch of instances.
         /// </summary>
         [Tooltip("Will recalculate instance matrices from instance array before each draw. If False, you need to manually call UpdateMatrics() but it will save processing time for static instances")]
         public bool ContinousMatrixUpdate;
 
         MeshFilter meshFilter;
         Matrix4x4[] instanceMatrices;
+        // Graphics.DrawMeshInstanced draws at most this many instances per call.
+        const int MaxInstancesPerBatch = 1023;
+        Matrix4x4[] batchMatrices = new Matrix4x4[MaxInstancesPerBatch];
 
         void Awake()
         {
@@ -43,11 +47,21 @@ namespace VALTERO.MassPlacement
 
             for (int i = 0; i < meshFilter.sharedMesh.subMeshCount; i++)
             {
-                Graphics.DrawMeshInstanced(
-                    meshFilter.sharedMesh,
-                    i,
-                    Materials.Length <= i ? null : Materials[i],
-                    instanceMatrices);
+                if (Materials.Length <= i)
+                {
+                    continue;
+                }
+                for (int start = 0; start < instanceMatrices.Length; start += MaxInstancesPerBatch)
+                {
+                    int count = Mathf.Min(MaxInstancesPerBatch, instanceMatrices.Length - start);
+                    System.Array.Copy(instanceMatrices, start, batchMatrices, 0, count);
+                    Graphics.DrawMeshInstanced(
+                        meshFilter.sharedMesh,
+                        i,
+                        Materials[i],
+                        batchMatrices,
+                        count);
+                }
             }
         }
 
