@@ -115,6 +115,7 @@ namespace VALTERO.Messaging
         /// </summary>
         /// <param name="to">Message emitter to forward the messages to</param>
         public void DispatchAll(IMessageEmitter to) {
+            int dispatched = 0;
             try {
                 isDispatching = true;
 
@@ -122,6 +123,7 @@ namespace VALTERO.Messaging
                     // Copies the struct, so clearing the slot afterwards leaves this message
                     // intact.
                     QueuedMessage message = messages[i];
+                    dispatched = i + 1;
                     to.Emit(
                         message.MessageType, message.MessageData,
                         message.FilterA, message.FilterB, message.FilterC, message.FilterD);
@@ -132,6 +134,12 @@ namespace VALTERO.Messaging
                 // Reached only after every message has been forwarded without an exception.
                 QueueLength = 0;
             } finally {
+                // Keep only the messages that were not yet forwarded when a forwarded emit threw.
+                if (dispatched < QueueLength) {
+                    Array.Copy(messages, dispatched, messages, 0, QueueLength - dispatched);
+                    Array.Clear(messages, QueueLength - dispatched, dispatched);
+                    QueueLength -= dispatched;
+                }
                 // Clears the dispatching flag even when a forwarded emit throws, so queuing works
                 // again afterwards.
                 isDispatching = false;

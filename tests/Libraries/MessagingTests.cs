@@ -124,6 +124,17 @@ namespace Tests.Libraries
             queue.Emit(Msg.Scored, "again", 1, null, null, null);
             queue.DispatchAll(dispatcher);
             Assert.Equal(new[] { "p1:again" }, calls);
+
+            // A listener that throws ends the dispatch; the next one hands on only the messages
+            // not forwarded yet.
+            calls.Clear();
+            dispatcher.AddListener(Msg.Fouled, d => { throw new InvalidOperationException(); });
+            queue.Emit(Msg.Scored, "before", 1, null, null, null);
+            queue.Emit(Msg.Fouled, "fails", null, null, null, null);
+            queue.Emit(Msg.Scored, "after", 1, null, null, null);
+            Assert.Throws<InvalidOperationException>(() => queue.DispatchAll(dispatcher));
+            queue.DispatchAll(dispatcher);
+            Assert.Equal(new[] { "p1:before", "foul:fails", "p1:after" }, calls);
         }
     }
 }
