@@ -33,7 +33,8 @@ public class RepeatRandom : ILayoutItem
 		var fittedItems = new List<ILayoutItem>();
 		var spaceLeft = space;
 		float spaceUsed = 0;
-		while(spaceLeft > 0)
+		bool anyPositive = items.Exists(c => (c.Length.Absolute? c.Length.Length : c.Length.Length*space) > 0);
+		while(spaceLeft > 0 && anyPositive)
 		{
 			//pick an item randomly
 			var idx = prng.Range(0, items.Count);
