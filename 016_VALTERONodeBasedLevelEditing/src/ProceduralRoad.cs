@@ -200,8 +200,8 @@ namespace VALTERO.NodeBasedLevelEditing {
 				spline = prer.GetComponentInParent<BSpline>();
 				var sourceLocalToWorld = extendFrom.LocalToWorld;
 				lmat = targetLocalSpace.localToWorldMatrix;
-				sourceSpaceToTargetSpace = sourceLocalToWorld * lmat.inverse;
-				splineSpaceToLocalSpace = spline.transform.localToWorldMatrix * lmat.inverse;
+				sourceSpaceToTargetSpace = lmat.inverse * sourceLocalToWorld;
+				splineSpaceToLocalSpace = lmat.inverse * spline.transform.localToWorldMatrix;
 				// A centerpiece is shared by both sides, so each side pushes out by half its
 				// width; the left side pushes in the negative direction.
 				offset = (whichSide == RoadDefinitionPart.Side.Left ? -1f : 1f) * (prer.part.IsCenterpiece ? 0.5f : 1);
