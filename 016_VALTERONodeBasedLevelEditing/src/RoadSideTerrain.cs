@@ -265,6 +265,7 @@ namespace VALTERO.NodeBasedLevelEditing
                             var roadP = creator.FindDefinitionForPart(pws.curveIndex).GetPartFromId(pws.partId)
                                 as RoadDefinitionPartConnector;
                             isOtherOnStart = roadP.IsStartConnector;
+                            sideToObserve = startIsConnected == isOtherOnStart ? (side == RoadDefinitionPart.Side.Left ? RoadDefinitionPart.Side.Right : RoadDefinitionPart.Side.Left) : side;
                             var roadPart = creator.FindDefinitionForPart(pws.curveIndex).Parts.Find(x =>
                              {
                                  var rdptg = x as RoadDefinitionPartTerrainGeometry;
