@@ -105,9 +105,9 @@ namespace VALTERO.NodeBasedLevelEditing
         public float ComputeApproximateCurveLength(int curveIndex, float minT, float maxT)
         {
             float curveIndexScale = 1.0f / CurveCount;
-            Vector3 previousPoint = GetLocalPoint(((curveIndex * curveIndexScale)) + minT);
+            Vector3 previousPoint = GetLocalPoint((curveIndex + minT) * curveIndexScale);
             float totalDistance = 0.0f;
-            for (float t = curveIndex; t < maxT + curveIndex; t += 0.001f)
+            for (float t = curveIndex + minT; t < maxT + curveIndex; t += 0.001f)
             {
                 Vector3 p = GetLocalPoint(t * curveIndexScale);
                 totalDistance += Vector3.Distance(previousPoint, p);
