@@ -575,6 +575,9 @@ namespace VALTERO.NodeBasedLevelEditing {
                 }//for
 
                 int instanceCount = instanceSequence.Length;
+                if (instanceCount == 0) {
+                    return new List<MeshInstance>();
+                }//if
 
                 var tForPartDistances = new float[instanceCount + 1];
 
@@ -973,9 +976,9 @@ namespace VALTERO.NodeBasedLevelEditing {
             Update(IMesh existingMesh) {
                     var ljs = GlobalJobSystem.Instance;
                     var jobs = new JobNetwork(ljs);
-                    var targetMesh = existingMesh;
-                    // The target mesh must be given here; its vertex limit is read before any work
-                    // is done.
+                    var targetMesh = existingMesh ?? new Unity3dMesh(new Mesh());
+                    // A new mesh is used when none is given; its vertex limit is read before any
+                    // work is done.
                     var maxSupportedVertexCountInTargetMesh = targetMesh.maxSupportedVertexCount;
 
                     // Largest combined vertex count over all parts. Multiplied by the instance
