@@ -24,8 +24,8 @@ public static class TriangleCalculator
 	public static float Area(TriangleSides sides)
 	{
 		var p = (sides.a + sides.b + sides.c)/2;
-		// Rounding on nearly collinear points can make the product slightly negative, giving NaN.
-		return Mathf.Sqrt(p*(p-sides.a)*(p-sides.b)*(p-sides.c));
+		// Rounding on nearly collinear points can make the product slightly negative, so it is clamped to zero.
+		return Mathf.Sqrt(Mathf.Max(0f, p*(p-sides.a)*(p-sides.b)*(p-sides.c)));
 	}
 
 	public static float CircumscribedCircleRadius(TriangleSides sides)
