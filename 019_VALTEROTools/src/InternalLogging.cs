@@ -51,6 +51,7 @@ namespace VALTERO.Tools
 				this.logFilePath = logFilePath;
 				quit = false;
 				logWriter = new Thread(new ParameterizedThreadStart(this.WriterThread));
+				logWriter.IsBackground = true;
 				logWriter.Start();
 			}
 
@@ -231,6 +232,15 @@ namespace VALTERO.Tools
 
 			// open the logging stream
 			writer = new AsyncLogWriter(mCurrentLogFilePath);
+
+			// release the hook and the writer thread when the domain goes away
+			AppDomain.CurrentDomain.DomainUnload += this.OnDomainUnload;
+		}
+
+		private void OnDomainUnload(object sender, EventArgs e)
+		{
+			Application.logMessageReceived -= this.HandleLog;
+			writer.Dispose();
 		}
 
 		static InternalLogging gLogging;
