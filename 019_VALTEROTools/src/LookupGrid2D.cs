@@ -43,12 +43,12 @@ namespace VALTERO.Tools
 		Dictionary<uint, List<T>> mCells = new Dictionary<uint, List<T>>();							// maps hash-keys to objects
 
 		/// <summary>
-		/// Packs X into the upper 16 bits. Negative or large Y values overlap X bits, so distinct
-		/// cells can share a key.
+		/// Packs X into the upper 16 bits and Y into the lower 16 bits. Coordinates beyond 16 bits
+		/// wrap, so distinct cells can share a key.
 		/// </summary>
 		uint HashForPosition(int cellX, int cellY)
 		{
-			return (uint)((cellX << 16) | cellY);
+			return (uint)((cellX << 16) | (cellY & 0xFFFF));
 		}
 
 		public void AddObject(Vector2 position, T o)

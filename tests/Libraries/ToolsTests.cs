@@ -63,6 +63,11 @@ namespace Tests.Libraries
             found.Clear();
             grid.FindNearCandidates(new Vector2(2f, 0.5f), 1f, found);
             Assert.Equal(new[] { "a" }, found);
+            // Below the x axis, too, a far object stays out of reach.
+            grid.AddObject(new Vector2(10f, -2.5f), "d");
+            found.Clear();
+            grid.FindNearCandidates(new Vector2(0.5f, -2.5f), 0.5f, found);
+            Assert.Empty(found);
         }
 
         [Fact]
