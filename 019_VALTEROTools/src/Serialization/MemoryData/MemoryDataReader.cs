@@ -103,7 +103,7 @@ namespace VALTERO.Tools.Serialization.MemoryData {
                 var entry = new DataEntry {
                     Name = e.Label,
                     DataType = (e.BoxedValue is MemoryDataTree.BoxedString) ?
-                                   typeof( string ) : e.BoxedValue.GetType()
+                                   typeof( string ) : (e.BoxedValue == null ? null : e.BoxedValue.GetType())
                 };
 
                 if( e.BoxedValue is MemoryDataTree.Section ) {
