@@ -845,7 +845,7 @@ namespace SportGamesCollection.UI.GameUI.Skiing
             duckValue = 0;
             hasFinished = false;
             startTimer = 0;
-            transform.localRotation = new Quaternion();
+            transform.localRotation = Quaternion.identity;
             leanValue = 0;
             stumble = false;
             stumbleTimer = 0.5f;
