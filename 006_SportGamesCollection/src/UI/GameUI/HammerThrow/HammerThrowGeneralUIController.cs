@@ -21,7 +21,7 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
         /// </summary>
         private void Awake()
         {
-            uiAnimator = CanvasRoot.GetComponentInChildren<Animator>();
+            uiAnimator = CanvasRoot.GetComponentInChildren<Animator>(true);
 
             CanvasRoot.SetActive(true);
         }

@@ -30,7 +30,7 @@ namespace SportGamesCollection.UI.GameUI.IcedTrackDriving {
 
 		
 		void Awake() {
-			this.uiAnimator = this.CanvasRoot.GetComponentInChildren<Animator>();
+			this.uiAnimator = this.CanvasRoot.GetComponentInChildren<Animator>(true);
 			CanvasRoot.SetActive(true);
 		}
 		

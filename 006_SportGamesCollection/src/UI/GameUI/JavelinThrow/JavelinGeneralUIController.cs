@@ -27,7 +27,7 @@ namespace SportGamesCollection.UI.GameUI.JavelinThrow
         /// </summary>
         private void Awake()
         {
-            uiAnimator = CanvasRoot.GetComponentInChildren<Animator>();
+            uiAnimator = CanvasRoot.GetComponentInChildren<Animator>(true);
 
             CanvasRoot.SetActive(true);
         }

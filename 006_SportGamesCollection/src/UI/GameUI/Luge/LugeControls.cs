@@ -17,7 +17,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
         /// </summary>
         void Awake()
         {
-            uiAnimator = CanvasRoot.GetComponentInChildren<Animator>();
+            uiAnimator = CanvasRoot.GetComponentInChildren<Animator>(true);
             CanvasRoot.SetActive(true);
         }
 
