@@ -52,8 +52,8 @@ namespace SportGamesCollection.GameLogic.Bobsled
         /// <summary>
         /// Rewired action ids; they must match the ids set up in the input configuration.
         /// </summary>
-        private const int HorizontalAction = 47;
-        private const int LeanAction = 50;
+        private const int HorizontalAction = RewiredConsts.Action.SledSteer;
+        private const int LeanAction = RewiredConsts.Action.SledLeaning;
 
         private float smoothedLeaning;
 

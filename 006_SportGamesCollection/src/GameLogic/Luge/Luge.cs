@@ -155,9 +155,8 @@ namespace SportGamesCollection.GameLogic.Luge
     {
       if (enablePlayerInput && rewiredPlayer != null)
       {
-        // Axis 47 is a Rewired action id, so steering is the axis value scaled by
-        // MaxSteeringAngle.
-        float rewiredInput = rewiredPlayer.GetAxis(47) ;
+        // Steering is the SledSteer axis value scaled by MaxSteeringAngle.
+        float rewiredInput = rewiredPlayer.GetAxis(RewiredConsts.Action.SledSteer) ;
 
         steering = rewiredInput * Vehicle.Config.MaxSteeringAngle;
       }

@@ -11,7 +11,7 @@ namespace SportGamesCollection.UI.GameUI.Curling
 
     /// <summary>
     /// Direction and rotation start at 0 and grow with stick deflection times frame time, with no
-    /// clamp. Deflection of 0.05 or less is treated as a deadzone. Releasing action 56 confirms.
+    /// clamp. Deflection of 0.05 or less is treated as a deadzone. Releasing Select confirms.
     /// </summary>
     protected override IEnumerator Aiming(AimingResult result)
     {
@@ -21,15 +21,15 @@ namespace SportGamesCollection.UI.GameUI.Curling
 
       while (true)
       {
-        if (this.RewiredPlayer.GetAxis(57) > 0.05 || this.RewiredPlayer.GetAxis(57) < -0.05)
+        if (this.RewiredPlayer.GetAxis(RewiredConsts.Action.AimDirection) > 0.05 || this.RewiredPlayer.GetAxis(RewiredConsts.Action.AimDirection) < -0.05)
         {
-          result.Direction += Time.deltaTime * this.RewiredPlayer.GetAxis(57);
+          result.Direction += Time.deltaTime * this.RewiredPlayer.GetAxis(RewiredConsts.Action.AimDirection);
         }
-        if (this.RewiredPlayer.GetAxis(58) > 0.05 || this.RewiredPlayer.GetAxis(58) < -0.05)
+        if (this.RewiredPlayer.GetAxis(RewiredConsts.Action.AimRotation) > 0.05 || this.RewiredPlayer.GetAxis(RewiredConsts.Action.AimRotation) < -0.05)
         {
-          result.Rotation += Time.deltaTime * this.RewiredPlayer.GetAxis(58);
+          result.Rotation += Time.deltaTime * this.RewiredPlayer.GetAxis(RewiredConsts.Action.AimRotation);
         }
-        if (this.RewiredPlayer.GetButtonUp(56))
+        if (this.RewiredPlayer.GetButtonUp(RewiredConsts.Action.Select))
         {
           break;
         }
@@ -40,7 +40,7 @@ namespace SportGamesCollection.UI.GameUI.Curling
     }
 
     /// <summary>
-    /// Ends early when action 56 is released. Otherwise it waits until the stone has been thrown,
+    /// Ends early when Select is released. Otherwise it waits until the stone has been thrown,
     /// which counts as choosing too late.
     /// </summary>
     protected override IEnumerator WaitUntilStrengthIsChosen()
@@ -49,7 +49,7 @@ namespace SportGamesCollection.UI.GameUI.Curling
 
       while (!stoneThrowed)
       {
-        if (this.RewiredPlayer.GetButtonUp(56))
+        if (this.RewiredPlayer.GetButtonUp(RewiredConsts.Action.Select))
         {
           Log.I("!WaitUntilStrengthIsChosen ChoseStrength");
           yield break;
@@ -65,8 +65,8 @@ namespace SportGamesCollection.UI.GameUI.Curling
     /// </summary>
     protected override void UpdateSweepingInput()
     {
-      isSweepingLeft = this.RewiredPlayer.GetButton(60);
-      isSweepingRight = this.RewiredPlayer.GetButton(59);
+      isSweepingLeft = this.RewiredPlayer.GetButton(RewiredConsts.Action.SweepLeft);
+      isSweepingRight = this.RewiredPlayer.GetButton(RewiredConsts.Action.SweepRight);
     }
 
 

@@ -106,7 +106,7 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
 
             result.DistanceInCentimeters = 100; /// this replaces notthrown yet
             // Waits for the start button before mashing begins.
-            while (rewiredPlayer.GetButtonDown(28) == false)
+            while (rewiredPlayer.GetButtonDown(RewiredConsts.Action.ThrowStart) == false)
             {
                 yield return null;
             }
@@ -123,11 +123,11 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
             // velocityComputator through the Dependable callback.
             while (runupDistance < runinPhaseDistance)
             {
-                if (rewiredPlayer.GetButtonDown(29))
+                if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.AccelerateLeft))
                 {
                     puzzle.RegisterPressButton1();
                 }
-                if (rewiredPlayer.GetButtonDown(30))
+                if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.AccelerateRight))
                 {
                     puzzle.RegisterPressButton2();
                 }
@@ -153,7 +153,7 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
             // keeps the same length.
             while (throwTimeTemp <= maxThrowTime)
             {
-                if (rewiredPlayer.GetButtonDown(28) && playerThrowed == false)
+                if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.ThrowStart) && playerThrowed == false)
                 {
                     playerHammer.ParticleEffect.SetActive(false);
                     playerThrowed = true;

@@ -181,7 +181,7 @@ namespace SportGamesCollection.UI.GameUI.JavelinThrow
 			VelocityComputator velocityComputator = new VelocityComputator(TweaksForThrowing.VelocityRunupFactor, TweaksForThrowing.VelocityRunupMinimum);
 
 			//Wait for the start button
-			while (!rewiredPlayer.GetButtonDown(21))
+			while (!rewiredPlayer.GetButtonDown(RewiredConsts.Action.Accelerate))
 			{
 				yield return null;
 			}
@@ -193,7 +193,7 @@ namespace SportGamesCollection.UI.GameUI.JavelinThrow
 			// RunUpEndAnchor and the Lerp factor stays within 0..1.
 			while (accumulatedDistance < runinPhaseDistance)
 			{
-				if (rewiredPlayer.GetButtonDown(21))
+				if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.Accelerate))
 				{
 					puzzle.RegisterPress();
 				}
@@ -268,7 +268,7 @@ namespace SportGamesCollection.UI.GameUI.JavelinThrow
 						}
 
 						chosenBonus = newBonus;
-						if (rewiredPlayer.GetButtonDown(22))
+						if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.QuickActionA))
 						{
 							chosen = true;
 						}
@@ -314,7 +314,7 @@ namespace SportGamesCollection.UI.GameUI.JavelinThrow
 							angle = Mathf.Min(1.0f, angle + traveledThisTick * AngleChoicePercentPerMeter);
 							chosenAngle = Mathf.Lerp(MinThrowAngleToChoose, MaxThrowAngleToChoose, angle);
 							AngleChoiceUI.UpdateAngle(angle, chosenAngle);
-							if (rewiredPlayer.GetButtonDown(22))
+							if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.QuickActionA))
 							{
 								chosen = true;
 								// Real-time speed resumes on the pick, but the athlete still walks

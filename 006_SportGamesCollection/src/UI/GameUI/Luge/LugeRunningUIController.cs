@@ -254,11 +254,11 @@ namespace SportGamesCollection.UI.GameUI.Luge
             // mark Down, up, down, up (no combined timing needed)
 
             // show / hide UI
-            yield return PreloadingQTECoroutine(Phase01Down, 54, rewiredPlayer, pushQteTiming, PushSequenceLength, rating);
-            // Down and up prompts alternate: action 54 for down, 53 for up.
-            yield return PreloadingQTECoroutine(Phase01Up, 53, rewiredPlayer, pushQteTiming, PushSequenceLength, rating);
-            yield return PreloadingQTECoroutine(Phase01Down, 54, rewiredPlayer, pushQteTiming, PushSequenceLength, rating);
-            yield return PreloadingQTECoroutine(Phase01Up, 53, rewiredPlayer, pushQteTiming, PushSequenceLength, rating);
+            yield return PreloadingQTECoroutine(Phase01Down, RewiredConsts.Action.SledDown, rewiredPlayer, pushQteTiming, PushSequenceLength, rating);
+            // Down and up prompts alternate: SledDown for down, SledUp for up.
+            yield return PreloadingQTECoroutine(Phase01Up, RewiredConsts.Action.SledUp, rewiredPlayer, pushQteTiming, PushSequenceLength, rating);
+            yield return PreloadingQTECoroutine(Phase01Down, RewiredConsts.Action.SledDown, rewiredPlayer, pushQteTiming, PushSequenceLength, rating);
+            yield return PreloadingQTECoroutine(Phase01Up, RewiredConsts.Action.SledUp, rewiredPlayer, pushQteTiming, PushSequenceLength, rating);
 
             // Rating here is the average of the four push steps and lies in 0..1.
             Log.I("Preload rating: {0:P1}", rating.Rating);
@@ -270,7 +270,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
 
             updateTimeLoop = StartCoroutine(UpdateTimeLoop());
 
-            // Button-mash phase: for four seconds of fixed time, presses of action 48 set an
+            // Button-mash phase: for four seconds of fixed time, presses of SledStart set an
             // intensity that pushes the sled forward.
             Phase02Button.Show();
 
@@ -302,7 +302,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
                 // Example: with a 0.02 s fixed step, the 4 s phase lasts 200 physics steps.
                 timeout += Time.fixedDeltaTime;
 
-                if (rewiredPlayer.GetButtonDown(48))
+                if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.SledStart))
                 {
                     puzzle.RegisterPress();
                 }
@@ -358,7 +358,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
                     neededTime += Time.unscaledDeltaTime;
                     Phase03Down.UpdateTiming(neededTime / qteTime);
 
-                    if (rewiredPlayer.GetButtonDown(54))
+                    if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.SledDown))
                     {
                         qteFinished = true;
                         Phase03Down.Hide(false);
