@@ -60,13 +60,13 @@ namespace VALTERO.Tools.Serialization.BinaryData
             // The header is two Int32 values, the same ones BinaryDataWriter writes in its
             // constructor; any other leading value rejects the stream before entries are parsed.
             int magic = this.reader.ReadInt32();
-            if (magic != 270544960)
+            if (magic != Format.BinaryDataMagic)
             {
                 throw new ArgumentException("Stream has wrong magic for binary data", "source");
             }
 
             int version = this.reader.ReadInt32();
-            if (version != 1)
+            if (version != Format.SupportedVersion)
             {
                 throw new ArgumentException("Stream has binary data of the wrong version", "source");
             }
@@ -389,9 +389,9 @@ namespace VALTERO.Tools.Serialization.BinaryData
             // labelLookup. For example 0x80000003 followed by "pos" defines index 3, and a later
             // plain 3 means "pos".
             uint labelIndex = this.reader.ReadUInt32();
-            if ((labelIndex & 0x80000000) == 0x80000000)
+            if ((labelIndex & Format.LabelIndexDefinitionMask) == Format.LabelIndexDefinitionMask)
             {
-                labelIndex &= 0x7FFFFFFF;
+                labelIndex &= ~Format.LabelIndexDefinitionMask;
                 string label = this.reader.ReadString();
                 // A definition can be read twice when the stream is rewound and read again, so an
                 // index already present is kept rather than added a second time, which would

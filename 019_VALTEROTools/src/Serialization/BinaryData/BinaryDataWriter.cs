@@ -42,8 +42,8 @@ namespace VALTERO.Tools.Serialization.BinaryData
 
             // Header of two Int32 values; BinaryDataReader rejects any stream whose first two
             // values differ from these.
-            this.writer.Write(270544960);
-            this.writer.Write(1);
+            this.writer.Write(Format.BinaryDataMagic);
+            this.writer.Write(Format.SupportedVersion);
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace VALTERO.Tools.Serialization.BinaryData
                 // First use writes the index with the high bit set, followed by the label text;
                 // for example the fourth new label writes 0x80000003 and its text, and later uses
                 // write just 3.
-                this.writer.Write(index | 0x80000000);
+                this.writer.Write(index | Format.LabelIndexDefinitionMask);
                 this.writer.Write(label);
             }
             else
@@ -129,7 +129,7 @@ namespace VALTERO.Tools.Serialization.BinaryData
         public void Write(string label, sbyte value)
         {
             this.BeginWrite(label, Format.DataTypes.SByte);
-            this.writer.Write((sbyte)value);
+            this.writer.Write(value);
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace VALTERO.Tools.Serialization.BinaryData
         public void Write(string label, float value)
         {
             this.BeginWrite(label, Format.DataTypes.Float32);
-            this.writer.Write((float)value);
+            this.writer.Write(value);
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace VALTERO.Tools.Serialization.BinaryData
         public void Write(string label, int value)
         {
             this.BeginWrite(label, Format.DataTypes.SInt);
-            this.writer.Write((int)value);
+            this.writer.Write(value);
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace VALTERO.Tools.Serialization.BinaryData
         public void Write(string label, uint value)
         {
             this.BeginWrite(label, Format.DataTypes.UInt);
-            this.writer.Write((uint)value);
+            this.writer.Write(value);
         }
 
         /// <summary>
