@@ -36,10 +36,10 @@ namespace SportGamesCollection.UI
 			{
 				// Blending in log2 space keeps the match even: width scale 2 and height scale 0.5
 				// at match 0.5 gives 1, not 1.25.
-				float a = Mathf.Log(vector.x / m_ReferenceResolution.x, 2f);
-				float b = Mathf.Log(vector.y / m_ReferenceResolution.y, 2f);
+				float a = Mathf.Log(vector.x / m_ReferenceResolution.x, LOG_BASE);
+				float b = Mathf.Log(vector.y / m_ReferenceResolution.y, LOG_BASE);
 				float t = Mathf.Lerp(a, b, m_MatchWidthOrHeight);
-				d = Mathf.Pow(2f, t);
+				d = Mathf.Pow(LOG_BASE, t);
 				break;
 			}
 			case ScreenMatchMode.Expand:

@@ -33,7 +33,7 @@ namespace SportGamesCollection.UI.ControlMethods
 		/// <summary>
 		/// Used in place of -1 when asking Rewired for a player while an input module exists.
 		/// </summary>
-		private const int systemPlayerId = 9999999;
+		private const int systemPlayerId = RewiredConsts.Player.System;
 
 		public int PlayerId
 		{

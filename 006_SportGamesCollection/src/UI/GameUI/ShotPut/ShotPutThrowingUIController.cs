@@ -103,7 +103,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
 
             private readonly float timeOfFlight;
             private readonly float finalDistance;
-            private const float G = 9.8100004196166992f;
+            private const float G = 9.81f;
             public BallisticCurve(float angle, float velocity, float verticalOffset)
             {
                 this.angle = angle;
@@ -178,7 +178,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
             // The initial 12 matches maxVelocity below.
             InrunUI.UpdateVelocity(velocityComputator.Velocity, 12);
             result.DistanceInCentimeters = 100;
-            while (!rewiredPlayer.GetButtonDown((int) RewiredConsts.Action.ThrowStart))
+            while (!rewiredPlayer.GetButtonDown(RewiredConsts.Action.ThrowStart))
             {
                 yield return null;
             }
@@ -203,7 +203,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
                 {
                     // Presses stop counting once the speed cap is reached, but the speed can still
                     // overshoot the cap within a tick.
-                    if (velocityComputator.Velocity < maxVelocity && rewiredPlayer.GetButtonDown((int) RewiredConsts.Action.AccelerateThrow))
+                    if (velocityComputator.Velocity < maxVelocity && rewiredPlayer.GetButtonDown(RewiredConsts.Action.AccelerateThrow))
                     {
                         puzzle.RegisterPress();
                     }
@@ -263,7 +263,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
                     chosenAngle = Mathf.Lerp(MinThrowAngleToChoose, MaxThrowAngleToChoose, angle);
                     AngleUI.UpdateAngle(angle, chosenAngle);
 
-                    if (rewiredPlayer.GetButtonDown((int) RewiredConsts.Action.ThrowAngleShotPut)) {
+                    if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.ThrowAngleShotPut)) {
                         chosen = true;
                     }
                 }
@@ -295,7 +295,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
                     float a = t / maxTimePuzzleTime;
                     TimingPuzzleUI.UpdateAngle(a);
 
-                    if (rewiredPlayer.GetButtonDown((int) RewiredConsts.Action.QuicktimeThrowShotPut))
+                    if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.QuicktimeThrowShotPut))
                     {
                         hasChoosen = true;
 

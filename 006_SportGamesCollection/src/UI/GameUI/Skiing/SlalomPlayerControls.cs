@@ -1078,7 +1078,7 @@ namespace SportGamesCollection.UI.GameUI.Skiing
                         animator.SetBool("OutsideOfTrack", true);
                         inDeepSnow = true;
                         // Deep snow sets drag to 1.5 until the skier leaves the side collider.
-                        rb.drag = 3.0f / 2.0f;
+                        rb.drag = 1.5f;
                     }
 
                     if (collision.collider.name == "SideFence0" + i.ToString() + "R" || collision.collider.name == "SideFence0" + i.ToString() + "L")
