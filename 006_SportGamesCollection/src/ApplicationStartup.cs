@@ -80,7 +80,7 @@ namespace SportGamesCollection
             }
 
 
-            // SGC-539 this makes sure all views are 16:9 ratio because wrong ratio is using not the complete screen, so
+            // This makes sure all views are 16:9 ratio because wrong ratio is using not the complete screen, so
             // the last 1,6 percentage are black.
             Debug.LogFormat("Check resolution, current resolution is {0}", Screen.currentResolution.ToString());
 

@@ -10,8 +10,7 @@ namespace VALTERO.Parallelism
 	/// of the system, but at least two.
 	/// <br/>
 	/// It allows asynchronous job processing by adding any class that implements the <see cref="IJob"/> interface.<br/>
-	/// Here is a sentence that provides an introduction for C# developers who might be unfamiliar with the term "job" in the context of asynchronous job processing: 
-	/// In this explanation, we'll refer to jobs as packages of work or tasks that can be processed asynchronously in parallel threads.
+	/// Jobs are packages of work or tasks that can be processed asynchronously in parallel threads.
 	/// </summary>
 	public class JobSystem : IJobSystem
 	{
