@@ -57,11 +57,11 @@ namespace VALTERO.NodeBasedLevelEditing {
 			var roadBelow = this.Road;
 			// Evaluators are wrapped in order: base, then offset, then restriction. The offset
 			// curve's t therefore spans the whole segment, not just the trimmed range.
-			IExtrusionEvaluator R = null;
+			IExtrusionEvaluator evaluator = null;
 			if(roadBelow != null) {
-				R = roadBelow.CreateExtrusionEvaluatorForPart(this.transform, part.AttachSide);
+				evaluator = roadBelow.CreateExtrusionEvaluatorForPart(this.transform, part.AttachSide);
 			} else { 
-				R = new SplineSpineExtrusionEvaluator(this.transform, GetComponentInParent<BSpline>(),
+				evaluator = new SplineSpineExtrusionEvaluator(this.transform, GetComponentInParent<BSpline>(),
 					WhichCurve, 0, SubdivisionV, this.part.AttachSide);
 			}
 			if(withLocalAdjustments) {
@@ -69,18 +69,18 @@ namespace VALTERO.NodeBasedLevelEditing {
 				// The offset wrapper is skipped when every key is zero. Tangents are not checked
 				// here, unlike the world-space curve.
 				if(!Array.TrueForAll(ks, delegate(Keyframe x) { return x.value == 0; }))
-					R = new OffsetExtrusionEvaluator(R, part.ExtrusionOffset, part.ExtrusionOffsetWorldSpaceDetail);
+					evaluator = new OffsetExtrusionEvaluator(evaluator, part.ExtrusionOffset, part.ExtrusionOffsetWorldSpaceDetail);
 			}
 			if(withLocalAdjustments) {
 				// Example: 20 points with StartT 0.25 and EndT 0.9 keep points 5 through 17,
 				// giving a count of 13. Floor and ceil make the kept range cover the requested
 				// span.
 				if(part.StartT > 0 || part.EndT < 1)
-					R = new RestrictedOffsetEvaluator(R,
-						(uint)Mathf.Clamp(Mathf.FloorToInt(R.PointCount * part.StartT), 0, R.PointCount),
-						(uint)Mathf.Clamp(Mathf.CeilToInt(R.PointCount * part.EndT), 0, R.PointCount));
+					evaluator = new RestrictedOffsetEvaluator(evaluator,
+						(uint)Mathf.Clamp(Mathf.FloorToInt(evaluator.PointCount * part.StartT), 0, evaluator.PointCount),
+						(uint)Mathf.Clamp(Mathf.CeilToInt(evaluator.PointCount * part.EndT), 0, evaluator.PointCount));
 			}
-			return R;
+			return evaluator;
 		}
 
 		public void UpdateMesh() {
@@ -180,7 +180,7 @@ namespace VALTERO.NodeBasedLevelEditing {
 
 		/** Represents the extrusion evaluator of a segment. */
 		class ExtrusionEvaluator : IExtrusionEvaluator {
-			private ProceduralRoad prer;
+			private ProceduralRoad proceduralRoad;
 			private RoadDefinitionPart.Side whichSide;
 			private IExtrusionEvaluator extendFrom;
 
@@ -191,23 +191,23 @@ namespace VALTERO.NodeBasedLevelEditing {
 			private Vector3 rightStart, rightEnd;
 			private OffsetsWidthCalculator calculator;
 
-			public ExtrusionEvaluator(Transform targetLocalSpace, ProceduralRoad prer,
+			public ExtrusionEvaluator(Transform targetLocalSpace, ProceduralRoad proceduralRoad,
 				IExtrusionEvaluator extendFrom, RoadDefinitionPart.Side whichSide) {
-				this.prer = prer; this.whichSide = whichSide;
+				this.proceduralRoad = proceduralRoad; this.whichSide = whichSide;
 				this.extendFrom = extendFrom;
-				if(prer.part == null) return;
+				if(proceduralRoad.part == null) return;
 				if(extendFrom == null) throw new ArgumentNullException("extendFrom must be not null");
-				spline = prer.GetComponentInParent<BSpline>();
+				spline = proceduralRoad.GetComponentInParent<BSpline>();
 				var sourceLocalToWorld = extendFrom.LocalToWorld;
 				lmat = targetLocalSpace.localToWorldMatrix;
 				sourceSpaceToTargetSpace = lmat.inverse * sourceLocalToWorld;
 				splineSpaceToLocalSpace = lmat.inverse * spline.transform.localToWorldMatrix;
 				// A centerpiece is shared by both sides, so each side pushes out by half its
 				// width; the left side pushes in the negative direction.
-				offset = (whichSide == RoadDefinitionPart.Side.Left ? -1f : 1f) * (prer.part.IsCenterpiece ? 0.5f : 1);
-				rightStart = splineSpaceToLocalSpace.MultiplyVector(spline.GetLocalRight((float)prer.WhichCurve / spline.CurveCount));
-				rightEnd = splineSpaceToLocalSpace.MultiplyVector(spline.GetLocalRight((float)(prer.WhichCurve + 1) / spline.CurveCount));
-				calculator = new OffsetsWidthCalculator(prer.part);
+				offset = (whichSide == RoadDefinitionPart.Side.Left ? -1f : 1f) * (proceduralRoad.part.IsCenterpiece ? 0.5f : 1);
+				rightStart = splineSpaceToLocalSpace.MultiplyVector(spline.GetLocalRight((float)proceduralRoad.WhichCurve / spline.CurveCount));
+				rightEnd = splineSpaceToLocalSpace.MultiplyVector(spline.GetLocalRight((float)(proceduralRoad.WhichCurve + 1) / spline.CurveCount));
+				calculator = new OffsetsWidthCalculator(proceduralRoad.part);
 			}
 
 			public uint PointCount { get { return extendFrom.PointCount; } }
@@ -216,25 +216,24 @@ namespace VALTERO.NodeBasedLevelEditing {
 			/** Evaluates a point on the loaded spline, transformed into the target space. */
 			public void Evaluate(uint pointIndex, bool outwards,
 				out Vector3 position, out Vector3 direction) {
-				if(prer.part == null) {
+				if(proceduralRoad.part == null) {
 					position = Vector3.zero; direction = Vector3.one; return;
 				}
 				Vector3 sourcePosition, sourceNorm, splineNorm, splineRight, splineTangent, splineBinorm;
 				extendFrom.Evaluate(pointIndex, outwards, out sourcePosition, out sourceNorm);
-				float lr = 0;
+				float width = 0;
 				// PointCount must be at least 2; at 1 the unsigned subtraction yields 0 and t
 				// becomes NaN or infinite.
 				var t = (float)pointIndex / (PointCount - 1);
-				calculator.CalculateWidthAndOffset(t, ref lr);
+				calculator.CalculateWidthAndOffset(t, ref width);
 				// Maps the local index onto the whole spline. Example: point 5 of 11 on curve 2 of
 				// 4 gives (0.5 + 2) / 4 = 0.625.
-				var splineT = (((float)pointIndex / (PointCount - 1)) + prer.WhichCurve) / spline.CurveCount;
+				var splineT = (((float)pointIndex / (PointCount - 1)) + proceduralRoad.WhichCurve) / spline.CurveCount;
 				splineNorm = splineSpaceToLocalSpace.MultiplyVector(spline.GetLocalUp(splineT));
-				var pos = sourcePosition; splineRight = splineSpaceToLocalSpace.MultiplyVector(spline.GetLocalRight(splineT));
+				splineRight = splineSpaceToLocalSpace.MultiplyVector(spline.GetLocalRight(splineT));
 				splineTangent = splineSpaceToLocalSpace.MultiplyVector(spline.GetLocalVelocity(splineT));
 				splineBinorm = Vector3.Cross(splineNorm, splineTangent).normalized;
-				position = pos + splineBinorm * this.offset * lr;
-				var finalPos = position;
+				position = sourcePosition + splineBinorm * this.offset * width;
 				// The outward direction blends the segment's end right vectors with y removed, so
 				// it stays horizontal even where the road banks.
 				var dir = Vector3.Lerp(rightStart, rightEnd, (float)pointIndex / (PointCount - 1));
@@ -242,7 +241,7 @@ namespace VALTERO.NodeBasedLevelEditing {
 				direction = sourceSpaceToTargetSpace.MultiplyVector(
 					(outwards ? dir.normalized : splineRight) * (whichSide == RoadDefinitionPart.Side.Left ? -1f : 1f));
 				position = sourceSpaceToTargetSpace.MultiplyPoint(
-					finalPos);
+					position);
 			}
 		}
 

@@ -313,8 +313,7 @@ namespace VALTERO.NodeBasedLevelEditing
 									cm = asset.CreateOrClearCollisionMesh(cm);
 									using (Utility.ProfilingSample("Copy Collision Mesh"))
 									{
-										SplineMeshGenerator.RenderableMesh cmjOM = collisionMeshJob.OutputMesh;
-										MeshTransfer.Transfer(cmjOM.Mesh, new Unity3dMesh(cm));
+										MeshTransfer.Transfer(collisionMeshJob.OutputMesh.Mesh, new Unity3dMesh(cm));
 										cm.RecalculateBounds();
 									}
 								}

@@ -197,12 +197,12 @@ namespace VALTERO.NodeBasedLevelEditing
                 {
                     int id = -1;
                     id = roadParts[roadParts.Count - 1].UniqueId;
-                    var uarpp = roadCreator.GetPartInSegment(segmentIndex, id);
-                    if (uarpp == null)
+                    var partObject = roadCreator.GetPartInSegment(segmentIndex, id);
+                    if (partObject == null)
                     {
                         return null;
                     }
-                    return uarpp.GetComponent<Road>() as IRoadPartGenerator;
+                    return partObject.GetComponent<Road>() as IRoadPartGenerator;
                 }
                 return null;
             }
@@ -227,7 +227,7 @@ namespace VALTERO.NodeBasedLevelEditing
         {
             RoadCreator creator = roadCreator;
             BSpline spline = roadCreator.Spline;
-            RoadDefinitionData sideToLookAt = null;
+            RoadDefinitionData definitionToLookAt = null;
             RoadDefinitionPart.Side sideToObserve = side;
             int checkId = -1;
             try
@@ -314,15 +314,15 @@ namespace VALTERO.NodeBasedLevelEditing
                             located = creator.GetPoint(segmentIndex, localConnectorIdToLookAt).point;
                             //need to look in other splines considering this is the connector that's connected elsewhere
                             var allSplines = UnityEngine.Object.FindObjectsOfType<BSpline>();
-                            var otherSpline = Array.FindIndex(allSplines, s =>
+                            var otherSplineIndex = Array.FindIndex(allSplines, s =>
                             {
                                 if (s == spline) return false;//not interested in ones we've already checked, relatively obvious.
                                 return s.StartAttachment == located || s.EndAttachment == located;
                             });
-                            if (otherSpline >= 0)
+                            if (otherSplineIndex >= 0)
                             {
 
-                                spline = allSplines[otherSpline];
+                                spline = allSplines[otherSplineIndex];
                                 creator = spline.GetComponent<RoadCreator>();
                                 isOtherOnStart = spline.StartAttachment == located;
                                 // Starting at the other spline's start means its first curve is
@@ -332,13 +332,13 @@ namespace VALTERO.NodeBasedLevelEditing
                         }
                     }
                 }
-                sideToLookAt = creator.FindDefinitionForPart(targetSegment);
+                definitionToLookAt = creator.FindDefinitionForPart(targetSegment);
                 //XNOR
                 sideToObserve = startIsConnected == isOtherOnStart ? (side == RoadDefinitionPart.Side.Left ? RoadDefinitionPart.Side.Right : RoadDefinitionPart.Side.Left) : side;
 
-                for (int i = 0; i < sideToLookAt.Parts.Count; ++i)
+                for (int i = 0; i < definitionToLookAt.Parts.Count; ++i)
                 {
-                    var other = sideToLookAt.Parts[i] as RoadDefinitionPartTerrainGeometry;
+                    var other = definitionToLookAt.Parts[i] as RoadDefinitionPartTerrainGeometry;
 
                     if (other != null && other.AttachSide == sideToObserve)
                     {
@@ -544,9 +544,9 @@ namespace VALTERO.NodeBasedLevelEditing
         /// </summary>
         public float ComputeWorldSpaceNoiseFactor(Vector3 worldSpaceVertex, float noiseFactor, float offset)
         {
-            float worleyV = Mathf.PerlinNoise(worldSpaceVertex.x * 0.05f, worldSpaceVertex.z * 0.05f);
-            float worleynessFactor = worleyV * noiseFactor;
-            return Mathf.Lerp(0.8f, 1.2f, worleynessFactor * Mathf.Pow(offset, 0.1f));
+            float perlinValue = Mathf.PerlinNoise(worldSpaceVertex.x * 0.05f, worldSpaceVertex.z * 0.05f);
+            float noiseStrength = perlinValue * noiseFactor;
+            return Mathf.Lerp(0.8f, 1.2f, noiseStrength * Mathf.Pow(offset, 0.1f));
         }
 
         [Serializable]
@@ -767,7 +767,7 @@ namespace VALTERO.NodeBasedLevelEditing
 
 
                 var dist = RoadSideTerrain.CumulatedSegmentSizes[s];
-                var sD = dist / (float)hEffectiveSize;
+                var sD = dist / hEffectiveSize;
 
                 var extrusionDirection = normal;
                 var extrudedVertex = position + (extrusionDirection * dist);

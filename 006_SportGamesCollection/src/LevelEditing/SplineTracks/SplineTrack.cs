@@ -257,8 +257,7 @@ namespace SportGamesCollection.LevelEditing.SplineTracks
                         {
                             collisionMesh = asset.CreateOrClearCollisionMesh(collisionMesh);
 
-                            var meshGenResult = collisionMeshJob.OutputMesh;
-                            MeshTransfer.Transfer(meshGenResult.Mesh, new Unity3dMesh(collisionMesh));
+                            MeshTransfer.Transfer(collisionMeshJob.OutputMesh.Mesh, new Unity3dMesh(collisionMesh));
                             collisionMesh.RecalculateBounds();
                         }
 
