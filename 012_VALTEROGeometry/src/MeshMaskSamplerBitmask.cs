@@ -18,9 +18,9 @@ namespace VALTERO.Geometry
 		{
 			// Vertex 70 lands in word 1 at bit 6. The index must lie within the array the mask was
 			// built for.
-			int num = vertexIndex / 64;
-			int num2 = vertexIndex % 64;
-			return (maskFlags[num] & (1L << num2)) != 0L;
+			int word = vertexIndex / 64;
+			int bit = vertexIndex % 64;
+			return (maskFlags[word] & (1L << bit)) != 0L;
 		}
 
 		/// <summary>
@@ -32,11 +32,11 @@ namespace VALTERO.Geometry
 			long[] array = new long[(vertexCount >> 6) + 1];
 			for (int i = 0; i < vertexCount; i++)
 			{
-				int num = i / 64;
-				int num2 = i % 64;
+				int word = i / 64;
+				int bit = i % 64;
 				if (sampler.IsMasked(i))
 				{
-					array[num] |= 1L << num2;
+					array[word] |= 1L << bit;
 				}
 			}
 			return array;

@@ -33,9 +33,9 @@ namespace VALTERO.Geometry
 			Vector3[] vertices = mesh.vertices;
 			Vector3[] normals = mesh.normals;
 			Vector4[] tangents = mesh.tangents;
-			IList<IShapeOffsetRange> vertices2;
-			IList<IShapeOffsetRange> normals2;
-			IList<IShapeOffsetRange> tangents2;
+			IList<IShapeOffsetRange> vertexRanges;
+			IList<IShapeOffsetRange> normalRanges;
+			IList<IShapeOffsetRange> tangentRanges;
 			for (int i = 0; i < weights.ChannelCount; i++)
 			{
 				float weight = weights.GetWeight(i);
@@ -44,46 +44,46 @@ namespace VALTERO.Geometry
 				{
 					continue;
 				}
-				shapeOffsets.GetDelta(i, out vertices2, out normals2, out tangents2);
-				for (int num = 0; num < vertices2.Count; num++)
+				shapeOffsets.GetDelta(i, out vertexRanges, out normalRanges, out tangentRanges);
+				for (int r = 0; r < vertexRanges.Count; r++)
 				{
-					IShapeOffsetRange shapeOffsetRange = vertices2[num];
-					IList<Vector3> offsets = shapeOffsetRange.Offsets;
-					int num2 = shapeOffsetRange.FirstIndex;
-					int num3 = 0;
-					while (num3 < shapeOffsetRange.Offsets.Count)
+					IShapeOffsetRange range = vertexRanges[r];
+					IList<Vector3> offsets = range.Offsets;
+					int target = range.FirstIndex;
+					int k = 0;
+					while (k < range.Offsets.Count)
 					{
-						vertices[num2] += offsets[num3] * weight;
-						num3++;
-						num2++;
+						vertices[target] += offsets[k] * weight;
+						k++;
+						target++;
 					}
 				}
-				for (int num4 = 0; num4 < normals2.Count; num4++)
+				for (int r = 0; r < normalRanges.Count; r++)
 				{
-					IShapeOffsetRange shapeOffsetRange2 = normals2[num4];
-					IList<Vector3> offsets2 = shapeOffsetRange2.Offsets;
-					int num5 = shapeOffsetRange2.FirstIndex;
-					int num6 = 0;
-					while (num6 < shapeOffsetRange2.Offsets.Count)
+					IShapeOffsetRange range = normalRanges[r];
+					IList<Vector3> offsets = range.Offsets;
+					int target = range.FirstIndex;
+					int k = 0;
+					while (k < range.Offsets.Count)
 					{
-						normals[num5] += offsets2[num6] * weight;
-						num6++;
-						num5++;
+						normals[target] += offsets[k] * weight;
+						k++;
+						target++;
 					}
 				}
-				for (int num7 = 0; num7 < tangents2.Count; num7++)
+				for (int r = 0; r < tangentRanges.Count; r++)
 				{
-					IShapeOffsetRange shapeOffsetRange3 = tangents2[num7];
-					IList<Vector3> offsets3 = shapeOffsetRange3.Offsets;
-					int num8 = shapeOffsetRange3.FirstIndex;
-					int num9 = 0;
-					while (num9 < shapeOffsetRange3.Offsets.Count)
+					IShapeOffsetRange range = tangentRanges[r];
+					IList<Vector3> offsets = range.Offsets;
+					int target = range.FirstIndex;
+					int k = 0;
+					while (k < range.Offsets.Count)
 					{
-						Vector3 vector = offsets3[num9] * weight;
+						Vector3 vector = offsets[k] * weight;
 						// Tangent w holds handedness, so only xyz are offset and w is kept.
-						tangents[num8] += new Vector4(vector.x, vector.y, vector.z, 0f);
-						num9++;
-						num8++;
+						tangents[target] += new Vector4(vector.x, vector.y, vector.z, 0f);
+						k++;
+						target++;
 					}
 				}
 			}
@@ -110,12 +110,12 @@ namespace VALTERO.Geometry
 
 		public static int TotalBlendShapeCount(Mesh[] meshes)
 		{
-			int num = 0;
+			int total = 0;
 			for (int i = 0; i < meshes.Length; i++)
 			{
-				num += meshes[i].blendShapeCount;
+				total += meshes[i].blendShapeCount;
 			}
-			return num;
+			return total;
 		}
 
 		/// <summary>

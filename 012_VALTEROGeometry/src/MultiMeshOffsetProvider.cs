@@ -53,29 +53,26 @@ namespace VALTERO.Geometry
 		/// </summary>
 		public void GetDelta(int channelIndex, out IList<IShapeOffsetRange> vertices, out IList<IShapeOffsetRange> normals, out IList<IShapeOffsetRange> tangents)
 		{
-			int num = 0;
+			int firstChannelOfMesh = 0;
 			for (int i = 0; i < meshes.Count; i++)
 			{
 				IMesh mesh = meshes[i];
 				// Take two meshes with 3 and 5 shapes. Channel 4 falls in the second mesh as shape
 				// 4 - 3 = 1.
-				if (channelIndex < mesh.blendShapeCount + num)
+				if (channelIndex < mesh.blendShapeCount + firstChannelOfMesh)
 				{
 					// Buffers are sized by the first mesh, so every mesh is assumed to share its
 					// vertex count.
 					Vector3[] deltaVertices = new Vector3[meshes[0].vertexCount];
 					Vector3[] deltaNormals = new Vector3[meshes[0].vertexCount];
 					Vector3[] deltaTangents = new Vector3[meshes[0].vertexCount];
-					mesh.GetBlendShapeFrameVertices(channelIndex - num, 0, deltaVertices, deltaNormals, deltaTangents);
-					ShapeOffsetRange shapeOffsetRange = ShapeOffsetRange.Make(0, deltaVertices);
-					ShapeOffsetRange shapeOffsetRange2 = ShapeOffsetRange.Make(0, deltaNormals);
-					ShapeOffsetRange shapeOffsetRange3 = ShapeOffsetRange.Make(0, deltaTangents);
-					vertices = new ShapeOffsetRange[1] { shapeOffsetRange };
-					normals = new ShapeOffsetRange[1] { shapeOffsetRange2 };
-					tangents = new ShapeOffsetRange[1] { shapeOffsetRange3 };
+					mesh.GetBlendShapeFrameVertices(channelIndex - firstChannelOfMesh, 0, deltaVertices, deltaNormals, deltaTangents);
+					vertices = new ShapeOffsetRange[1] { ShapeOffsetRange.Make(0, deltaVertices) };
+					normals = new ShapeOffsetRange[1] { ShapeOffsetRange.Make(0, deltaNormals) };
+					tangents = new ShapeOffsetRange[1] { ShapeOffsetRange.Make(0, deltaTangents) };
 					return;
 				}
-				num += mesh.blendShapeCount;
+				firstChannelOfMesh += mesh.blendShapeCount;
 			}
 			throw new IndexOutOfRangeException(string.Format("index {0} is out of range for blend shapes (Total: {1} in {2} meshes)", channelIndex, totalBlendShapes, meshes.Count));
 		}

@@ -177,10 +177,9 @@ namespace VALTERO.Geometry
 			{
 				// Growing adds empty submeshes and shrinking drops them from the end. Triangle
 				// data of dropped submeshes stays in the triangles array.
-				int num = value;
-				if (submeshes.Count < num)
+				if (submeshes.Count < value)
 				{
-					while (submeshes.Count < num)
+					while (submeshes.Count < value)
 					{
 						submeshes.Add(new SubMesh
 						{
@@ -191,7 +190,7 @@ namespace VALTERO.Geometry
 				}
 				else
 				{
-					while (submeshes.Count > num)
+					while (submeshes.Count > value)
 					{
 						submeshes.RemoveAt(submeshes.Count - 1);
 					}
@@ -423,7 +422,7 @@ namespace VALTERO.Geometry
 					count = 0
 				});
 			}
-			int num = 0;
+			int keptIndexCount = 0;
 			for (int i = 0; i < submeshes.Count; i++)
 			{
 				if (i == submesh)
@@ -434,28 +433,28 @@ namespace VALTERO.Geometry
 						firstIndex = 0
 					};
 				}
-				num += submeshes[i].count;
+				keptIndexCount += submeshes[i].count;
 			}
-			int[] array = new int[num + submeshTriangles.Length];
-			int num2 = 0;
+			int[] array = new int[keptIndexCount + submeshTriangles.Length];
+			int writeIndex = 0;
 			for (int j = 0; j < submeshes.Count; j++)
 			{
 				if (submeshes[j].count > 0)
 				{
-					Array.Copy(triangles, submeshes[j].firstIndex, array, num2, submeshes[j].count);
+					Array.Copy(triangles, submeshes[j].firstIndex, array, writeIndex, submeshes[j].count);
 					submeshes[j] = new SubMesh
 					{
 						count = submeshes[j].count,
-						firstIndex = num2
+						firstIndex = writeIndex
 					};
-					num2 += submeshes[j].count;
+					writeIndex += submeshes[j].count;
 				}
 			}
-			Array.Copy(submeshTriangles, 0, array, num2, submeshTriangles.Length);
+			Array.Copy(submeshTriangles, 0, array, writeIndex, submeshTriangles.Length);
 			submeshes[submesh] = new SubMesh
 			{
 				count = submeshTriangles.Length,
-				firstIndex = num2
+				firstIndex = writeIndex
 			};
 			triangles = array;
 		}

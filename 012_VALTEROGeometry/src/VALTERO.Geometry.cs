@@ -592,16 +592,16 @@ namespace VALTERO.Geometry
 			var uv4 = mesh.uv4;
 			var colors = mesh.colors;
 
-			var bounds = mesh.bounds.size;
+			var boundsSize = mesh.bounds.size;
 			// Grid cells are 1/1024 of the largest bounds extent. Example: a 2-unit mesh gives
 			// cells about 0.00195 wide.
-			var cellSize = Mathf.Max(bounds.x, bounds.y, bounds.z);
+			var largestExtent = Mathf.Max(boundsSize.x, boundsSize.y, boundsSize.z);
 
 			// Flat or empty bounds would give zero-sized cells, so a fallback size is used.
-			if (cellSize < float.Epsilon)
-				cellSize = 100;
+			if (largestExtent < float.Epsilon)
+				largestExtent = 100;
 
-			var grid = new LookupGrid3D<int>(cellSize / 1024);
+			var grid = new LookupGrid3D<int>(largestExtent / 1024);
 			for (var i = 0; i < mesh.vertexCount; i++)
 				grid.AddObject(vertices[i], i);
 

@@ -109,14 +109,14 @@ namespace VALTERO.MassPlacement
             // meaningful.
             float sampleStep = objectRadius / distribution.SampleSize;
             var bounds = mc.bounds;
-            var colCentre = bounds.max;
-            var extents = bounds.size;
-            var centre = bounds.min;
+            var boundsMax = bounds.max;
+            var size = bounds.size;
+            var boundsMin = bounds.min;
             // Snapping to multiples of the step keeps the grid the same for colliders at any
             // position; the start height is 1 above the top of the bounds so every ray begins
             // above the surface.
-            Vector3 gridStart = new Vector3(Mathf.Floor(centre.x / sampleStep) * sampleStep, colCentre.y + 1f,
-                Mathf.Floor(centre.z / sampleStep) * sampleStep);
+            Vector3 gridStart = new Vector3(Mathf.Floor(boundsMin.x / sampleStep) * sampleStep, boundsMax.y + 1f,
+                Mathf.Floor(boundsMin.z / sampleStep) * sampleStep);
             // Both offsets lie in [0, 1] cells, so the seed shifts the whole grid by at most one
             // step on each axis.
             var ox = Mathf.PerlinNoise(0f, seed);
@@ -124,8 +124,8 @@ namespace VALTERO.MassPlacement
             gridStart += new Vector3(ox, 0, oz) * sampleStep;
             // The extra step covers the part of the bounds left uncovered by the snap and the
             // noise offset.
-            int stepCountX = Mathf.CeilToInt(extents.x / sampleStep) + 1;
-            int stepCountZ = Mathf.CeilToInt(extents.z / sampleStep) + 1;
+            int stepCountX = Mathf.CeilToInt(size.x / sampleStep) + 1;
+            int stepCountZ = Mathf.CeilToInt(size.z / sampleStep) + 1;
             for (int stepX = 0; stepX < stepCountX; stepX++)
             {
                 for (int stepZ = 0; stepZ < stepCountZ; stepZ++)
@@ -147,7 +147,7 @@ namespace VALTERO.MassPlacement
                         Ray ray = new Ray(wordSpacePosition, Vector3.down);
                         // The ray length is the bounds height plus 2, enough to cross the whole
                         // collider from 1 above its top.
-                        if (mc.Raycast(ray, out RaycastHit hit, extents.y + 2f))
+                        if (mc.Raycast(ray, out RaycastHit hit, size.y + 2f))
                         {
                             int triangleIndex = hit.triangleIndex;
                             BlendParameters bp0 = allBlendParameters[triangles[triangleIndex * 3]];
