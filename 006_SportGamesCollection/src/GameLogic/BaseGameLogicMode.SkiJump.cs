@@ -145,7 +145,7 @@ namespace SportGamesCollection.GameLogic
                 SkiJumpCharReset.Skier.CurrentSkier.ResetPlayer = true;
             }
 
-            for (int num = 0; num < NumberOfAttempts; num++)
+            for (int attempt = 0; attempt < NumberOfAttempts; attempt++)
             {
                 for (int i = 0; i < PlayerStates.Length; i++)
                 {

@@ -119,13 +119,13 @@ namespace SportGamesCollection.PuzzleLogic
 		/// </summary>
 		private double EvaluateNoise(double t, Configuration.NoiseLayer[] noiseLayers)
 		{
-			double num = 0.0;
+			double sum = 0.0;
 			for (int i = 0; i < noiseLayers.Length; i++)
 			{
 				Configuration.NoiseLayer noiseLayer = noiseLayers[i];
-				num += Math.Sin(t * (double)noiseLayer.TimeScale + (double)noiseLayer.TimeOffsetUnscaled) * (double)noiseLayer.Amplitude;
+				sum += Math.Sin(t * (double)noiseLayer.TimeScale + (double)noiseLayer.TimeOffsetUnscaled) * (double)noiseLayer.Amplitude;
 			}
-			return num;
+			return sum;
 		}
 	}
 }

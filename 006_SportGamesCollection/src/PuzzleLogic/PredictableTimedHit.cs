@@ -67,10 +67,10 @@ namespace SportGamesCollection.PuzzleLogic
 			currentState.ElapsedTime += config.TickLength;
 			// Triangle wave: at time 1 the phase is 0.5 and this gives 1; at time 0 or 2 it gives
 			// 0.
-			double num = Math.Min(Frac(currentState.ElapsedTime * 0.5), 0.0 - Frac(currentState.ElapsedTime * 0.5) + 1.0) * 2.0;
+			double triangleWave = Math.Min(Frac(currentState.ElapsedTime * 0.5), 0.0 - Frac(currentState.ElapsedTime * 0.5) + 1.0) * 2.0;
 			// Cosine wave with the same peaks: 0 at time 0, 1 at time 1.
-			double num2 = 0.5 * (0.0 - Math.Cos(CurrentState.ElapsedTime * Math.PI)) + 0.5;
-			currentState.CursorPosition = num * config.Rectification + num2 * (1.0 - config.Rectification);
+			double cosineWave = 0.5 * (0.0 - Math.Cos(CurrentState.ElapsedTime * Math.PI)) + 0.5;
+			currentState.CursorPosition = triangleWave * config.Rectification + cosineWave * (1.0 - config.Rectification);
 		}
 	}
 }

@@ -31,42 +31,42 @@ namespace BrireTec.CheatMenu
             var id = GUIUtility.GetControlID("FloatField".GetHashCode(), FocusType.Passive, rect) + 1;
             if (id == 0)
                 return value;
-            var flag = activeFloatField == id;
-            var flag2 = id == GUIUtility.keyboardControl;
+            var isActiveField = activeFloatField == id;
+            var hasKeyboardFocus = id == GUIUtility.keyboardControl;
             // If the value changed from outside while focused, the edit buffer is reset to the new
             // value.
-            if (flag2 && flag && activeFloatFieldLastValue != value)
+            if (hasKeyboardFocus && isActiveField && activeFloatFieldLastValue != value)
             {
                 activeFloatFieldLastValue = value;
                 activeFloatFieldString = value.ToString(CultureInfo.InvariantCulture);
             }
 
             // Only the focused field shows the edit buffer; others show the formatted value.
-            var input = flag ? activeFloatFieldString : value.ToString(CultureInfo.InvariantCulture);
+            var input = isActiveField ? activeFloatFieldString : value.ToString(CultureInfo.InvariantCulture);
             var text = GUI.TextField(rect, input);
-            if (flag)
+            if (isActiveField)
                 activeFloatFieldString = text;
-            var flag3 = true;
+            var parsed = true;
             // Parsing runs only when the text differs from the formatted value; a successful parse
             // updates the value immediately.
             if (text != value.ToString(CultureInfo.InvariantCulture))
             {
-                flag3 = float.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out var num);
-                if (flag3)
-                    value = activeFloatFieldLastValue = num;
+                parsed = float.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out var parsedValue);
+                if (parsed)
+                    value = activeFloatFieldLastValue = parsedValue;
             }
 
             // Gaining focus captures the current text and value as the edit state.
-            if (flag2 && !flag)
+            if (hasKeyboardFocus && !isActiveField)
             {
                 activeFloatField = id;
                 activeFloatFieldString = text;
                 activeFloatFieldLastValue = value;
             }
-            else if (!flag2 && flag)
+            else if (!hasKeyboardFocus && isActiveField)
             {
                 activeFloatField = -1;
-                if (!flag3)
+                if (!parsed)
                     value = ForceParseFloat(text);
             }
 
@@ -105,36 +105,36 @@ namespace BrireTec.CheatMenu
             var id = GUIUtility.GetControlID("FloatField".GetHashCode(), FocusType.Passive, rect) + 1;
             if (id == 0)
                 return value;
-            var flag = activeFloatField == id;
-            var flag2 = id == GUIUtility.keyboardControl;
-            if (flag2 && flag && activeIntFieldLastValue != value)
+            var isActiveField = activeFloatField == id;
+            var hasKeyboardFocus = id == GUIUtility.keyboardControl;
+            if (hasKeyboardFocus && isActiveField && activeIntFieldLastValue != value)
             {
                 activeIntFieldLastValue = value;
                 activeFloatFieldString = value.ToString();
             }
 
-            var input = flag ? activeFloatFieldString : value.ToString();
+            var input = isActiveField ? activeFloatFieldString : value.ToString();
             var text = GUI.TextField(rect, input);
-            if (flag)
+            if (isActiveField)
                 activeFloatFieldString = text;
-            var flag3 = true;
+            var parsed = true;
             if (text != value.ToString())
             {
-                flag3 = int.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out var num);
-                if (flag3)
-                    value = activeIntFieldLastValue = num;
+                parsed = int.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out var parsedValue);
+                if (parsed)
+                    value = activeIntFieldLastValue = parsedValue;
             }
 
-            if (flag2 && !flag)
+            if (hasKeyboardFocus && !isActiveField)
             {
                 activeFloatField = id;
                 activeFloatFieldString = text;
                 activeIntFieldLastValue = value;
             }
-            else if (!flag2 && flag)
+            else if (!hasKeyboardFocus && isActiveField)
             {
                 activeFloatField = -1;
-                if (!flag3)
+                if (!parsed)
                     value = ForceParseInt(text);
             }
 
@@ -147,9 +147,9 @@ namespace BrireTec.CheatMenu
         /// </summary>
         private static float ForceParseFloat(string str)
         {
-            if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out var num))
-                return num;
-            var flag = false;
+            if (float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
+                return number;
+            var seenDecimalPoint = false;
             var result = new List<char>(str);
             for (var i = 0; i < result.Count; i++)
             {
@@ -162,13 +162,13 @@ namespace BrireTec.CheatMenu
 
                 if (str[i] == '.')
                 {
-                    if (flag)
+                    if (seenDecimalPoint)
                     {
                         result.RemoveRange(i, result.Count - i);
                         break;
                     }
 
-                    flag = true;
+                    seenDecimalPoint = true;
                 }
             }
 
@@ -177,9 +177,9 @@ namespace BrireTec.CheatMenu
                 return 0f;
             str = new string(result.ToArray());
             // On failure the error is logged and the value from the failed parse is returned.
-            if (!float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out num))
+            if (!float.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
                 Debug.LogError("Could not parse " + str);
-            return num;
+            return number;
         }
         
         /// <summary>
@@ -187,9 +187,9 @@ namespace BrireTec.CheatMenu
         /// </summary>
         private static int ForceParseInt(string str)
         {
-            if (int.TryParse(str, NumberStyles.Integer, CultureInfo.InvariantCulture, out var num))
-                return num;
-            var flag = false;
+            if (int.TryParse(str, NumberStyles.Integer, CultureInfo.InvariantCulture, out var number))
+                return number;
+            var seenDecimalPoint = false;
             var result = new List<char>(str);
             for (var i = 0; i < result.Count; i++)
             {
@@ -202,22 +202,22 @@ namespace BrireTec.CheatMenu
 
                 if (str[i] == '.')
                 {
-                    if (flag)
+                    if (seenDecimalPoint)
                     {
                         result.RemoveRange(i, result.Count - i);
                         break;
                     }
 
-                    flag = true;
+                    seenDecimalPoint = true;
                 }
             }
 
             if (result.Count == 0)
                 return 0;
             str = new string(result.ToArray());
-            if (!int.TryParse(str, NumberStyles.Integer, CultureInfo.InvariantCulture, out num))
+            if (!int.TryParse(str, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
                 Debug.LogError("Could not parse " + str);
-            return num;
+            return number;
         }
     }
 }

@@ -52,11 +52,10 @@ namespace SportGamesCollection.UI.GameUI.Running {
         }
 
         private void UpdateTime(float seconds) {
-            float s = seconds;
-            int minutes = Mathf.FloorToInt((float)(s / 60.0));
-            // Example: 125.5 s gives minutes 2 and num 5, shown as "2:05".
-            int num = Mathf.FloorToInt(s - (float)(minutes * 60));
-            this.TimeSeconds.text = string.Format("<mspace=2.5em>{0:0}:{1:00}</mspace>", minutes, num);
+            int minutes = Mathf.FloorToInt((float)(seconds / 60.0));
+            // Example: 125.5 seconds gives minutes 2 and wholeSeconds 5, shown as "2:05".
+            int wholeSeconds = Mathf.FloorToInt(seconds - (float)(minutes * 60));
+            this.TimeSeconds.text = string.Format("<mspace=2.5em>{0:0}:{1:00}</mspace>", minutes, wholeSeconds);
             // Shows hundredths, floored, for example 0.5 becomes "50". Negative input gives a
             // negative value here.
             this.TimeThousandthOfASecond.text = string.Format("{0:00}", Mathf.FloorToInt(seconds % 1.0f * 100.0f));

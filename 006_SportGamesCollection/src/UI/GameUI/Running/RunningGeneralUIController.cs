@@ -27,11 +27,10 @@ namespace SportGamesCollection.UI.GameUI.Running {
         }
 
         public void UpdateTime(float seconds) {
-            float s = seconds;
-            int minutes = Mathf.FloorToInt((float)(s / 60.0));
-            int num = Mathf.FloorToInt(s - (float)(minutes * 60));
-            // Example: 9.87 s is shown as "0:09" with "87".
-            this.TimeSeconds.text = string.Format("<mspace=2.5em>{0:0}:{1:00}</mspace>", minutes, num);
+            int minutes = Mathf.FloorToInt((float)(seconds / 60.0));
+            int wholeSeconds = Mathf.FloorToInt(seconds - (float)(minutes * 60));
+            // Example: 9.87 seconds is shown as "0:09" with "87".
+            this.TimeSeconds.text = string.Format("<mspace=2.5em>{0:0}:{1:00}</mspace>", minutes, wholeSeconds);
             this.TimeThousandthOfASecond.text = string.Format("{0:00}", Mathf.FloorToInt(seconds % 1.0f * 100.0f));
         }
     }
