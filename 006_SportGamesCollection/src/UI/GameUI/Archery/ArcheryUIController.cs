@@ -150,9 +150,9 @@ namespace SportGamesCollection.UI.GameUI.Archery
             FinishDiscipline(breakDown.GetResult());
         }
 
-        private void OnSetCompleted(Action arg0)
+        private void OnSetCompleted(Action @continue)
         {
-            StartCoroutine(ScoringCoroutine(arg0));
+            StartCoroutine(ScoringCoroutine(@continue));
         }
 
         /// <summary>
@@ -264,7 +264,7 @@ namespace SportGamesCollection.UI.GameUI.Archery
             Athletes = new GameObject[archeryLogic.PlayerStates.Length];
             for (int i = 0; i < archeryLogic.PlayerStates.Length; i++)
             {
-                DisciplineAthletes athleteFootballDescirption = new DisciplineAthletes();
+                DisciplineAthletes athleteDescription = new DisciplineAthletes();
                 UnityEngine.Debug.Log(archeryLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes);
                 for (int j = 0; j < archeryLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes.Length; j++)
                 {
@@ -272,11 +272,11 @@ namespace SportGamesCollection.UI.GameUI.Archery
                     // the default description's prefab is instantiated.
                     if (archeryLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes[j].Discipline is ArcheryDescription)
                     {
-                        athleteFootballDescirption = archeryLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes[j];
+                        athleteDescription = archeryLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes[j];
                     }
                 }
                 
-                GameObject character = Instantiate(athleteFootballDescirption.AthletePrefab, AthleteAnchor.transform);
+                GameObject character = Instantiate(athleteDescription.AthletePrefab, AthleteAnchor.transform);
                 Athletes[i] = character;
 
                 Material currentTeamMaterial;

@@ -158,16 +158,16 @@ namespace SportGamesCollection.UI.GameUI.Bobsled
 			Athletes = new GameObject[icedTrackDrivingLogic.PlayerStates.Length];
 			for (int i = 0; i < icedTrackDrivingLogic.PlayerStates.Length; i++)
 			{
-				CharacterTypeB.DisciplineAthletes temp = new CharacterTypeB.DisciplineAthletes();
+				CharacterTypeB.DisciplineAthletes athleteDescription = new CharacterTypeB.DisciplineAthletes();
 				for (int j = 0; j < icedTrackDrivingLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes.Length; j++)
 				{
 					if (icedTrackDrivingLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes[j].Discipline is BobsledDescription)
 					{
-						temp = icedTrackDrivingLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes[j];
+						athleteDescription = icedTrackDrivingLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes[j];
 					}
 				}
 
-				GameObject instance = Instantiate(temp.AthletePrefab, AthleteAnchor.transform);
+				GameObject instance = Instantiate(athleteDescription.AthletePrefab, AthleteAnchor.transform);
 				Athletes[i] = instance;
 				Material bodyMaterial;
 				Material outfitMaterial;

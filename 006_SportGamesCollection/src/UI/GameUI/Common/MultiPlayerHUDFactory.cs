@@ -69,7 +69,7 @@ namespace SportGamesCollection.UI.GameUI.Common
 			LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponent<RectTransform>());
 		}
 
-		private void OnSplitscreenLayoutChanged(SplitscreenCameraManager arg0)
+		private void OnSplitscreenLayoutChanged(SplitscreenCameraManager manager)
 		{
 			LayoutRebuilder.ForceRebuildLayoutImmediate(GetComponent<RectTransform>());
 		}

@@ -24,7 +24,7 @@ namespace SportGamesCollection.UI.GameUI.DashRun
 			// Higher ComputerStrength shortens the pause between presses; at strength 1 releases
 			// last 0.08 to 0.125 s, at 0 they last 0.15 to 0.25 s.
 			var lowRange = Mathf.Lerp(0.15f, 0.08f, PlayerState.Description.ComputerStrength);
-			var highRangeRange = lowRange + Mathf.Lerp(0.1f, 0.045f, PlayerState.Description.ComputerStrength);
+			var highRange = lowRange + Mathf.Lerp(0.1f, 0.045f, PlayerState.Description.ComputerStrength);
 			// Reaction delay after the gun, from 0.4 to 0.6 s at strength 0 down to 0.2 to 0.3 s
 			// at strength 1.
 			var reactionSpeedMin = Mathf.Lerp(0.4f, 0.2f, PlayerState.Description.ComputerStrength);
@@ -46,7 +46,7 @@ namespace SportGamesCollection.UI.GameUI.DashRun
 					yield return wffu;
 					
 					buttonDown = false;
-					for (var releaseFor = Random.Range(lowRange, highRangeRange); (releaseFor -= Time.fixedDeltaTime) > 0.0f;)
+					for (var releaseFor = Random.Range(lowRange, highRange); (releaseFor -= Time.fixedDeltaTime) > 0.0f;)
 					{
 						yield return wffu;
 					}

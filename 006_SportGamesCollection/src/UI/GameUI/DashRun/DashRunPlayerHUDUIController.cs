@@ -41,13 +41,13 @@ namespace SportGamesCollection.UI.GameUI.DashRun
 			((RunningDashUIController)uiController).GetRunnerFor(playerIndex).OnGo.AddListener(OnRunnerGo);
 		}
 
-		private void OnFalseStart(System.Action ignoredCallback, int arg0)
+		private void OnFalseStart(System.Action ignoredCallback, int falseStartPlayerIndex)
 		{
 			FinishedController.Disable();
 			RankingController.Disable();
 			// Only the player who caused the false start sees their updated count; everyone else
 			// gets the generic message.
-			if (arg0 == playerIndex) {
+			if (falseStartPlayerIndex == playerIndex) {
 				StartInstructionsController.SetFalseStarts(RunningPlayerState.FalseStartCount);
 				StartInstructionsController.FalseStartTriggered();
 			}

@@ -77,35 +77,35 @@ public class SkiingUIController : Skiing.SkiingBaseUIController
 					discipline = SkiingLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes[k];
 				}
 			}
-			GameObject temp = UnityEngine.Object.Instantiate(discipline.AthletePrefab, AthleteAnchor.transform);
-			temp.transform.localPosition = new Vector3(0, 0, 0);
-			Athletes[i] = temp;
+			GameObject athlete = UnityEngine.Object.Instantiate(discipline.AthletePrefab, AthleteAnchor.transform);
+			athlete.transform.localPosition = new Vector3(0, 0, 0);
+			Athletes[i] = athlete;
 
-			Material whichFlag;
+			Material teamMaterial;
 			// Flags 0 to 2 map to Team1 to Team3. Any other value uses Team4.
 			switch (SkiingLogic.PlayerStates[i].Description.Flag)
 			{
 				case 0:
-					whichFlag = Team1;
+					teamMaterial = Team1;
 					break;
 				case 1:
-					whichFlag = Team2;
+					teamMaterial = Team2;
 					break;
 				case 2:
-					whichFlag = Team3;
+					teamMaterial = Team3;
 					break;
 				default:
-					whichFlag = Team4;
+					teamMaterial = Team4;
 					break;
 			}
-			SkinnedMeshRenderer matAthlet = temp.GetComponentInChildren<SkinnedMeshRenderer>();
-			if (matAthlet != null)
+			SkinnedMeshRenderer athleteRenderer = athlete.GetComponentInChildren<SkinnedMeshRenderer>();
+			if (athleteRenderer != null)
 			{
 				// materials returns an array copy, so the new first material only applies once the
 				// array is assigned back.
-				Material[] mats = matAthlet.materials;
-				mats[0] = whichFlag;
-				matAthlet.materials = mats;
+				Material[] mats = athleteRenderer.materials;
+				mats[0] = teamMaterial;
+				athleteRenderer.materials = mats;
 			}
 		}
 		for (int i = 0; i < Athletes.Length; i++)

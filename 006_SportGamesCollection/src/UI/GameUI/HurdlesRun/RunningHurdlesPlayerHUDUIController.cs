@@ -37,10 +37,10 @@ namespace SportGamesCollection.UI.GameUI.HurdlesRun {
 		/// Every HUD hides its finish and ranking panels, but only the offending player's HUD shows
 		/// the incremented false start count.
 		/// </summary>
-		private void OnFalseStart(System.Action ignoredCallback, int arg0) {
+		private void OnFalseStart(System.Action ignoredCallback, int falseStartPlayerIndex) {
 			this.FinishedController.Disable();
 			this.RankingController.Disable();
-			if (arg0 == this.playerIndex) {
+			if (falseStartPlayerIndex == this.playerIndex) {
 				this.StartInstructionsController.SetFalseStarts(RunningPlayerState.FalseStartCount);
 				this.StartInstructionsController.FalseStartTriggered();
 			} else {

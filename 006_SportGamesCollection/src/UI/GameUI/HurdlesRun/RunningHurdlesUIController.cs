@@ -125,15 +125,15 @@ namespace SportGamesCollection.UI.GameUI.HurdlesRun {
 		/// Cancels all runners and resets their readiness, so the next start waits for each of them
 		/// again before the callback continues the sequence.
 		/// </summary>
-		protected void OnFalseStart(System.Action callback, int arg0) {
+		protected void OnFalseStart(System.Action callback, int falseStartPlayerIndex) {
 			CrowdNoise.Instance.TriggerFrown();
 			SFXHeartbeat.Stop();
 			for (int i = 0; i < this.hurdleGameLogic.PlayerStates.Length; i++) {
 				this.runners[i].Cancel = true;
-				this.runners[i].CancelByPlayerIndex = arg0;
+				this.runners[i].CancelByPlayerIndex = falseStartPlayerIndex;
 				this.runners[i].IsReadyForStart = false;
 			}
-			Log.I("False start by {0}", arg0);
+			Log.I("False start by {0}", falseStartPlayerIndex);
 			callback.Invoke();
 		}
 

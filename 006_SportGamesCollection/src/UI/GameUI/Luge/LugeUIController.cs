@@ -166,8 +166,8 @@ namespace SportGamesCollection.UI.GameUI.Luge
                     }
                 }
                 
-                GameObject tmp = Instantiate(da.AthletePrefab, AthleteAnchor.transform);
-                Athletes[i] = tmp;
+                GameObject athlete = Instantiate(da.AthletePrefab, AthleteAnchor.transform);
+                Athletes[i] = athlete;
                 
                 Material team;
                 Material luge;
@@ -192,7 +192,7 @@ namespace SportGamesCollection.UI.GameUI.Luge
                         break;
                 }
 
-                tmp.GetComponent<GameLogic.Luge.Luge>().Init(luge, team, lugeLogic.PlayerStates[i] as GameLogicModeIcedTrackDriving.IcedTrackPlayerState);
+                athlete.GetComponent<GameLogic.Luge.Luge>().Init(luge, team, lugeLogic.PlayerStates[i] as GameLogicModeIcedTrackDriving.IcedTrackPlayerState);
             }
 
             // Athletes start hidden. The running controller shows only the active player's athlete

@@ -112,8 +112,8 @@ namespace SportGamesCollection.UI.GameUI.PoleVault {
         protected override void InitPlayer() {
             athletes = new GameObject[poleVaultLogic.PlayerStates.Length];
             for (int i = 0; i < poleVaultLogic.PlayerStates.Length; i++) {
-                Character.CharacterTypeB.DisciplineAthletes athletesForThe_;
-                athletesForThe_ = new Character.CharacterTypeB
+                Character.CharacterTypeB.DisciplineAthletes athleteDescription;
+                athleteDescription = new Character.CharacterTypeB
                     .DisciplineAthletes();
                 // When several entries match pole vault, the last one wins; if none match, the
                 // default struct is used.
@@ -121,9 +121,9 @@ namespace SportGamesCollection.UI.GameUI.PoleVault {
                     j++) {
                     if (poleVaultLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes[j].Discipline is
                         Discipline.PoleVaultDescription)
-                        athletesForThe_ = poleVaultLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes[j];
+                        athleteDescription = poleVaultLogic.PlayerStates[i].Description.Character.ListOfDisciplineAthletes[j];
                 }
-                GameObject GO = Instantiate(athletesForThe_.AthletePrefab, AthleteAnchor.transform);
+                GameObject GO = Instantiate(athleteDescription.AthletePrefab, AthleteAnchor.transform);
                 athletes[i] = GO;
 
                 Material teamMaterial;

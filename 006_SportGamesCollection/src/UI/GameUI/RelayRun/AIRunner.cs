@@ -38,7 +38,7 @@ namespace SportGamesCollection.UI.GameUI.RelayRun
 			// Strength 0 gives gaps of 0.225 to 0.375 s between taps and strength 1 gives 0.1 to
 			// 0.15 s, so stronger teams tap faster and more evenly.
 			var lowRange = Mathf.Lerp(0.225f, 0.1f, PlayerState.Description.ComputerStrength);
-			var highRangeRange = lowRange + Mathf.Lerp(0.15f, 0.05f, PlayerState.Description.ComputerStrength);
+			var highRange = lowRange + Mathf.Lerp(0.15f, 0.05f, PlayerState.Description.ComputerStrength);
 			
 			// Start reaction delay runs from 0.4 to 0.6 s at strength 0 down to 0.2 to 0.3 s at
 			// strength 1.
@@ -61,7 +61,7 @@ namespace SportGamesCollection.UI.GameUI.RelayRun
 					yield return wff;
 					buttonDown = false;
 					
-					for (var waitFor = Random.Range(lowRange, highRangeRange); (waitFor -= Time.fixedDeltaTime) > 0f;)
+					for (var waitFor = Random.Range(lowRange, highRange); (waitFor -= Time.fixedDeltaTime) > 0f;)
 						yield return wff;
 				}
 			}

@@ -37,10 +37,10 @@ namespace SportGamesCollection.UI.GameUI.RelayRun {
         }
 
         /// <summary>
-        /// Every HUD receives each false start; arg0 is the index of the player who caused it and
-        /// the callback is not used here.
+        /// Every HUD receives each false start; falseStartPlayerIndex is the index of the player who
+        /// caused it and the callback is not used here.
         /// </summary>
-        private void OnFalseStart(System.Action ignoredCallback, int arg0) { 
+        private void OnFalseStart(System.Action ignoredCallback, int falseStartPlayerIndex) { 
             this.FinishedController.Disable();
             this.RankingController.Disable();
             this.blockButtonSmashing = true;
@@ -48,7 +48,7 @@ namespace SportGamesCollection.UI.GameUI.RelayRun {
 
             // Only the offending player sees their false start count; everyone else gets the
             // generic message.
-            if (arg0 == this.playerIndex) { 
+            if (falseStartPlayerIndex == this.playerIndex) { 
                 this.StartInstructionsController.SetFalseStarts(RunningPlayerState.FalseStartCount);
                 this.StartInstructionsController.FalseStartTriggered();
             } else {

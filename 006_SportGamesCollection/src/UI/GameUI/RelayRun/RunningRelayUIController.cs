@@ -126,17 +126,17 @@ namespace SportGamesCollection.UI.GameUI.RelayRun {
         /// Every runner is cancelled, not only the offender, and IsReadyForStart is cleared so
         /// WaitForRunnerReady waits again before the restart.
         /// </summary>
-        protected void OnFalseStart(System.Action callback, int arg0) {
+        protected void OnFalseStart(System.Action callback, int falseStartPlayerIndex) {
             SFXHeartbeat.Stop();
             
             SportGamesCollection.Audio.CrowdNoise.Instance.TriggerFrown();
             for (int i = 0; i < this.relayGameLogic.PlayerStates.Length; i++) {
                 this.runners[i].Cancel = true;
-                this.runners[i].CancelByPlayerIndex = arg0;
+                this.runners[i].CancelByPlayerIndex = falseStartPlayerIndex;
                 this.runners[i].IsReadyForStart = false;
             }
 
-            Log.I("False start by {0}", arg0 );
+            Log.I("False start by {0}", falseStartPlayerIndex );
             // The callback runs at once, before any runner has reacted to the cancel.
             callback();
         }
