@@ -399,11 +399,11 @@ public class CurlingUIController : CurlingBaseUIController {
   }
 
   private IEnumerator ThrowForPlayerCoroutine(System.Action @continue, int playerIndex) {
-    var curlingPlayer = GloballySharedActiveCurlingMatchData.CurrentMatch;
+    var currentMatch = GloballySharedActiveCurlingMatchData.CurrentMatch;
     var curlingPlayerState = CurlingLogic.PlayerStates[playerIndex] as BaseGameLogicModeCurling.CurlingPlayerState;
 
-    curlingPlayer.Finished = false;
-    curlingPlayer.CurrentPhase = GloballySharedActiveCurlingMatchData.Phases.None;
+    currentMatch.Finished = false;
+    currentMatch.CurrentPhase = GloballySharedActiveCurlingMatchData.Phases.None;
 
     currentPlayer.Run();
 
@@ -417,8 +417,8 @@ public class CurlingUIController : CurlingBaseUIController {
     // Per-frame phase machine: this coroutine reacts to CurrentPhase and advances only None to
     // Start to Aiming itself. The later phases are presumably set by the player component, and the
     // loop ends only when CurrentPhase becomes Finish.
-    while (curlingPlayer.CurrentPhase != GloballySharedActiveCurlingMatchData.Phases.Finish) {
-      switch (curlingPlayer.CurrentPhase) {
+    while (currentMatch.CurrentPhase != GloballySharedActiveCurlingMatchData.Phases.Finish) {
+      switch (currentMatch.CurrentPhase) {
       case GloballySharedActiveCurlingMatchData.Phases.None:
         ChangePhase(GloballySharedActiveCurlingMatchData.Phases.Start);
         break;
@@ -428,10 +428,10 @@ public class CurlingUIController : CurlingBaseUIController {
       case GloballySharedActiveCurlingMatchData.Phases.Aiming:
         // ChangedPhase is a one-shot flag: set-up work runs on the first frame of a phase, then
         // the flag is cleared so it does not repeat every frame.
-        if (curlingPlayer.ChangedPhase) {
+        if (currentMatch.ChangedPhase) {
           CourseOverviewCam.gameObject.SetActive(false);
           ThrowerFollowCam.gameObject.SetActive(true);
-          CurlingIndicator.CurrentMatch = curlingPlayer;
+          CurlingIndicator.CurrentMatch = currentMatch;
 
           GeneralUI.UpdateFixedData(curlingPlayerState.EndIndex,
               curlingPlayerState.StoneIndex,
@@ -443,45 +443,45 @@ public class CurlingUIController : CurlingBaseUIController {
           GeneralUI.ActivateDirectionMeter(currentPlayer is CurlingHumanPlayer);
           GeneralUI.UpdateStrength(0f);
           // Strength restarts at zero each throw, because StrengthSelection only ever adds to it.
-          curlingPlayer.PushStrength = 0f;
+          currentMatch.PushStrength = 0f;
 
-          curlingPlayer.ChangedPhase = false;
+          currentMatch.ChangedPhase = false;
         }
 
-        CurlingIndicator.UpdateDisplay(curlingPlayer.CurrentDirection, curlingPlayer.CurrentRotation);
+        CurlingIndicator.UpdateDisplay(currentMatch.CurrentDirection, currentMatch.CurrentRotation);
         // The thrower turns about the world up axis by CurrentDirection degrees, so the aim shown
         // by the indicator matches the athlete's facing.
         Athletes[playerIndex].Athletes[0].transform.rotation =
-            Quaternion.AngleAxis(curlingPlayer.CurrentDirection, Vector3.up);
+            Quaternion.AngleAxis(currentMatch.CurrentDirection, Vector3.up);
         break;
 
       case GloballySharedActiveCurlingMatchData.Phases.StrengthSelection:
-        if (curlingPlayer.ChangedPhase) {
+        if (currentMatch.ChangedPhase) {
           GeneralUI.ActivateDirectionMeter(false);
           GeneralUI.ActivateStrengthMeter(currentPlayer is CurlingHumanPlayer);
-          curlingPlayer.ChangedPhase = false;
+          currentMatch.ChangedPhase = false;
         }
 
         // Strength grows linearly with time, with no cap here: at a fill speed of 0.5 per second,
         // 1.2 seconds in this phase gives 0.6.
-        curlingPlayer.PushStrength += CurlingDifficultyConfiguration.ActiveConfiguration.StrengthBarFillSpeed * Time.deltaTime;
-        GeneralUI.UpdateStrength(curlingPlayer.PushStrength);
+        currentMatch.PushStrength += CurlingDifficultyConfiguration.ActiveConfiguration.StrengthBarFillSpeed * Time.deltaTime;
+        GeneralUI.UpdateStrength(currentMatch.PushStrength);
 
         break;
 
       case GloballySharedActiveCurlingMatchData.Phases.Inrun:
-        if (curlingPlayer.ChangedPhase) {
-          curlingPlayer.ChangedPhase = false;
+        if (currentMatch.ChangedPhase) {
+          currentMatch.ChangedPhase = false;
         }
         break;
 
       case GloballySharedActiveCurlingMatchData.Phases.Sweeping:
-        if (curlingPlayer.ChangedPhase) {
+        if (currentMatch.ChangedPhase) {
           ThrowerFollowCam.gameObject.SetActive(false);
           StoneFollowCam.gameObject.SetActive(true);
           GeneralUI.ActivateStrengthMeter(false);
           GeneralUI.ActivateControls(currentPlayer is CurlingHumanPlayer);
-          curlingPlayer.ChangedPhase = false;
+          currentMatch.ChangedPhase = false;
         }
 
         // The switch to the house camera happens once per throw, on the first frame the current
@@ -516,8 +516,8 @@ public class CurlingUIController : CurlingBaseUIController {
 
       case GloballySharedActiveCurlingMatchData.Phases.TopView:
         GeneralUI.ActivateControls(false);
-        if (curlingPlayer.ChangedPhase) {
-          curlingPlayer.ChangedPhase = false;
+        if (currentMatch.ChangedPhase) {
+          currentMatch.ChangedPhase = false;
         }
 
         break;
@@ -538,8 +538,8 @@ public class CurlingUIController : CurlingBaseUIController {
     // force a throw for a finished turn.
     throwingAthlete.OnThrowTriggerEntered.RemoveListener(throwTriggerEntered);
 
-    curlingPlayer.Finished = true;
-    curlingPlayer.ChangedPhase = false;
+    currentMatch.Finished = true;
+    currentMatch.ChangedPhase = false;
 
     yield return new WaitForSeconds(2f);
 
@@ -639,8 +639,7 @@ public class CurlingUIController : CurlingBaseUIController {
   /// are not seen.
   /// </summary>
   private IEnumerator OnAfterAttemptForOnePlayerCoroutine(System.Action callback, int playerIndex) {
-    IEnumerator fadeIn = ScreenFader.WaitForFadeOut("Fade");
-    yield return fadeIn;
+    yield return ScreenFader.WaitForFadeOut("Fade");
 
     var curlingPlayerState = CurlingLogic.PlayerStates[playerIndex] as BaseGameLogicModeCurling.CurlingPlayerState;
     // Waits one frame before destroying the player component, so its own code can finish this
@@ -654,8 +653,7 @@ public class CurlingUIController : CurlingBaseUIController {
     CourseOverviewCam.gameObject.SetActive(true);
     Athletes[playerIndex].Root.SetActive(false);
 
-    fadeIn = ScreenFader.WaitForFadeIn("Fade");
-    yield return fadeIn;
+    yield return ScreenFader.WaitForFadeIn("Fade");
 
     callback();
   }
