@@ -249,10 +249,10 @@ namespace VALTERO.Parallelism {
     }
 
     /// <summary>
-    /// Despite the name, returns microseconds, the unit trace viewers expect for ts.
+    /// Microseconds, the unit trace viewers expect for ts.
     /// </summary>
-    double TickToMillisecond(long tick) {
-      return (double)(microSecPerTick * tick);
+    double TickToMicroseconds(long tick) {
+      return microSecPerTick * tick;
     }
     
     [Serializable]
@@ -283,7 +283,7 @@ namespace VALTERO.Parallelism {
               name = s.jobName,
               cat = "Job",
               ph = "B",
-              ts = TickToMillisecond(s.startTick),
+              ts = TickToMicroseconds(s.startTick),
               pid = 1,
               tid = s.threadIndex
             });
@@ -292,7 +292,7 @@ namespace VALTERO.Parallelism {
               name = s.jobName,
               cat = "Job",
               ph = "E",
-              ts = TickToMillisecond(s.endTick),
+              ts = TickToMicroseconds(s.endTick),
               pid = 1,
               tid = s.threadIndex
             });
@@ -302,7 +302,7 @@ namespace VALTERO.Parallelism {
               name = e.name,
               cat = "Event",
               ph = "I",
-              ts = TickToMillisecond(e.tick),
+              ts = TickToMicroseconds(e.tick),
               pid = 1
             });
           }

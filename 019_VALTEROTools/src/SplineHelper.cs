@@ -54,44 +54,44 @@ namespace VALTERO.Tools
 			// Handles for first and last points
 			int numPoints = controlPoints.Length - 1;
 			// Neighbour indices are clamped so they stay inside the array at both ends.
-			int idxLast = System.Math.Max( 0, idxFirstPoint - 1 );
-			int idxFinal = idxFirstPoint;
-			int idxFirst = System.Math.Min( numPoints, idxFirstPoint + 1 );
-			int idxSecondFinal = System.Math.Min( numPoints, idxFirstPoint + 2 );
+			int idxPrev = System.Math.Max( 0, idxFirstPoint - 1 );
+			int idxStart = idxFirstPoint;
+			int idxEnd = System.Math.Min( numPoints, idxFirstPoint + 1 );
+			int idxNext = System.Math.Min( numPoints, idxFirstPoint + 2 );
 
 			// Compute the start, stop and A and B vectors
-			Vector3 final = controlPoints[idxFinal];
-			Vector3 first = controlPoints[idxFirst];
-			Vector3 last = controlPoints[idxLast];
-			Vector3 secondFinal = controlPoints[idxSecondFinal];
+			Vector3 start = controlPoints[idxStart];
+			Vector3 end = controlPoints[idxEnd];
+			Vector3 prev = controlPoints[idxPrev];
+			Vector3 next = controlPoints[idxNext];
 
 			#region beginning/ending edge case
 
 			// when we are dealing with the first spline
 			if(idxFirstPoint - 1 == -1 && controlPoints.Length > 1)
 			{
-				// Point 1 is mirrored across point 0. For example, with (0,0,0) and (1,0,0), last
+				// Point 1 is mirrored across point 0. For example, with (0,0,0) and (1,0,0), prev
 				// becomes (-1,0,0) and m1 becomes (1,0,0).
-				last = controlPoints[0] - (controlPoints[1] - controlPoints[0]);
+				prev = controlPoints[0] - (controlPoints[1] - controlPoints[0]);
 			}
 
 			// when we are dealing with the second to last spline
 			if(idxFirstPoint + 1 > controlPoints.Length + 1 && controlPoints.Length > 1)
 			{
-				first = controlPoints[controlPoints.Length - 1] + (controlPoints[controlPoints.Length - 1] - controlPoints[controlPoints.Length - 2]);
+				end = controlPoints[controlPoints.Length - 1] + (controlPoints[controlPoints.Length - 1] - controlPoints[controlPoints.Length - 2]);
 			}
 
 			// when we are dealing with the last spline
 			if(idxFirstPoint + 2 > controlPoints.Length + 1 && controlPoints.Length > 1)
 			{
-				secondFinal = controlPoints[controlPoints.Length - 1] + (controlPoints[controlPoints.Length - 1] - controlPoints[controlPoints.Length - 2]);
+				next = controlPoints[controlPoints.Length - 1] + (controlPoints[controlPoints.Length - 1] - controlPoints[controlPoints.Length - 2]);
 			}
 
 			#endregion End beginning/ending edge case
 
 			// Tangents scaled by the curve tension
-			Vector3 m1 = SplineTightness * (first - last);
-			Vector3 m2 = SplineTightness * (secondFinal - final);
+			Vector3 m1 = SplineTightness * (end - prev);
+			Vector3 m2 = SplineTightness * (next - start);
 
 			// Precompute again
 			float a = 2 * t3 - 3 * t2 + 1;
@@ -100,7 +100,7 @@ namespace VALTERO.Tools
 			float d = t3 - t2;
 
 			// Return the point
-			return (a * final + b * first + c * m1 + d * m2);
+			return (a * start + b * end + c * m1 + d * m2);
 		}
 	}
 }

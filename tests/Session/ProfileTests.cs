@@ -60,7 +60,7 @@ namespace Tests.Session
                 Assert.Equal(1f, session.PlayerProfile.MusicVolume); // no slot yet: a new player
                 Play(session.PlayerProfile);
                 session.SaveGame();
-                SessionHost.StepWhile(() => SportGamesCollection.UI.SavingScreen.IsLoading);
+                SessionHost.StepWhile(() => SportGamesCollection.UI.SavingScreen.IsSaving);
                 Assert.True(((SteamPlatform)CurrentPlatform.Instance).SteamCloud.GetStorageElement("slot0.bin").Size > 0);
 
                 Fresh.Start();

@@ -32,7 +32,7 @@ namespace SportGamesCollection.UI
             SavingScreen.Instance.SavingOperations -= 1;
         }
 
-        public static bool IsLoading
+        public static bool IsSaving
         {
             get
             {
