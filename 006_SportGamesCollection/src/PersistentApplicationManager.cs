@@ -988,10 +988,10 @@ namespace SportGamesCollection
 
 		public void StartSwitchFromDisciplineSelectionMultiplayerToCharacterTeamSelectionMultiPlayer()
 		{
-			StartCoroutine( SwitchFromCharacterTeamSelectionMultiPlayerToDisciplineSelectionMultiplayer() );
+			StartCoroutine( SwitchFromDisciplineSelectionMultiplayerToCharacterTeamSelectionMultiPlayer() );
 		}
 
-		IEnumerator SwitchFromCharacterTeamSelectionMultiPlayerToDisciplineSelectionMultiplayer()
+		IEnumerator SwitchFromDisciplineSelectionMultiplayerToCharacterTeamSelectionMultiPlayer()
 		{
 			yield return CloseDisciplineSelectionMultiplayer();
 			yield return OpenCharacterTeamSelectionMultiPlayer();

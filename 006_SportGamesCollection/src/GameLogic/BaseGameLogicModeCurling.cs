@@ -27,7 +27,7 @@ namespace SportGamesCollection.GameLogic
 
 		public CurlingUIController.PlayerAthletes[] Athletes;
 
-		private static bool CanDrawOnMatch(MatchType m)
+		private static bool MustHaveWinner(MatchType m)
 		{
 			switch(m)
 			{
@@ -377,7 +377,7 @@ namespace SportGamesCollection.GameLogic
 
 			if(AIOnlyGame)
 			{
-				for(int debugEndIndex = 0; debugEndIndex < numberOfEndsToPlay; debugEndIndex++)
+				for(int endIndex = 0; endIndex < numberOfEndsToPlay; endIndex++)
 				{
 					// new end
 					playerState1.StoneIndex = 0;
@@ -405,11 +405,11 @@ namespace SportGamesCollection.GameLogic
 					playerState2.AddEndResult(pointsPlayer2);
 
 					// check if there's a draw
-					if(playerState1.PointsAcrossAllEnds == playerState2.PointsAcrossAllEnds && debugEndIndex + 1 == numberOfEndsToPlay)
+					if(playerState1.PointsAcrossAllEnds == playerState2.PointsAcrossAllEnds && endIndex + 1 == numberOfEndsToPlay)
 					{
 						// All knockout and duel matches need a winner and keep extending;
 						// round-robin matches (FirstMatch..ThirdMatch) may end level.
-						if(CanDrawOnMatch(typeOfMatch))
+						if(MustHaveWinner(typeOfMatch))
 						{
 							numberOfEndsToPlay++;
 						}
@@ -468,7 +468,7 @@ namespace SportGamesCollection.GameLogic
 					// check if there's a draw
 					if(playerState1.PointsAcrossAllEnds == playerState2.PointsAcrossAllEnds && currentEnd + 1 == numberOfEndsToPlay)
 					{
-						if(CanDrawOnMatch(typeOfMatch))
+						if(MustHaveWinner(typeOfMatch))
 						{
 							Debug.LogFormat("DRAW! Need to play another end...");
 							numberOfEndsToPlay++;

@@ -99,14 +99,13 @@ namespace SportGamesCollection.GameLogic
                         var worst = 5072;
                         var strengthPenalty = 180;
                         var minDifferenceToChampion = 125;
-                        var min = Mathf.Lerp(worst + strengthPenalty, best - minDifferenceToChampion,
+                        var meanDistance = Mathf.Lerp(worst + strengthPenalty, best - minDifferenceToChampion,
                             playerState.Description.ComputerStrength);
                         var spread = Mathf.Lerp(strengthPenalty, minDifferenceToChampion,
                             playerState.Description.ComputerStrength);
-                        var attempt = Mathf.CeilToInt(Mathf.Lerp(-spread, spread, UnityEngine.Random.value) + min);
+                        var attempt = Mathf.CeilToInt(Mathf.Lerp(-spread, spread, UnityEngine.Random.value) + meanDistance);
                         // Clamping keeps a computer throw between 0 and the best value.
-                        var attemptInLimit = Mathf.Clamp(attempt, 0, best);
-                        playerState.attempts[playerState.attemptIndex] = attemptInLimit;
+                        playerState.attempts[playerState.attemptIndex] = Mathf.Clamp(attempt, 0, best);
                     }
                     else
                     {

@@ -103,7 +103,7 @@ namespace SportGamesCollection.GameLogic
 
                         // At strength 0 the centre is 1052 cm with a spread of plus or minus 180;
                         // at strength 1 the centre is 2799 cm with a spread of plus or minus 125.
-                        float skew = Mathf.Lerp(
+                        float meanDistance = Mathf.Lerp(
                             minAchievableThrowCm, maxAchievableThrowCm - maxRandomVariation,
                             playerState.Description.ComputerStrength);
 
@@ -113,7 +113,7 @@ namespace SportGamesCollection.GameLogic
 
                         int distance = Mathf.CeilToInt(Mathf.Lerp(
                             -randomVariationPosNeg, randomVariationPosNeg,
-                            Random.value) + skew);
+                            Random.value) + meanDistance);
 
                         // The clamp keeps computer results between 0 and 2924 cm.
                         int distanceCentimeters = Mathf.Clamp(

@@ -136,12 +136,12 @@ namespace SportGamesCollection.Profile
 			string slotFileName = string.Format("slot{0}.bin", slot);
 			yield return GlobalJobSystem.Instance.AddAndWaitForJob(new AutoFinishWorkDelegateJob("LoadSaveGame", () =>
 				{
-					CloudFile loadedProfiles = steamPlatform.SteamCloud.GetStorageElement(slotFileName);
+					CloudFile slotFile = steamPlatform.SteamCloud.GetStorageElement(slotFileName);
 					// A missing slot leaves the target stream untouched, so the caller loads from
 					// an empty stream.
-					if(loadedProfiles != null)
+					if(slotFile != null)
 					{
-						MemoryStream ms = new MemoryStream(loadedProfiles.Read());
+						MemoryStream ms = new MemoryStream(slotFile.Read());
 						CopyStream(ms, into);
 					}
 				}));

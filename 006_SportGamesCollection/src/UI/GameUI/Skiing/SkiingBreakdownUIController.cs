@@ -82,12 +82,12 @@ namespace SportGamesCollection.UI.GameUI.Skiing
                         if (timeInSeconds >= 0.0f) {
                             int timeMinutes = (int) (timeInSeconds) / 60;
                             int timeSeconds = (int) (timeInSeconds) % 60;
-                            int timeTensOfSeconds =
+                            int timeHundredths =
                                 (int) ((timeInSeconds - timeMinutes * 60 - timeSeconds) * 100.0f);
                             def.TotalTimeMinsNSeconds.text = string.Format("{0}:{1}",
                                 timeMinutes, timeSeconds.ToString("00"));
                             def.TotalTimeHunderedth.text = string.Format("{0}",
-                                timeTensOfSeconds.ToString("00"));
+                                timeHundredths.ToString("00"));
                         }
                         else {
                             def.TotalTimeMinsNSeconds.text = "--:--";

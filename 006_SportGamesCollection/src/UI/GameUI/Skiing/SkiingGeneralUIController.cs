@@ -40,9 +40,9 @@ namespace SportGamesCollection.UI.GameUI.Skiing
                     int timeMinutes = (int)(timeAttempts[i]) / 60;
                     int timeSeconds = (int)(timeAttempts[i]) % 60;
                     // Hundredths are cut off, not rounded, so float error can show one less.
-                    int timeTensOfSeconds = (int)((timeAttempts[i] - timeMinutes * 60 - timeSeconds) * 100.0f);
+                    int timeHundredths = (int)((timeAttempts[i] - timeMinutes * 60 - timeSeconds) * 100.0f);
                     MinsNSec[i].text = string.Format("{0}:{1}", timeMinutes, timeSeconds.ToString("00"));
-                    Hundredth[i].text = string.Format("{0}", timeTensOfSeconds.ToString("00"));
+                    Hundredth[i].text = string.Format("{0}", timeHundredths.ToString("00"));
                 }
                 else {
                     MinsNSec[i].text = "--:--";

@@ -53,29 +53,29 @@ public class SkiingIntermediateResultUIController : MonoBehaviour
 		// Sorting a copy leaves skiingLogic.PlayerStates in its own order.
 		System.Array.Copy(skiingLogic.PlayerStates, sortedPlayers, sortedPlayers.Length);
 		// Keys are final times in truncated hundredths, e.g. 61.237 s gives 6123.
-		int[] totalPointsAsSortKeys = new int[sortedPlayers.Length];
+		int[] finalTimeSortKeys = new int[sortedPlayers.Length];
 		for (int i = 0; i < sortedPlayers.Length; i++) 
 		{
 			
 			if (sortedPlayers[i].FinalTimeSeconds == -1 /*DNF*/) 
 			{
-				totalPointsAsSortKeys[i] = 0;
+				finalTimeSortKeys[i] = 0;
 			} 
 			else 
 			{
-				totalPointsAsSortKeys[i] = (int) (sortedPlayers[i].FinalTimeSeconds * 100);
+				finalTimeSortKeys[i] = (int) (sortedPlayers[i].FinalTimeSeconds * 100);
 			}
 			// DNF (-1) and any time that truncates to 0 share the key 100000, so they sort after
 			// every finished time below 1000 s.
-			if (totalPointsAsSortKeys[i] == 0)
+			if (finalTimeSortKeys[i] == 0)
 			{
-				totalPointsAsSortKeys[i] = 100000;
+				finalTimeSortKeys[i] = 100000;
 			}
 		}
 
 		// Reorders sortedPlayers along with the keys. The sort is not stable, so players with
 		// equal keys may come out in any order.
-		System.Array.Sort(totalPointsAsSortKeys, sortedPlayers);
+		System.Array.Sort(finalTimeSortKeys, sortedPlayers);
 
 		for (int i = 0; i < RowDefinitions.Length; i++) 
 		{
