@@ -341,7 +341,7 @@ namespace SportGamesCollection.UI.GameUI.RelayRun
 		
 		/// <summary>
 		/// Brings the next athlete in from 8 m ahead, moves control to it, and then waits for the
-		/// QTE or the switch button before the baton animations.
+		/// switch button or the QTE's end, and then for the QTE's result, before the baton animations.
 		/// </summary>
 		private IEnumerator SwitchRunner()
 		{
@@ -423,7 +423,7 @@ namespace SportGamesCollection.UI.GameUI.RelayRun
 
 		private IEnumerator FirstQTE()
 		{
-			// switchRunner is set only once the QTE has ended, so the baton pass waits for it even
+			// switchRunner is also set here once the QTE has ended, so the baton pass goes ahead even
 			// without a secondary press.
 			yield return StartQTE(Parameters.QTEMaxPressTime);
 			firstResult = qteResult;
