@@ -264,9 +264,9 @@ namespace SportGamesCollection.UI.GameUI.Bobsled
                     playerTime += Time.deltaTime;
                     if (playerJumped && !reachedFinish)
                     {
-                        Vector3 down = vehicle.transform.TransformDirection(Vector3.up);
+                        Vector3 up = vehicle.transform.TransformDirection(Vector3.up);
                         RaycastHit hit;
-                        if (Physics.Raycast(vehicle.transform.position, -down, out hit, 1.0f, LayerMask.GetMask("PerfectLine")) || Physics.CheckSphere(vehicle.transform.position, 1.0f, LayerMask.GetMask("PerfectLine")))
+                        if (Physics.Raycast(vehicle.transform.position, -up, out hit, 1.0f, LayerMask.GetMask("PerfectLine")) || Physics.CheckSphere(vehicle.transform.position, 1.0f, LayerMask.GetMask("PerfectLine")))
                         {
                             isInPerfectLine = true;
                         }

@@ -515,8 +515,8 @@ namespace SportGamesCollection.UI.GameUI.Luge
                     {
                         // This is the vehicle's local up; the raycast uses its negative, so it
                         // casts toward the track below the sled.
-                        Vector3 down = vehicle.transform.TransformDirection(Vector3.up);
-                        if (Physics.Raycast(vehicle.transform.position, -down, out var _, 1f, LayerMask.GetMask("PerfectLine")) ||
+                        Vector3 up = vehicle.transform.TransformDirection(Vector3.up);
+                        if (Physics.Raycast(vehicle.transform.position, -up, out var _, 1f, LayerMask.GetMask("PerfectLine")) ||
                             Physics.CheckSphere(vehicle.transform.position, 1f, LayerMask.GetMask("PerfectLine")))
                         {
                             isInPerfectLine = true;

@@ -198,17 +198,17 @@ namespace SportGamesCollection.UI.GameUI.Running {
             // The isWaitingForCPU check stops a second wait coroutine from starting. The
             // AllPlayersFinished check skips waiting when nobody is left running.
             if (this.FeatureFlagSpeedUpWaitingForCPURunners && !this.isWaitingForCPU && !this.gameLogic.AllPlayersFinished) {
-                bool anyStillRunning = false;
+                bool anyHumanStillRunning = false;
                 foreach (BaseGameLogicModeRunning.BaseRunningPlayerState player in this.gameLogic.PlayerStates)
                 {
                     if (!player.Description.IsComputer && !player.Finished) {
-                        anyStillRunning = true;
+                        anyHumanStillRunning = true;
                         break;
                     }
                 }
 
                 // Every human has finished and at least one CPU runner is still going.
-                if (!anyStillRunning) {
+                if (!anyHumanStillRunning) {
                     this.isWaitingForCPU = true;
                     this.StartCoroutine(this.WaitForCPUPlayersCoroutine());
                 }
@@ -396,12 +396,12 @@ namespace SportGamesCollection.UI.GameUI.Running {
 
             this.Prepare();
 
-            int humanoidPlayers = 0;
+            int humanPlayers = 0;
             for (int i = 0; i < this.gameLogic.PlayerStates.Length; ++i) {
-                humanoidPlayers += this.gameLogic.PlayerStates[i].Description.IsComputer ? 0 : 1;
+                humanPlayers += this.gameLogic.PlayerStates[i].Description.IsComputer ? 0 : 1;
             }
 
-            GameObject[] perHumanPlayerHUDs = this.HUDFactory.Setup(humanoidPlayers);
+            GameObject[] perHumanPlayerHUDs = this.HUDFactory.Setup(humanPlayers);
             this.PlayerHUDs = new Dictionary<int, BaseRunningPlayerHUDUIController>();
 
             // Pairs the n-th HUD with the n-th human in PlayerStates, skipping CPUs. With states

@@ -326,9 +326,9 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
             CharacterRunupCamera.LookAt = GroundProjectedBallTarget;
             CharacterRunupCamera.gameObject.SetActive(true);
 
-            Vector3 hammerThrowDirection = ThrowAnchor.transform.forward;
-            Vector3 hammerThrowDirectionUp = ThrowAnchor.transform.up;
-            Vector3 hammerPivotingCenter = playerCharacter.transform.position + new Vector3(0, 0.13f, 0);
+            Vector3 throwDirection = ThrowAnchor.transform.forward;
+            Vector3 throwDirectionUp = ThrowAnchor.transform.up;
+            Vector3 releasePoint = playerCharacter.transform.position + new Vector3(0, 0.13f, 0);
             // For example, a run-up speed of 12 with the default tweaks gives 12·1.1+20 = 33.2.
             float finalVelocity = velocityComputator.Velocity * TweaksForThrowing.RunVelocityContribution + TweaksForThrowing.BaseThrowVelocity;
             // The release point is 2 units above the ground.
@@ -348,9 +348,9 @@ namespace SportGamesCollection.UI.GameUI.ShotPut
                 t = Mathf.Min(ballisticCurve.TimeOfFlight, t + Time.deltaTime);
                 Vector2 offset = ballisticCurve.Evaluate(t);
                 Vector2 tangent = ballisticCurve.Tangent(t);
-                Vector3 wsTangent = hammerThrowDirection * tangent.x + hammerThrowDirectionUp * tangent.y;
+                Vector3 wsTangent = throwDirection * tangent.x + throwDirectionUp * tangent.y;
 
-                Ball.transform.position = hammerPivotingCenter + hammerThrowDirection * offset.x + hammerThrowDirectionUp * offset.y;
+                Ball.transform.position = releasePoint + throwDirection * offset.x + throwDirectionUp * offset.y;
                 Ball.transform.rotation = Quaternion.LookRotation(wsTangent, Vector2.up);
 
                 GroundProjectedBallTarget.transform.position = Vector3.Scale(Ball.transform.position, new Vector3(1, 0, 1));
