@@ -230,11 +230,11 @@ namespace SportGamesCollection.UI.GameUI.Curling
             stone = CurrentMatch.CurrentStone;
             // The stone is placed relative to a fixed bone deep in the thrower's rig; this
             // child-index path breaks if that prefab hierarchy is reordered.
-            GameObject stoneB = Athletes.Athletes[0].transform.GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetChild(1).GetChild(0).gameObject;
+            GameObject stoneBone = Athletes.Athletes[0].transform.GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetChild(1).GetChild(0).gameObject;
            
-            var vector3 = stoneB.transform.position;
-            vector3 = new Vector3(vector3.x + playerTweaks.StoneOffset.x, vector3.y + playerTweaks.StoneOffset.y, vector3.z + playerTweaks.StoneOffset.z);
-            stone.transform.SetPositionAndRotation(vector3, Quaternion.identity);
+            var stonePosition = stoneBone.transform.position;
+            stonePosition = new Vector3(stonePosition.x + playerTweaks.StoneOffset.x, stonePosition.y + playerTweaks.StoneOffset.y, stonePosition.z + playerTweaks.StoneOffset.z);
+            stone.transform.SetPositionAndRotation(stonePosition, Quaternion.identity);
             stone.gameObject.SetActive(true);
             CurlingStoneBehaviour stoneBehaviour =  stone.GetComponent<CurlingStoneBehaviour>();
             // Rotates about Y by CurrentDirection in degrees, so the clamp in AimingResult limits

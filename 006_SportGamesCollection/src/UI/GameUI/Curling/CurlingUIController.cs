@@ -501,13 +501,13 @@ public class CurlingUIController : CurlingBaseUIController {
             continue;
           }
 
-          float stoneDistance = curlingStoneBehaviour.transform.position.z;
+          float stoneZ = curlingStoneBehaviour.transform.position.z;
           // A stone is out once its centre lies more than one stone radius beyond the back line,
           // meaning it has fully crossed the line. With the back line at z 40 and a radius of
           // 0.15, a stone at z 40.2 is removed.
-          float growthDistance = BackLine.transform.position.z + StoneRadius;
+          float outOfPlayZ = BackLine.transform.position.z + StoneRadius;
 
-          if (stoneDistance > growthDistance) {
+          if (stoneZ > outOfPlayZ) {
             PutStoneOnGarbagePile(curlingStoneBehaviour);
           }
         }

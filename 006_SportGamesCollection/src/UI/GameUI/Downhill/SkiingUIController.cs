@@ -30,7 +30,7 @@ public class SkiingUIController : Skiing.SkiingBaseUIController
 
     public bool IsInSlalom;
 
-    float tempTime;
+    float raceTime;
     protected override void Start()
 	{
 		base.Start();
@@ -202,7 +202,7 @@ public class SkiingUIController : Skiing.SkiingBaseUIController
         GetComponent<SkiingRaceUIController>().UpdateSpeed(SkiingCharReset.Skier.CurrentSkier.CurrentSpeed);
         // Read before any gate penalty below, so a penalty added in this call only shows in the
         // next call's total.
-        tempTime = GetComponent<SkiingRaceUIController>().UpdateTimer(Time.deltaTime);
+        raceTime = GetComponent<SkiingRaceUIController>().UpdateTimer(Time.deltaTime);
 
 
         if (SkiingCharReset.Skier.CurrentSkier.CurrentStartComment != SkiingCharReset.Skier.StartComment.None)
@@ -237,7 +237,7 @@ public class SkiingUIController : Skiing.SkiingBaseUIController
 
         BaseGameLogicModeSkiing.RaceResult result = new BaseGameLogicModeSkiing.RaceResult()
 		{
-			TimeInHundredthSeconds = (int) (tempTime * 100),
+			TimeInHundredthSeconds = (int) (raceTime * 100),
 		};
 
 		yield return null;

@@ -72,14 +72,13 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
             var playerHammer = playerCharacter.GetComponent<Hammer>();
             playerCharacter.SetActive(true);
             yield return ScreenFader.WaitForFadeIn("Fade");
-            // runupDistance grows by Time.deltaTime, so this is a duration of about 5.25 seconds
-            // of mashing rather than a distance.
-            const float runinPhaseDistance = 5.25f;
+            // runupTime grows by Time.deltaTime, so this is about 5.25 seconds of mashing.
+            const float runupDuration = 5.25f;
             // Measured in scaled time. With timeScale at 0.1, this gives about 3.5 real seconds to
             // release.
             const float maxThrowTime = 0.35f;
 
-            float runupDistance = 0.0f;
+            float runupTime = 0.0f;
             float maxBonus = 1.0f;
 
             var puzzle = new FrequencyButtonsSmashing(new FrequencyButtonsSmashing.Configuration
@@ -121,7 +120,7 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
             playerAnimator.SetTrigger("Throw");
             // Each frame, either mash button feeds the puzzle, and the puzzle drives
             // velocityComputator through the Dependable callback.
-            while (runupDistance < runinPhaseDistance)
+            while (runupTime < runupDuration)
             {
                 if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.AccelerateLeft))
                 {
@@ -135,7 +134,7 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
                     DeltaTime = Time.deltaTime,
                     Dependable = velocityComputator
                 });
-                runupDistance += Time.deltaTime;
+                runupTime += Time.deltaTime;
                 InrunUI.UpdateVelocity(velocityComputator.Velocity, 12);
                 yield return null;
             }
@@ -143,7 +142,7 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
             InrunUI.LockSpeed();
             InrunUI.HitButton();
             float throwTime = 0.0f;
-            float throwTimeTemp = 0.0f;
+            float windowTime = 0.0f;
             // Slows the game during the release window. Time.deltaTime below is scaled too, so the
             // window is slow motion.
             Time.timeScale = 0.1f;
@@ -151,7 +150,7 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
             bool playerThrowed = false;
             // The loop always runs for the whole window, even after a release, so slow motion
             // keeps the same length.
-            while (throwTimeTemp <= maxThrowTime)
+            while (windowTime <= maxThrowTime)
             {
                 if (rewiredPlayer.GetButtonDown(RewiredConsts.Action.ThrowStart) && playerThrowed == false)
                 {
@@ -184,13 +183,13 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
                 {
                     throwTime += Time.deltaTime;
                 }
-                throwTimeTemp += Time.deltaTime;
+                windowTime += Time.deltaTime;
                 yield return null;
             }
             playerHammer.ParticleEffect.SetActive(false);
             Time.timeScale = 1;
             InrunUI.Hide();
-            // Only without a release can throwTime keep pace with throwTimeTemp and pass
+            // Only without a release can throwTime keep pace with windowTime and pass
             // maxThrowTime, so this branch handles the missed release.
             if (throwTime > maxThrowTime)
             {

@@ -169,22 +169,22 @@ namespace SportGamesCollection.UI.GameUI.HighJump
 
                 athletes[i] = athlete;
 
-                Material win;
+                Material teamMaterial;
                 // Flags 0, 1 and 2 map to team materials 1 to 3. Any other value, negative ones
                 // included, falls back to Team4.
                 switch (highJumpLogic.PlayerStates[i].Description.Flag)
                 {
                     case 0:
-                        win = Team1;
+                        teamMaterial = Team1;
                         break;
                     case 1:
-                        win = Team2;
+                        teamMaterial = Team2;
                         break;
                     case 2:
-                        win = Team3;
+                        teamMaterial = Team3;
                         break;
                     default:
-                        win = Team4;
+                        teamMaterial = Team4;
                         break;
                 }
 
@@ -196,7 +196,7 @@ namespace SportGamesCollection.UI.GameUI.HighJump
                     // the array is assigned back. Changing the returned array alone would not
                     // update the renderer.
                     Material[] array = renderer.materials;
-                    array[0] = win;
+                    array[0] = teamMaterial;
                     renderer.materials = array;
                 }
                 
