@@ -197,7 +197,7 @@ namespace SportGamesCollection
         /// Maps Steam's language name to a two-letter code. Both Chinese variants map to "zh", and
         /// "portuguese" and "brazilian" both map to "pt".
         /// </summary>
-        private bool LanguageCodeFromSteam(out string chosenLanguageCode) 
+        private bool LanguageCodeFromSteam(out string languageCode) 
         {
             Dictionary<string, string> languageCodeLookup = new Dictionary<string, string>
             {
@@ -230,7 +230,7 @@ namespace SportGamesCollection
                 {"ukrainian", "uk"},
             };
             // Returns false and a null code for any name not in the table.
-            return languageCodeLookup.TryGetValue(Steamworks.SteamApps.GetCurrentGameLanguage(), out chosenLanguageCode);
+            return languageCodeLookup.TryGetValue(Steamworks.SteamApps.GetCurrentGameLanguage(), out languageCode);
         }
     }
 }

@@ -276,13 +276,13 @@ namespace VALTERO.CharacterCreator
 		public List<string> GetScarIDs()
 		{
 			List<string> list = new List<string>();
-			IBodyScar[] idns = FindBody().Scars;
+			IBodyScar[] scars = FindBody().Scars;
 			// Unlike the beard list, this empty first entry is always added, so a body with no
 			// scars still yields one entry.
 			list.Add(string.Empty);
-			foreach (IBodyScar idn in idns)
+			foreach (IBodyScar scar in scars)
 			{
-				list.Add(idn.IdName);
+				list.Add(scar.IdName);
 			}
 			return list;
 		}
@@ -290,11 +290,11 @@ namespace VALTERO.CharacterCreator
 		public List<string> GetBirthmarkIDs()
 		{
 			List<string> list = new List<string>();
-			var ufs = FindBody().FacialMarks;
+			var facialMarks = FindBody().FacialMarks;
 			list.Add(string.Empty);
-			foreach (var uf in ufs)
+			foreach (var facialMark in facialMarks)
 			{
-				list.Add(uf.IdName);
+				list.Add(facialMark.IdName);
 			}
 			return list;
 		}

@@ -116,21 +116,21 @@ namespace VALTERO.Benchmark.UI
 
             for (int y = 0; y < textureHeight; ++y) {
               // height = 20 means the pixel at height 19 will change
-              Color32 hoverColor = configuration.BackgroundColor;
+              Color32 pixelColor = configuration.BackgroundColor;
               // Row 0 is the texture's bottom row, so bars grow upward.
               int pixelPosition = y * textureWidth + ht;
 
               if (y < frameHeight) {
-                hoverColor = barColor;
+                pixelColor = barColor;
               } else if (y < fps60y) {
-                hoverColor = configuration.FPS60Color;
+                pixelColor = configuration.FPS60Color;
               } else if (y < fps30y) {
-                hoverColor = configuration.FPS30Color;
+                pixelColor = configuration.FPS30Color;
               }
 
               // Opacity overrides the alpha of every color, including the background.
-              hoverColor.a = (byte)configuration.Opacity;
-              backBuffer[pixelPosition] = hoverColor;
+              pixelColor.a = (byte)configuration.Opacity;
+              backBuffer[pixelPosition] = pixelColor;
             }
           }
         } finally {

@@ -231,18 +231,18 @@ namespace SportGamesCollection.UI.ControlMethods
 		private void OnControllerTypeChanged(Controller controller)
 		{
 			DisableAll();
-			GameObject gameObject = null;
+			GameObject root = null;
 			ControlMapping[] mappings = Mappings;
 			for (int i = 0; i < mappings.Length; i++)
 			{
 				ControlMapping controlMapping = mappings[i];
 				if (controlMapping.ControlMethod.Matches(controller))
 				{
-					gameObject = controlMapping.Root;
+					root = controlMapping.Root;
 					break;
 				}
 			}
-			Switch(gameObject);
+			Switch(root);
 			currentlyShownController = controller;
 		}
 
@@ -263,12 +263,12 @@ namespace SportGamesCollection.UI.ControlMethods
 		{
 			DisableAll();
 			// Checked before activating, since selection must be moved only if an icon held it.
-			bool flag = EventSystem.current != null && IsAnyOfIcons(EventSystem.current.currentSelectedGameObject);
+			bool shouldSwitchCurrentlySelectedIcon = EventSystem.current != null && IsAnyOfIcons(EventSystem.current.currentSelectedGameObject);
 			if (to != null)
 			{
 				to.SetActive(true);
 			}
-			if (flag)
+			if (shouldSwitchCurrentlySelectedIcon)
 			{
 				// Moves focus to the new icon so keyboard or gamepad navigation is not lost; null
 				// clears it.

@@ -65,9 +65,9 @@ namespace SportGamesCollection.UI.Menus
         /// <summary>
         /// Starts the input loop for the given Rewired player id.
         /// </summary>
-        public void EnableSelection(int playerIds)
+        public void EnableSelection(int playerId)
         {
-            this.StartCoroutine(this.MenuStateMachine(playerIds));
+            this.StartCoroutine(this.MenuStateMachine(playerId));
         }
 
         public void FinishSelection()
