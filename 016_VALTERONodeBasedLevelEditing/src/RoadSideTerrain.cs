@@ -378,9 +378,7 @@ namespace VALTERO.NodeBasedLevelEditing
             var curPrevAffected = changeArgs.IsCurveAffected((this.Road as ProceduralRoad).WhichCurve - 1);
             var curNextAffected = changeArgs.IsCurveAffected((this.Road as ProceduralRoad).WhichCurve + 1);
             var curNextNextAffected = changeArgs.IsCurveAffected((this.Road as ProceduralRoad).WhichCurve + 2);
-            var affected = changeArgs.IsCurveAffected((this.Road as ProceduralRoad).WhichCurve) || prevAffected || nextAffected || nextNextAffected || curPrevAffected || curNextAffected || curNextNextAffected;
-
-            return affected;
+            return changeArgs.IsCurveAffected((this.Road as ProceduralRoad).WhichCurve) || prevAffected || nextAffected || nextNextAffected || curPrevAffected || curNextAffected || curNextNextAffected;
         }
         #endregion
 
@@ -478,8 +476,7 @@ namespace VALTERO.NodeBasedLevelEditing
             {
                 return 0;
             }
-            uint vertexCount = extrusionVertexCount * effectiveVerticalSegmentSize * 2;
-            return vertexCount;
+            return extrusionVertexCount * effectiveVerticalSegmentSize * 2;
         }
 
         public void UpdateMesh()
@@ -728,8 +725,7 @@ namespace VALTERO.NodeBasedLevelEditing
             public WireEvaluator(RoadSideTerrain rst)
             {
                 this.mRst = rst;
-                var rtransform = rst.transform;
-                ee = rst.Road.CreateExtrusionEvaluatorForPart(rtransform, rst.part.AttachSide);
+                ee = rst.Road.CreateExtrusionEvaluatorForPart(rst.transform, rst.part.AttachSide);
             }
 
             public int ExtrusionPointCount
@@ -789,8 +785,7 @@ namespace VALTERO.NodeBasedLevelEditing
                 {
                     offset = 0;
                 }
-                var vertex = extrudedVertex + new Vector3(0.0f, offset, 0.0f);
-                return vertex;
+                return extrudedVertex + new Vector3(0.0f, offset, 0.0f);
             }
         }
 
@@ -809,9 +804,8 @@ namespace VALTERO.NodeBasedLevelEditing
             // One more row than rings, as the ring edge at each end is a row; e.g. SegmentCount 10
             // gives 11 rows per segment, so index 25 is segment 2, row 3.
             int verticalTilesPerSegment = Mathf.Min(SegmentCount, SegmentSizes.Length - 1) + 1;//rows
-            var cumulativeIndex = index;
-            row = (cumulativeIndex) % verticalTilesPerSegment;
-            segment = cumulativeIndex / verticalTilesPerSegment;
+            row = index % verticalTilesPerSegment;
+            segment = index / verticalTilesPerSegment;
         }
 
         void ISlopeBlendPaintable.StartPainting()

@@ -274,9 +274,7 @@ namespace VALTERO.NodeBasedLevelEditing {
                                              ppsm.ToArray(),
                                              instanceConfig);
 
-            var ret = meshGen.Update(existingMesh);
-
-            return ret;
+            return meshGen.Update(existingMesh);
         }
 
         /// <summary>
@@ -377,8 +375,7 @@ namespace VALTERO.NodeBasedLevelEditing {
                                              ref Matrix4x4 trans) {
             Vector3 el3 = (Vector3)tangent;
             el3 = trans.MultiplyVector(el3);
-            var ret = new Vector4(el3.x, el3.y, el3.z, tangent.w);
-            return ret;
+            return new Vector4(el3.x, el3.y, el3.z, tangent.w);
         }
 
         private void SplitUpMeshAndPreTransform(bool isCollision,
@@ -601,9 +598,8 @@ namespace VALTERO.NodeBasedLevelEditing {
                 // becomes only the end frame of the last instance.
                 for (int i = 0; i < instanceCount + 1; i++) {
                     var distance     = tForPartDistances[i];
-                    var lt0 = distance;
-                    var direction    = spline.GetLocalVelocity(lt0).normalized;
-                    var up           = ignoreSplineUp ? Vector3.up : spline.GetLocalUp(lt0).normalized;
+                    var direction    = spline.GetLocalVelocity(distance).normalized;
+                    var up           = ignoreSplineUp ? Vector3.up : spline.GetLocalUp(distance).normalized;
                     var position = spline.GetLocalPoint(distance);
                     if (NoHorizontalSkew) {
                         direction.y = 0;
@@ -974,8 +970,7 @@ namespace VALTERO.NodeBasedLevelEditing {
 
             public RenderableMesh
             Update(IMesh existingMesh) {
-                    var ljs = GlobalJobSystem.Instance;
-                    var jobs = new JobNetwork(ljs);
+                    var jobs = new JobNetwork(GlobalJobSystem.Instance);
                     var targetMesh = existingMesh ?? new Unity3dMesh(new Mesh());
                     // A new mesh is used when none is given; its vertex limit is read before any
                     // work is done.
@@ -1204,11 +1199,10 @@ namespace VALTERO.NodeBasedLevelEditing {
                     for (int k = 0; k < combined.Tris.Count; k++)
                         targetMesh.SetTriangles(combined.Tris[k], k);
 
-                    var renderable = new RenderableMesh {
+                    return new RenderableMesh {
                         Mesh = targetMesh,
                         SplitSourceMeshMaterialAssignment = subMeshMaterialAssignments
                     };
-                    return renderable;
             }
 
             private static void WaitForJobsOn(JobNetwork buildJobs) {
