@@ -27,8 +27,7 @@ namespace SportGamesCollection
 
             // Additive, so this boot scene and its objects stay loaded next to the application
             // scene.
-            var appSceneLoad = SceneManager.LoadSceneAsync(FirstApplicationScene.ScenePath, LoadSceneMode.Additive);
-            yield return appSceneLoad;
+            yield return SceneManager.LoadSceneAsync(FirstApplicationScene.ScenePath, LoadSceneMode.Additive);
 
             yield return null;
             // Give one more frame to the splash screen to make sure the any objects can be initialized.

@@ -1674,13 +1674,12 @@ namespace SportGamesCollection
 				return true;
 			}
 			
-			bool result = true;
 			isSwitchOverlayOpen = true;
 			
 			ReInput.ControllerDisconnectedEvent -= OnControllerDisconnected;
 
 			StartCoroutine( ReAddDisconnectListener() );
-			return result;
+			return true;
 		}
 	}
 }

@@ -148,9 +148,7 @@ namespace SportGamesCollection.GameLogic
 
                 for (var i = 0; i < set.Length; i++)
                 {
-                    var sample = probabilityHelper.Sample(list);
-
-                    set[i] = sample;
+                    set[i] = probabilityHelper.Sample(list);
                 }
             }
         }

@@ -207,8 +207,7 @@ namespace SportGamesCollection.GameLogic
                     3.0f, 20.0f,
                     Mathf.Lerp(0.1f, 1.0f, cpuStrength)
                 );
-                float result = - Mathf.Pow(x, exponent) + 1.0f;
-                return result;
+                return - Mathf.Pow(x, exponent) + 1.0f;
             }
 
             public static int ChooseHeight(

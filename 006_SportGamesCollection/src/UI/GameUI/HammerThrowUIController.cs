@@ -186,8 +186,7 @@ namespace SportGamesCollection.UI.GameUI
                 DisciplineResult result = new DisciplineResult(DisciplineResult.DisciplineResultSortType.HighIsBest);
                 for (int i = 0; i < sortedPlayers.Length; ++i)
                 {
-                    int score = 0;
-                    score += GetPlayerBestDistanceInCentimeter(i);
+                    int score = GetPlayerBestDistanceInCentimeter(i);
                     result.AddPlayerScore(sortedPlayers[i].Description, score, false);
                 }
                 return result;

@@ -20,8 +20,7 @@ namespace SportGamesCollection.UI.GameUI.DashRun
 		{
 			// GetButtonDown is true only on the frame of the press, so holding the button counts
 			// once.
-			var pressed = player.GetButtonDown(sprintActionName);
-			return pressed;
+			return player.GetButtonDown(sprintActionName);
 		}
 	}
 }

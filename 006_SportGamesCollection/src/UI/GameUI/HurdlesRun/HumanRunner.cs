@@ -30,8 +30,7 @@ namespace SportGamesCollection.UI.GameUI.HurdlesRun
 
 		protected override bool IsButtonPressed()
 		{
-			bool b = player.GetButton(sprintActionName);
-			return b;
+			return player.GetButton(sprintActionName);
 		}
 
 		protected override bool IsReadyHeld()

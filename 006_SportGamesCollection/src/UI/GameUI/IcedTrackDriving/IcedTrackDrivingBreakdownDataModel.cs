@@ -63,8 +63,7 @@ namespace SportGamesCollection.UI.GameUI.IcedTrackDriving
 			var result = new DisciplineResult(DisciplineResult.DisciplineResultSortType.LowIsBest);
 			for (int i = 0; i < this.sortedPlayers.Length; i++)
 			{
-				float totalTime = 0;
-				totalTime += this.GetPlayerSeconds(i);
+				float totalTime = this.GetPlayerSeconds(i);
 
 				result.AddPlayerScore(this.sortedPlayers[i].Description, totalTime, totalTime <= 0);
 			}

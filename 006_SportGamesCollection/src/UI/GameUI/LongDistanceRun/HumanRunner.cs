@@ -23,8 +23,7 @@ namespace SportGamesCollection.UI.GameUI.LongDistanceRun {
 		}
 
 		protected override bool IsButtonPressed() {
-			var result = player.GetButton(sprintActionId);
-			return result;
+			return player.GetButton(sprintActionId);
 		}
 
 		protected override bool IsReadyHeld() {

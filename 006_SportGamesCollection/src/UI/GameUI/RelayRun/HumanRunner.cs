@@ -53,14 +53,12 @@ namespace SportGamesCollection.UI.GameUI.RelayRun
 		
 		protected override bool IsButtonPressed()
 		{
-			var ret = player.GetButtonDown(sprintActionName);
-			return ret;
+			return player.GetButtonDown(sprintActionName);
 		}
 		
 		protected override bool IsSecondaryButtonPressed()
 		{
-			var ret = player.GetButtonDown(switchActionName);
-			return ret;
+			return player.GetButtonDown(switchActionName);
 		}
 
 		protected override IEnumerator StartQTE(float maxPressTime)

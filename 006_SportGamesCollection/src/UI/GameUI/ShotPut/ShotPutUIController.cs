@@ -218,8 +218,7 @@ namespace SportGamesCollection.UI.GameUI.ShotPut {
                 var result = new DisciplineResult(DisciplineResult.DisciplineResultSortType.HighIsBest);
                 
                 for(int i = 0; i < sortedPlayers.Length; ++i) {
-                    int score = 0;
-                    score += GetPlayerBestDistanceInCentimeter(i);
+                    int score = GetPlayerBestDistanceInCentimeter(i);
            
                     result.AddPlayerScore(sortedPlayers[i].Description, score, false);
                 }
