@@ -38,8 +38,7 @@ namespace VALTERO.Messaging
                     var enumType = MessageEnumTypes.Find(EnumTypeName);
                     // The value the name stands for; a name the enum does not have throws, which
                     // the catch also turns into null.
-                    var messageObject = Enum.Parse(enumType, MessageName);
-                    return messageObject;
+                    return Enum.Parse(enumType, MessageName);
                 }
                 catch
                 {

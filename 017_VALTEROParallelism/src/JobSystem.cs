@@ -177,9 +177,8 @@ namespace VALTERO.Parallelism
 
 		public void Start()
 		{
-			int workers = 1;
 			// For example, 8 logical processors give 6 workers, and 4 or fewer give 2.
-			workers = System.Math.Max(2, Environment.ProcessorCount - 2);
+			int workers = System.Math.Max(2, Environment.ProcessorCount - 2);
 			Start(workers);
 		}
 		public void Start(int workers)
@@ -189,10 +188,8 @@ namespace VALTERO.Parallelism
 				return;
 
 			doAbortThreads = false;
-			int workersToCreate = workers;
-
-			threads = new Thread[workersToCreate];
-			threadWakeupEvents = new AutoResetEvent[workersToCreate];
+			threads = new Thread[workers];
+			threadWakeupEvents = new AutoResetEvent[workers];
 
 			for (int i = 0; i < threads.Length; i++)
 			{

@@ -82,8 +82,7 @@ namespace VALTERO.Parallelism {
           long count = writtenSamples > samples.Length ? samples.Length : writtenSamples;
           for (long n = start; n < start + count; ++n) {
             var i = n % samples.Length;
-            Sample s = samples[i];
-            yield return s;
+            yield return samples[i];
           }
         }
       }
@@ -93,8 +92,7 @@ namespace VALTERO.Parallelism {
           long eventCount = writtenEvents > events.Length ? events.Length : writtenEvents;
           for (long n = eventStart; n < eventStart + eventCount; ++n) {
             var i = n % events.Length;
-            Event e = events[i];
-            yield return e;
+            yield return events[i];
           }
         }
       }
@@ -241,8 +239,7 @@ namespace VALTERO.Parallelism {
     }
 
     public void RememberEvent(string name) {
-      long evtStamp = CurrentTicks;
-      Event evt = new Event { name = name, tick = evtStamp };
+      Event evt = new Event { name = name, tick = CurrentTicks };
       lock (this) {
         currentFrame.RecordEvent(evt);
       }

@@ -276,8 +276,7 @@ namespace VALTERO.Tools
 
 		public static void LogFormat(string format, params object[] fmtObjects)
 		{
-			string tmp = string.Format(format, fmtObjects);
-			Instance.HandleLog(tmp, string.Empty, LogType.Log);
+			Instance.HandleLog(string.Format(format, fmtObjects), string.Empty, LogType.Log);
 		}
 
 		public string FullLog

@@ -78,8 +78,7 @@ namespace VALTERO.Tools.Base {
         public bool IsSearched(string haystack) {
             // With no required words the list is empty and passes, so only excluded words can
             // reject a text.
-            bool matched = AllRegexesMatch(computedPositiveRegexes, haystack) && (this.computedNegativeRegex == null || !this.computedNegativeRegex.IsMatch(haystack));
-            return matched;
+            return AllRegexesMatch(computedPositiveRegexes, haystack) && (this.computedNegativeRegex == null || !this.computedNegativeRegex.IsMatch(haystack));
         }
         private static bool AllRegexesMatch(IList<Regex> regexes, string haystack) {
             for (int i = 0; i < regexes.Count; i++)

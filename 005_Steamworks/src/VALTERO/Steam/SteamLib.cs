@@ -130,21 +130,18 @@ namespace VALTERO.Steam {
 
 			public static bool ClearStats(bool withAchievements = false)
 			{
-				bool result = SteamUserStats.ResetAllStats(withAchievements);
-				return result;
+				return SteamUserStats.ResetAllStats(withAchievements);
 			}
 
 			public static bool Sync()
 			{
-				bool result = false;
 				bool ret = SteamUserStats.StoreStats();
 				if (Steam.SteamLib.instance != null)
 					Steam.SteamLib.instance.StatsSyncing = ret;
-				result = ret;
-				if (result == false)
+				if (ret == false)
 					Debug.LogError("STEAMLIB: Could not synchronize statistics");
 
-				return result;
+				return ret;
 			}
 		}
 
