@@ -83,7 +83,7 @@ namespace SportGamesCollection.GameLogic
         public class RaceResult
         {
             /// <summary>
-            /// Despite the name, the loop divides this by 100 and adds it to seconds, so a handler
+            /// The loop divides this by 100 and adds it to seconds, so a handler
             /// must report hundredths, e.g. 8534 for 85.34 s.
             /// </summary>
             public float TimeInHundredthSeconds;

@@ -79,8 +79,8 @@ namespace SportGamesCollection.UI.GameUI.IcedTrackDriving {
 					{
 						// Example: 83.456 s gives "01:23" and "45", which is hundredths despite
 						// the field name.
-						rowDefinition.BestTimeSeconds.text = string.Format("{0:00}", Mathf.FloorToInt((float)timeSeconds / 60f)) + ":" + string.Format("{0:00}", Mathf.FloorToInt((float)timeSeconds % 60));
-						rowDefinition.BestTimeThousandthOfASecond.text = string.Format("{0:00}", Mathf.FloorToInt((float)timeSeconds % 1 * 100));
+						rowDefinition.BestTimeSeconds.text = string.Format("{0:00}", Mathf.FloorToInt(timeSeconds / 60f)) + ":" + string.Format("{0:00}", Mathf.FloorToInt(timeSeconds % 60));
+						rowDefinition.BestTimeThousandthOfASecond.text = string.Format("{0:00}", Mathf.FloorToInt(timeSeconds % 1 * 100));
 					}
 					else
 					{

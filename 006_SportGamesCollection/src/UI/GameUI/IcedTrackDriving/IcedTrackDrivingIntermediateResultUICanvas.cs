@@ -77,9 +77,9 @@ namespace SportGamesCollection.UI.GameUI.IcedTrackDriving {
 					// means no time yet and shows "-".
 					if (timeSecondsFirstAttempt != null && timeSecondsFirstAttempt > 0)
 					{
-						rowDefinition.BestTimeSecondsFirstTry.text = string.Format("{0:00}", Mathf.FloorToInt((float)timeSecondsFirstAttempt / 60f)) + ":" + string.Format("{0:00}", Mathf.FloorToInt((float)timeSecondsFirstAttempt % 60));
+						rowDefinition.BestTimeSecondsFirstTry.text = string.Format("{0:00}", Mathf.FloorToInt(timeSecondsFirstAttempt / 60f)) + ":" + string.Format("{0:00}", Mathf.FloorToInt(timeSecondsFirstAttempt % 60));
 						// Gives two-digit hundredths, e.g. 62.07 s gives "01:02" and "07".
-						rowDefinition.BestTimeThousandthOfASecondFirstTry.text = string.Format("{0:00}", Mathf.FloorToInt((float)timeSecondsFirstAttempt % 1 * 100));
+						rowDefinition.BestTimeThousandthOfASecondFirstTry.text = string.Format("{0:00}", Mathf.FloorToInt(timeSecondsFirstAttempt % 1 * 100));
 					}
 					else
 					{
@@ -91,8 +91,8 @@ namespace SportGamesCollection.UI.GameUI.IcedTrackDriving {
 					var timeSecondsSecondAttempt = data.GetPlayerSecondsSecondTry(i);
 					if (timeSecondsSecondAttempt != null && timeSecondsSecondAttempt > 0)
 					{
-						rowDefinition.BestTimeSecondsSecondTry.text = string.Format("{0:00}", Mathf.FloorToInt((float)timeSecondsSecondAttempt / 60f)) + ":" + string.Format("{0:00}", Mathf.FloorToInt((float)timeSecondsSecondAttempt % 60));
-						rowDefinition.BestTimeThousandthOfASecondSecondTry.text = string.Format("{0:00}", Mathf.FloorToInt((float)timeSecondsSecondAttempt % 1 * 100));
+						rowDefinition.BestTimeSecondsSecondTry.text = string.Format("{0:00}", Mathf.FloorToInt(timeSecondsSecondAttempt / 60f)) + ":" + string.Format("{0:00}", Mathf.FloorToInt(timeSecondsSecondAttempt % 60));
+						rowDefinition.BestTimeThousandthOfASecondSecondTry.text = string.Format("{0:00}", Mathf.FloorToInt(timeSecondsSecondAttempt % 1 * 100));
 					}
 					else
 					{
