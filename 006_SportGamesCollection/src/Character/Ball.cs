@@ -1,3 +1,4 @@
+using SportGamesCollection.GameLogic;
 using UnityEngine;
 
 namespace SportGamesCollection.Character
@@ -20,13 +21,13 @@ namespace SportGamesCollection.Character
             Material teamColor = null;
             switch (team)
             {
-                case 0:
+                case TeamFlag.Team1:
                     teamColor = BallTeam1;
                     break;
-                case 1:
+                case TeamFlag.Team2:
                     teamColor = BallTeam2;
                     break;
-                case 2:
+                case TeamFlag.Team3:
                     teamColor = BallTeam3;
                     break;
                 default:

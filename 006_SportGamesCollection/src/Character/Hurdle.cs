@@ -1,3 +1,4 @@
+using SportGamesCollection.GameLogic;
 using UnityEngine;
 
 namespace SportGamesCollection.Character
@@ -25,9 +26,9 @@ namespace SportGamesCollection.Character
             // Any team outside 0 to 2, including negative values, gets the fourth team's material.
             var material = team switch
             {
-                0 => HurdleTeam1,
-                1 => HurdleTeam2,
-                2 => HurdleTeam3,
+                TeamFlag.Team1 => HurdleTeam1,
+                TeamFlag.Team2 => HurdleTeam2,
+                TeamFlag.Team3 => HurdleTeam3,
                 _ => HurdleTeam4
             };
             if (Renderer != null)

@@ -283,14 +283,14 @@ namespace SportGamesCollection.UI.GameUI.Archery
                 
                 switch (archeryLogic.PlayerStates[i].Description.Flag)
                 {
-                    case 0:
+                    case TeamFlag.Team1:
                         currentTeamMaterial = Team1;
                         break;
-                    case 1:
+                    case TeamFlag.Team2:
                         currentTeamMaterial = Team2;
                         break;
 
-                    case 2:
+                    case TeamFlag.Team3:
                         currentTeamMaterial = Team3;
                         break;
 

@@ -175,19 +175,19 @@ namespace SportGamesCollection.UI.GameUI.Bobsled
 				// back to team 4.
 				switch (icedTrackDrivingLogic.PlayerStates[i].Description.Flag)
 				{
-					case 0:
+					case TeamFlag.Team1:
 						{
 							outfitMaterial = Team1;
 							bodyMaterial = Team1Bobsledder;
 						}
 						break;
-					case 1:
+					case TeamFlag.Team2:
 						{
 							outfitMaterial = Team2;
 							bodyMaterial = Team2Bobsledder;
 						}
 						break;
-					case 2:
+					case TeamFlag.Team3:
 						{
 							outfitMaterial = Team3;
 							bodyMaterial = Team3Bobsledder;

@@ -167,13 +167,13 @@ public class CurlingUIController : CurlingBaseUIController {
         // CurlingStoneMaterial by Flag directly, so that array needs an entry for every Flag in
         // use.
         switch (CurlingLogic.PlayerStates[i].Description.Flag) {
-        case 0:
+        case TeamFlag.Team1:
           team = Team1;
           break;
-        case 1:
+        case TeamFlag.Team2:
           team = Team2;
           break;
-        case 2:
+        case TeamFlag.Team3:
           team = Team3;
           break;
         default:

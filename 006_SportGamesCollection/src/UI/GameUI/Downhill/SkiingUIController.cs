@@ -85,13 +85,13 @@ public class SkiingUIController : Skiing.SkiingBaseUIController
 			// Flags 0 to 2 map to Team1 to Team3. Any other value uses Team4.
 			switch (SkiingLogic.PlayerStates[i].Description.Flag)
 			{
-				case 0:
+				case TeamFlag.Team1:
 					teamMaterial = Team1;
 					break;
-				case 1:
+				case TeamFlag.Team2:
 					teamMaterial = Team2;
 					break;
-				case 2:
+				case TeamFlag.Team3:
 					teamMaterial = Team3;
 					break;
 				default:

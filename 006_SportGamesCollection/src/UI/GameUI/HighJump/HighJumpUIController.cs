@@ -174,13 +174,13 @@ namespace SportGamesCollection.UI.GameUI.HighJump
                 // included, falls back to Team4.
                 switch (highJumpLogic.PlayerStates[i].Description.Flag)
                 {
-                    case 0:
+                    case TeamFlag.Team1:
                         teamMaterial = Team1;
                         break;
-                    case 1:
+                    case TeamFlag.Team2:
                         teamMaterial = Team2;
                         break;
-                    case 2:
+                    case TeamFlag.Team3:
                         teamMaterial = Team3;
                         break;
                     default:

@@ -201,9 +201,9 @@ namespace SportGamesCollection.UI.GameUI.JavelinThrow
 				Material chosenMaterial;
 				switch (javelinThrowLogic.PlayerStates[i].Description.Flag)
 				{
-					case 0: chosenMaterial = Team1; break;
-					case 1: chosenMaterial = Team2; break;
-					case 2: chosenMaterial = Team3; break;
+					case TeamFlag.Team1: chosenMaterial = Team1; break;
+					case TeamFlag.Team2: chosenMaterial = Team2; break;
+					case TeamFlag.Team3: chosenMaterial = Team3; break;
 					// Flags above 2, negative ones included, all get the fourth team material.
 					default: chosenMaterial = Team4; break;
 				}

@@ -219,13 +219,13 @@ namespace SportGamesCollection.UI.GameUI.LongJump
                 // Team4.
                 switch (longJumpLogic.PlayerStates[i].Description.Flag)
                 {
-                    case 0:
+                    case TeamFlag.Team1:
                         mat = Team1;
                         break;
-                    case 1:
+                    case TeamFlag.Team2:
                         mat = Team2;
                         break;
-                    case 2:
+                    case TeamFlag.Team3:
                         mat = Team3;
                         break;
                     default:

@@ -174,15 +174,15 @@ namespace SportGamesCollection.UI.GameUI.Luge
                 // Flags 0 to 2 map to teams 1 to 3. Any other flag value uses team 4.
                 switch (lugeLogic.PlayerStates[i].Description.Flag)
                 {
-                    case 0:
+                    case TeamFlag.Team1:
                         team = Team1;
                         luge = Team1Luge;
                         break;
-                    case 1:
+                    case TeamFlag.Team2:
                         team = Team2;
                         luge = Team2Luge;
                         break;
-                    case 2:
+                    case TeamFlag.Team3:
                         team = Team3;
                         luge = Team3Luge;
                         break;

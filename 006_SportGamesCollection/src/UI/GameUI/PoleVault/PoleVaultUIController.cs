@@ -131,13 +131,13 @@ namespace SportGamesCollection.UI.GameUI.PoleVault {
                 // Flags 0 to 2 get their own team material, and every other value falls back to
                 // Team4.
                 switch (poleVaultLogic.PlayerStates[i].Description.Flag) {
-                    case 0:
+                    case TeamFlag.Team1:
                         teamMaterial = Team1;
                         break;
-                    case 1:
+                    case TeamFlag.Team2:
                         teamMaterial = Team2;
                         break;
-                    case 2:
+                    case TeamFlag.Team3:
                         teamMaterial = Team3;
                         break;
                     default:

@@ -364,9 +364,9 @@ namespace SportGamesCollection.UI.GameUI.Running {
                 Material team = null;
                 // Flag 0 to 2 pick teams 1 to 3. Any other value, including negatives, uses Team4.
                 switch (this.gameLogic.PlayerStates[i].Description.Flag) {
-                    case 0: team = this.Team1; break;
-                    case 1: team = this.Team2; break;
-                    case 2: team = this.Team3; break;
+                    case TeamFlag.Team1: team = this.Team1; break;
+                    case TeamFlag.Team2: team = this.Team2; break;
+                    case TeamFlag.Team3: team = this.Team3; break;
                     default: team = this.Team4; break;
                 }
 

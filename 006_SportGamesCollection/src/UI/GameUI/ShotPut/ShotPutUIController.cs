@@ -138,13 +138,13 @@ namespace SportGamesCollection.UI.GameUI.ShotPut {
                 // Flags 0 to 2 map to the first three team materials; every other value, negative
                 // ones included, uses Team4.
                 switch (flag) {
-                    case 0:
+                    case TeamFlag.Team1:
                         teamColorMaterial = Team1;
                         break;
-                    case 1:
+                    case TeamFlag.Team2:
                         teamColorMaterial = Team2;
                         break;
-                    case 2:
+                    case TeamFlag.Team3:
                         teamColorMaterial = Team3;
                         break;
                     default:

@@ -92,13 +92,13 @@ namespace SportGamesCollection.UI.GameUI.SkiJump
                 // Flags 0, 1 and 2 map to the first three team materials. Any other value,
                 // including negatives, falls back to Team4.
                 switch (this.SkiJumpLogic.PlayerStates[i].Description.Flag) {
-                    case 0:
+                    case TeamFlag.Team1:
                         mat = this.Team1;
                         break;
-                    case 1:
+                    case TeamFlag.Team2:
                         mat = this.Team2;
                         break;
-                    case 2:
+                    case TeamFlag.Team3:
                         mat = this.Team3;
                         break;
                     default:

@@ -364,13 +364,13 @@ namespace SportGamesCollection.UI.GameUI.Weightlifting
 				Material teamColorMaterial;
 				switch (description.Flag)
 				{
-					case 0:
+					case TeamFlag.Team1:
 						teamColorMaterial = Team1;
 						break;
-					case 1:
+					case TeamFlag.Team2:
 						teamColorMaterial = Team2;
 						break;
-					case 2:
+					case TeamFlag.Team3:
 						teamColorMaterial = Team3;
 						break;
 					default:
