@@ -123,7 +123,7 @@ namespace SportGamesCollection.UI.GameUI
                 GameObject instance = Instantiate(athlete.AthletePrefab, AthleteAnchor.transform);
                 Athletes[i] = instance;
                 // Flags 0 to 2 pick Team1 to Team3. Any other flag gets Team4.
-                var material = hammerThrowLogic.PlayerStates[i].Description.Flag == 0 ? Team1 : hammerThrowLogic.PlayerStates[i].Description.Flag == 1 ? Team2 : hammerThrowLogic.PlayerStates[i].Description.Flag == 2 ? Team3 : Team4;
+                var material = hammerThrowLogic.PlayerStates[i].Description.Flag == TeamFlag.Team1 ? Team1 : hammerThrowLogic.PlayerStates[i].Description.Flag == TeamFlag.Team2 ? Team2 : hammerThrowLogic.PlayerStates[i].Description.Flag == TeamFlag.Team3 ? Team3 : Team4;
                 SkinnedMeshRenderer mr = instance.GetComponentInChildren<SkinnedMeshRenderer>();
                 if (mr != null)
                 {
