@@ -183,7 +183,6 @@ namespace SportGamesCollection.UI.GameUI.SkiJump
 
         public void ShowHidePushBar(bool show)
         {
-            // The parameter name here matches the one ResetAllUI clears.
             GeneralRoot.GetComponentInChildren<Animator>().SetBool("PushStrengthEnabled", show);
         }
 
