@@ -151,7 +151,24 @@ namespace Tests.Disciplines.Throws
         public void HammerThrowPlaysToTheStandings()
         {
             var scene = HammerThrow(new[] { 150f }, Computers);
+            // The hammer flies about three seconds after the slow-motion release window ends.
+            float windowEnd = 0f;
+            var pauses = new List<float>();
+            var hold = scene.Player.Hold;
+            scene.Player.Hold = () => {
+                var camera = scene.Screen == null ? null : scene.Screen.ThrowingUI.CharacterRunupCamera;
+                if (Time.timeScale < 1f)
+                    windowEnd = Time.time;
+                else if (camera != null && camera.gameObject.activeSelf && windowEnd > 0f)
+                {
+                    pauses.Add(Time.time - windowEnd);
+                    windowEnd = 0f;
+                }
+                return hold();
+            };
             scene.PlayToStandings();
+            Assert.NotEmpty(pauses);
+            Assert.All(pauses, pause => Assert.True(pause >= 2.9f, "paused " + pause + " s"));
             Assert.All(scene.Attempts(0), distance => Assert.True(distance > 8524));
             Assert.InRange(scene.Attempts(1)[0], 5072, 5072 + 360);
             Assert.Equal(scene.StandingsByBestAttempt(), scene.StandingsRows());

@@ -205,6 +205,7 @@ namespace SportGamesCollection.UI.GameUI.HammerThrow
                 while (t < 3)
                 {
                     t += Time.deltaTime;
+                    yield return null;
                 }
 
                 // maxBonus is 1, so chosenBonus equals the release fraction, from 0 to 1.
