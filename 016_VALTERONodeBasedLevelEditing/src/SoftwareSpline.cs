@@ -384,8 +384,8 @@ namespace VALTERO.NodeBasedLevelEditing
             var pointIndex = curveIndex * 3;
             List<Vector3> pointList = new List<Vector3>(points);
             // Removes the anchor at 3k with the handles on either side, merging curve k-1 and
-            // curve k into one.
-            pointList.RemoveRange(pointIndex - 1, 3);
+            // curve k into one; the first anchor, with no handle before it, goes with the two after it.
+            pointList.RemoveRange(Mathf.Max(pointIndex - 1, 0), 3);
             points = pointList.ToArray();
             // The removed anchor's up goes with it.
             up = up.Where((u, k) => k != curveIndex).ToArray();

@@ -71,6 +71,15 @@ namespace Tests.LevelEditing
             Assert.Equal(4, spline.points.Length);
             Assert.Equal(new[] { Vector3.forward, Vector3.right }, spline.up);
             Near(Vector3.right, spline.GetLocalUp(1));
+
+            // The first curve goes with its start anchor, and the second curve is left.
+            var first = QuarterCircle();
+            first.InsertPoint(0.5f);
+            first.SetCurveUp(2, Vector3.right);
+            var secondCurve = first.points.Skip(3).ToArray();
+            first.DeleteCurves(new[] { 0 });
+            Assert.Equal(secondCurve, first.points);
+            Assert.Equal(new[] { Vector3.forward, Vector3.right }, first.up);
         }
 
         [Fact]
