@@ -22,8 +22,8 @@ namespace VALTERO.Geometry
 		/// </summary>
 		private Matrix4x4 inverseTransform;
 		/// <summary>
-		/// Filled lazily on first read and then returned as the same array each time, so a caller
-		/// that edits the returned array edits the cache, not the wrapped mesh.
+		/// Filled lazily on first read and then returned as the same array each time until Clear, so
+		/// a caller that edits the returned array edits the cache, not the wrapped mesh.
 		/// </summary>
 		private Vector3[] cachedVertices;
 		private Vector3[] cachedNormals;
@@ -194,7 +194,7 @@ namespace VALTERO.Geometry
 			}
 		}
 
-		public void Clear() { mesh.Clear(); }
+		public void Clear() { mesh.Clear(); cachedVertices = null; cachedNormals = null; cachedTangents = null; }
 
 		/// <summary>
 		/// Deltas are differences between positions, so they go through MultiplyVector; the

@@ -146,12 +146,17 @@ namespace Tests.LevelEditing
             // first vertex, its vertex at -0.5 halfway between the first two.
             var hair = WithShape(new[] { new Vector3(-1, 0, 0), new Vector3(-0.5f, 0, 0) }, "old", Vector3.one, Vector3.one);
 
-            new BlendShapeRetargeting(head, 2).ReplaceBlendShapes(new TransformedMesh(hair, Matrix4x4.TRS(Vector3.right, Quaternion.identity, Vector3.one)));
+            var placedHair = new TransformedMesh(hair, Matrix4x4.TRS(Vector3.right, Quaternion.identity, Vector3.one));
+            new BlendShapeRetargeting(head, 2).ReplaceBlendShapes(placedHair);
 
             Assert.Equal(new[] { "smile" }, Enumerable.Range(0, hair.blendShapeCount).Select(hair.GetBlendShapeName));
             var deltas = Deltas(hair, 0);
             Near(new Vector3(0, 0, 1), deltas[0]);
             Near(new Vector3(0, 0, 1.5f), deltas[1]);
+
+            // Cleared, the placed hair reads as empty as the mesh it wraps.
+            placedHair.Clear();
+            Assert.Empty(placedHair.vertices);
         }
     }
 }
