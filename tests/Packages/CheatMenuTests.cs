@@ -9,6 +9,8 @@ namespace Tests.Packages
 {
     public enum PackagesTestMode { Quiet, Noisy }
 
+    public enum PackagesTestSize : byte { Small, Large }
+
     // Tweakables of this test assembly: the tweaking pane finds them as it finds the game's.
     public static class PackagesTestTweakables
     {
@@ -24,8 +26,14 @@ namespace Tests.Packages
         [TweakableItemEnumeration("Packages Test.Mode")]
         public static PackagesTestMode Mode;
 
+        [TweakableItemEnumeration("Packages Test.Size")]
+        public static PackagesTestSize Size;
+
         [TweakableItemDisplay("Packages Test.Label")]
         public static string Label = "shown";
+
+        [TweakableItemDisplay("Packages Test.Unset")]
+        public static string Unset;
     }
 
     // Panes of this test assembly that fail: one cannot be made, one cannot tell if it applies.
@@ -59,6 +67,7 @@ namespace Tests.Packages
             PackagesTestTweakables.Volume = 3f;
             PackagesTestTweakables.Count = 9;
             PackagesTestTweakables.Mode = PackagesTestMode.Quiet;
+            PackagesTestTweakables.Size = PackagesTestSize.Small;
             var go = new GameObject("$CheatMenu");
             go.AddComponent<CheatMenu>();
             foreach (string click in clicks)
@@ -85,12 +94,15 @@ namespace Tests.Packages
             Assert.Equal(5, PackagesTestTweakables.Count);      // clamped to its range
             Assert.Equal(3f, PackagesTestTweakables.Volume);    // hidden while Loud is off
             Assert.Contains("shown", GUIHost.Labels);
+            Assert.Equal("", GUIHost.Labels[GUIHost.Labels.IndexOf("Packages Test.Unset") + 1]);   // unset shows empty
 
             GUIHost.Click("Packages Test.Loud");
             GUIHost.Click("Noisy");
+            GUIHost.Click("Large");
             menu.SendMessage("OnGUI");
             Assert.Equal(1f, PackagesTestTweakables.Volume);    // shown now, clamped to 0..1
             Assert.Equal(PackagesTestMode.Noisy, PackagesTestTweakables.Mode);
+            Assert.Equal(PackagesTestSize.Large, PackagesTestTweakables.Size);  // a byte enum too
         }
 
         [Fact]

@@ -288,8 +288,8 @@ namespace VALTERO.CheatMenu.Tweaking
             {
                 info = fieldInfo;
                 enumValueNames = Enum.GetNames(info.ValueType);
-                // The "as int[]" cast yields null for enums whose underlying type is not int.
-                enumValues = Enum.GetValues(info.ValueType) as int[];
+                // Each member's numeric value as an int, whatever the enum's underlying type.
+                enumValues = Enum.GetValues(info.ValueType).Cast<object>().Select(Convert.ToInt32).ToArray();
             }
 
             public override string Value
@@ -299,11 +299,11 @@ namespace VALTERO.CheatMenu.Tweaking
 
             public int IntValue
             {
-                get { return (int) info.GetValue(); }
+                get { return Convert.ToInt32(info.GetValue()); }
                 set
                 {
                     if (IntValue != value)
-                        info.SetValue(value);
+                        info.SetValue(Enum.ToObject(info.ValueType, value));
                 }
             }
 
@@ -417,7 +417,7 @@ namespace VALTERO.CheatMenu.Tweaking
 
             public override string Value
             {
-                get { return info.GetValue().ToString(); }
+                get { return Convert.ToString(info.GetValue()); }
             }
 
             public override object RawValue
