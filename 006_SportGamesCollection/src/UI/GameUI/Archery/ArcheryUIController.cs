@@ -139,8 +139,8 @@ namespace SportGamesCollection.UI.GameUI.Archery
             yield return BreakdownUI.Show(breakDown);
             IsPauseBlocked = false;
 
-            // Matches the push made at the start of the last player's set.
-            // CompletedSetForPlayerCoroutine also pops once per set.
+            // Matches the push Introduction made for the first player.
+            // CompletedSetForPlayerCoroutine pops each set's own push.
             UIInputController.Instance.PopMainPlayer();
 
             var sortedPlayerList = new System.Collections.Generic.List<BaseGameLogicMode.PlayerDescription>();

@@ -71,8 +71,8 @@ namespace SportGamesCollection.UI.GameUI.HighJump
 
             IsPauseBlocked = false;
             
-            // This pops the input owner that was pushed for the last attempt, so the menus after
-            // the discipline return to shared input.
+            // This pops the input owner that Introduction pushed for the first player, so the menus
+            // after the discipline return to shared input; each attempt pops its own push.
             UIInputController.Instance.PopMainPlayer();
             
             List<BaseGameLogicMode.PlayerDescription> sortedPlayerList =
