@@ -309,13 +309,10 @@ namespace VALTERO.CheatMenu.Tweaking
 
             private int FindIndexOfValue(int value)
             {
-                if (enumValues != null)
+                for (int i = 0; i < enumValues.Length; i++)
                 {
-                    for (int i = 0; i < enumValues.Length; i++)
-                    {
-                        if (enumValues[i] == value)
-                            return i;
-                    }
+                    if (enumValues[i] == value)
+                        return i;
                 }
 
                 return -1;
